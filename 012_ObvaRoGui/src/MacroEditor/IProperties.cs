@@ -1,0 +1,10 @@
+namespace ObvaRo.Gui.MacroEditor
+{
+    public interface IProperties
+    {
+        /// <summary>
+        /// Saves the current property state onto a stack.
+        /// </summary>
+        void PushState();
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace ObvaRo.ModuleApi.Module {
+	public class TiXsModuleDeviceInfo : DeviceInfo {
+		private readonly Func<int> getSerialNumber;
+
+		/// <summary>
+		/// The product ID is fixed; only the version and product name vary.
+		/// </summary>
+		public TiXsModuleDeviceInfo(Version moduleVersion, string productName) : base(MicroTypeEnum.STM32F407) {
+			ProductDescriptor = new ProductDescriptor {
+				Pid = ProductDescriptor.ProductId.RemoteMaster_3,
+				Version = moduleVersion
+			};
+			ProductName = productName;
+
+			// Starts false; only the public setter changes it.
+			IsPopulated = false;
+		}
+
+		public bool IsPopulated { get; set; }
+
+		public string TiFirmwareVersion { get; internal set; }
+	}
+}
