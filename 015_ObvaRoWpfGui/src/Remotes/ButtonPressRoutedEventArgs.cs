@@ -13,8 +13,10 @@ namespace ObvaRo.WpfGui.Remotes
 
     /// <summary>
     /// Press, Repeated and Released are raised by the shown code; Error is not.
+    /// The Send* names are the same states as a keyboard remote sends them.
     /// </summary>
-    public enum OutputStateEnum {Pressed, Repeated, Released, Error}
+    public enum OutputStateEnum {Pressed, Repeated, Released, Error,
+      SendPressOnly = Pressed, SendHoldRepeat = Repeated, SendUp = Released}
     
     public ButtonPressRoutedEventArgs()
     {

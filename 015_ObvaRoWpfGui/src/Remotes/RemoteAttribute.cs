@@ -1,0 +1,25 @@
+using System;
+
+namespace ObvaRo.WpfGui.Remotes
+{
+  /// <summary>
+  /// Marks a remote-control window for the host: Name selects the remote, DisplayName is shown to the user.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public class RemoteAttribute : Attribute
+  {
+    public RemoteAttribute(string name, string displayName)
+    {
+      Name = name;
+      DisplayName = displayName;
+    }
+
+    public string Name { get; }
+    public string DisplayName { get; }
+  }
+}
+
+// Imported by WpfRemoteControlBase; everything that file uses is found elsewhere, so it holds nothing.
+namespace BrateRen
+{
+}
