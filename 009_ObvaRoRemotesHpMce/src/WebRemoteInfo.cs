@@ -61,7 +61,7 @@ namespace ObvaRo.Remotes.HpMce
                 new WebRcuButtonInfo { X = 86, Y = 218, DefaultCommand = "RIGHT", ImageName = "images/right.png" },
                 new WebRcuButtonInfo { X = 44, Y = 261, DefaultCommand = "DOWN", ImageName = "images/down.png" },
                 new WebRcuButtonInfo { X = 49, Y = 223, DefaultCommand = "OK", ImageName = "images/OK.png" },
-                new WebRcuButtonInfo { X = 18, Y = 311, DefaultCommand = "VOUP+", ImageName = "images/volup.png" },
+                new WebRcuButtonInfo { X = 18, Y = 311, DefaultCommand = "VOLUP", ImageName = "images/volup.png" },
                 new WebRcuButtonInfo { X = 19, Y = 343, DefaultCommand = "VOLDOWN", ImageName = "images/voldown.png" },
                 new WebRcuButtonInfo { X = 101, Y = 310, DefaultCommand = "CHANNELUP", ImageName = "images/chanup.png" },
                 new WebRcuButtonInfo { X = 101, Y = 343, DefaultCommand = "CHANNELDOWN", ImageName = "images/chandown.png" },
