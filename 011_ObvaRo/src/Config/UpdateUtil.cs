@@ -7,8 +7,25 @@ using System.Xml.Linq;
 
 namespace ObvaRo.Config
 {
-    public class UpdateUtil
+    public class SoftwareUpdateSearch
     {
+        private readonly Assembly assembly;
+        private readonly string appName;
+
+        public SoftwareUpdateSearch(Assembly assembly, string appName)
+        {
+            this.assembly = assembly;
+            this.appName = appName;
+        }
+
+        /// <summary>Reads the version list; returns the error that stopped the search, or null.</summary>
+        public Exception DoSearch()
+        {
+            try { Search(assembly, appName); }
+            catch (Exception ex) { return ex; }
+            return null;
+        }
+
         private const string xmlPath = "http://www.vendor.example/update-info/";
 
         public string ChangeHistoryUrl
@@ -72,7 +89,7 @@ namespace ObvaRo.Config
             return result;
         }
 
-        public void SoftwareUpdateSearch(Assembly assembly, string appName)
+        public void Search(Assembly assembly, string appName)
         {
 
             UpdateInfo info = ReadXml("SoftwareVersions", "Name", appName);
