@@ -1,4 +1,4 @@
-namespace ObvaRo.IR {
+namespace ObvaRo.IR.Protocols {
     using System;
     using System.Linq;
     using System.Collections.Generic;
@@ -12,6 +12,60 @@ namespace ObvaRo.IR {
     [Serializable]
     public class XMP1Signal : ModulatedSignal {
         public const double ticksToMicroS = 1.085;
+
+        /// <summary>
+        /// The XMP-1 parameters: a 4-digit register code, 2-digit key data, and 1-digit tag and
+        /// owner, as laid out by XMP1SigData.
+        /// </summary>
+        public int RegCode { get; set; }
+        public byte KeyData { get; set; }
+        public byte Tag { get; set; }
+        public byte Owner { get; set; }
+
+        /// <summary>
+        /// Builds the signal from the four captured packets (see Analyse) and reads its parameters.
+        /// </summary>
+        public static XMP1Signal CreateXMP1Signal( IList<ModulatedSignal> inSigs ) {
+            XMP1Signal xmpSig = new XMP1Signal { UID = Guid.NewGuid().ToByteArray() };
+            xmpSig.SetModSigData( Analyse( inSigs.ToArray() ) );
+            xmpSig.SetXmp1ParamsFromModSigData();
+            return xmpSig;
+        }
+
+        /// <summary>
+        /// Reads the parameters from the main signal's two packets. Digit k of a packet sits at
+        /// index 2k+1 of it, stored as digit+1 (see AddPacket); packet 2 starts at 18.
+        /// </summary>
+        /// <exception cref="Exception">The signal is not valid XMP-1 data.</exception>
+        public void SetXmp1ParamsFromModSigData() {
+            byte[] data = Analyse( this ).MainSignal;
+            int Digit( int packet, int k ) => data[packet * 18 + 2 * k + 1] - 1;
+            Owner = (byte)Digit( 0, 0 );
+            Tag = (byte)Digit( 0, 2 );
+            RegCode = ( Digit( 0, 4 ) << 12 ) | ( Digit( 0, 5 ) << 8 ) | ( Digit( 0, 6 ) << 4 ) | Digit( 0, 7 );
+            KeyData = (byte)( ( Digit( 1, 4 ) << 4 ) | Digit( 1, 5 ) );
+        }
+
+        /// <summary>
+        /// Rebuilds lengths, main and repeat signal from the parameters.
+        /// </summary>
+        public void CreateModSigDataFromXmpParams() {
+            XMP1SigData xmpData = new XMP1SigData( Name, RegCode.ToString( "X4" ), KeyData.ToString( "X2" ),
+                (char)FormatConversion.NumToASCIIHex( Tag ), (char)FormatConversion.NumToASCIIHex( Owner ) );
+            SetModSigData( CreateNewSignal( xmpData.Section1, xmpData.Section2, xmpData.Section3, xmpData.Section4 ) );
+        }
+
+        protected void SetModSigData( ModulatedSignal sig ) {
+            ModulationFreq = sig.ModulationFreq;
+            IntraSigPause = sig.IntraSigPause;
+            NoRepeats = sig.NoRepeats;
+            Lengths = sig.Lengths;
+            SigData = sig.SigData;
+        }
+
+        public override string ToString() {
+            return $"XMP-1 register code {RegCode:X4}, key data {KeyData:X2}, tag {Tag:X}, owner {Owner:X}";
+        }
 
         /// <summary>
         /// This analyses a ModulatedSignal given in the input, and creates a new XMP-1 type signal by

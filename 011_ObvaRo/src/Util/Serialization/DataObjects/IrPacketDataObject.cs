@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObvaRo.IR;
+using ObvaRo.IR.Protocols;
 
 
 namespace ObvaRo.Util.Serialization.DataObjects

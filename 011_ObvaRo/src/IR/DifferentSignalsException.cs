@@ -1,0 +1,9 @@
+using System;
+
+namespace ObvaRo.IR
+{
+    public class DifferentSignalsException : Exception
+    {
+        public DifferentSignalsException(string message) : base(message) { }
+    }
+}
