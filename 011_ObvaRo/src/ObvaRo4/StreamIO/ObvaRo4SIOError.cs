@@ -104,12 +104,12 @@ namespace ObvaRo.ObvaRo4.StreamIO {
         }
 
 		/// <summary>
-		/// errList is static and shared with the base class. The first call fills it and later
-		/// calls return at once. The base list is built first because the adds below need errList
-		/// to exist.
+		/// errList is static and shared with the base class, which may have built it first. Once
+		/// these codes are in it, later calls return at once. The base list is built first because
+		/// the adds below need errList to exist.
 		/// </summary>
 		protected static void SetupErrorList () {
-            if ( errList != null )
+            if ( errList != null && errList.ContainsKey( NO_MOD_SIGNAL_DATA ) )
                 return;
             ObvaRo3.ObvaRo3Error.SetupErrorList();
             errList.Add( NO_MOD_SIGNAL_MEMORY_ALLOCED, NO_MOD_SIGNAL_MEMORY_ALLOCED_MSG );
