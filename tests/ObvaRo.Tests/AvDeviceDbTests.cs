@@ -20,9 +20,13 @@ namespace ObvaRo.Tests {
       var tv = new AVDevice("TV", AVDevice.AVDeviceType.TV) { Manufacturer = "M", DeviceModelNumber = "D1", RemoteModelNumber = "R1" };
       tv.AddSignal(Sig("POWER", Nec, 0, 1, 2, 2, 2, 3, 2), false);
       tv.AddSignal(Sig("MUTE", Nec, 0, 1, 2, 3, 2, 2, 2), false);
+      tv.AddSignal(new DoubleSignal(Sig("a", Nec, 0, 1, 2, 2, 2, 2, 2), Sig("b", Nec, 0, 1, 2, 3, 2, 3, 2, 2, 2)) { Name = "CH+" }, false);
       var amp = new AVDevice("Amp", AVDevice.AVDeviceType.AUDIO) { KeyboardSignals = true, DecoderClass = "default",
         RCCorrection = new AVDevice.RcCorrectionData { useDefault = false, rcCorrVal = 0.1 } };
       amp.AddSignal(Sig("VOLUP", Nec, 0, 1, 2, 3, 2, 3, 2), false);
+      // Key down, hold and key up parts.
+      amp.AddSignal(new KeyboardModulatedSignal { Name = "VOLDOWN", Lengths = Nec,
+        SigData = new byte[] { 0, 1, 2, 3, 2, 3, 2, 3, 2, 0x7F, 0x7E, 0, 1, 2, 2, 2, 0x7F } }, false);
       var db = new AVDeviceDB();
       db.AddAVDevice(tv);
       db.AddAVDevice(amp);
@@ -47,7 +51,8 @@ namespace ObvaRo.Tests {
         Assert.False(amp.RCCorrection.useDefault);
         Assert.Equal(0.1, amp.RCCorrection.rcCorrVal);
         Assert.Equal("D1", back.GetAVDevice("TV").DeviceModelNumber);
-        Assert.Equal(new[] { "POWER", "MUTE" }, back.GetAVDevice("TV").GetSignalNames());
+        Assert.Equal(new[] { "POWER", "MUTE", "CH+" }, back.GetAVDevice("TV").GetSignalNames());
+        Assert.Equal(new byte[] { 0, 1, 2, 2, 2 }, ((KeyboardModulatedSignal) back.GetIRPacket("Amp", "VOLDOWN")).KeyUpSignal);
         var mute = (ModulatedSignal) back.GetIRPacket("TV", "MUTE");
         Assert.Equal(Nec, mute.Lengths);
         Assert.Equal(new byte[] { 0, 1, 2, 3, 2, 2, 2 }, mute.MainSignal);
@@ -91,8 +96,10 @@ namespace ObvaRo.Tests {
       Assert.Equal(SignalKey.Status.UNKNOWN, db.DecodeSignal(captured).KeyStatus);
       Assert.Equal(SignalKey.Status.UNKNOWN, db.DecodeSignal(Sig("in", Nec, 0, 1, 2, 3, 2)).KeyStatus);
       Assert.Equal("TV: POWER", db.DecodeSignal(Sig("in", Nec, 0, 1, 2, 2, 2, 3, 2)).ToString());
+      Assert.Equal("TV: CH+", db.DecodeSignal(Sig("in", Nec, 0, 1, 2, 3, 2, 3, 2, 2, 2)).ToString());
+      Assert.Equal("Amp: VOLDOWN (release)", db.DecodeSignal(Sig("in", Nec, 0, 1, 2, 2, 2)).ToString());
       var lines = log.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-      Assert.Equal(4, lines.Length);
+      Assert.Equal(6, lines.Length);
       Assert.EndsWith("Unknown", lines[1].TrimEnd());
     }
 
@@ -120,7 +127,7 @@ namespace ObvaRo.Tests {
       Assert.Throws<ArgumentException>(() => db.AddAVDevice(new AVDevice("TV", AVDevice.AVDeviceType.TV)));
       Assert.Throws<ArgumentException>(() => tv.AddSignal(Sig("POWER", Nec), false));
       tv.AddSignal(Sig("POWER", Nec, 0), true);
-      Assert.Equal(new[] { "POWER", "MUTE" }, tv.GetSignalNames());
+      Assert.Equal(new[] { "POWER", "MUTE", "CH+" }, tv.GetSignalNames());
       Assert.Equal(new byte[] { 0 }, ((ModulatedSignal) tv.GetSignal("POWER")).MainSignal);
 
       db.AddAVDevice(new AVDevice { Name = AVDeviceDB.GetNewUniqueDeviceName(db) });

@@ -9,7 +9,7 @@ namespace ObvaRo.AvDeviceDb.Decode.Decoders
     /// The decoder of devices that name none: a captured signal is the stored signal whose main
     /// part has as many bursts and spaces, each off the stored length by no more than the
     /// device's RC correction (the shift an RC detector may give) plus TOLERANCE of the length.
-    /// The key-up part of a keyboard signal gives a release.
+    /// The key-up part of a keyboard signal gives a release, and either half of a double signal a press.
     /// </summary>
     public class DefaultDecoder : Decoder
     {
@@ -23,12 +23,28 @@ namespace ObvaRo.AvDeviceDb.Decode.Decoders
 
         public override void AddAVDevice(AVDevice avDevice)
         {
-            foreach (ModulatedSignal sig in avDevice.Signals.OfType<ModulatedSignal>())
+            foreach (IRPacket packet in avDevice.Signals)
             {
-                entries.Add((new SignalKey(avDevice, sig, SignalKey.SigType.PRESS), sig.MainSignal));
-                if (sig is IKeyboardSignal kSig)
-                    entries.Add((new SignalKey(avDevice, sig, SignalKey.SigType.RELEASE), kSig.KeyUpSignal));
+                if (packet is DoubleSignal dSig)
+                {
+                    // Either half is a press of the double signal; the key holds a copy under its name.
+                    foreach (ModulatedSignal half in new[] { dSig.Signal1, dSig.Signal2 }.OfType<ModulatedSignal>())
+                    {
+                        var copy = (ModulatedSignal) half.Clone();
+                        copy.Name = dSig.Name;
+                        AddSignal(avDevice, copy);
+                    }
+                }
+                else if (packet is ModulatedSignal sig)
+                    AddSignal(avDevice, sig);
             }
+        }
+
+        protected void AddSignal(AVDevice avDevice, ModulatedSignal sig)
+        {
+            entries.Add((new SignalKey(avDevice, sig, SignalKey.SigType.PRESS), sig.MainSignal));
+            if (sig is IKeyboardSignal kSig)
+                entries.Add((new SignalKey(avDevice, sig, SignalKey.SigType.RELEASE), kSig.KeyUpSignal));
         }
 
         public override SignalKey DecodeSignal(ModulatedSignal signal, DateTime timestamp)
