@@ -156,6 +156,7 @@ namespace ObvaRo.Util.Serialization.DataObjects
             {
                 irPacketDataObject.ModulationFreq = modSig.ModulationFreq;
                 irPacketDataObject.PauseRepeatMode = (int)modSig.PauseRepeatMode;
+                irPacketDataObject.RepeatPause = (int)modSig.RepeatPause;
                 irPacketDataObject.Lengths = modSig.Lengths?.ToList();
                 irPacketDataObject.SigData = modSig.SigData?.ToList();
                 irPacketDataObject.NumRepeats = modSig.NoRepeats;
