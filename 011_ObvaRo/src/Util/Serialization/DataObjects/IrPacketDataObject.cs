@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObvaRo.IR;
+using ObvaRo.IR.Protocols;
 
 
 namespace ObvaRo.Util.Serialization.DataObjects
@@ -155,6 +156,7 @@ namespace ObvaRo.Util.Serialization.DataObjects
             {
                 irPacketDataObject.ModulationFreq = modSig.ModulationFreq;
                 irPacketDataObject.PauseRepeatMode = (int)modSig.PauseRepeatMode;
+                irPacketDataObject.RepeatPause = (int)modSig.RepeatPause;
                 irPacketDataObject.Lengths = modSig.Lengths?.ToList();
                 irPacketDataObject.SigData = modSig.SigData?.ToList();
                 irPacketDataObject.NumRepeats = modSig.NoRepeats;
