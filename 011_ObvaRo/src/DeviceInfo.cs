@@ -57,6 +57,8 @@ namespace ObvaRo {
             XS1U12_L6 = 8,
             TI_CC2533 = 9,
             RP2040 = 10,
+            Pic16F877 = 11,
+            Pic24F256 = 12,
         }
 
         private MicroTypeEnum microType;

@@ -57,6 +57,8 @@ namespace ObvaRo {
             IP = 0x0200,     // IP
             //output module available
             ObvaRo4Output = 0x0400,
+            Remote = 0x0800,     // reached through a multiplexer
+            MaskForTypes = USB | IP | ObvaRo4Output | Remote,
             //generations
             MK_II = 0x1000,     // MkII   
             MK_III = 0x2000,     // MkIII  
@@ -69,9 +71,11 @@ namespace ObvaRo {
             ObvaRo4_II_IP = ObvaRo4 | IP | MK_II,
             ObvaRo4_III_IP = ObvaRo4 | IP | MK_III,
             ObvaRo4_IV_IP = ObvaRo4 | IP | MK_IV,
+            ObvaRo4_III_USB = ObvaRo4 | USB | MK_III,
             ModAdaptorUSB = USB | ModAdaptor,
             ObvaRoX_USB = USB | ObvaRoX,
             ObvaRoX_IP = IP | ObvaRoX,
+            ANY_USB_AND_IP = USB | IP,
             /// <summary>
             /// Covers only the low 16 bits.
             /// </summary>

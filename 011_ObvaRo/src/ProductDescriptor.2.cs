@@ -7,42 +7,8 @@ namespace ObvaRo
 	/// <summary>
     /// class holding information on RC2 products retrieved from the USB product descriptors.
 	/// </summary>
-	public class ProductDescriptor
+	public partial class ProductDescriptor
 	{
-		/// <summary>
-		/// Product ids.
-		/// <para>GENERIC is used when no custom firmware is loaded.</para>
-		/// </summary>
-		public enum ProductId
-		{
-			/// <summary>
-			/// Generic ID for when no custom firmware is loaded.
-			/// </summary>
-			Generic = 0x11,
-
-			/// <summary>
-			/// Product id for the RF4CE usb dongle.
-			/// </summary>
-			RF4CE_Module = 0x12,
-
-			/// <summary>
-			/// Product id for the Bluetooth BLE4 usb dongle.
-			/// </summary>
-			BT_Module4 = 0x13
-		}
-
-		/// <summary>
-		/// Gets or sets the pid.
-		/// </summary>
-		/// <value>The pid.</value>
-		public ProductId Pid { get; set; }
-
-		/// <summary>
-		/// Gets or sets the version of firmware on RC2.s
-		/// </summary>
-		/// <value>The version.</value>
-		public Version Version { get; set; }
-
 		/// <summary>
 		/// Gets the version string of the firmware.
 		/// </summary>
@@ -69,7 +35,7 @@ namespace ObvaRo
 						nameStr = RMDevice.OBVARO_RF4CE;
 						break;
 
-					case ProductId.BT_Module4:
+					case ProductId.BlueRat:
 						nameStr = RMDevice.OBVARO_BT;
 						break;
 
@@ -116,9 +82,9 @@ namespace ObvaRo
 			{
 				productDesc.Pid = ProductId.RF4CE_Module;
 			}
-			if (pid == (byte)ProductId.BT_Module4)
+			if (pid == (byte)ProductId.BlueRat)
 			{
-				productDesc.Pid = ProductId.BT_Module4;
+				productDesc.Pid = ProductId.BlueRat;
 			}
 			return productDesc;
 		}
@@ -195,7 +161,7 @@ namespace ObvaRo
 				// get the version from the file name
 				var versionStr = fileName.Substring(fileName.IndexOf('+') - 7, 7);
 				productInfo = new ProductDescriptor();
-				productInfo.Pid = ProductId.BT_Module4;
+				productInfo.Pid = ProductId.BlueRat;
 				productInfo.Version = new Version(versionStr);
 
 				return true;
@@ -227,8 +193,8 @@ namespace ObvaRo
 					fileName = RMDevice.OBVARO_RF4CE + "-" + this.VersionString + "__+" + ProductId.RF4CE_Module.ToString("X");
 					break;
 
-				case ProductId.BT_Module4:
-					fileName = RMDevice.OBVARO_BT + "-" + this.VersionString + "__+" + ProductId.BT_Module4.ToString("X");
+				case ProductId.BlueRat:
+					fileName = RMDevice.OBVARO_BT + "-" + this.VersionString + "__+" + ProductId.BlueRat.ToString("X");
 					break;
 
 				default:

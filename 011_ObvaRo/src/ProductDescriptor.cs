@@ -5,10 +5,10 @@ using System;
 #endregion
 
 namespace ObvaRo {
-    public class ProductDescriptor {
+    public partial class ProductDescriptor {
         /// <summary>
-        /// The values are not contiguous. 0x0011 has no name, so a Pid holding it prints as "17" in
-        /// ToString.
+        /// The values are not contiguous. Generic is the id of a dongle with no custom firmware
+        /// loaded (ProductDescriptor.2.cs).
         /// </summary>
         public enum ProductId {
             Unknown = 0x00,
@@ -28,6 +28,7 @@ namespace ObvaRo {
             BLE_Module = 0x000E,
             Dual_BT_Module = 0x000F,
             ObvaRoPico = 0x0010,
+            Generic = 0x0011,
             DoserNextGen = 0x0012,
             BlueRat = 0x0013,
 

@@ -54,5 +54,7 @@ namespace ObvaRo {
         public static TraceSwitch btTraceSwitch = new TraceSwitch("Bluetooth", "Trace for Bluetooth code", TraceLevel.Off.ToString());
 
         public static TraceSwitch picoTraceSwitch = new TraceSwitch("RR-Pico", "Trace for RR Pico", TraceLevel.Off.ToString());
+
+        public static TraceSwitch rrMuxTraceSwitch = new TraceSwitch("RR_Mux", "RR Multiplexer", TraceLevel.Off.ToString());
     }
 }

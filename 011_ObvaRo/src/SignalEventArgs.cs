@@ -11,7 +11,7 @@ namespace ObvaRo {
   [KnownType(typeof(ObvaRo3Error))]
   public class SignalEventArgs : EventArgs {
     /// <summary>
-    /// Only a NONE action is replaced; any other action passed in is kept. The exception check runs
+    /// Only a SELF_DETERMINE action is replaced; any other action passed in is kept. The exception check runs
     /// after the signal check, so an exception wins when both are set.
     /// </summary>
     public SignalEventArgs(IRPacket irPacket, Exception exception, SignalEventAction action) {
@@ -22,7 +22,7 @@ namespace ObvaRo {
       IRPacket = irPacket;
 
       // Override blank Actions with the ones determined from the Exception/Signal
-      if(Action == SignalEventAction.NONE) {
+      if(Action == SignalEventAction.SELF_DETERMINE) {
         if(IRPacket != null && IRPacket is ModulatedSignal) Action = SignalEventAction.MODULATED_SIGNAL;
         // Don't use elseif here as the exception could be a ObvaRo3Error rather than ObvaRo3Exception
         if(Exception != null) {

@@ -325,7 +325,7 @@ namespace ObvaRo.Gui {
 
             switch(irDataEvRecArgs.Action) {
 				
-				case SignalEventAction.SignalIn: {
+				case SignalEventAction.MODULATED_SIGNAL: {
 						
                         sigViewDialog?.AddIRPacket(irDataEvRecArgs.ModulatedSignal);
 
@@ -354,7 +354,7 @@ namespace ObvaRo.Gui {
 						}
 						break;
 					}
-				case SignalEventAction.Error: {
+				case SignalEventAction.EXCEPTION: {
 						irInEx = irDataEvRecArgs.Exception;
 						// An error after Cancel was pressed reports Cancel, not Abort.
 						DialogResult = cancelled ? DialogResult.Cancel : DialogResult.Abort;
@@ -415,7 +415,7 @@ namespace ObvaRo.Gui {
 			if (irDataEvRecArgs == null) return;
 
 			switch (irDataEvRecArgs.Action) {
-				case SignalEventAction.SignalIn: {
+				case SignalEventAction.MODULATED_SIGNAL: {
 						xmpSigs.Add(irDataEvRecArgs.ModulatedSignal);
 						if (xmpSigs.Count < 4) return;
 
@@ -448,7 +448,7 @@ namespace ObvaRo.Gui {
 						}
 						break;
 					}
-				case SignalEventAction.Error: {
+				case SignalEventAction.EXCEPTION: {
 						irInEx = irDataEvRecArgs.Exception;
 						DialogResult = cancelled ? DialogResult.Cancel : DialogResult.Abort;
 						InvokeHide();

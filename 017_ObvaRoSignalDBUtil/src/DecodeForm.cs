@@ -142,11 +142,11 @@ namespace ObvaRo.SignalDbUtil
 
             switch (signalIn.Action)
             {
-                case SignalEventAction.ErrorOccurred:
+                case SignalEventAction.EXCEPTION:
                     this.PrintText(devName + "Error during RC detector input: " + signalIn.Exception.Message + "\n");
                     break;
 
-                case SignalEventAction.SignalIn:
+                case SignalEventAction.MODULATED_SIGNAL:
                     if (AvDeviceDb != null)
                     {
                         // Try to decode signal
@@ -167,9 +167,9 @@ namespace ObvaRo.SignalDbUtil
                         PrintText(devName + "Input RC signal: \n");
                     break;
 
-                // Pause and Resume need no output.
-                case SignalEventAction.Pause:
-                case SignalEventAction.Resume:
+                // The detector being switched off and on needs no output.
+                case SignalEventAction.RC_DETECTOR_DISABLED:
+                case SignalEventAction.RC_DETECTOR_ENABLED:
                     break;
 
                 default:

@@ -27,7 +27,7 @@ namespace ObvaRo.Remoting
 		/// <summary>
 		/// Traceswitch for debugging information
 		/// </summary>
-        public static TraceSwitch rrMuxTraceSwitch = new TraceSwitch("RR_Mux", "RR Multiplexer", TraceLevel.Off.ToString());
+        public static TraceSwitch rrMuxTraceSwitch = RRTrace.rrMuxTraceSwitch;
 		/// <summary>
 		/// Timeout for the busy timer. Can be overwritten to increase debugging time (for example). 
 		/// </summary>

@@ -5,9 +5,9 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using ObvaRo.ObvaRo4.Usb.ObvaRoPico;
+using ObvaRo.ObvaRo4.Usb.Rp2040;
 using ObvaRo.Usb.LibUsb;
-using TTrace = ObvaRo.ObvaRo4.RRTrace;
+using TTrace = ObvaRo.RRTrace;
 
 namespace ObvaRo.Usb.Rp2040 {
     /// <summary>
@@ -96,7 +96,7 @@ namespace ObvaRo.Usb.Rp2040 {
                 if (bulkDataIn.Status != Rp2040UsbDevice.FirmwareStatusCodes.RET_OK) {
                     string msg = $"Error from device. Message type = 0x{messageType:X4}, error code = {bulkDataIn.Status}";
                     Trace.WriteLineIf(TTrace.usbTraceSwitch.TraceError, msg, "LIBUSB");
-                    throw new Rp2040Exception(bulkDataIn.Status);
+                    throw new ObvaRoPicoException(bulkDataIn.Status);
                 }
                 return bulkDataIn;
             }

@@ -4,10 +4,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using ObvaRo.ObvaRo4.Usb.ObvaRoPico;
+using ObvaRo.ObvaRo4.Usb.Rp2040;
 using ObvaRo.Usb.LibUsb;
 using ObvaRo.Util;
-using TTrace = ObvaRo.ObvaRo4.RRTrace;
+using TTrace = ObvaRo.RRTrace;
 
 namespace ObvaRo.Usb.Rp2040 {
     /// <summary>
@@ -202,7 +202,7 @@ namespace ObvaRo.Usb.Rp2040 {
 
         protected void CheckConnected() {
             if (!IsConnected) {
-                throw new Rp2040Exception("Not connected to ObvaRo " + LocationInformation.Name + ". Please connect first.");
+                throw new ObvaRoPicoException("Not connected to ObvaRo " + LocationInformation.Name + ". Please connect first.");
             }
         }
 

@@ -217,7 +217,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
                     return null;
 
                 LocationInfo.ObvaRoType rrType = CheckSetupRecord4(ipAddress);
-                if (rrType == LocationInfo.ObvaRoType.UNKNOWN)
+                if (rrType == LocationInfo.ObvaRoType.Unknown)
                     throw new Exception("The device at this IP address is not of the expected type.");
 
                 ObvaRo4XPortLocationInfo locInfo =
