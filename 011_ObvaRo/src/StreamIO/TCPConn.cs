@@ -122,7 +122,7 @@ namespace ObvaRo.StreamIO
 #pragma warning disable 162
                     if (RRTrace.networkTraceSwitch.TraceVerbose)
                     {
-                        Trace.WriteLine(RRUtil.DumpByteArray("IN", data),
+                        Trace.WriteLine(FormatConversion.ByteArrayToHexCharacterString("IN", data),
                             string.Format("{0} {1}", "NETWORK", ConnectionDescription));
                     }
 #pragma warning restore 162
@@ -183,7 +183,7 @@ namespace ObvaRo.StreamIO
 #pragma warning disable 162
             if (RRTrace.networkTraceSwitch.TraceVerbose)
             {
-                Trace.WriteLine(RRUtil.DumpByteArray("OUT", msg),
+                Trace.WriteLine(FormatConversion.ByteArrayToHexCharacterString("OUT", msg),
                     string.Format("{0} {1}", "NETWORK", ConnectionDescription));
             }
 #pragma warning restore 162

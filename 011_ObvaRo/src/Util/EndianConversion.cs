@@ -4,12 +4,12 @@ namespace ObvaRo.Util {
   /// Each overload returns its value with the byte order reversed, e.g. 0x11223344 becomes
   /// 0x44332211.
   /// </summary>
-  public class EndianConversion {
+  public static class EndianConversion {
     /// <summary>
     /// The raw bytes are reversed, not the numeric value, so the result is only meaningful when
     /// read on the opposite byte order.
     /// </summary>
-    public static unsafe float SwapBytes(float floatNum) {
+    public static unsafe float SwapBytes(this float floatNum) {
       float fOut;
 
       byte* pByteIn;
@@ -25,7 +25,7 @@ namespace ObvaRo.Util {
       return fOut;
     }
 
-    public static unsafe uint SwapBytes(uint uiNum) {
+    public static unsafe uint SwapBytes(this uint uiNum) {
       uint uiOut;
 
       byte* pByteIn;
@@ -44,7 +44,7 @@ namespace ObvaRo.Util {
     /// <summary>
     /// Two bytes swapped, e.g. 0x1234 becomes 0x3412.
     /// </summary>
-    public static unsafe ushort SwapBytes(ushort sNum)   {
+    public static unsafe ushort SwapBytes(this ushort sNum)   {
       ushort sOut;
 
       byte* pByteIn;
