@@ -3,8 +3,6 @@
 using System.Net.Sockets;
 using ObvaRo.ObvaRo4;
 using ObvaRo.ObvaRo3;
-using ObvaRo.ObvaRo4.Network;
-using ObvaRo.ObvaRo4.Serial;
 using ObvaRo.Usb;
 using ObvaRo.Util;
 using ObvaRo.Config;

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using ObvaRo.IR;
 using System.Diagnostics;
-using static ObvaRo.ObvaRo4.LocationInfo;
+using static ObvaRo.LocationInfo;
 
 namespace ObvaRo.ObvaRo4
 {

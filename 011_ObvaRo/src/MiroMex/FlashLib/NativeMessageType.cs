@@ -23,6 +23,9 @@ namespace ObvaRo.MiroMex.FlashLib
         RESET = (byte)0x0F,
         WRITE_HEX = (byte)0x13,
         // not flash lib
-        HEX_VER = (byte)0x20
+        HEX_VER = (byte)0x20,
+        NARROW_BAND_UPLOAD = (byte)0x21,
+        WIDE_BAND_UPLOAD = (byte)0x22,
+        STORE_NARROW_BAND_UPLOAD = (byte)0x23
     }
 }

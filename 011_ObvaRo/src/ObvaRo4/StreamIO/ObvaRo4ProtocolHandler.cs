@@ -57,7 +57,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
                 // Stale replies from a previous session would otherwise be taken as answers to new
                 // requests.
                 EmptyMessageQueue();
-                if (conn.ConnState == IoState.Open)
+                if (conn.ConnState == StreamIoConnState.OPEN)
                 {
                     conn.Close();
                 }
@@ -116,7 +116,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
 
         private unsafe ReturnMsg SendMessage(bool isLegacy, byte msgType, byte[] data, bool response, bool monitor = true)
         {
-            if (conn.ConnState != IoState.Open)
+            if (conn.ConnState != StreamIoConnState.OPEN)
             {
                 TraceMsg(RRTrace.protocolTraceSwitch.TraceError, "Not connected to ObvaRo device. Please connect first.");
                 throw new ObvaRo4NotConnectedException("Not connected to ObvaRo device. Please connect first.");

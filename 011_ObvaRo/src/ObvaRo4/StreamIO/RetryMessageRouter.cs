@@ -190,7 +190,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
             throw new ObvaRo4CommTimeoutException(msg);
         }
 
-        public ObvaRo4ProtocolHandler.ReturnMsg SendNativeMessage(RRSystem.FlashLib.NativeMessageType msgType, byte[] data, bool expectResponse)
+        public ObvaRo4ProtocolHandler.ReturnMsg SendNativeMessage(ObvaRo.MiroMex.FlashLib.NativeMessageType msgType, byte[] data, bool expectResponse)
         {
             return messageRouter.SendNativeMessage(msgType, data, expectResponse);
         }

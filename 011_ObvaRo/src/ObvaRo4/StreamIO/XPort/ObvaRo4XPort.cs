@@ -174,6 +174,45 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
         }
 
         /// <summary>
+        /// The device type named by the ID string in the misc fields of setup record 4 (length at 32, text from
+        /// 33); UNKNOWN for any other text.
+        /// </summary>
+        public static LocationInfo.ObvaRoType ProcessSetupRecord4Data(byte[] setupRecord)
+        {
+            string id = Encoding.ASCII.GetString(setupRecord, 33, Math.Min(setupRecord[32], setupRecord.Length - 33)).TrimEnd('\0');
+            switch (id)
+            {
+                case ID_STRING_MKIII: return LocationInfo.ObvaRoType.ObvaRo4_III_IP;
+                case ID_STRING_MKII: return LocationInfo.ObvaRoType.ObvaRo4_II_IP;
+                case ID_STRING:
+                case DHCP_ID_STRING: return LocationInfo.ObvaRoType.ObvaRo4_IP;
+                default: return LocationInfo.ObvaRoType.UNKNOWN;
+            }
+        }
+
+        /// <summary>
+        /// Reads an XPortFirmwareBlock (30 to 66 bytes). With validate the type comes from the unit's setup
+        /// record 4, and a unit of no known type gives null.
+        /// </summary>
+        public static LocationInfo DiscoveryBlockToLocationInfo(byte[] discoveryBlock, IPAddress ipAddress, bool validate)
+        {
+            XPortFirmwareBlock block;
+            GCHandle handle = GCHandle.Alloc(discoveryBlock, GCHandleType.Pinned);
+            try
+            {
+                block = (XPortFirmwareBlock)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(XPortFirmwareBlock));
+            }
+            finally
+            {
+                handle.Free();
+            }
+            LocationInfo.ObvaRoType rrType = validate ? CheckSetupRecord4(ipAddress) : LocationInfo.ObvaRoType.ObvaRo4_IP;
+            if (rrType == LocationInfo.ObvaRoType.UNKNOWN)
+                return null;
+            return new ObvaRo4XPortLocationInfo(block.macAddr, ipAddress, Encoding.ASCII.GetString(block.fwImage).TrimEnd('\0'), rrType);
+        }
+
+        /// <summary>
         /// Repeated calls with the same key return the cached instance, and its original connection
         /// settings stay in effect. A null locInfo gives a new instance that is never cached.
         /// </summary>

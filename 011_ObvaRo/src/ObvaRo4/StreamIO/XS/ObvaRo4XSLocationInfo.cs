@@ -1,10 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using ObvaRo.ObvaRo4.IO;
-using static ObvaRo.ObvaRo4.Util.AsyncUtil;
-using static ObvaRo.ObvaRo4.Util.MiscUtility;
-using static ObvaRo.ObvaRo4.StreamIO.XS.Commands;
-using static ObvaRo.ObvaRo4.StreamIO.XS.Responses;
 using ObvaRo.ObvaRo4.StreamIO.IP;
 
 namespace ObvaRo.ObvaRo4.StreamIO.XS

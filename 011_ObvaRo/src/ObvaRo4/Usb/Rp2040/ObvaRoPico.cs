@@ -102,7 +102,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
 
         public static IList<LocationInfo> FindDevices()
         {
-            return FindDevices<ObvaRoRp2040UsbLocationInfo>(ProductDescriptor.ProductId.ObvaRoPico);
+            return FindDevices<ObvaRo.ObvaRo4.Usb.ObvaRoPico.ObvaRoPicoLocationInfo>(ProductDescriptor.ProductId.ObvaRoPico);
         }
 
         public static ObvaRoPico GetInstance(UsbLocationInfo locInfo)

@@ -1,10 +1,11 @@
+using ObvaRo.ObvaRo4.Usb.Rp2040;
 using ObvaRo.Usb;
 
-namespace ObvaRo.ObvaRo4.Usb.Rp2040
+namespace ObvaRo.ObvaRo4.Usb.ObvaRoPico
 {
-    public class ObvaRoRp2040UsbLocationInfo : UsbLocationInfo
+    public class ObvaRoPicoLocationInfo : ObvaRo.Usb.Rp2040.ObvaRoRp2040UsbLocationInfo
     {
-        public ObvaRoRp2040UsbLocationInfo(int serialNumber, int deviceNumber, string globalName) : base(serialNumber,
+        public ObvaRoPicoLocationInfo(int serialNumber, int deviceNumber, string globalName) : base(serialNumber,
             deviceNumber, globalName)
         {
             // The type is set before LoadState so that saved state is read for the correct device
@@ -13,7 +14,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
             LoadState();
         }
 
-        private ObvaRoRp2040UsbLocationInfo()
+        private ObvaRoPicoLocationInfo()
         {
         }
 
@@ -27,11 +28,6 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
             {
                 return ObvaRoPico.GetInstance(this);
             }
-        }
-
-        public override string GetInitName()
-        {
-            return name;
         }
     }
 }

@@ -8,7 +8,7 @@ using ObvaRo.Util;
 
 namespace ObvaRo.StreamIO
 {
-    public class TCPConn : IStreamIO
+    public class TcpConn : IStreamIo
     {
         /// <summary>
         /// Milliseconds, because it is passed to WaitOne, so the default is 25 seconds.
@@ -32,26 +32,27 @@ namespace ObvaRo.StreamIO
             public Socket readSocket = null;
         }
 
-        public event EventHandler DataRead;
+        public event EventHandler<DataReadEventArgs> DataRead;
+        public event EventHandler ConnectionClosed;
 
         protected int port;
         protected IPAddress ipAddress;
         protected Socket socket = null;
         private Exception socketOpenEx;
 
-        public TCPConn(int port, IPAddress ipAddress)
+        public TcpConn(int port, IPAddress ipAddress)
         {
             this.port = port;
             this.ipAddress = ipAddress;
             ConnectTimeout = DEFAULT_CONNECT_TIMEOUT;
-            ConnState = ConnectionState.CLOSED;
+            ConnState = StreamIoConnState.CLOSED;
         }
 
 
         public void Open()
         {
             // The state is checked outside the lock, so only a closed connection can be reopened.
-            if (ConnState != ConnectionState.CLOSED)
+            if (ConnState != StreamIoConnState.CLOSED)
                 throw new StreamIOException("Connection cannot be opened as it is not closed.");
             IPEndPoint remoteEP;
             lock (connLock)
@@ -91,7 +92,7 @@ namespace ObvaRo.StreamIO
                 // The first receive is started before the state becomes OPEN.
                 socket.BeginReceive(state.buffer, 0, AsyncReadState.BufferSize, SocketFlags.None,
                     ReadCallback, state);
-                ConnState = ConnectionState.OPEN;
+                ConnState = StreamIoConnState.OPEN;
             }
             catch (Exception ex)
             {
@@ -122,17 +123,21 @@ namespace ObvaRo.StreamIO
 #pragma warning disable 162
                     if (RRTrace.networkTraceSwitch.TraceVerbose)
                     {
-                        Trace.WriteLine(RRUtil.DumpByteArray("IN", data),
+                        Trace.WriteLine(FormatConversion.ByteArrayToHexCharacterString("IN", data),
                             string.Format("{0} {1}", "NETWORK", ConnectionDescription));
                     }
 #pragma warning restore 162
                     OnDataRead(new DataReadEventArgs(data));
                     // Not re-armed once Close has set CLOSING, which ends the receive loop.
-                    if (ConnState == ConnectionState.OPEN)
+                    if (ConnState == StreamIoConnState.OPEN)
                     {
                         asynReadSocket.BeginReceive(state.buffer, 0, AsyncReadState.BufferSize, SocketFlags.None,
                             ReadCallback, state);
                     }
+                }
+                else if (ConnState == StreamIoConnState.OPEN)
+                {
+                    ConnectionClosed?.Invoke(this, EventArgs.Empty);
                 }
             }
             catch (ObjectDisposedException)
@@ -157,10 +162,10 @@ namespace ObvaRo.StreamIO
                 try
                 {
                     // CLOSING is set before shutdown so ReadCallback stops issuing new receives.
-                    ConnState = ConnectionState.CLOSING;
+                    ConnState = StreamIoConnState.CLOSING;
                     socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
-                    ConnState = ConnectionState.CLOSED;
+                    ConnState = StreamIoConnState.CLOSED;
                 }
                 catch (Exception ex)
                 {
@@ -171,31 +176,31 @@ namespace ObvaRo.StreamIO
                     // Runs even if Shutdown throws, so the connection always ends up CLOSED with
                     // no socket.
                     socket = null;
-                    ConnState = ConnectionState.CLOSED;
+                    ConnState = StreamIoConnState.CLOSED;
                 }
             }
         }
 
         public void SendMsg(byte[] msg)
         {
-            if (ConnState != ConnectionState.OPEN)
+            if (ConnState != StreamIoConnState.OPEN)
                 throw new StreamIOException("Socket is not open.");
 #pragma warning disable 162
             if (RRTrace.networkTraceSwitch.TraceVerbose)
             {
-                Trace.WriteLine(RRUtil.DumpByteArray("OUT", msg),
+                Trace.WriteLine(FormatConversion.ByteArrayToHexCharacterString("OUT", msg),
                     string.Format("{0} {1}", "NETWORK", ConnectionDescription));
             }
 #pragma warning restore 162
             socket.Send(msg);
         }
 
-        public string IOPortName
+        public string IoPortName
         {
             get { return string.Format("[TCP-{0}:{1}]", ipAddress, port);  }
         }
 
-        public ConnectionState ConnState { get; private set; }
+        public StreamIoConnState ConnState { get; private set; }
 
         public void OnDataRead(DataReadEventArgs drea)
         {
@@ -205,7 +210,7 @@ namespace ObvaRo.StreamIO
 
         public String ConnectionDescription
         {
-            get { return IOPortName; }
+            get { return IoPortName; }
         }
 
         public int ConnectTimeout { get; set; }
