@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using static ObvaRo.ObvaRo3.ProductDescriptor;
+using static ObvaRo.ProductDescriptor;
 
 namespace ObvaRo.Util {
 
