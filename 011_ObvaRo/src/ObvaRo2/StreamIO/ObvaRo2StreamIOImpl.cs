@@ -48,7 +48,7 @@ namespace ObvaRo.ObvaRo2.StreamIO
         /// to, but the VersionInformation isn't read.
 		/// </summary>
 		/// <param name="initIO">The initIO.</param>
-		public ObvaRo2StreamIOImpl(IStreamIO initIO)
+		public ObvaRo2StreamIOImpl(IStreamIo initIO)
 		{
 			io = initIO;
 			nextOpTime = DateTime.Now.AddMilliseconds(INTER_OP_PAUSE);
@@ -56,14 +56,14 @@ namespace ObvaRo.ObvaRo2.StreamIO
             {
                 // The mutex is named after the port, so every process using the same port shares
                 // this one lock. This serialises learn sequences and commands across processes.
-                learnSignalLock = new Mutex(false, "RR2_LEARN_SIG_" + io.IOPortName);
+                learnSignalLock = new Mutex(false, "RR2_LEARN_SIG_" + io.IoPortName);
                 System.Threading.TimerCallback timerDelegate = new TimerCallback(CommResponseTimeout);
                 // The timer is created disarmed; SendMessage arms it for each command and disarms
                 // it after the reply.
                 timer = new Timer(timerDelegate, this, -1, -1);
                 // The handler is attached before Open, so no bytes arriving right after opening
                 // are missed.
-                io.DataRead += new EventHandler(io_DataRead);
+                io.DataRead += io_DataRead;
                 io.Open();
             }
         }
@@ -1015,7 +1015,7 @@ namespace ObvaRo.ObvaRo2.StreamIO
 		/// <summary>
         /// StreamIO extension to use to communicate with the ObvaRo2.
 		/// </summary>
-		internal ObvaRo.StreamIO.IStreamIO io;
+		internal ObvaRo.StreamIO.IStreamIo io;
 
 		/// <summary>
 		/// When next ObvaRo operation can be sent (used to space out operations).

@@ -6,7 +6,7 @@ using ObvaRo.StreamIO;
 
 namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
 {
-    public class USBStreamIO : RRFirmwareDevice, IStreamIO
+    public class USBStreamIO : RRFirmwareDevice, IStreamIo
     {
         private const int VR_RESET_XS1 = 0xD8;        // (216 (dec): reset XMega.)
 
@@ -14,11 +14,12 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
 
         protected const String ConnNotOpenMsg = "USB driver to device not open - please use Open() first.";
 
-        protected ConnectionState connState = ConnectionState.CLOSED;
+        protected StreamIoConnState connState = StreamIoConnState.CLOSED;
 
         protected Pipes AsyncDataInPipe = Pipes.EP2_IN;
 
-        public event EventHandler DataRead;
+        public event EventHandler<DataReadEventArgs> DataRead;
+        public event EventHandler ConnectionClosed;
 
         internal USBStreamIO(String devName)
             : base(devName)
@@ -44,7 +45,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
             // no new read is queued after the pipe is aborted.
             lock (driver)
             {
-                if (connState == ConnectionState.OPEN)
+                if (connState == StreamIoConnState.OPEN)
                 {
                     driver.BulkInAsync((int)AsyncDataInPipe);
                 }
@@ -55,12 +56,12 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
         {
             lock (driver)
             {
-                if (connState == ConnectionState.CLOSED)
+                if (connState == StreamIoConnState.CLOSED)
                 {
                     // The state is set to OPEN before the first read is queued so the completion
                     // handler will re-arm it.
                     driver.ContainerManagedOpen();
-                    connState = ConnectionState.OPEN;
+                    connState = StreamIoConnState.OPEN;
 
                     driver.AsyncDataIn += new EventHandler(USBAsyncDataIn);
                     driver.BulkInAsync((int)AsyncDataInPipe);
@@ -72,7 +73,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
         {
             lock (driver)
             {
-                if (connState == ConnectionState.OPEN)
+                if (connState == StreamIoConnState.OPEN)
                 {
                     // The pending read is aborted and given a short time to complete before the
                     // handler is detached and the driver closed.
@@ -83,20 +84,21 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
                     // method.
                     driver.AsyncDataIn -= new EventHandler(USBAsyncDataIn);
                     driver.ContainerManagedClose();
-                    connState = ConnectionState.CLOSED;
+                    connState = StreamIoConnState.CLOSED;
+                    ConnectionClosed?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
 
         public void SendMsg(byte[] msg)
         {
-            if (connState != ConnectionState.OPEN)
+            if (connState != StreamIoConnState.OPEN)
                 throw new ObvaRoException(ConnNotOpenMsg);
 
             BulkOut(msg, USBStreamIO.DATA_TO_XS1);
         }
 
-        public String IOPortName
+        public String IoPortName
         {
             get
             {
@@ -104,7 +106,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
             }
         }
         
-        public ConnectionState ConnState
+        public StreamIoConnState ConnState
         {
             get
             {
