@@ -64,7 +64,7 @@ namespace ObvaRo.ObvaRo4
             }
 
             //Ensures any ports not specified come after the specified ports. Note that there may be more ports available than we support. 
-            OutputPower[] outputPowerArray = new OutputPower[IROutput.IROutputGroup.NumIROutputs];
+            OutputPower[] outputPowerArray = new OutputPower[IROutputGroup.NO_OUTPUTS];
             for (int i = 0; i < asyncList.Count; i++)
             {
                 if (asyncList[i].PowerLevel != 0)
@@ -75,9 +75,9 @@ namespace ObvaRo.ObvaRo4
                 }
 
             }
-            // Every port from 1 to NumIROutputs gets an entry, so the dictionary always has the
+            // Every port from 1 to NO_OUTPUTS gets an entry, so the dictionary always has the
             // full count, whatever the list size.
-            for (int i = 0; i < IROutput.IROutputGroup.NumIROutputs; i++)
+            for (int i = 0; i < IROutputGroup.NO_OUTPUTS; i++)
             {
                 dict.Add(i + 1, outputPowerArray[i]);
             }
@@ -94,7 +94,7 @@ namespace ObvaRo.ObvaRo4
             }
 
             //Ensures any ports not specified come after the specified ports. 
-            int[] intPowerArray = new int[IROutput.IROutputGroup.NumIROutputs];
+            int[] intPowerArray = new int[IROutputGroup.NO_OUTPUTS];
             for (int i = 0; i < asyncList.Count; i++)
             {
                 if (asyncList[i].PowerLevel != 0)
@@ -105,7 +105,7 @@ namespace ObvaRo.ObvaRo4
 
             }
             // Ports that are not set come out as 0, so callers get one entry for every output.
-            for (int i = 0; i < IROutput.IROutputGroup.NumIROutputs; i++)
+            for (int i = 0; i < IROutputGroup.NO_OUTPUTS; i++)
             {
                 dict.Add(i + 1, intPowerArray[i]);
             }
