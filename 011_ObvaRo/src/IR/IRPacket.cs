@@ -1,12 +1,13 @@
 using System;
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using ObvaRo.IR.Protocols;
 
 namespace ObvaRo.IR
 {
     /// <summary>
-    /// Base of every IR signal kind. The XmlInclude list names the kinds that a signal file or
-    /// database may hold; SignalLength is in milliseconds.
+    /// Base of every IR signal kind. The XmlInclude and KnownType lists name the kinds that a
+    /// signal file, a database or a WCF message may hold; SignalLength is in milliseconds.
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(ModulatedSignal))]
@@ -17,6 +18,14 @@ namespace ObvaRo.IR
     [XmlInclude(typeof(XMP1Signal))]
     [XmlInclude(typeof(FlashCodeSignal))]
     [XmlInclude(typeof(IrDaPacket))]
+    [KnownType(typeof(ModulatedSignal))]
+    [KnownType(typeof(DoubleSignal))]
+    [KnownType(typeof(KeyboardModulatedSignal))]
+    [KnownType(typeof(GewaModulatedSignal))]
+    [KnownType(typeof(ProntoModulatedSignal))]
+    [KnownType(typeof(XMP1Signal))]
+    [KnownType(typeof(FlashCodeSignal))]
+    [KnownType(typeof(IrDaPacket))]
     public abstract class IRPacket
     {
         protected string name;
