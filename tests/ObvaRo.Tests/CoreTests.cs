@@ -42,6 +42,13 @@ namespace ObvaRo.Tests {
       Assert.Equal(ObvaRo4SIOError.ERR_IR_PORT_BUSY, sioError.ErrorCode);
       Assert.Equal(ObvaRo4SIOError.ERR_IR_PORT_BUSY_MSG, sioError.ErrorMessage);
       Assert.Equal("Signal input was cancelled.", new ObvaRo4SIOError(64).ErrorMessage);
+
+      // A capture ended by the device's cancel code is reported as cancelled, any other device
+      // error as an exception.
+      Assert.Equal(SignalEventAction.INPUT_CANCELLED, new SignalEventArgs(null,
+        new ObvaRo3Exception(error), SignalEventAction.SELF_DETERMINE).Action);
+      Assert.Equal(SignalEventAction.EXCEPTION, new SignalEventArgs(null,
+        new ObvaRo3Exception(new ObvaRo3Error(7)), SignalEventAction.SELF_DETERMINE).Action);
     }
   }
 }
