@@ -9,7 +9,7 @@ namespace ObvaRo.Util {
     /// The raw bytes are reversed, not the numeric value, so the result is only meaningful when
     /// read on the opposite byte order.
     /// </summary>
-    public static unsafe float SwapBytes(float floatNum) {
+    public static unsafe float SwapBytes(this float floatNum) {
       float fOut;
 
       byte* pByteIn;
