@@ -5,7 +5,7 @@ namespace ObvaRo.Module
     using System.Diagnostics;
     using System.Linq;
 
-    using MiroMex.FlashLib;
+    using ObvaRo.MiroMex.FlashLib;
     using ObvaRo4.StreamIO;
 
     using static ObvaRo4.StreamIO.ObvaRo4StreamIOImpl;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace ObvaRo.ObvaRo4 {
     /// <summary>
@@ -19,6 +20,14 @@ namespace ObvaRo.ObvaRo4 {
         /// Create a instance of the class with the MKIII output list parameter. 
         /// </summary>
         /// <param name="mkIIIOutputList"></param>
+        /// <summary>
+        /// The MKIII form, built from the ports of an output list.
+        /// </summary>
+        public IROutputChangedEventArgs(OutputList outputList)
+            : this(new MKIIIOutputList()) {
+            MKIIIOutputList.AddRange(outputList.Select(op => new MKIIIOutputPort(op.PortNumber, op.PowerLevel)));
+        }
+
         public IROutputChangedEventArgs(MKIIIOutputList mkIIIOutputList) {
             // MKIII form: EnabledIROutputs stays null, so readers must check IsMKIII before using
             // either list.

@@ -425,15 +425,11 @@ namespace ObvaRo.ObvaRo4
 			
 			if (LocationInfo.IsMKIII(rr4.LocationInformation.RRType))
 			{
-				((IObvaRo4_III)rr4).IROutputState = this.GetEnabledOutputs(true);
-			}
-			else if (LocationInfo.IsMKII(rr4.LocationInformation.RRType))
-			{
-				((IObvaRo4_II)rr4).IROutputState = this.GetEnabledOutputs();
+				rr4.EnabledIROutputs = new OutputList(GetEnabledMkIIIOutputs(true).Select(op => new OutputPort(op.PortNumber, op.PowerLevel)));
 			}
 			else
 			{
-				rr4.EnabledIROutputs = OutputPowerToBoolArray(this.GetEnabledOutputs());
+				rr4.EnabledIROutputs = OutputListUtil.OutputPowerArrayToOutputList(this.GetEnabledOutputs());
 			}
 		}
 
@@ -564,7 +560,7 @@ namespace ObvaRo.ObvaRo4
 	/// </summary>
 	public class IROutputGroupCollection
 	{
-		protected ObvaRo4LocationInfo locInfo;
+		protected LocationInfo locInfo;
 		protected string                        keyName;
 		/// <summary>
 		/// Names are compared ignoring case. Groups named "Out" and "out" collide in AddGroup, and
@@ -572,7 +568,10 @@ namespace ObvaRo.ObvaRo4
 		/// </summary>
 		protected Hashtable                     opGroups = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
 
-		public IROutputGroupCollection(ObvaRo4LocationInfo initLocInfo)
+		/// <summary>
+		/// With transferOldConfiguration, groups kept in the old configuration place are moved to the current one first.
+		/// </summary>
+		public IROutputGroupCollection(LocationInfo initLocInfo, bool transferOldConfiguration = true)
 		{
 			// With no location info, keyName stays null and the collection stays empty.
 			if (initLocInfo != null)
@@ -581,7 +580,8 @@ namespace ObvaRo.ObvaRo4
 
 				//Create Registry key for output group information
 				keyName = string.Format("ObvaRo4\\{0}\\Output Groups", locInfo.GetUniqueKey());
-				Configuration.Provider.TransferOldConfiguration(keyName);
+				if (transferOldConfiguration)
+					Configuration.Provider.TransferOldConfiguration(keyName);
 				ConfigKey nameKey = Configuration.Provider.GetOrCreateKey(keyName);
 				// Each value under the key is one group, named by the value's name.
 				foreach (ConfigValue nameVal in nameKey.Values)
@@ -591,7 +591,7 @@ namespace ObvaRo.ObvaRo4
 			}
 		}
 
-		public ObvaRo4LocationInfo LocationInfo 
+		public LocationInfo LocationInfo 
 		{
 			get
 			{

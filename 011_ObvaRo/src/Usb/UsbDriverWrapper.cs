@@ -34,6 +34,11 @@ namespace ObvaRo.Usb
         public abstract int ControlTransferOut(int command, byte[] data);
 
         public abstract int ControlTransferOut(int command, int value, byte[] data);
+
+        /// <summary>
+        /// A vendor command with no data.
+        /// </summary>
+        public int ControlTransferOut(int command, int value = 0) => ControlTransferOut(command, value, new byte[0]);
         
         public abstract byte[] ControlTransferIn(int command, int value = 0, int index = 0);
 

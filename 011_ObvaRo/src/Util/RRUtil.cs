@@ -16,6 +16,7 @@ using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.ObvaRo4.StreamIO.XPort;
 using ObvaRo.ObvaRo4.StreamIO.XS;
 using ObvaRo.ObvaRo4.Usb.ObvaRoPico;
+using ObvaRo.ObvaRo4.Usb.Rp2040;
 using ObvaRo.Usb.Rp2040;
 using ObvaRo.Usb.Windows;
 using ObvaRo.Usb.Windows.Cypress;

@@ -307,15 +307,8 @@ namespace ObvaRo.ObvaRo4.StreamIO
         {
             var args = LocationInfo.IsMKI(locationInfo.RRType) || LocationInfo.IsMKII(locationInfo.RRType)
                 ? new IROutputChangedEventArgs(OutputListUtil.OutputListToOutputPowerArray(outputListUtil.GetIROutputs(), NumIROutputs))
-                : new IROutputChangedEventArgs(ToMKIIIOutputList(outputListUtil.GetIROutputs()));
+                : new IROutputChangedEventArgs(outputListUtil.GetIROutputs());
             IROutputsChanged?.Invoke(this, args);
-        }
-
-        private static MKIIIOutputList ToMKIIIOutputList(OutputList outputs)
-        {
-            var list = new MKIIIOutputList();
-            list.AddRange(outputs.Select(op => new MKIIIOutputPort(op.PortNumber, op.PowerLevel)));
-            return list;
         }
 
         #endregion

@@ -157,6 +157,9 @@ namespace ObvaRo.Usb.LibUsb {
 		[DllImport(libUsb, EntryPoint = "libusb_release_interface")]
 		internal static extern LibUsbError ReleaseInterface(LibUsbDeviceHandle handle, int interfaceIndex);
 
+		[DllImport(libUsb, EntryPoint = "libusb_clear_halt")]
+		internal static extern LibUsbError ClearHalt(LibUsbDeviceHandle handle, byte endPoint);
+
 		[DllImport(libUsb, EntryPoint = "libusb_reset_device")]
 		internal static extern LibUsbError ResetDevice(LibUsbDeviceHandle handle);
 

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.Threading;
-using ObvaRo.Device;
 using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.MiroMex.FlashLib;
 using ObvaRo.StreamIO;
 using ObvaRo.Util;
 
-namespace ObvaRo.USB.Xmos
+namespace ObvaRo.Usb.Xmos
 {
     /// <summary>
     /// Shared base for devices reached over USB: owns the driver wrapper, the protocol handler and
@@ -35,7 +34,7 @@ namespace ObvaRo.USB.Xmos
         
         protected bool isConnected;
 
-        protected XmosUsbDevice(XmosUsbLocationInfo locationInfo, ProductDescriptor.ProductId productId)
+        protected XmosUsbDevice(UsbLocationInfo locationInfo, ProductDescriptor.ProductId productId)
         {
             LocationInformation = locationInfo;
             this.productId = productId;
@@ -53,7 +52,7 @@ namespace ObvaRo.USB.Xmos
 
             usb.InternalPlugEvent += UsbOnInternalPlugEvent;
 
-            poll = new UsbPoll(ControlTransferIn);
+            poll = new UsbPoll(() => ControlTransferIn(VR_LEGACY_MESSAGE));
             poll.DataRead += (sender, args) => OnDataRead(args);
 
             Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceInfo, $"XmosUsbDevice.ctor() Device created {locationInfo.SerialNumber}", traceCat);
@@ -114,7 +113,7 @@ namespace ObvaRo.USB.Xmos
             }
         }
 
-        public bool IsConnected() => isConnected;
+        public bool IsConnected => isConnected;
 
         /// <summary>
         /// Runs only once the stream is open and no poll is running, so Open can be called again
@@ -140,7 +139,7 @@ namespace ObvaRo.USB.Xmos
         /// The finder factory is disposed when done; the static lock keeps searches and device
         /// creation from running at the same time.
         /// </summary>
-        protected static IList<LocationInfo> FindDevices<T>(ProductDescriptor.ProductId productId) where T : XmosUsbLocationInfo
+        protected static IList<LocationInfo> FindDevices<T>(ProductDescriptor.ProductId productId) where T : UsbLocationInfo
         {
             lock (usbStaticLock) {
                 using (var f = UsbDeviceFactory.Finder()) {
@@ -149,7 +148,7 @@ namespace ObvaRo.USB.Xmos
             }
         }
 
-        private static UsbDriverWrapper CreateUsbDevice(XmosUsbLocationInfo locationInfo)
+        private static UsbDriverWrapper CreateUsbDevice(UsbLocationInfo locationInfo)
         {
             lock (usbStaticLock) {
                 if (deviceCreationFactory == null) {

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using ObvaRo.ObvaRo4.IO;
-using ObvaRo.ObvaRo4.StreamIO.X.Usb;
 using ObvaRo.Usb;
 using ObvaRo.Usb.Xmos;
-using static ObvaRo.ObvaRo4.Util.MiscUtility;
 
 namespace ObvaRo.ObvaRo4.StreamIO.X
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ObvaRo.Usb;
-using static ObvaRo.ObvaRo4.ObvaRo4USBImpl;
 
 namespace ObvaRo.ObvaRo4.StreamIO.X
 {

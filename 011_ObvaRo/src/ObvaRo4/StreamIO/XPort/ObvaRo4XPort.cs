@@ -186,7 +186,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
                 case ID_STRING_MKII: return LocationInfo.ObvaRoType.ObvaRo4_II_IP;
                 case ID_STRING:
                 case DHCP_ID_STRING: return LocationInfo.ObvaRoType.ObvaRo4_IP;
-                default: return LocationInfo.ObvaRoType.UNKNOWN;
+                default: return LocationInfo.ObvaRoType.Unknown;
             }
         }
 
@@ -207,7 +207,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
                 handle.Free();
             }
             LocationInfo.ObvaRoType rrType = validate ? CheckSetupRecord4(ipAddress) : LocationInfo.ObvaRoType.ObvaRo4_IP;
-            if (rrType == LocationInfo.ObvaRoType.UNKNOWN)
+            if (rrType == LocationInfo.ObvaRoType.Unknown)
                 return null;
             return new ObvaRo4XPortLocationInfo(block.macAddr, ipAddress, Encoding.ASCII.GetString(block.fwImage).TrimEnd('\0'), rrType);
         }

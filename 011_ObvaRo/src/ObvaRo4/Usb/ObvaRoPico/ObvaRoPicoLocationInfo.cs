@@ -26,7 +26,7 @@ namespace ObvaRo.ObvaRo4.Usb.ObvaRoPico
             // the same time.
             lock (typeof(UsbLocationInfo))
             {
-                return ObvaRoPico.GetInstance(this);
+                return Rp2040.ObvaRoPico.GetInstance(this);
             }
         }
     }

@@ -192,7 +192,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
 
         public override void Disconnect()
         {
-            if (IsConnected())
+            if (IsConnected)
             {
                 RCDetectorEnabled = false;
             }

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using ObvaRo.USB.Xmos;
 
-namespace ObvaRo.USB.Windows.LibUsbK
+namespace ObvaRo.Usb.Windows.LibUsbK
 {
     /// <summary>
     /// Windows back end built on libusbK; every search lists devices by the vendor id.
@@ -35,13 +35,13 @@ namespace ObvaRo.USB.Windows.LibUsbK
         {
             var devices = new List<LibUsbKDeviceInfo>();
 
-            var pattern = new Libusbdotnet.LibusbK.libusbK.KLST_PATTERN_MATCH {
+            var pattern = new libusbK.KLST_PATTERN_MATCH {
                 DeviceID = $@"USB\VID_{UsbDeviceInfo.OBVARO_VID:X4}*"
             };
 
-            Libusbdotnet.LibusbK.libusbK.LstK list;
+            libusbK.LstK list;
             try {
-                list = new Libusbdotnet.LibusbK.libusbK.LstK(Libusbdotnet.LibusbK.libusbK.KLST_FLAG.NONE, ref pattern);
+                list = new libusbK.LstK(libusbK.KLST_FLAG.NONE, ref pattern);
             }
             catch (TypeInitializationException e) {
                 Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceWarning, e.Message, traceCat);
@@ -49,9 +49,9 @@ namespace ObvaRo.USB.Windows.LibUsbK
             }
 
             try {
-                while (list.MoveNext(out Libusbdotnet.LibusbK.libusbK.KLST_DEVINFO_HANDLE pInfo)) {
+                while (list.MoveNext(out libusbK.KLST_DEVINFO_HANDLE pInfo)) {
                 
-                    var k = new Libusbdotnet.LibusbK.libusbK.UsbK(pInfo);
+                    var k = new libusbK.UsbK(pInfo);
 
 #region get device descriptor
                     var deviceDescriptor = GetDeviceDescriptor(k);
@@ -101,7 +101,7 @@ namespace ObvaRo.USB.Windows.LibUsbK
             return devices.Cast<UsbDeviceInfo>().ToList();
         }
 
-        public override UsbDriverWrapper CreateUsbDevice(XmosUsbLocationInfo locationInfo)
+        public override UsbDriverWrapper CreateUsbDevice(UsbLocationInfo locationInfo)
         {
             Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceInfo, "CreateUsbDevice()", traceCat);
 
@@ -120,28 +120,28 @@ namespace ObvaRo.USB.Windows.LibUsbK
             return new LibUsbKWrapper(found);
         }
 
-        private Libusbdotnet.LibusbK.libusbK.USB_DEVICE_DESCRIPTOR GetDeviceDescriptor(Libusbdotnet.LibusbK.libusbK.UsbK usbDevice)
+        private libusbK.USB_DEVICE_DESCRIPTOR GetDeviceDescriptor(libusbK.UsbK usbDevice)
         {
             // The unmanaged buffer is sized to the descriptor struct and freed once it has been
             // copied out.
-            var size = Marshal.SizeOf(typeof(Libusbdotnet.LibusbK.libusbK.USB_DEVICE_DESCRIPTOR));
+            var size = Marshal.SizeOf(typeof(libusbK.USB_DEVICE_DESCRIPTOR));
             var ptr = Marshal.AllocHGlobal(size);
-            usbDevice.GetDescriptor((byte)Libusbdotnet.LibusbK.libusbK.USB_DESCRIPTOR_TYPE.DEVICE, 0, 0, ptr, size, out int _);
+            usbDevice.GetDescriptor((byte)libusbK.USB_DESCRIPTOR_TYPE.DEVICE, 0, 0, ptr, size, out int _);
             var descriptor =
-                (Libusbdotnet.LibusbK.libusbK.USB_DEVICE_DESCRIPTOR)Marshal.PtrToStructure(ptr, typeof(Libusbdotnet.LibusbK.libusbK.USB_DEVICE_DESCRIPTOR));
+                (libusbK.USB_DEVICE_DESCRIPTOR)Marshal.PtrToStructure(ptr, typeof(libusbK.USB_DEVICE_DESCRIPTOR));
             Marshal.FreeHGlobal(ptr);
             return descriptor;
         }
 
-        private string GetStringDescriptor(Libusbdotnet.LibusbK.libusbK.UsbK usbDevice, byte index)
+        private string GetStringDescriptor(libusbK.UsbK usbDevice, byte index)
         {
-            var size = Marshal.SizeOf(typeof(Libusbdotnet.LibusbK.libusbK.USB_STRING_DESCRIPTOR));
+            var size = Marshal.SizeOf(typeof(libusbK.USB_STRING_DESCRIPTOR));
             var ptr = Marshal.AllocHGlobal(size);
-            usbDevice.GetDescriptor((byte)Libusbdotnet.LibusbK.libusbK.USB_DESCRIPTOR_TYPE.STRING, index, 0, ptr,
+            usbDevice.GetDescriptor((byte)libusbK.USB_DESCRIPTOR_TYPE.STRING, index, 0, ptr,
                 size, out int lengthTransferred);
             var descriptor =
-                (Libusbdotnet.LibusbK.libusbK.USB_STRING_DESCRIPTOR)Marshal.PtrToStructure(ptr,
-                    typeof(Libusbdotnet.LibusbK.libusbK.USB_STRING_DESCRIPTOR));
+                (libusbK.USB_STRING_DESCRIPTOR)Marshal.PtrToStructure(ptr,
+                    typeof(libusbK.USB_STRING_DESCRIPTOR));
             Marshal.FreeHGlobal(ptr);
 
             // A string descriptor has a 2-byte header and UTF-16 text. Example: 18 bytes read give
@@ -157,10 +157,10 @@ namespace ObvaRo.USB.Windows.LibUsbK
         /// Reads string descriptor 6 as the unit's global name; the first 2 bytes are the header
         /// and the rest UTF-16 text.
         /// </summary>
-        private string GetGlobalName(Libusbdotnet.LibusbK.libusbK.UsbK usbDevice)
+        private string GetGlobalName(libusbK.UsbK usbDevice)
         {
             var buffer = new byte[50];
-            usbDevice.GetDescriptor((byte)Libusbdotnet.LibusbK.libusbK.USB_DESCRIPTOR_TYPE.STRING, 6, 0, buffer, buffer.Length,  out int lengthTransferred);
+            usbDevice.GetDescriptor((byte)libusbK.USB_DESCRIPTOR_TYPE.STRING, 6, 0, buffer, buffer.Length,  out int lengthTransferred);
             string globalName = "";
             if (lengthTransferred > 0) {
                 globalName = Encoding.Unicode.GetString(buffer.Skip(2).ToArray()).Trim('\0', ' ');
@@ -173,7 +173,7 @@ namespace ObvaRo.USB.Windows.LibUsbK
         /// Reads vendor descriptor type 64; a nonzero third byte means the factory flag is set, and
         /// no data means false.
         /// </summary>
-        private bool GetFactoryFlag(Libusbdotnet.LibusbK.libusbK.UsbK usbDevice)
+        private bool GetFactoryFlag(libusbK.UsbK usbDevice)
         {
             var buffer = new byte[50];
             bool flag = false;

@@ -1,8 +1,7 @@
 using System;
-using Libusbdotnet.LibusbK;
 using ObvaRo.USB.Xmos;
 
-namespace ObvaRo.USB.Windows.LibUsbK
+namespace ObvaRo.Usb.Windows.LibUsbK
 {
     /// <summary>
     /// Device info that also holds the open libusbK handle for the unit.

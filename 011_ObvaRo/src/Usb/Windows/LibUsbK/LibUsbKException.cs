@@ -1,6 +1,6 @@
 using System;
 
-namespace ObvaRo.USB.Windows.LibUsbK
+namespace ObvaRo.Usb.Windows.LibUsbK
 {
     /// <summary>
     /// LibUsbK exception class.

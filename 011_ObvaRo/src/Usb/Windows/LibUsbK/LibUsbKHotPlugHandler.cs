@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-namespace ObvaRo.USB.Windows.LibUsbK
+namespace ObvaRo.Usb.Windows.LibUsbK
 {
     /// <summary>
     /// Process-wide watcher for libusbK plug and unplug events on devices matching the vendor ID.

@@ -2,13 +2,34 @@ using System;
 using CyUSB;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using ObvaRo.StreamIO;
 
-namespace ObvaRo.USB.Driver {
+namespace ObvaRo.Usb.Windows.Cypress.Driver {
     /// <summary>
     /// Not exposed to COM; callers reach the device through IDriverWrapper.
     /// </summary>
     [ComVisible(false)]
-    public class CyUSBNETWrapper : IDriverWrapper {
+    public class CyUSBWrapper : IDriverWrapper {
+        /// <summary>
+        /// The kinds of device listed: each has its vendor ID and its device name prefix.
+        /// </summary>
+        public enum DeviceType { ObvaRo, Cypress, UControl3 }
+
+        /// <summary>
+        /// Values of the USB setup packet and endpoint descriptor fields used here.
+        /// </summary>
+        protected enum EndPointAttribs : byte { BULK = 2 }
+        protected enum Configuration : byte { DEVICE = 0 }
+        protected enum RequestType : byte { VENDOR = 2 }
+        protected enum USBRequest : byte { FIRMWARE_DOWNLOAD = 0xA0 }
+
+        public event EventHandler AsyncDataIn;
+
+        /// <summary>
+        /// Seconds allowed for a bulk OUT or control transfer.
+        /// </summary>
+        public static int USBTimeout { get; set; } = 1;
+
         /// <summary>
         /// Vendor IDs pick which attached devices are counted: ObvaRoVID when rrDevice is true,
         /// CypressVID otherwise.
@@ -19,8 +40,9 @@ namespace ObvaRo.USB.Driver {
         /// Name prefixes are followed by a zero-based index among devices of one vendor, so
         /// "ObvaRoII-0" is the first ObvaRoVID device in list order.
         /// </summary>
-        public const string OBVARO_II_NAME = "ObvaRoII-";
+        public const string OBVARO_II_NAME = "ObvaRo-";
         public const string CYDEV_NAME = "CyDev-";
+        public const string UCONTROL3_NAME = "UControl3-";
         /// <summary>
         /// All bits set, used as the bulk IN timeout so reads wait for data rather than timing out.
         /// </summary>
@@ -39,7 +61,7 @@ namespace ObvaRo.USB.Driver {
         //Constructor does the following: 
         //  1. Create the USBDeviceList
         //  2. Pick out, from the list, the USB device corresponding to the name
-        public CyUSBNETWrapper(string devName, bool rrDevice) {
+        public CyUSBWrapper(string devName, DeviceType type) {
             // Parsed before the list is touched, so a malformed name throws FormatException
             // without opening the driver.
             int wantedDevNo = ExtractDeviceNumber(devName);
@@ -51,15 +73,7 @@ namespace ObvaRo.USB.Driver {
             // FindUSBDevices hands out.
             int devNo = 0;
             foreach (CyUSB.USBDevice usbDev in usbDevList) {
-                if (rrDevice) {
-                    if (usbDev.VendorID == ObvaRoVID) {
-                        if (devNo == wantedDevNo) {
-                            this.usbDevice = (CyUSBDevice)usbDev;
-                            break;
-                        }
-                        devNo++;
-                    }
-                } else if (usbDev.VendorID == CypressVID) {
+                if (IsOfType(usbDev, type)) {
                     if (devNo == wantedDevNo) {
                         this.usbDevice = (CyUSBDevice)usbDev;
                         break;
@@ -106,7 +120,7 @@ namespace ObvaRo.USB.Driver {
                 usbDevList.Remove(hRemovedDevice);
 
                 //Create and fire the device removed event:
-                USBDevice.DeviceRemoved(devRemSerialNo);
+                CypressUsbDevice.DeviceRemoved(DeviceInfo.CheckAndConvertSerialNumber(devRemSerialNo, false));
             }
 
             //A device has been added
@@ -115,21 +129,14 @@ namespace ObvaRo.USB.Driver {
                 usbDevList.Add();
 
                 //Create and fire the device added event:
-                USBDevice.DeviceAdded();
+                CypressUsbDevice.DeviceAdded();
             }
         }
 
         //Checks that a device with the given name exists
-        public static void CheckDevice(string devName, bool rrDevice) {
-            //find out how many USB devices are connected
-            int noUSBDevs = FindNoUSBDevices(rrDevice);
-
-            //if the deviceNo (from the name) is less than noUSBDevs then it must exist
-            if (ExtractDeviceNumber(devName) < noUSBDevs)
-                return;
-
-            //deviceNo was beyond noUSBDevs, so this device does not exist
-            throw new Exception("No device with name " + devName + " found.");
+        public static bool CheckDevice(string devName, DeviceType type) {
+            //if the deviceNo (from the name) is less than the number of such USB devices then it must exist
+            return ExtractDeviceNumber(devName) < FindNoUSBDevices(type);
         }
 
         //Frees up the USB devices.
@@ -143,47 +150,54 @@ namespace ObvaRo.USB.Driver {
         }
 
         //Finds the names of all the USB devices of the wanted kind.
-        public static string[] FindUSBDevices(bool rrDevice) {
+        public static string[] FindUSBDevices(DeviceType type) {
             // Names are generated from a count, not read from devices, so they follow the current
             // list order; with no devices the array is empty.
-            int noUSBDevs = FindNoUSBDevices(rrDevice);
+            int noUSBDevs = FindNoUSBDevices(type);
 
             //create a string array and pick out the names of the devices and add them to the array
             string[] devices = new string[noUSBDevs];
-            for (int i = 0; i < noUSBDevs; i++) {
-                if (rrDevice)
-                    devices[i] = OBVARO_II_NAME + i.ToString();
-                else
-                    devices[i] = CYDEV_NAME + i.ToString();
-            }
+            for (int i = 0; i < noUSBDevs; i++)
+                devices[i] = NamePrefix(type) + i.ToString();
 
             return devices;
         }
 
         //Finds the number of USB devices attached
-        protected static int FindNoUSBDevices(bool rrDevice) {
+        protected static int FindNoUSBDevices(DeviceType type) {
             int noRedRats = 0;
             if (usbDevList == null)
                 CreateDeviceList();
 
             foreach (CyUSB.USBDevice usbDev in usbDevList) {
-                if (rrDevice) {
-                    if (usbDev.VendorID == ObvaRoVID)
-                        noRedRats++;
-                } else if (usbDev.VendorID == CypressVID)
+                if (IsOfType(usbDev, type))
                     noRedRats++;
             }
 
             return noRedRats;
         }
 
+        /// <summary>
+        /// A UControl3 is the ObvaRo vendor's device of that product ID; any other device of the vendor is an ObvaRo.
+        /// </summary>
+        protected static bool IsOfType(CyUSB.USBDevice usbDev, DeviceType type) {
+            bool uControl3 = usbDev.ProductID == (ushort)ProductDescriptor.ProductId.UControl_III;
+            switch (type) {
+                case DeviceType.Cypress: return usbDev.VendorID == CypressVID;
+                case DeviceType.UControl3: return usbDev.VendorID == ObvaRoVID && uControl3;
+                default: return usbDev.VendorID == ObvaRoVID && !uControl3;
+            }
+        }
+
+        protected static string NamePrefix(DeviceType type) {
+            return type == DeviceType.Cypress ? CYDEV_NAME : type == DeviceType.UControl3 ? UCONTROL3_NAME : OBVARO_II_NAME;
+        }
+
         //Extracts the device number from its name
         protected static int ExtractDeviceNumber(string deviceName) {
             // Any name without the OBVARO_II_NAME prefix is assumed to carry the CYDEV_NAME
             // prefix; both prefixes are used only for their length.
-            if (deviceName.StartsWith(OBVARO_II_NAME))
-                return int.Parse(deviceName.Substring(OBVARO_II_NAME.Length));
-            return int.Parse(deviceName.Substring(CYDEV_NAME.Length));
+            return int.Parse(deviceName.Substring(deviceName.IndexOf('-') + 1));
         }
 
         //Converts a structure to a byte[]
@@ -262,7 +276,42 @@ namespace ObvaRo.USB.Driver {
             throw new Exception("Can only use pipe numbers for EP1_IN amd EP2_IN.");
         }
 
+        public int GetUSBAddress() {
+            CheckHaveDevice();
+            return usbDevice.USBAddress;
+        }
+
         #region IDriverWrapper Members
+
+        /// <summary>
+        /// The device is opened by the constructor and closed by CloseDriver, so a container has nothing more to do.
+        /// </summary>
+        public void ContainerManagedOpen() {
+        }
+
+        public void ContainerManagedClose() {
+        }
+
+        public void CyclePort() {
+            CheckHaveDevice();
+            usbDevice.ReConnect();
+        }
+
+        /// <summary>
+        /// Reads the pipe on a pool thread and raises AsyncDataIn with the data, or the exception, as DataReadEventArgs.
+        /// </summary>
+        public void BulkInAsync(int pipeNo) {
+            System.Threading.ThreadPool.QueueUserWorkItem(_ => {
+                DataReadEventArgs args;
+                try {
+                    args = new DataReadEventArgs(BulkIn(pipeNo));
+                }
+                catch (Exception e) {
+                    args = new DataReadEventArgs(e);
+                }
+                AsyncDataIn?.Invoke(this, args);
+            });
+        }
 
         public void AbortPipe(int pipeNo) {
             CheckHaveDevice();
@@ -283,7 +332,7 @@ namespace ObvaRo.USB.Driver {
                 return data;
             throw new Exception("Bulk in failed.");
         }
-        public void BulkOut(byte[] data, uint dataSize, int pipeNo) {
+        public void BulkOut(byte[] data, int dataSize, int pipeNo) {
             CheckHaveDevice();
             if (pipeNo != 0)
                 throw new Exception("The wrong pipe number has been given for this operation.");
@@ -291,6 +340,7 @@ namespace ObvaRo.USB.Driver {
             CyBulkEndPoint bulkOutEndPoint = usbDevice.BulkOutEndPt;
             if (bulkOutEndPoint == null)
                 throw new Exception("Unable to obtain a reference to the bulk out endpoint.");
+            bulkOutEndPoint.TimeOut = (uint)USBTimeout * 1000;
 
             // Succeeds only if the driver reports every byte sent; a partial transfer throws.
             int len = (int)dataSize; //number of bytes to transfer.
@@ -395,7 +445,7 @@ namespace ObvaRo.USB.Driver {
             return strDescs;
         }
 
-        public void Reset_8051(byte reset) {
+        public void Reset8051(byte reset) {
             CheckHaveDevice();
             CyFX2Device fx2USBDevice = usbDevice as CyFX2Device;
             if (fx2USBDevice == null)
