@@ -5,6 +5,7 @@ namespace ObvaRo.Macro
     using System.Threading.Tasks;
 
     using IROutput;
+    using ObvaRo4;
 
     /// <summary>
     /// Macro step that shows a message and can beep; every execute overload goes through

@@ -171,6 +171,8 @@ namespace ObvaRo.ObvaRo4
 			}
 		}
 
+		public LocationInfo ParentLocationInfo => parent?.LocationInfo;
+
 		/// <summary>
 		/// Change the state of the specified output.
 		/// </summary>

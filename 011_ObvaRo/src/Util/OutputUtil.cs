@@ -13,6 +13,7 @@ using ObvaRo.ObvaRo4;
 using ObvaRo.ObvaRo4.StreamIO.IP;
 using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.ObvaRo4.Usb.ObvaRoPico;
+using ObvaRo.ObvaRo4.Usb.Rp2040;
 using ObvaRo.Util.Serialization;
 using ObvaRo.ObvaRo4.Usb;
 
