@@ -30,7 +30,7 @@ namespace ObvaRo.Macro
 
         public override Task ExecuteAsync()
         {
-            return Task.Run(() => Output(GetObvaRo(), null, null, 0));
+            return Task.Run(() => Output(null, null, null, 0));
         }
 
         public override Task ExecuteAsync(IObvaRo rr)
@@ -40,12 +40,12 @@ namespace ObvaRo.Macro
 
         public override Task ExecuteAsync(IROutputGroup og)
         {
-            return Task.Run(() => Output(GetObvaRo(), og, null, 0));
+            return Task.Run(() => Output(null, og, null, 0));
         }
 
         public override Task ExecuteAsync(int outputNumber, int outputPower = 33)
         {
-            return Task.Run(() => Output(GetObvaRo(), null, outputNumber, outputPower));
+            return Task.Run(() => Output(null, null, outputNumber, outputPower));
         }
 
         protected IObvaRo GetObvaRo()
@@ -64,7 +64,7 @@ namespace ObvaRo.Macro
         }
 
         /// <summary>
-        /// On an ObvaRo4-type device the outputs are set under the device lock (the group's, the
+        /// A null rr means the device of this action (GetObvaRo). On an ObvaRo4-type device the outputs are set under the device lock (the group's, the
         /// one output given, or all outputs) and turned off again after the send.
         /// </summary>
         protected void Output(IObvaRo rr, IROutputGroup og, int? outputNumber, int outputPower)
@@ -73,6 +73,7 @@ namespace ObvaRo.Macro
             {
                 throw new Exception("Signal " + SignalName + " of device " + DeviceName + " is not known.");
             }
+            rr = rr ?? GetObvaRo();
             if (!(rr is IObvaRo3 rr3))
             {
                 throw new Exception("Device " + rr.LocationInformation + " cannot output IR signals.");

@@ -43,7 +43,8 @@ namespace ObvaRo.Util.Serialization
             using (TextReader textReader = textReaderFactory())
             {
                 retVal.EncounteredType = GetObjectType(textReader);
-                if (retVal.EncounteredType != typeof(T).Name) // object type matching not succcessful
+                // an array is written as ArrayOf<element type>
+                if (retVal.EncounteredType != (typeof(T).IsArray ? "ArrayOf" + typeof(T).GetElementType().Name : typeof(T).Name)) // object type matching not succcessful
                 {
                     retVal.Successful = false;
                     return retVal;

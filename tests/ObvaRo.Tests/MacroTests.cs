@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using ObvaRo.IR;
+using ObvaRo.Macro;
+using ObvaRo.ObvaRo4.StreamIO.X;
+using ObvaRo.Util;
+using ObvaRo.Util.Serialization;
+using Xunit;
+
+namespace ObvaRo.Tests {
+  public class MacroTests {
+    static List<(string msg, DateTime at)> RunLogged(Func<Task> run, string prefix) {
+      var log = new List<(string, DateTime)>();
+      EventHandler<string> h = (s, m) => { if (m.StartsWith(prefix)) lock (log) log.Add((m, DateTime.Now)); };
+      MacroAction.MacroActionLog += h;
+      try {
+        var t = run();
+        Assert.True(t.Wait(TimeSpan.FromSeconds(10)) || t.IsFaulted, "macro did not end");
+      }
+      catch (AggregateException) { }
+      finally { MacroAction.MacroActionLog -= h; }
+      return log;
+    }
+
+    [Fact]
+    public void ActionsRunInPositionOrderWithTheirPauses() {
+      var macro = new Macro.Macro { Name = "Order", MacroActions = {
+        new BeepAction { Position = 3, Pitch = BeepAction.BeepPitch.HIGH, Duration = 50 },
+        new BeepAction { Position = 1, Pitch = BeepAction.BeepPitch.LOW, Duration = 50, Pause = 400 },
+        new BeepAction { Position = 2, Pitch = BeepAction.BeepPitch.MEDIUM, Duration = 50, NumTimes = 2 } } };
+
+      var log = RunLogged(macro.ExecuteAsync, "Beep");
+
+      Assert.Equal(new[] { "Beep: LOW, 1 times", "Beep: MEDIUM, 2 times", "Beep: HIGH, 1 times" }, log.Select(l => l.msg));
+      Assert.True(log[1].at - log[0].at >= TimeSpan.FromMilliseconds(400));
+    }
+
+    [Fact]
+    public void UnknownSignalEndsTheMacroInAnError() {
+      var macro = new Macro.Macro { Name = "Broken", MacroActions = {
+        new BeepAction { Position = 1, Duration = 50 },
+        new SignalAction { Position = 2, DeviceName = "TV", SignalName = "NoSuchSignal" },
+        new BeepAction { Position = 3, Duration = 50 } } };
+
+      var task = macro.ExecuteAsync();
+      var ex = Assert.Throws<AggregateException>(() => task.Wait(TimeSpan.FromSeconds(10)));
+      Assert.Contains("NoSuchSignal", ex.InnerException.Message);
+    }
+
+    [Fact]
+    public void SavedMacroListKeepsItsActions() {
+      var loc = new ObvaRoXIpLocationInfo(new byte[] { 0, 0x23, 0x2D, 1, 2, 3 }, 77, IPAddress.Loopback, LocationInfo.ObvaRoType.ObvaRoX_IP);
+      var list = new MacroList();
+      list.AddMacro(new Macro.Macro { Name = "Evening", MacroActions = {
+        new SignalAction { Position = 1, Pause = 500, DeviceName = "TV", SignalName = "POWER", IROutputLocation = loc,
+          Signal = new ModulatedSignal { Name = "POWER", ModulationFreq = 38000, Lengths = new[] { 9.0, 4.5, 0.56 }, MainSignal = new byte[] { 0, 1, 2, 1 } } },
+        new BeepAction { Position = 2, Pitch = BeepAction.BeepPitch.HIGH, NumTimes = 3, Duration = 120 } } });
+      string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+
+      GenericXmlSerializer<Macro.Macro[]>.ToFile(list.Macros, file);
+      var loaded = new MacroList { Macros = GenericXmlSerializer<Macro.Macro[]>.FromFile(file).Object };
+
+      Assert.Equal(new List<string> { "Evening" }, OutputUtil.Instance.ListMacros(file));
+      var actions = loaded.GetMacro("EVENING").MacroActions;
+      var sa = Assert.IsType<SignalAction>(actions[0]);
+      Assert.Equal((1, 500, "TV", "POWER", loc), (sa.Position, sa.Pause, sa.DeviceName, sa.SignalName, sa.IROutputLocation));
+      var sig = Assert.IsType<ModulatedSignal>(sa.Signal);
+      Assert.Equal(new byte[] { 0, 1, 2, 1 }, sig.MainSignal);
+      Assert.Equal(new[] { 9.0, 4.5, 0.56 }, sig.Lengths);
+      var beep = Assert.IsType<BeepAction>(actions[1]);
+      Assert.Equal((BeepAction.BeepPitch.HIGH, 3, 120), (beep.Pitch, beep.NumTimes, beep.Duration));
+    }
+  }
+}
