@@ -5,7 +5,7 @@ namespace ObvaRo.Scheduler
 	/// <summary>
 	/// Application class; the startup window is set by StartupUri in App.xaml.
 	/// </summary>
-	public class App : System.Windows.Application
+	public partial class App : System.Windows.Application
 	{
 	}
 }

@@ -48,10 +48,5 @@ namespace ObvaRo.Macro
                 }
             }
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }
