@@ -107,6 +107,9 @@ namespace ObvaRo {
         public static bool IsIP(ObvaRoType rrt) {
             return (rrt & ObvaRoType.IP) == ObvaRoType.IP;
         }
+        public static bool IsRemote(ObvaRoType rrt) {
+            return (rrt & ObvaRoType.Remote) == ObvaRoType.Remote;
+        }
         public static bool IsObvaRoX_USB(ObvaRoType rrt) {
             // True whenever IP is absent, so an ObvaRoX value with neither connection bit counts
             // as USB here and also as IP in IsObvaRoX_IP.
