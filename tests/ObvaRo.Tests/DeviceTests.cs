@@ -225,7 +225,7 @@ namespace ObvaRo.Tests {
     }
 
     [Fact]
-    public void LocationFromIpAddressConnectsAndSendsOneSignal() {
+    public void LocationFromIpAddressConnectsSendsOneSignalAndIsFoundByItsStoredAddress() {
       using var device = new TestDevice();
       var signal = new ModulatedSignal {
         ModulationFreq = 38000, Lengths = new[] { 0.5, 1.5 }, SigData = new byte[] { 0, 1, 0, 0x7F }, IntraSigPause = 20
@@ -245,6 +245,10 @@ namespace ObvaRo.Tests {
         // Sequence and delay, one level per output, then the signal block with its carrier and lengths.
         Assert.Equal(new byte[] { 0, 60, 0 }, sent.Skip(4).Take(3).ToArray());
         Assert.Equal(rrx.SignalDataMarshaller.ToData(signal), sent.Skip(7).ToArray());
+
+        // Once its address is stored, the search as 017 runs it finds the device again by that address.
+        ((ObvaRo4IpLocationInfo)li).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
+        Assert.Contains(li, RRUtil.FindRedRats());
       } finally {
         Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + TestDevice.Serial, false);
       }

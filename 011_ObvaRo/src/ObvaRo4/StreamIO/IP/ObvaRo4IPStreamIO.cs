@@ -69,10 +69,10 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
                 }
 
                 //Now, go through the registry checking for any where the user has set the IP address method and not found.
-                String obvaRo4ReqKey = LocationInfo.ObvaRoType.ObvaRo4.ToString();
-                // Each subkey name under the ObvaRo4 key is a unit's MAC string, as produced by
-                // GetUniqueKey.
-                foreach (ConfigKey key in Configuration.Provider.GetOrCreateKey(obvaRo4ReqKey).SubKeys)
+                // Each subkey name is a unit's GetUniqueKey: the MAC string under the ObvaRo4 key, the
+                // serial number under the ObvaRoX key.
+                foreach (String typeKey in new[] { LocationInfo.ObvaRoType.ObvaRo4.ToString(), LocationInfo.ObvaRoType.ObvaRoX.ToString() })
+                foreach (ConfigKey key in Configuration.Provider.GetOrCreateKey(typeKey).SubKeys)
                 {
                     ConfigValue resolve = key.Values.FirstOrDefault(v => v.Name == ObvaRo4IpLocationInfo.resolveKeyName);
                     if (resolve != null)
@@ -87,14 +87,8 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
                                 // First throws if the IP value is absent; that is caught below and
                                 // only traced, so one bad entry does not stop the search.
                                 IPAddress ipAddress = IPAddress.Parse(key.Values.First(v => v.Name == ObvaRo4IpLocationInfo.ipKeyName).StringValue);
-                                byte[] infoMac = IpUtils.StrToMacAddrBytes(key.Name);
-                                bool alreadyFound = false;
                                 //Check we've not already find this one above.
-                                foreach (ObvaRo4IpLocationInfo rr4Li in found)
-                                {
-                                    if (IpUtils.CompareMacAddress(infoMac, rr4Li.MACAddress))
-                                        alreadyFound = true;
-                                }
+                                bool alreadyFound = found.Any(f => string.Equals(f.GetUniqueKey(), key.Name, StringComparison.OrdinalIgnoreCase));
                                 if (!alreadyFound)
                                 {
                                     try
