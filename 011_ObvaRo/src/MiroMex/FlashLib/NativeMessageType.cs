@@ -24,8 +24,8 @@ namespace ObvaRo.MiroMex.FlashLib
         WRITE_HEX = (byte)0x13,
         // not flash lib
         HEX_VER = (byte)0x20,
-        NARROW_BAND_UPLOAD = (byte)0x21,
-        WIDE_BAND_UPLOAD = (byte)0x22,
-        STORE_NARROW_BAND_UPLOAD = (byte)0x23
+        NARROW_BAND_UPLOAD = (byte)0x24,
+        WIDE_BAND_UPLOAD = (byte)0x25,
+        STORE_NARROW_BAND_UPLOAD = (byte)0x26
     }
 }

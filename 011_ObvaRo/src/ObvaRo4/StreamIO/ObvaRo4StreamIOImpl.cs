@@ -21,7 +21,8 @@ namespace ObvaRo.ObvaRo4.StreamIO
     {
         /// <summary>
         /// The legacy message types, the byte after the length in every frame. These numbers are the
-        /// protocol: a device (and the device stand-in) uses these names, never the numbers.
+        /// protocol: a device (and the device stand-in) uses these names, never the numbers. The protocol handler
+        /// tests the type byte against the NativeMessageType upload codes too, so none of these may equal them.
         /// </summary>
         public enum MsgType : byte
         {

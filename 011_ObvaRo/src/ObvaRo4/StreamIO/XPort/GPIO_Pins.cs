@@ -28,7 +28,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
         }
 
         public const int NumPins = 3;
-        private const byte GetConfigCmd = 0xE6, SetConfigCmd = 0xE8, SetStatesCmd = 0xEA;
+        internal const byte GetConfigCmd = 0xE6, SetConfigCmd = 0xE8, SetStatesCmd = 0xEA;
         private readonly IPAddress ipAddress;
 
         public GPIO_Pins(IPAddress ipAddress)

@@ -14,7 +14,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
     /// </summary>
     public class NodeSetup
     {
-        private const byte SetNetworkCmd = 0xE5, ResetCmd = 0xEC;
+        internal const byte SetNetworkCmd = 0xE5, ResetCmd = 0xEC;
         private readonly IPAddress nodeAddress;
 
         public NodeSetup(IPAddress ipAddress)
