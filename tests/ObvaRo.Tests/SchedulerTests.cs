@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using ObvaRo.IR;
+using ObvaRo.Macro;
+using ObvaRo.ObvaRo4.StreamIO.IP;
+using ObvaRo.Scheduler;
+using ObvaRo.Util.Serialization;
+using Xunit;
+
+namespace ObvaRo.Tests {
+  // The device stand-in takes the device ports of this machine, so these tests run apart from all others.
+  [CollectionDefinition("Device stand-in", DisableParallelization = true)]
+  public class DeviceStandInCollection { }
+
+  // Only the scheduler's engine classes: its window is WPF, which Mono does not have.
+  [Collection("Device stand-in")]
+  public class SchedulerTests {
+    static string Save(SchedulerState state) {
+      // As Scheduler.SaveState writes the state file.
+      string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+      using (var writer = new StreamWriter(file)) new XmlSerializer(typeof(SchedulerState)).Serialize(writer, state);
+      return file;
+    }
+
+    // As Scheduler.LoadState reads it.
+    static SchedulerState Load(string file) =>
+      GenericXmlSerializer<SchedulerState>.FromString(Serializer.MapOldSignalObjectsToNew(File.ReadAllText(file))).Object;
+
+    [Fact]
+    public void StateSavedAndLoadedAgainIsEqual() {
+      var state = new SchedulerState();
+      state.AddMacro(new Macro.Macro { Name = "Lights", MacroActions = {
+        new SignalAction { Position = 1, Pause = 250, DeviceName = "TV", SignalName = "POWER",
+          Signal = new ModulatedSignal { Name = "POWER", ModulationFreq = 38000, Lengths = new[] { 9.0, 4.5 }, MainSignal = new byte[] { 0, 1, 0 } } },
+        new BeepAction { Position = 2, NumTimes = 2 } } });
+      state.AddScheduledAction(new ScheduledAction { Name = "Evening", Enabled = true, MacroName = "Lights",
+        StartDateTime = new DateTime(2030, 1, 2, 18, 30, 0), ActionCount = 5, RepeatPeriod = TimeSpan.FromHours(25) });
+      string file = Save(state);
+
+      var loaded = Load(file);
+
+      Assert.Equal(File.ReadAllText(file), File.ReadAllText(Save(loaded)));
+      var action = loaded.Actions.Single();
+      Assert.Equal(("Lights", TimeSpan.FromHours(25), 5), (action.MacroName, action.RepeatPeriod, action.ActionCount));
+      Assert.Equal(new[] { 0, 1, 0 }, ((ModulatedSignal)((SignalAction)loaded.Macros.Single().MacroActions[0]).Signal).MainSignal.Select(b => (int)b));
+    }
+
+    static ModulatedSignal Sig(string name, params byte[] main) =>
+      new ModulatedSignal { Name = name, ModulationFreq = 38000, Lengths = new[] { 9.0, 4.5, 0.56 }, MainSignal = main };
+
+    [Fact]
+    public void WorkerRunsItsMacroToTheDeviceWhenDue() {
+      var lines = new List<string>();
+      var standIn = new Process { StartInfo = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe")) {
+        UseShellExecute = false, RedirectStandardOutput = true } };
+      standIn.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+      standIn.Start();
+      standIn.BeginOutputReadLine();
+      try {
+        for (int i = 0; i < 100 && lines.Count == 0; i++) Thread.Sleep(100);
+        // The device as the program finds it by its address.
+        var device = ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
+        var state = new SchedulerState();
+        state.AddMacro(new Macro.Macro { Name = "Lights", MacroActions = {
+          new SignalAction { Position = 1, DeviceName = "TV", SignalName = "POWER", Signal = Sig("POWER", 0, 1, 2, 1), IROutputLocation = device },
+          new SignalAction { Position = 2, DeviceName = "TV", SignalName = "MUTE", Signal = Sig("MUTE", 0, 1, 1, 2), IROutputLocation = device } } });
+        var action = new ScheduledAction { Name = "Soon", Enabled = true, MacroName = "lights", StartDateTime = DateTime.Now.AddSeconds(2), ActionCount = 1 };
+        state.AddScheduledAction(action);
+        var worker = new ScheduledActionWorker(action, state);
+        var done = new List<ActionDoneEventArgs>();
+        worker.ActionDone += (s, e) => { lock (done) done.Add((ActionDoneEventArgs)e); };
+
+        worker.SetupWorker();
+        Thread.Sleep(1000);
+        Assert.Empty(done);
+        for (int i = 0; i < 150 && done.Count == 0; i++) Thread.Sleep(100);
+        Thread.Sleep(500);
+
+        Assert.Null(done.Single().Exception);
+        Assert.Equal(0, action.ActionCount);
+        Assert.Equal(ScheduledActionWorker.WorkerStateEnum.Completed, worker.WorkerState);
+        string[] outputs = lines.Where(l => l.StartsWith("IR output on")).ToArray();
+        Assert.Equal(2, outputs.Length);
+        Assert.Contains("data 00-01-02-01-", outputs[0]);
+        Assert.Contains("data 00-01-01-02-", outputs[1]);
+        worker.Dispose();
+      } finally {
+        standIn.Kill();
+      }
+    }
+
+    [Fact]
+    public void PastStartWithoutRepeatIsDisabled() {
+      var action = new ScheduledAction { Name = "Late", Enabled = true, MacroName = "Lights",
+        StartDateTime = DateTime.Now.AddMinutes(-5), ActionCount = 1 };
+      var worker = new ScheduledActionWorker(action, new SchedulerState());
+      // The worker tells the user in a message box, which is closed here once it shows.
+      var setup = new Thread(worker.SetupWorker) { IsBackground = true };
+      setup.Start();
+      Form box = null;
+      for (int i = 0; i < 100 && box == null; i++) {
+        Thread.Sleep(100);
+        box = Application.OpenForms.Cast<Form>().FirstOrDefault();
+      }
+      box?.Invoke((Action)box.Close);
+
+      Assert.True(setup.Join(5000));
+      Assert.False(action.Enabled);
+      worker.Dispose();
+    }
+  }
+}
