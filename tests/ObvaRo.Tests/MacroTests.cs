@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using System.Windows.Forms;
+using ObvaRo.Gui.MacroEditor;
 using ObvaRo.IR;
 using ObvaRo.Macro;
 using ObvaRo.ObvaRo4.StreamIO.X;
@@ -73,6 +75,25 @@ namespace ObvaRo.Tests {
       Assert.Equal(new[] { 9.0, 4.5, 0.56 }, sig.Lengths);
       var beep = Assert.IsType<BeepAction>(actions[1]);
       Assert.Equal((BeepAction.BeepPitch.HIGH, 3, 120), (beep.Pitch, beep.NumTimes, beep.Duration));
+    }
+    [Fact]
+    public void EditorReportsNewMacroItsStepsAndRenameBeforeTheMacroTakesTheName() {
+      var events = new List<string>();
+      using var dlg = new MacroEditorDialog();
+      dlg.AddMacros(new[] { new Macro.Macro { Name = "Morning" } });
+      dlg.MacroAdded += (s, e) => events.Add("added " + e.Macro.Name);
+      dlg.DataChanged += (s, e) => events.Add(e is MacroEditorNameChangeEventArgs n
+        ? $"rename {n.OldName}->{n.NewName} while {n.Macro.Name}" : $"changed {e.Macro.Name} {e.Macro.MacroActions.Count}");
+      dlg.Show();
+      void Click(string text) => dlg.Controls.OfType<Button>().Single(b => b.Text == text).PerformClick();
+
+      Click("New");
+      Click("Add Beep");
+      dlg.Controls.OfType<TextBox>().Single().Text = "Evening";
+      Click("Rename");
+
+      Assert.Equal(new[] { "added New Macro", "changed New Macro 1", "rename New Macro->Evening while New Macro", "changed Evening 1" }, events);
+      Assert.Equal(new[] { "Evening", "Morning" }, dlg.Controls.OfType<ListBox>().Single().Items.Cast<Macro.Macro>().Select(m => m.Name));
     }
   }
 }
