@@ -1,13 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Microsoft.Win32;
+using ObvaRo.Config;
 using ObvaRo.Gui.MacroEditor;
 using ObvaRo.IR;
+using ObvaRo.Gui.IROutput;
 using ObvaRo.Macro;
+using ObvaRo.ObvaRo4;
+using ObvaRo.ObvaRo4.StreamIO.IP;
 using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.Util;
 using ObvaRo.Util.Serialization;
@@ -63,19 +70,25 @@ namespace ObvaRo.Tests {
         new BeepAction { Position = 2, Pitch = BeepAction.BeepPitch.HIGH, NumTimes = 3, Duration = 120 } } });
       string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 
-      GenericXmlSerializer<Macro.Macro[]>.ToFile(list.Macros, file);
-      var loaded = new MacroList { Macros = GenericXmlSerializer<Macro.Macro[]>.FromFile(file).Object };
+      try {
+        GenericXmlSerializer<Macro.Macro[]>.ToFile(list.Macros, file);
+        var loaded = new MacroList { Macros = GenericXmlSerializer<Macro.Macro[]>.FromFile(file).Object };
 
-      Assert.Equal(new List<string> { "Evening" }, OutputUtil.Instance.ListMacros(file));
-      var actions = loaded.GetMacro("EVENING").MacroActions;
-      var sa = Assert.IsType<SignalAction>(actions[0]);
-      Assert.Equal((1, 500, "TV", "POWER", loc), (sa.Position, sa.Pause, sa.DeviceName, sa.SignalName, sa.IROutputLocation));
-      var sig = Assert.IsType<ModulatedSignal>(sa.Signal);
-      Assert.Equal(new byte[] { 0, 1, 2, 1 }, sig.MainSignal);
-      Assert.Equal(new[] { 9.0, 4.5, 0.56 }, sig.Lengths);
-      var beep = Assert.IsType<BeepAction>(actions[1]);
-      Assert.Equal((BeepAction.BeepPitch.HIGH, 3, 120), (beep.Pitch, beep.NumTimes, beep.Duration));
+        Assert.Equal(new List<string> { "Evening" }, OutputUtil.Instance.ListMacros(file));
+        var actions = loaded.GetMacro("EVENING").MacroActions;
+        var sa = Assert.IsType<SignalAction>(actions[0]);
+        Assert.Equal((1, 500, "TV", "POWER", loc), (sa.Position, sa.Pause, sa.DeviceName, sa.SignalName, sa.IROutputLocation));
+        var sig = Assert.IsType<ModulatedSignal>(sa.Signal);
+        Assert.Equal(new byte[] { 0, 1, 2, 1 }, sig.MainSignal);
+        Assert.Equal(new[] { 9.0, 4.5, 0.56 }, sig.Lengths);
+        var beep = Assert.IsType<BeepAction>(actions[1]);
+        Assert.Equal((BeepAction.BeepPitch.HIGH, 3, 120), (beep.Pitch, beep.NumTimes, beep.Duration));
+      } finally {
+        // The device location keeps its settings under its serial number.
+        Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\77", false);
+      }
     }
+
     [Fact]
     public void EditorReportsNewMacroItsStepsAndRenameBeforeTheMacroTakesTheName() {
       var events = new List<string>();
@@ -94,6 +107,62 @@ namespace ObvaRo.Tests {
 
       Assert.Equal(new[] { "added New Macro", "changed New Macro 1", "rename New Macro->Evening while New Macro", "changed Evening 1" }, events);
       Assert.Equal(new[] { "Evening", "Morning" }, dlg.Controls.OfType<ListBox>().Single().Items.Cast<Macro.Macro>().Select(m => m.Name));
+    }
+  }
+
+  /// <summary>
+  /// The device stand-in (stubs/DeviceStandIn) on this machine's device ports; Lines holds what it prints.
+  /// </summary>
+  sealed class DeviceStandIn : IDisposable {
+    const int Serial = 0x12345;
+    public readonly List<string> Lines = new List<string>();
+    readonly Process process = new Process { StartInfo = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe")
+      + " --serial " + Serial) { UseShellExecute = false, RedirectStandardOutput = true } };
+
+    public DeviceStandIn() {
+      process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Lines) Lines.Add(e.Data); };
+      process.Start();
+      process.BeginOutputReadLine();
+      for (int i = 0; i < 100 && Lines.Count == 0; i++) Thread.Sleep(100);
+    }
+
+    // The address the program stored for the device goes with it.
+    public void Dispose() {
+      process.Kill();
+      Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + Serial, false);
+    }
+  }
+
+  // The device stand-in takes the device ports of this machine, so these tests run apart from all others.
+  [CollectionDefinition("Device stand-in", DisableParallelization = true)]
+  public class DeviceStandInCollection { }
+
+  [Collection("Device stand-in")]
+  public class OutputGroupEditorTests {
+    [Fact]
+    public void GroupMadeInTheEditorIsKeptForItsDevice() {
+      using var standIn = new DeviceStandIn();
+      // Added by its address, then found by the device search.
+      var device = (ObvaRo4IpLocationInfo)ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
+      device.ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
+      Assert.Contains(device, RRUtil.FindRedRats());
+      string name = "Group" + Guid.NewGuid().ToString("N");
+      using (var editor = new IROutputGroupEditor(device.Name)) {
+        editor.Show();
+        editor.Controls.OfType<Button>().Single(b => b.Text == "New").PerformClick();
+        editor.Controls.OfType<TextBox>().Single().Text = name;
+        editor.Controls.OfType<Button>().Single(b => b.Text == "Rename").PerformClick();
+        editor.Controls.OfType<CheckedListBox>().Single().SetItemChecked(1, true);
+      }
+
+      // As a new start of the program reads the device's groups.
+      var group = new IROutputGroupCollection(device).GetGroup(name);
+      try {
+        Assert.Equal(device, group.ParentLocationInfo);
+        Assert.Equal(new[] { OutputPower.OFF, OutputPower.LOW, OutputPower.OFF }, group.GetEnabledOutputs(true).Take(3).ToArray());
+      } finally {
+        Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\" + device.GetUniqueKey(), false);
+      }
     }
   }
 }

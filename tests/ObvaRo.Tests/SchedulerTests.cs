@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -15,10 +14,6 @@ using ObvaRo.Util.Serialization;
 using Xunit;
 
 namespace ObvaRo.Tests {
-  // The device stand-in takes the device ports of this machine, so these tests run apart from all others.
-  [CollectionDefinition("Device stand-in", DisableParallelization = true)]
-  public class DeviceStandInCollection { }
-
   // Only the scheduler's engine classes: its window is WPF, which Mono does not have.
   [Collection("Device stand-in")]
   public class SchedulerTests {
@@ -57,14 +52,8 @@ namespace ObvaRo.Tests {
 
     [Fact]
     public void WorkerRunsItsMacroToTheDeviceWhenDue() {
-      var lines = new List<string>();
-      var standIn = new Process { StartInfo = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe")) {
-        UseShellExecute = false, RedirectStandardOutput = true } };
-      standIn.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-      standIn.Start();
-      standIn.BeginOutputReadLine();
-      try {
-        for (int i = 0; i < 100 && lines.Count == 0; i++) Thread.Sleep(100);
+      using var standIn = new DeviceStandIn();
+      {
         // The device as the program finds it by its address.
         var device = ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
         var state = new SchedulerState();
@@ -86,13 +75,11 @@ namespace ObvaRo.Tests {
         Assert.Null(done.Single().Exception);
         Assert.Equal(0, action.ActionCount);
         Assert.Equal(ScheduledActionWorker.WorkerStateEnum.Completed, worker.WorkerState);
-        string[] outputs = lines.Where(l => l.StartsWith("IR output on")).ToArray();
+        string[] outputs = standIn.Lines.Where(l => l.StartsWith("IR output on")).ToArray();
         Assert.Equal(2, outputs.Length);
         Assert.Contains("data 00-01-02-01-", outputs[0]);
         Assert.Contains("data 00-01-01-02-", outputs[1]);
         worker.Dispose();
-      } finally {
-        standIn.Kill();
       }
     }
 

@@ -38,7 +38,8 @@ namespace ObvaRo.Gui.IROutput
             groupListBox.SelectedIndexChanged += (s, e) => ShowGroup();
             outputListBox.ItemCheck += OutputChecked;
 
-            var locs = RRUtil.FindRedRatsNoLookup().Where(li => LocationInfo.IsObvaRo4(li.RRType) || LocationInfo.IsObvaRoX(li.RRType)).ToArray();
+            // The devices found by the last search that have output groups.
+            var locs = RRUtil.FindRedRatsNoLookup(LocationInfo.ObvaRoType.ObvaRo4 | LocationInfo.ObvaRoType.ObvaRoX);
             deviceComboBox.Items.AddRange(locs);
             deviceComboBox.SelectedItem = locs.FirstOrDefault(li => li.Name == defaultDeviceName) ?? locs.FirstOrDefault();
         }
