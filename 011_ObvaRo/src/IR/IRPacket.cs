@@ -18,6 +18,7 @@ namespace ObvaRo.IR
     [XmlInclude(typeof(XMP1Signal))]
     [XmlInclude(typeof(FlashCodeSignal))]
     [XmlInclude(typeof(IrDaPacket))]
+    [XmlInclude(typeof(ObvaRo2.ObvaRo2ModulatedSignal))]
     [KnownType(typeof(ModulatedSignal))]
     [KnownType(typeof(DoubleSignal))]
     [KnownType(typeof(KeyboardModulatedSignal))]
@@ -26,6 +27,7 @@ namespace ObvaRo.IR
     [KnownType(typeof(XMP1Signal))]
     [KnownType(typeof(FlashCodeSignal))]
     [KnownType(typeof(IrDaPacket))]
+    [KnownType(typeof(ObvaRo2.ObvaRo2ModulatedSignal))]
     public abstract class IRPacket
     {
         protected string name;
