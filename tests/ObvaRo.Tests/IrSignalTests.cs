@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ObvaRo.IR;
 using ObvaRo.IR.Protocols;
+using ObvaRo.ObvaRo4.StreamIO.XPort;
 using ObvaRo.Util.Serialization;
 using Xunit;
 
@@ -116,6 +117,33 @@ namespace ObvaRo.Tests
             Assert.Throws<DifferentSignalsException>(() => ModulatedSignal.CreateToggleSignal(press, Press(Nec, new byte[] { 2, 0, 0 })));
             Assert.Throws<DifferentSignalsException>(() => ModulatedSignal.CreateToggleSignal(press, Press(Nec, new byte[] { 2, 1, 1, 0, 1, 1, 1 })));
             Assert.Throws<NoRepeatException>(() => ModulatedSignal.CreateToggleSignal(press, Press(Nec, press.MainSignal, repeats: 0)));
+        }
+
+        // A network box that is never connected; its own marshaller makes the device data.
+        class OfflineXPort : ObvaRo4XPort
+        {
+            public OfflineXPort() : base(null, null, null) { }
+
+            public override DeviceInfo DeviceInformation { get; } = new ObvaRo4.StreamIO.IP.ObvaRo4IpDeviceInfo(
+                new byte[6], null, DeviceInfo.MicroTypeEnum.XS1L16, LocationInfo.ObvaRoType.ObvaRo4_IV_IP);
+        }
+
+        [Fact]
+        public void DoubleAndToggleSignalsAlternateFromOneOutputToTheNext()
+        {
+            var rr = new OfflineXPort();
+            var press1 = Press(Nec, new byte[] { 2, 0, 0, 1, 0, 0, 0 });
+            var press2 = Press(Nec, new byte[] { 2, 0, 0, 1, 0, 1, 0 });
+            var toggleSig = ModulatedSignal.CreateToggleSignal(press1, press2);
+            var dblSig = new DoubleSignal(press2, press1);
+            SignalDataCache cache = SignalDataCache.CreateInstance(rr);
+
+            foreach (var (sig, first, second) in new[] { (toggleSig, press1, press2), (dblSig, press2, press1) })
+            {
+                byte[] firstData = rr.SignalDataMarshaller.ToData(first), secondData = rr.SignalDataMarshaller.ToData(second);
+                Assert.NotEqual(firstData, secondData);
+                Assert.Equal(new[] { firstData, secondData, firstData }, Enumerable.Range(0, 3).Select(_ => cache.GetSignalData(sig, true)));
+            }
         }
 
         [Fact]
