@@ -8,7 +8,7 @@ using ObvaRo.ObvaRo3;
 using ObvaRo.IR.Protocols;
 using ObvaRo.ObvaRo4;
 using ObvaRo.ObvaRo4.StreamIO.X;
-using ObvaRo.ObvaRo4.Usb.ObvaRoPico;
+using ObvaRo.ObvaRo4.Usb.Rp2040;
 using ObvaRo.Gui.SignalView;
 using ObvaRo.AvDeviceDb;
 using System.Threading;
@@ -71,7 +71,7 @@ namespace ObvaRo.Gui {
 
             obvaRo = obvaRoIOLocation.GetObvaRo() as IObvaRo3;
 			if (obvaRo == null) {
-				obvaRo = ObvaRoX.GetInstance(obvaRoIOLocation);
+				obvaRo = global::ObvaRo.ObvaRo4.StreamIO.X.ObvaRoX.GetInstance(obvaRoIOLocation);
 				if (obvaRo == null) {
                     throw new Exception("This device does not support IR signal input.");
                 }

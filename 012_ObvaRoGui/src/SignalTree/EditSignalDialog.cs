@@ -74,7 +74,7 @@ namespace ObvaRo.Gui.SignalTree
             this.cancelButton = new System.Windows.Forms.Button();
             this.okButton = new System.Windows.Forms.Button();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.sigNameTextBox = new ObvaRo.Gui.SignalTree.SmartTextBox();
+            this.sigNameTextBox = new ObvaRo.Gui.SmartTextBox();
             this.prontoDataButton = new System.Windows.Forms.Button();
             this.irDataButton = new System.Windows.Forms.Button();
             this.learnIRButton = new System.Windows.Forms.Button();
@@ -324,7 +324,7 @@ namespace ObvaRo.Gui.SignalTree
         {
             // Only user typing counts. Text set in code, as in the constructor or after viewing,
             // does not mark the data changed.
-            if (((SmartTextBoxEventArgs)e).EventCause == SmartTextBoxEventArgs.EventCauseEnum.User)
+            if (((SmartTextBoxEventArgs)e).EventCause == SmartTextBoxEventArgs.EventType.UserEdit)
             {
                 DataChanged = true;
             }

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using ObvaRo.IR;
-using ObvaRo.RemoteControl;
 
 namespace ObvaRo.Gui.SignalTree
 {
