@@ -554,7 +554,7 @@ namespace ObvaRo.SignalDbUtil
                 }
                 else if (LocationInfo.IsObvaRoPico(DefaultLocInfo.RRType))
                 {
-                    CustomMessageBox.ShowDialog("ObvaRo Pico firmware doesn't yet support this. Coming soon!", "Warning", CustomMessageBox.Buttons.Ok, CustomMessageBox.Icon.Warning);
+                    CustomMessageBox.ShowDialog("ObvaRo Pico firmware doesn't yet support this. Coming soon!", "Warning", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Warning);
                     return;
                 }
                 if (obvaRo3 != null)
@@ -577,7 +577,7 @@ namespace ObvaRo.SignalDbUtil
                 else
                 {
                     CustomMessageBox.ShowDialog("Selected ObvaRo does not support decoding of remote signals.",
-                        "Warning", CustomMessageBox.Buttons.Ok, CustomMessageBox.Icon.Warning);
+                        "Warning", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Warning);
                 }
             }
             catch (Exception ex)
@@ -834,11 +834,11 @@ namespace ObvaRo.SignalDbUtil
         {
             switch (usbPlugEventArgs.plugEventType)
             {
-                case UsbHotPlugHandler.DevicePlugEventEnum.DEVICE_ARRIVED:
+                case UsbHotPlugHandler.DevicePlugEventEnum.Added:
                 {
                     break;
                 }
-                case UsbHotPlugHandler.DevicePlugEventEnum.DEVICE_LEFT:
+                case UsbHotPlugHandler.DevicePlugEventEnum.Removed:
                 {
                     break;
                 }
@@ -852,7 +852,7 @@ namespace ObvaRo.SignalDbUtil
         private void SignalTreeDisplayDataChanged(object sender, SignalDbDataChangedEventArgs e)
         {
             dataChanged = true;
-            if (e.DataChangeType == SignalDbDataChangedEventArgs.DataChangeTypeEnum.FilenameChanged)
+            if (e.DataChangeType == SignalDbDataChangedEventArgs.DataChangeTypeEnum.FileChanged)
             {
                 FileName = e.NewFilename;
             }
