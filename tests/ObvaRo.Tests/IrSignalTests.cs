@@ -36,6 +36,11 @@ namespace ObvaRo.Tests
                 AssertSameSignal(dbl.Signal2, ((DoubleSignal)actual).Signal2);
                 return;
             }
+            if (expected is XMP1Signal xmp)
+            {
+                var x = (XMP1Signal)actual;
+                Assert.Equal((xmp.RegCode, xmp.KeyData, xmp.Tag, xmp.Owner), (x.RegCode, x.KeyData, x.Tag, x.Owner));
+            }
             var e = (ModulatedSignal)expected;
             var a = (ModulatedSignal)actual;
             Assert.Equal(e.ModulationFreq, a.ModulationFreq);
@@ -50,11 +55,11 @@ namespace ObvaRo.Tests
         }
 
         public static IEnumerable<object[]> Formats() =>
-            new[] { "xml", "json", "binary" }.SelectMany(f => new[] { new object[] { f, false }, new object[] { f, true } });
+            new[] { "xml", "json", "binary" }.SelectMany(f => new[] { "toggle", "double", "xmp1" }.Select(k => new object[] { f, k }));
 
         [Theory]
         [MemberData(nameof(Formats))]
-        public void SignalWrittenToFileReadsBackEqual(string format, bool doubleSignal)
+        public void SignalWrittenToFileReadsBackEqual(string format, string kind)
         {
             var press1 = Press(Nec, new byte[] { 2, 0, 0, 1, 0, 0, 0 });
             var toggleSig = (ModulatedSignal)ModulatedSignal.CreateToggleSignal(press1, Press(Nec, new byte[] { 2, 0, 0, 1, 0, 1, 0 }));
@@ -62,7 +67,9 @@ namespace ObvaRo.Tests
             toggleSig.RepeatPause = 100;
             toggleSig.PauseRepeatMode = ModulatedSignal.PauseRepeatType.ConstantStart;
             toggleSig.PulseCycleCounts = new[] { 21, 0, 0, 0, 21 };
-            IRPacket sig = doubleSignal ? new DoubleSignal(toggleSig, press1) { Name = "Power", UID = press1.UID } : toggleSig;
+            var xmpSig = new XMP1Signal { Name = "Play", UID = press1.UID, RegCode = 0x1234, KeyData = 0x5A, Tag = 3, Owner = 0xC };
+            xmpSig.CreateModSigDataFromXmpParams();
+            IRPacket sig = kind == "toggle" ? toggleSig : kind == "xmp1" ? xmpSig : new DoubleSignal(toggleSig, press1) { Name = "Power", UID = press1.UID };
 
             string file = Path.GetTempFileName();
             try
