@@ -108,7 +108,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
             this.protocolHandler.NarrowBandIrDataEvent += (s, msg) =>
             {
                 OnSignalIn(msg, RCDetectorSignalIn);
-                if (RCInputOneShot) rcDetectorEnabled = false;
+                if (RCInputOneShot) RCDetectorEnabled = false;
             };
         }
 
