@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ObvaRo.AvDeviceDb;
 using ObvaRo.Gui.SignalTree;
@@ -182,6 +183,80 @@ namespace ObvaRo.Tests
             Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
             Tree.SelectedNode = Tree.Nodes[0];
             Assert.Equal(new[] { "signal", "device" }, selected);
+        }
+
+        [Fact]
+        public void Rr4SignalDataExportImportsBackEqual()
+        {
+            var file = Path.Combine(dir, "TV copy.txt");
+            Run(() => tree.ExportDeviceToRR4((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            Run(() => tree.ImportDeviceFromRr4TxtFile(), FileName(file));
+            Assert.Equal(new[] { "TV", "TV copy" }, DeviceNames);
+            var again = Path.Combine(dir, "again.txt");
+            Run(() => tree.ExportDeviceToRR4((AVDeviceTreeNode)Tree.Nodes[1]), FileName(again));
+            Assert.Equal(File.ReadAllLines(file), File.ReadAllLines(again));
+            Assert.StartsWith("POWER\t16 ", File.ReadAllLines(file)[0]);
+        }
+
+        [Fact]
+        public void MalformedRr4SignalDataIsRefused()
+        {
+            var file = Path.Combine(dir, "bad.txt");
+            File.WriteAllText(file, "\nMUTE no data\n");
+            Assert.Throws<InvalidDataException>(() => Run(() => tree.ImportDeviceFromRr4TxtFile(), FileName(file)));
+            Assert.Equal(new[] { "TV" }, db.GetAVDeviceNames());
+        }
+
+        [Fact]
+        public void ProntoExportGivesProntoCodeOfEachSignal()
+        {
+            var file = Path.Combine(dir, "tv.txt");
+            Run(() => tree.ExportDeviceToPronto((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            Assert.Equal(new[] { "POWER\t" + PRONTO, "MUTE\t" + PRONTO }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void LircExportWritesRawCodesInMicroseconds()
+        {
+            var file = Path.Combine(dir, "tv.conf");
+            Task export = null;
+            Run(() => export = tree.BeginExportDeviceToLirc((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            export.Wait();
+            var lines = File.ReadAllLines(file).Select(l => l.Trim()).ToList();
+            Assert.Equal("begin remote", lines[0]);
+            Assert.Contains("frequency    38029", lines);
+            Assert.Equal("841 1683 841", lines[lines.IndexOf("name MUTE") + 1]);
+            Assert.Equal("end remote", lines.Last());
+        }
+
+        [Fact]
+        public void IrOutputExportWritesCarrierPulsesAndSpaces()
+        {
+            var file = Path.Combine(dir, "tv.txt");
+            Task export = null;
+            Run(() => export = tree.BeginExportDeviceToIrOutput((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            export.Wait();
+            var block = new[] { "carrier 38029", "pulse 841", "space 1683", "pulse 841" };
+            Assert.Equal(new[] { "# POWER" }.Concat(block).Concat(new[] { "", "# MUTE" }).Concat(block), File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void IrTransRemoteImportsTimedAndRawCommands()
+        {
+            var file = Path.Combine(dir, "box.rem");
+            File.WriteAllText(file, "[REMOTE]\n  [NAME]box\n\n[TIMING]\n  [0][N]3[1]2400 600[2]1200 600[3]600 600[RC]3[RP]25[FREQ]40[SB]\n\n" +
+                "[COMMANDS]\n  [power][T]0[D]S12\n  [mute][RAW]3[FREQ]36[D]900 450 900\n");
+            Run(() => tree.ImportDeviceFromIrTransRemFile(), FileName(file));
+            var device = db.GetAVDevice("box");
+            Assert.Equal(new[] { "power", "mute" }, device.GetSignalNames());
+            var power = (ModulatedSignal)device.GetSignal("power");
+            Assert.Equal(new[] { 2.4, 0.6, 1.2, 0.6, 0.6 }, power.MainSignal.Select(i => power.Lengths[i]));
+            Assert.Equal(40000, power.ModulationFreq);
+            Assert.Equal(25, power.IntraSigPause);
+            Assert.Equal(2, power.NoRepeats);
+            var mute = (ModulatedSignal)device.GetSignal("mute");
+            Assert.Equal(new[] { 0.9, 0.45, 0.9 }, mute.MainSignal.Select(i => mute.Lengths[i]));
+            Assert.Equal(36000, mute.ModulationFreq);
         }
 
         private TreeView Tree => All(tree).OfType<TreeView>().Single();
