@@ -23,7 +23,6 @@ namespace ObvaRo.Gui.SignalTree
         [Flags]
         public enum Features
         {
-            None = 0,
             LearnSignal = 1,
             EditSignal = 2
         }
@@ -46,7 +45,7 @@ namespace ObvaRo.Gui.SignalTree
 
         public SignalTreeDisplay()
         {
-            treeView = new TreeView { Dock = DockStyle.Fill, HideSelection = false, Name = "treeView" };
+            treeView = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
             treeView.AfterSelect += TreeViewAfterSelect;
             Controls.Add(treeView);
         }
