@@ -10,6 +10,7 @@ using ObvaRo.Gui.SignalTree;
 using ObvaRo.IR;
 using ObvaRo.Util.Serialization;
 using Xunit;
+using static ObvaRo.Tests.Dialogs;
 
 namespace ObvaRo.Tests
 {
@@ -278,26 +279,31 @@ namespace ObvaRo.Tests
             }
             return device;
         }
+    }
 
-        #region Answering dialogs
-
+    /// <summary>
+    /// Answers the modal dialogs a job opens, as a user would, from a timer that ticks in the
+    /// dialogs' own message loop.
+    /// </summary>
+    internal static class Dialogs
+    {
         /// <summary>
         /// Runs a job and answers, in order, the modal dialogs it opens; a timer ticks in the
         /// dialogs' own message loop. A dialog beyond the answers given is closed and fails the
         /// test, unless any number of dialogs is allowed.
         /// </summary>
-        private static T Run<T>(Func<T> job, Action<Form> answer, bool anyNumber)
+        internal static T Run<T>(Func<T> job, Action<Form> answer, bool anyNumber)
         {
             var answers = new Queue<Action<Form>>(new[] { answer });
             return Run(job, answers, anyNumber);
         }
 
-        private static void Run(Action job, params Action<Form>[] answers)
+        internal static void Run(Action job, params Action<Form>[] answers)
         {
             Run(() => { job(); return 0; }, new Queue<Action<Form>>(answers), false);
         }
 
-        private static T Run<T>(Func<T> job, Queue<Action<Form>> answers, bool anyNumber)
+        internal static T Run<T>(Func<T> job, Queue<Action<Form>> answers, bool anyNumber)
         {
             var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             var unexpected = new List<string>();
@@ -331,7 +337,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Answers a message box (or dialog) with the button of this text.
         /// </summary>
-        private static Action<Form> Click(string button)
+        internal static Action<Form> Click(string button)
         {
             return d => Find<Button>(d, button).PerformClick();
         }
@@ -339,7 +345,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Answers a file dialog with this file.
         /// </summary>
-        private static Action<Form> FileName(string file)
+        internal static Action<Form> FileName(string file)
         {
             return d =>
             {
@@ -351,7 +357,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Types a text into a dialog's text box and presses its button (okButton by default).
         /// </summary>
-        private static Action<Form> Fill(string textBox, string text, string button = "okButton")
+        internal static Action<Form> Fill(string textBox, string text, string button = "okButton")
         {
             return d =>
             {
@@ -363,7 +369,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Sets the text as typing does, with the key events the dialogs watch for user edits.
         /// </summary>
-        private static void Type(TextBox box, string text)
+        internal static void Type(TextBox box, string text)
         {
             void Raise(string method, EventArgs e) =>
                 typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { e });
@@ -376,16 +382,14 @@ namespace ObvaRo.Tests
         /// <summary>
         /// The control of this name, or button of this text; the first of its kind for null.
         /// </summary>
-        private static T Find<T>(Control parent, string nameOrText) where T : Control
+        internal static T Find<T>(Control parent, string nameOrText) where T : Control
         {
             return All(parent).OfType<T>().First(c => nameOrText == null || c.Name == nameOrText || c.Text == nameOrText);
         }
 
-        private static IEnumerable<Control> All(Control parent)
+        internal static IEnumerable<Control> All(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
-
-        #endregion
     }
 }

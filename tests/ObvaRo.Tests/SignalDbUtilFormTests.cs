@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ObvaRo.AvDeviceDb;
+using ObvaRo.Config;
+using ObvaRo.Gui;
+using ObvaRo.Gui.SignalTree;
+using ObvaRo.IR;
+using ObvaRo.SignalDbUtil;
+using ObvaRo.SignalDBUtil.Options;
+using ObvaRo.Util.Serialization;
+using Xunit;
+using static ObvaRo.Tests.Dialogs;
+
+namespace ObvaRo.Tests
+{
+    /// <summary>
+    /// The jobs of the signal database utility's (017) own form, each started from its menu as a
+    /// user does, with the dialogs it opens answered from the test. No device is present.
+    /// </summary>
+    [Collection("WinForms")]
+    public class SignalDbUtilFormTests : IDisposable
+    {
+        private const string PRONTO = "0000 006D 0002 0000 0020 0040 0020 0C00";
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "SignalDbUtilTests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> startDialogs = new List<string>();
+        private readonly SignalDbUtilForm form;
+
+        public SignalDbUtilFormTests()
+        {
+            Directory.CreateDirectory(dir);
+            // No update check over the network, no network search, no last file.
+            SetOption("DisableAutoUpdate", "True");
+            SetOption("IncludeIrNbInSearch", false);
+            SetOption("LoadLastFile", false);
+            SetOption("DefaultObvaRo", "null");
+            // The device search warns at start-up that no device is there; the test host's own
+            // command line arguments are no database file either, which the form reports too.
+            form = Run(() => new SignalDbUtilForm(), f => { startDialogs.Add(f.Text); f.Close(); }, true);
+            form.Show();
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void StartsToMainWindowAndOnlyWarnsWithoutDevice()
+        {
+            Assert.True(form.Visible);
+            Assert.Contains("Warning", startDialogs);
+            Assert.Empty(Tree.Nodes);
+        }
+
+        [Fact]
+        public void NewMakesDatabaseWithOneDeviceAndFreeFileName()
+        {
+            Menu("New");
+            Assert.Equal(new[] { "New Device" }, DeviceNames);
+            Assert.EndsWith("NewAvDeviceDB.xml", Status);
+        }
+
+        [Fact]
+        public void SaveAsWritesDatabaseAndSaveWritesAgainWithoutAsking()
+        {
+            Menu("New");
+            var file = Path.Combine(dir, "db.xml");
+            Run(() => Menu("Save As"), FileName(file));
+            Assert.Equal("New Device", Serializer.AvDeviceDbFromXmlFile(file).Object.AVDevices.Single().Name);
+            Run(() => Menu("Add Device/Remote"), Fill("devNameTextBox", "TV"));
+            Menu("Save");
+            Assert.Equal(2, Serializer.AvDeviceDbFromXmlFile(file).Object.AVDevices.Length);
+        }
+
+        [Fact]
+        public void OpenShowsDevicesOfDatabase()
+        {
+            var file = WriteDatabase("TV", "DVD");
+            Run(() => Menu("Open Signal DB"), FileName(file));
+            Assert.Equal(new[] { "TV", "DVD" }, DeviceNames);
+            Assert.Equal(file, Status);
+        }
+
+        [Fact]
+        public void OpenOfDeviceFileOffersItForNewDatabase()
+        {
+            var file = Path.Combine(dir, "tv.xml");
+            GenericXmlSerializer<AVDevice>.ToFile(Device("TV"), file);
+            Run(() => Menu("Open Signal DB"), FileName(file), Click("Yes"));
+            Assert.Equal(new[] { "TV" }, DeviceNames);
+            Assert.Equal("POWER", Tree.Nodes[0].Nodes[0].Text);
+        }
+
+        [Fact]
+        public void DatabaseFileDroppedOnTreeIsOpened()
+        {
+            var file = WriteDatabase("TV");
+            var data = new DataObject(DataFormats.FileDrop, new[] { file });
+            typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(TreeDisplay, new object[] { new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+            Assert.Equal(new[] { "TV" }, DeviceNames);
+            Assert.Equal(file, Status);
+        }
+
+        [Fact]
+        public void OptionsAreKeptAfterRestart()
+        {
+            Run(() => Menu("Options..."), d =>
+            {
+                Find<CheckBox>(d, "logDecoderOutputCheckBox").Checked = true;
+                Find<TextBox>(d, "decoderLogFileTextBox").Text = "decode.log";
+                Find<Button>(d, "okButton").PerformClick();
+            });
+            var restarted = new OptionValues();
+            Assert.True(restarted.LogDecoderOutput);
+            Assert.Equal("decode.log", restarted.DecoderOutputLogFile);
+            SetOption("LogDecoderOutput", false);
+        }
+
+        [Fact]
+        public void AboutShowsProgramTitleAndCopyright()
+        {
+            string[] texts = null;
+            Run(() => Menu("About"), d =>
+            {
+                texts = All(d).Select(c => c.Text).Append(d.Text).ToArray();
+                d.Close();
+            });
+            Assert.Contains("About Signal DB Utility", texts);
+            Assert.Contains("Copyright © ObvaRo", texts);
+        }
+
+        #region The program as the user sees it
+
+        private SignalTreeDisplay TreeDisplay => All(form).OfType<SignalTreeDisplay>().Single();
+        private TreeView Tree => All(TreeDisplay).OfType<TreeView>().Single();
+        private string[] DeviceNames => Tree.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        private string Status => All(form).OfType<StatusStrip>().Single().Items[0].Text;
+
+        private void Select(int device, int signal = -1)
+        {
+            Tree.SelectedNode = signal < 0 ? Tree.Nodes[device] : Tree.Nodes[device].Nodes[signal];
+        }
+
+        private void Menu(string text)
+        {
+            var items = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(MenuItems);
+            items.Single(i => i.Text == text).PerformClick();
+        }
+
+        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripMenuItem item)
+        {
+            return new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>().SelectMany(MenuItems));
+        }
+
+        private void Open(string file)
+        {
+            Run(() => Menu("Open Signal DB"), FileName(file));
+        }
+
+        private string WriteDatabase(params string[] deviceNames)
+        {
+            var db = new AVDeviceDB();
+            foreach (var name in deviceNames) db.AddAVDevice(Device(name));
+            var file = Path.Combine(dir, "db-" + Guid.NewGuid().ToString("N") + ".xml");
+            GenericXmlSerializer<AVDeviceDB>.ToFile(db, file);
+            return file;
+        }
+
+        private static AVDevice Device(string name)
+        {
+            var device = new AVDevice(name, AVDevice.AVDeviceType.TV);
+            foreach (var sigName in new[] { "POWER", "MUTE" })
+            {
+                var signal = new ProntoModulatedSignal(PRONTO) { Name = sigName, UID = Guid.NewGuid().ToByteArray() };
+                device.AddSignal(signal, false);
+            }
+            return device;
+        }
+
+        private static void SetOption(string name, object value)
+        {
+            Configuration.Provider.GetOrCreateValue("SignalDBUtil", name, value).Value = value;
+        }
+
+        #endregion
+    }
+}
