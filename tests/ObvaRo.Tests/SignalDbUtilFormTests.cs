@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using ObvaRo.AvDeviceDb;
 using ObvaRo.Config;
 using ObvaRo.Gui;
@@ -28,10 +29,14 @@ namespace ObvaRo.Tests
         private readonly string dir = Path.Combine(Path.GetTempPath(), "SignalDbUtilTests-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> startDialogs = new List<string>();
         private readonly SignalDbUtilForm form;
+        private const string KEY = Configuration.RootKey + "\\SignalDBUtil";
+        private readonly Dictionary<string, object> savedOptions;
 
         public SignalDbUtilFormTests()
         {
             Directory.CreateDirectory(dir);
+            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
+                savedOptions = key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
             // No update check over the network, no network search, no last file.
             SetOption("DisableAutoUpdate", "True");
             SetOption("IncludeIrNbInSearch", false);
@@ -47,6 +52,10 @@ namespace ObvaRo.Tests
         {
             form.Dispose();
             Directory.Delete(dir, true);
+            // The user's own settings come back.
+            Registry.CurrentUser.DeleteSubKeyTree(KEY);
+            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
+                foreach (var option in savedOptions) key.SetValue(option.Key, option.Value);
         }
 
         [Fact]
@@ -119,7 +128,6 @@ namespace ObvaRo.Tests
             var restarted = new OptionValues();
             Assert.True(restarted.LogDecoderOutput);
             Assert.Equal("decode.log", restarted.DecoderOutputLogFile);
-            SetOption("LogDecoderOutput", false);
         }
 
         [Fact]
