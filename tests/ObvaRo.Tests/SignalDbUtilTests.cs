@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ObvaRo.AvDeviceDb;
 using ObvaRo.Gui.SignalTree;
 using ObvaRo.IR;
 using ObvaRo.Util.Serialization;
 using Xunit;
+using static ObvaRo.Tests.Dialogs;
 
 namespace ObvaRo.Tests
 {
@@ -184,6 +186,80 @@ namespace ObvaRo.Tests
             Assert.Equal(new[] { "signal", "device" }, selected);
         }
 
+        [Fact]
+        public void Rr4SignalDataExportImportsBackEqual()
+        {
+            var file = Path.Combine(dir, "TV copy.txt");
+            Run(() => tree.ExportDeviceToRR4((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            Run(() => tree.ImportDeviceFromRr4TxtFile(), FileName(file));
+            Assert.Equal(new[] { "TV", "TV copy" }, DeviceNames);
+            var again = Path.Combine(dir, "again.txt");
+            Run(() => tree.ExportDeviceToRR4((AVDeviceTreeNode)Tree.Nodes[1]), FileName(again));
+            Assert.Equal(File.ReadAllLines(file), File.ReadAllLines(again));
+            Assert.StartsWith("POWER\t16 ", File.ReadAllLines(file)[0]);
+        }
+
+        [Fact]
+        public void MalformedRr4SignalDataIsRefused()
+        {
+            var file = Path.Combine(dir, "bad.txt");
+            File.WriteAllText(file, "\nMUTE no data\n");
+            Assert.Throws<InvalidDataException>(() => Run(() => tree.ImportDeviceFromRr4TxtFile(), FileName(file)));
+            Assert.Equal(new[] { "TV" }, db.GetAVDeviceNames());
+        }
+
+        [Fact]
+        public void ProntoExportGivesProntoCodeOfEachSignal()
+        {
+            var file = Path.Combine(dir, "tv.txt");
+            Run(() => tree.ExportDeviceToPronto((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            Assert.Equal(new[] { "POWER\t" + PRONTO, "MUTE\t" + PRONTO }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void LircExportWritesRawCodesInMicroseconds()
+        {
+            var file = Path.Combine(dir, "tv.conf");
+            Task export = null;
+            Run(() => export = tree.BeginExportDeviceToLirc((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            export.Wait();
+            var lines = File.ReadAllLines(file).Select(l => l.Trim()).ToList();
+            Assert.Equal("begin remote", lines[0]);
+            Assert.Contains("frequency    38029", lines);
+            Assert.Equal("841 1683 841", lines[lines.IndexOf("name MUTE") + 1]);
+            Assert.Equal("end remote", lines.Last());
+        }
+
+        [Fact]
+        public void IrOutputExportWritesCarrierPulsesAndSpaces()
+        {
+            var file = Path.Combine(dir, "tv.txt");
+            Task export = null;
+            Run(() => export = tree.BeginExportDeviceToIrOutput((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
+            export.Wait();
+            var block = new[] { "carrier 38029", "pulse 841", "space 1683", "pulse 841" };
+            Assert.Equal(new[] { "# POWER" }.Concat(block).Concat(new[] { "", "# MUTE" }).Concat(block), File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void IrTransRemoteImportsTimedAndRawCommands()
+        {
+            var file = Path.Combine(dir, "box.rem");
+            File.WriteAllText(file, "[REMOTE]\n  [NAME]box\n\n[TIMING]\n  [0][N]3[1]2400 600[2]1200 600[3]600 600[RC]3[RP]25[FREQ]40[SB]\n\n" +
+                "[COMMANDS]\n  [power][T]0[D]S12\n  [mute][RAW]3[FREQ]36[D]900 450 900\n");
+            Run(() => tree.ImportDeviceFromIrTransRemFile(), FileName(file));
+            var device = db.GetAVDevice("box");
+            Assert.Equal(new[] { "power", "mute" }, device.GetSignalNames());
+            var power = (ModulatedSignal)device.GetSignal("power");
+            Assert.Equal(new[] { 2.4, 0.6, 1.2, 0.6, 0.6 }, power.MainSignal.Select(i => power.Lengths[i]));
+            Assert.Equal(40000, power.ModulationFreq);
+            Assert.Equal(25, power.IntraSigPause);
+            Assert.Equal(2, power.NoRepeats);
+            var mute = (ModulatedSignal)device.GetSignal("mute");
+            Assert.Equal(new[] { 0.9, 0.45, 0.9 }, mute.MainSignal.Select(i => mute.Lengths[i]));
+            Assert.Equal(36000, mute.ModulationFreq);
+        }
+
         private TreeView Tree => All(tree).OfType<TreeView>().Single();
         private string[] DeviceNames => Tree.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 
@@ -203,26 +279,31 @@ namespace ObvaRo.Tests
             }
             return device;
         }
+    }
 
-        #region Answering dialogs
-
+    /// <summary>
+    /// Answers the modal dialogs a job opens, as a user would, from a timer that ticks in the
+    /// dialogs' own message loop.
+    /// </summary>
+    internal static class Dialogs
+    {
         /// <summary>
         /// Runs a job and answers, in order, the modal dialogs it opens; a timer ticks in the
         /// dialogs' own message loop. A dialog beyond the answers given is closed and fails the
         /// test, unless any number of dialogs is allowed.
         /// </summary>
-        private static T Run<T>(Func<T> job, Action<Form> answer, bool anyNumber)
+        internal static T Run<T>(Func<T> job, Action<Form> answer, bool anyNumber)
         {
             var answers = new Queue<Action<Form>>(new[] { answer });
             return Run(job, answers, anyNumber);
         }
 
-        private static void Run(Action job, params Action<Form>[] answers)
+        internal static void Run(Action job, params Action<Form>[] answers)
         {
             Run(() => { job(); return 0; }, new Queue<Action<Form>>(answers), false);
         }
 
-        private static T Run<T>(Func<T> job, Queue<Action<Form>> answers, bool anyNumber)
+        internal static T Run<T>(Func<T> job, Queue<Action<Form>> answers, bool anyNumber)
         {
             var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             var unexpected = new List<string>();
@@ -256,7 +337,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Answers a message box (or dialog) with the button of this text.
         /// </summary>
-        private static Action<Form> Click(string button)
+        internal static Action<Form> Click(string button)
         {
             return d => Find<Button>(d, button).PerformClick();
         }
@@ -264,7 +345,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Answers a file dialog with this file.
         /// </summary>
-        private static Action<Form> FileName(string file)
+        internal static Action<Form> FileName(string file)
         {
             return d =>
             {
@@ -276,7 +357,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Types a text into a dialog's text box and presses its button (okButton by default).
         /// </summary>
-        private static Action<Form> Fill(string textBox, string text, string button = "okButton")
+        internal static Action<Form> Fill(string textBox, string text, string button = "okButton")
         {
             return d =>
             {
@@ -288,7 +369,7 @@ namespace ObvaRo.Tests
         /// <summary>
         /// Sets the text as typing does, with the key events the dialogs watch for user edits.
         /// </summary>
-        private static void Type(TextBox box, string text)
+        internal static void Type(TextBox box, string text)
         {
             void Raise(string method, EventArgs e) =>
                 typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { e });
@@ -301,16 +382,14 @@ namespace ObvaRo.Tests
         /// <summary>
         /// The control of this name, or button of this text; the first of its kind for null.
         /// </summary>
-        private static T Find<T>(Control parent, string nameOrText) where T : Control
+        internal static T Find<T>(Control parent, string nameOrText) where T : Control
         {
             return All(parent).OfType<T>().First(c => nameOrText == null || c.Name == nameOrText || c.Text == nameOrText);
         }
 
-        private static IEnumerable<Control> All(Control parent)
+        internal static IEnumerable<Control> All(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
-
-        #endregion
     }
 }
