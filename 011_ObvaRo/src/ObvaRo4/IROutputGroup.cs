@@ -271,6 +271,13 @@ namespace ObvaRo.ObvaRo4
 			}
 		}
 
+		/// <summary>
+		/// Sets an output from a power level of either kind of group.
+		/// </summary>
+		public void SetOutputState(int port, int power) => SetOPState(port, power, true);
+
+		public string RegKey => regKey;
+
 		public static int OutputPowerToInt(OutputPower opState)
 		{
 			switch(opState)
@@ -393,7 +400,7 @@ namespace ObvaRo.ObvaRo4
 
 					foreach (KeyValuePair<int, OutputPower> op in outputs)
 					{
-						ops.Add(new MKIIIOutputPort(op.Key - 1, OutputPowerToInt(op.Value)));
+						ops.Add(new MKIIIOutputPort(op.Key, OutputPowerToInt(op.Value)));
 					}
 
 					return ops;

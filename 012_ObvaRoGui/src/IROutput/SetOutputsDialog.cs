@@ -1,11 +1,14 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using Microsoft.Win32;
 using ObvaRo.Gui.ObvaRo4;
 using ObvaRo.Gui.ObvaRoX;
 using ObvaRo.IROutput;
+using ObvaRo.ObvaRo4;
+using IROutputChangedEventArgs = ObvaRo.IROutput.IROutputChangedEventArgs;
 
 namespace ObvaRo.Gui.IROutput
 {
@@ -262,7 +265,7 @@ namespace ObvaRo.Gui.IROutput
 			if (IrOutputsChanged == null) return;
 
 			IROutputChangedEventArgs e =
-				new IROutputChangedEventArgs(irGroup.GetEnabledOutputs());
+				new IROutputChangedEventArgs(new OutputList(irGroup.GetEnabledMkIIIOutputs(true).Select(op => new OutputPort(op.PortNumber, op.PowerLevel))));
 			IrOutputsChanged(this, e);
 			// Relies on the group's ToString for the summary text.
 			selOutputLabel.Text = "Selected: " + irGroup;

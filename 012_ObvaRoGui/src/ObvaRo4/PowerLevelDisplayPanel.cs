@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ObvaRo.ObvaRo4;
 using System.Collections.Generic;
-using ObvaRo.IROutput;
+using IROutputChangedEventArgs = ObvaRo.IROutput.IROutputChangedEventArgs;
 
 namespace ObvaRo.Gui.ObvaRo4
 {
@@ -194,7 +194,7 @@ namespace ObvaRo.Gui.ObvaRo4
             {
                 case MouseButtons.Left:
                     var op = PortState.FirstOrDefault( p => p.PortNumber == output + 1) ;
-                    var mkIVpowerlevel = (op == null || op.PowerLevel == 0)? OutputListUtil.OutputPowerToInt(OutputPower.Low) : 0;
+                    var mkIVpowerlevel = (op == null || op.PowerLevel == 0)? OutputListUtil.OutputPowerToInt(OutputPower.LOW) : 0;
                     var opnew = new OutputPort { PortNumber = output + 1, PowerLevel = mkIVpowerlevel };
                     // Raised before the slider moves. ChangeSliderOpPowerValue mutes the slider
                     // handler, so no second event follows.
