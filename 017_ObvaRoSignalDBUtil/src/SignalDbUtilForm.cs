@@ -707,11 +707,11 @@ namespace ObvaRo.SignalDbUtil
             IPAddressDialog ipDlg = new IPAddressDialog(Icon);
             if (ipDlg.ShowDialog() != DialogResult.OK)
                 return;
-            // Parse runs before the try block, so a bad address string is not caught by the socket
-            // handlers below.
-            var addr = System.Net.IPAddress.Parse(ipDlg.IPAddressString);
+            System.Net.IPAddress addr = null;
             try
             {
+                // A bad address string ends in the error box of the last handler below.
+                addr = System.Net.IPAddress.Parse(ipDlg.IPAddressString);
                 bool exists = false;
                 // An address already in the list is refused, so the same network device does not
                 // appear twice.
@@ -748,6 +748,8 @@ namespace ObvaRo.SignalDbUtil
                         return;
                     }
                 }
+                // Stored as found by its address, so a later search finds the device again.
+                if (locInfo is ObvaRo4IpLocationInfo ipLocInfo) ipLocInfo.ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
                 var newRrMi = new ObvaRoMenuItem(locInfo) {Enabled = true, Visible = true};
                 newRrMi.Click += ObvaRoMenuItemClick;
                 // The new entry goes into rrMIs as well as the menu so that the duplicate check
