@@ -63,6 +63,8 @@ namespace ObvaRo.Tests
         {
             Assert.True(form.Visible);
             Assert.Contains("Warning", startDialogs);
+            // No start-up error is left open (such as an update search that could not load).
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is ExceptionMessageBox);
             Assert.Empty(Tree.Nodes);
         }
 

@@ -19,7 +19,9 @@ namespace ObvaRo.Gui.SoftwareUpdate
         private readonly string appNameFull;
         private readonly System.Windows.Forms.Form formsParent;
         private readonly System.Drawing.Icon icon;
-        private readonly Window wpfParent;
+        // Held as object and used in a method of its own: under Mono, which has no WPF, a field of
+        // the type Window keeps this class from loading at all.
+        private readonly object wpfParent;
         private SoftwareUpdateSearch swUpdateSearch;
 
         public static string DisableAutoUpdateRegValueName = "DisableAutoUpdate";
@@ -112,8 +114,13 @@ namespace ObvaRo.Gui.SoftwareUpdate
 
         private void Invoke(Action action)
         {
-            wpfParent?.Dispatcher.Invoke(action);
+            if (wpfParent != null) InvokeWpf(action);
             formsParent?.Invoke(action);
+        }
+
+        private void InvokeWpf(Action action)
+        {
+            ((Window)wpfParent).Dispatcher.Invoke(action);
         }
     }
 }
