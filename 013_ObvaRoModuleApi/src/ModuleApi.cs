@@ -12,7 +12,7 @@ using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.IP;
 using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.StreamIO;
-using ObvaRo.USB.UsbHotPlugHandler;
+using static ObvaRo.USB.UsbHotPlugHandler;
 using ObvaRo.Util;
 
 namespace ObvaRo.ModuleApi
@@ -60,11 +60,11 @@ namespace ObvaRo.ModuleApi
             USB.UsbDeviceFactory.UsbHotplugHandler.UsbPlugEvent += ((sender, uphea) =>
             {
                 var serialNumber = uphea.deviceSerialNumber;
-                if (uphea.plugEventType == DevicePlugEventEnum.Unplugged)
+                if (uphea.plugEventType == DevicePlugEventEnum.Removed)
                 {
                     Trace.WriteLineIf(traceSwitch.TraceWarning, $"Module host {serialNumber} has been unplugged.", traceCat);
                 }
-                else if (uphea.plugEventType == DevicePlugEventEnum.PluggedIn)
+                else if (uphea.plugEventType == DevicePlugEventEnum.Added)
                 {
                     Trace.WriteLineIf(traceSwitch.TraceWarning, $"Module host {serialNumber} plugged in.", traceCat);
                     if (moduleHostDict.ContainsKey(serialNumber))
@@ -110,7 +110,7 @@ namespace ObvaRo.ModuleApi
                 // Shared with CloseModule, so closing a module and searching for hardware never
                 // run at the same time.
                 lock (searchLock) {
-                    var devType = LocationInfo.ObvaRoType.ANY_USB_AND_IP;
+                    var devType = LocationInfo.ObvaRoType.All;
                     if (!includeNetworkSearch) {
                         devType = LocationInfo.ObvaRoType.USB;
                     }
@@ -136,7 +136,7 @@ namespace ObvaRo.ModuleApi
             using (var dbService = dbServiceFactory.Invoke())
             {
                 try {
-                    if (!rr.IsConnected()) {
+                    if (!rr.IsConnected) {
                         rr.Connect();
                         wasConnected = true;
                     }

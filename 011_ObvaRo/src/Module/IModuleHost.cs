@@ -6,7 +6,7 @@ namespace ObvaRo.Module
     /// The numeric values are fixed explicitly, so they may be wire or stored codes; do not
     /// renumber them.
     /// </summary>
-    public enum ModuleType { NONE=0, RF4CE_TI=1, BLE_TI = 2, DUAL_BT_TI = 3};
+    public enum ModuleType { NONE=0, TIRf4ce=1, TiBleSoc1 = 2, BluetoothTiStack = 3};
 
     public interface IModuleHost : IObvaRo
     {

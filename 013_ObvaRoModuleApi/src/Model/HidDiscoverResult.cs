@@ -1,4 +1,4 @@
-using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.HidProfile;
+using static ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.HidProfile;
 
 namespace ObvaRo.ModuleApi.Model
 {

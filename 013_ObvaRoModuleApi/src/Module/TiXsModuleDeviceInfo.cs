@@ -7,9 +7,9 @@ namespace ObvaRo.ModuleApi.Module {
 		/// <summary>
 		/// The product ID is fixed; only the version and product name vary.
 		/// </summary>
-		public TiXsModuleDeviceInfo(Version moduleVersion, string productName) : base(MicroTypeEnum.STM32F407) {
+		public TiXsModuleDeviceInfo(Version moduleVersion, string productName) : base(MicroTypeEnum.XS1L4) {
 			ProductDescriptor = new ProductDescriptor {
-				Pid = ProductDescriptor.ProductId.RemoteMaster_3,
+				Pid = ProductDescriptor.ProductId.RF4CE_Module,
 				Version = moduleVersion
 			};
 			ProductName = productName;

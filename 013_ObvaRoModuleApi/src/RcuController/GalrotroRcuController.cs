@@ -226,7 +226,7 @@ namespace ObvaRo.ModuleApi.RcuController
                 AutoResetEvent responseWait = new AutoResetEvent(false);
                 EventHandler<HidInfo> confirmInfoReceived = (object sender, HidInfo info) =>
                 {
-                    if (info.openStatus == HidProfile.HidOpenStatus.HID_OPEN_PORT_SUCCESS)
+                    if (info.openStatus == HidProfile.HidOpenStatus.HID_OPEN_PORT_STATUS_SUCCESS)
                     {
                         connectingTarget.PairState = BtTargetInfo.PairStateEnum.Connected;
                         connectingTarget.Index = info.hidId;

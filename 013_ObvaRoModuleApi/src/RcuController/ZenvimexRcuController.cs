@@ -121,7 +121,7 @@ namespace ObvaRo.ModuleApi.RcuController
                     // Include links are resolved before any upload, so every service in the table
                     // is linked before the first one is sent.
                     ConfigInfo.ServiceTable.LinkIncludeServices();
-                    foreach (ServiceTable.Service service in ConfigInfo.ServiceTable.Services)
+                    foreach (Module.Bluetooth.TIDualBluetooth.ServiceTable.Service service in ConfigInfo.ServiceTable.Services)
                     {
                         BtModule.GattProfile.UploadService(service);
                         BtModule.GattProfile.UploadGattAttributes(service.Attributes);

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 using ObvaRo.Module;
 
@@ -15,6 +16,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIBLE
         private readonly int positionId;
         private readonly IModuleHost host;
         private readonly TiXsModuleDeviceInfo deviceInfo;
+        private readonly object moduleLock = new object();
         
         /// <summary>
         /// The protocol handler is accepted but not kept, so this board sends no commands through
@@ -57,6 +59,16 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIBLE
         public int PositionId
         {
             get { return positionId; }
+        }
+
+        public void LockModule()
+        {
+            Monitor.Enter(moduleLock);
+        }
+
+        public void ReleaseModule()
+        {
+            Monitor.Exit(moduleLock);
         }
 
     }

@@ -4,8 +4,6 @@ using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable;
 using System;
 using System.ComponentModel;
 using ObvaRo.Util;
-using ObvaRo.IO;
-using ObvaRo.ModuleApi.Configuration;
 using static ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.TIDualBluetooth;
 
 namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth

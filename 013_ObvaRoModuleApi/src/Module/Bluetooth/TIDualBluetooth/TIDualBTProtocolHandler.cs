@@ -5,6 +5,7 @@ using System.Linq;
 using ObvaRo.Module;
 using ObvaRo.MiroMex.FlashLib;
 using ObvaRo.Util;
+using static ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.TIDualBluetooth;
 
 namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
 {
@@ -136,7 +137,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
             if (response.Error != null)
             {
                 cmdReturn.exception = response.Error;
-                if (response.Status == ModuleResponse.StatusEnum.Stall)
+                if (response.Status == ModuleResponse.StatusEnum.Stalled)
                 {
                     Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceError, "BT module stalled.", "BLUETOOTH");
                 }

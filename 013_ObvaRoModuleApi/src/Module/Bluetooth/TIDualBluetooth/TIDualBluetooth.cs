@@ -149,7 +149,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth {
                 lock (moduleLock) {
                     // This is a native message to the board, not a StackController command, and
                     // the reply bytes are read as UTF-8 text.
-                    byte[] data = protocolHandler.SendNativeMessage(NativeMessageType.BTGetFirmwareVersion, null);
+                    byte[] data = protocolHandler.SendNativeMessage(NativeMessageType.READ_FIRMWARE_VERSION, null);
                     return Encoding.UTF8.GetString(data);
                 }
             }
@@ -181,7 +181,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth {
             lock (moduleLock) {
                 const int expectedLength = 18;
 
-                byte[] simBtSerialNumberResult = protocolHandler.SendNativeMessage(NativeMessageType.SimBtGetSerialNumber, null);
+                byte[] simBtSerialNumberResult = protocolHandler.SendNativeMessage(NativeMessageType.READ_SERIAL_NUMBER, null);
 
                 // First byte is length
                 if (simBtSerialNumberResult[0] != expectedLength) {

@@ -6,8 +6,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth {
         /// The product descriptor and name are fixed here. Serial number and address are filled
         /// later, on first access to DeviceInformation.
         /// </summary>
-        public TIDualBluetoothDeviceInfo(Version moduleVersion, string productName) : base(MicroTypeEnum.TiStackController) {
-            ProductDescriptor = new ProductDescriptor { Pid = ProductDescriptor.ProductId.DualBtBasedOnTiCc2564, Version = moduleVersion };
+        public TIDualBluetoothDeviceInfo(Version moduleVersion, string productName) : base(MicroTypeEnum.TM4C123) {
+            ProductDescriptor = new ProductDescriptor { Pid = ProductDescriptor.ProductId.Dual_BT_Module, Version = moduleVersion };
             ProductName = productName;
             IsPopulated = false;
         }

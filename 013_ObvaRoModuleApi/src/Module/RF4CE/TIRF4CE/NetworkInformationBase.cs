@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn;
-using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn.RcnApi;
+using static ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn.RcnApi;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Structs;
 
 namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE

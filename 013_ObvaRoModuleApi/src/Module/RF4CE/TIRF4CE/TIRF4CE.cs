@@ -113,7 +113,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
         private string GetTiFirmwareVersion()
         {
             RtiStatusReturn s = RtiReadItemEx(255, (byte)RtiConfigParameter.RTI_CONST_ITEM_RR_FW_VERSION, 1);
-            if (s.Status != RtiStatusReturn.RtiStatusCode.Success)
+            if (s.Status != RtiStatusReturn.RtiStatusCode.RTI_SUCCESS)
             {
                 throw new Exception("Unable to read the firmware version (RTI_CONST_ITEM_RR_FW_VERSION) from the TIRF4CE module.");
             }
@@ -128,7 +128,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
             var fix = (version & 0x03) >> 0;
 
             RtiStatusReturn t = RtiReadItemEx(255, (byte)RtiConfigParameter.RTI_CONST_ITEM_RR_FW_TYPE, 1);
-            if (t.Status != RtiStatusReturn.RtiStatusCode.Success)
+            if (t.Status != RtiStatusReturn.RtiStatusCode.RTI_SUCCESS)
             {
                 throw new Exception("Unable to read the firmware type (RTI_CONST_ITEM_RR_FW_TYPE) from the TIRF4CE module.");
             }
@@ -147,7 +147,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
         {
             lock (moduleLock)
             {
-                byte[] result = protocolHandler.SendNativeMessage(NativeMessageType.NATIVE_MSG_READ_SERIAL_NUMBER);
+                byte[] result = protocolHandler.SendNativeMessage(NativeMessageType.READ_SERIAL_NUMBER, null);
                 // The reply starts with a length byte and a type byte; the serial text follows
                 // from byte 2 as UTF-16.
                 if (result[0] != 0x12)
@@ -160,7 +160,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
                 }
 
                 // Bytes 0 and 1 are only checked, never decoded, so they are skipped.
-                return DeviceInfo.CheckAndConvertSerialNumber(System.Text.Encoding.Unicode.GetString(result.Skip(2).ToArray()));
+                return DeviceInfo.CheckAndConvertSerialNumber(System.Text.Encoding.Unicode.GetString(result.Skip(2).ToArray()), false);
             }
         }
 
@@ -170,7 +170,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
             {
                 lock (moduleLock)
                 {
-                    byte[] result = protocolHandler.SendNativeMessage(NativeMessageType.NATIVE_MSG_READ_VERSION_STRING);
+                    byte[] result = protocolHandler.SendNativeMessage(NativeMessageType.READ_FIRMWARE_VERSION, null);
                     return System.Text.Encoding.UTF8.GetString(result);
                 }
             }
@@ -490,9 +490,9 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
             {
                 if (ApiInUse == ApiEnum.RTI)
                 {
-                    // In RTI mode, pairings are cleared by writing the NewPairing startup option.
+                    // In RTI mode, pairings are cleared by writing the ClearState startup option.
                     // Init() then resets and starts the module.
-                    RtiWriteItemEx(255, (byte)RtiConfigParameter.RTI_CP_ITEM_STARTUP_CTRL, 1, new byte[] { (byte)ConfigTable.StartupOptionEnum.NewPairing });
+                    RtiWriteItemEx(255, (byte)RtiConfigParameter.RTI_CP_ITEM_STARTUP_CTRL, 1, new byte[] { (byte)ConfigTable.StartupOptionEnum.ClearState });
                 }
                 else
                 {
@@ -531,22 +531,22 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
                     RtiNotifyPairConfirm(rtiPairReturn);
                     break;
 
-                case (byte)RcnNlmConfirmIds.RcnNlmeNotifyData:
+                case (byte)RcnNlmConfirmIds.RCN_NLDE_DATA_IND:
                     PrintReturn(false, commandReturn.commandByte2);
                     Rcn.RcnNlmeNotifyData(commandReturn.data);
                     break;
 
-                case (byte)RcnNlmConfirmIds.RcnNlmeNotifyDisconveryEvent:
+                case (byte)RcnNlmConfirmIds.RCN_NLME_DISCOVERED_EVENT:
                     PrintReturn(false, commandReturn.commandByte2);
                     Rcn.RcnNlmeNlmeNotifyDiscoveryEvent(commandReturn.data);
                     break;
 
-                case (byte)RcnNlmConfirmIds.RcnNlmeNotifyDisconveryConfirm:
+                case (byte)RcnNlmConfirmIds.RCN_NLME_DISCOVERY_CNF:
                     PrintReturn(false, commandReturn.commandByte2);
                     Rcn.RcnNlmeNotifyDiscoveryConfirm(commandReturn.data);
                     break;
 
-                case (byte)RcnNlmConfirmIds.RcnNlmeNotifyPairConfirm:
+                case (byte)RcnNlmConfirmIds.RCN_NLME_PAIR_CNF:
                     PrintReturn(false, commandReturn.commandByte2);
                     Rcn.RcnNlmeNotifyPairConfirm(commandReturn.data);
                     break;
@@ -891,7 +891,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
 
         public static void CheckRtiReturnStatus(RtiStatusReturn.RtiStatusCode statusCode, string operation)
         {
-            if (statusCode != RtiStatusReturn.RtiStatusCode.Success)
+            if (statusCode != RtiStatusReturn.RtiStatusCode.RTI_SUCCESS)
                 throw new Exception($"{operation} failed: ({statusCode}) {RtiStatusReturn.StatusCodeMessage(statusCode)}");
         }
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using ObvaRo.AVDecode;
 using ObvaRo.IR;
 using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo3.USB;
-using ObvaRo.ObvaRo3.USB.Config;
-using ObvaRo.RemoteControls;
 using ObvaRo.Util;
 
 namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE {

@@ -112,7 +112,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles
                 // to pair al STB) another TIRF4CE device...
                 var searchDeviceType = configInfo.SearchDeviceType;
                 // An STB search is widened to the wildcard device type.
-                if (searchDeviceType == ConfigTable.RtiDeviceType.RTI_DEVICE_TYPE_STB)
+                if (searchDeviceType == ConfigTable.RtiDeviceType.RTI_DEVICE_SET_TOP_BOX)
                     searchDeviceType = ConfigTable.RtiDeviceType.RTI_DEVICE_TYPE_WILDCARD;
 
                 // We'll wait until we are told that discovery is complete via discovery responses.

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ObvaRo.Module;
 using ObvaRo.Util;
 
@@ -183,7 +184,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn
         /// Returns null on a plain acknowledge, so callers must check for null before using the
         /// result.
         /// </summary>
-        public NlmeGetConfirm RcnNlmeGetRequest(RcnNetworkInformationBase item, byte index)
+        public NlmeGetConfirm RcnNlmeGetRequest(RcnNetworkInformationBase item, byte index = 0)
         {
             Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, "RcnNlmeGetRequest()", traceCat);
             rf4ceModule.CheckApi(TIRF4CE.ApiEnum.RCN);
@@ -294,6 +295,77 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn
                     // The sleep happens while the module lock is still held, so it also delays
                     // every other caller waiting on the module.
                     System.Threading.Thread.Sleep(TIRF4CE.PostCommandDelay);
+                }
+            }
+            finally
+            {
+                rf4ceModule.ReleaseModule();
+            }
+        }
+
+        /// <summary>
+        /// Asks for a discovery on every PAN; the discovered nodes and the end of the discovery
+        /// arrive as notifications.
+        /// </summary>
+        public unsafe void RcnNlmeDiscoveryRequest(byte appCapabilities, byte[] deviceTypes, byte[] profileList, byte searchDeviceType, ushort discDuration)
+        {
+            Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, "RcnNlmeDiscoveryRequest()", traceCat);
+            rf4ceModule.CheckApi(TIRF4CE.ApiEnum.RCN);
+            var req = new NlmeDiscoveryRequest.NlmeDiscoveryRequestStruct
+            {
+                destPanId = 0xFFFF,
+                destNetworkAddress = 0xFFFF,
+                appCapabilities = appCapabilities,
+                searchDeviceType = searchDeviceType,
+                discProfileIdListSize = (byte) Math.Min(profileList.Length, 7),
+                discDuration = discDuration
+            };
+            for (int i = 0; i < deviceTypes.Length && i < 3; i++)
+                req.deviceTypeList[i] = deviceTypes[i];
+            for (int i = 0; i < req.discProfileIdListSize; i++)
+                req.profileIdList[i] = req.discProfileIdList[i] = profileList[i];
+            var data = new byte[sizeof(NlmeDiscoveryRequest.NlmeDiscoveryRequestStruct)];
+            Marshal.Copy((IntPtr) (&req), data, 0, data.Length);
+            SendAsyncRequest(RcnNlmCommandIds.RCN_NLME_DISCOVERY_REQ, data, RcnNlmConfirmIds.RCN_NLME_DISCOVERY_CNF, "RcnNlmeDiscoveryRequest()");
+        }
+
+        /// <summary>
+        /// Pairs with a discovered node, offering the capabilities, device types and profiles of
+        /// the module's configuration; the result arrives as a pair confirm notification.
+        /// </summary>
+        public unsafe void RcnNlmePairRequest(NlmeDiscoveredEvent target)
+        {
+            Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, "RcnNlmePairRequest()", traceCat);
+            rf4ceModule.CheckApi(TIRF4CE.ApiEnum.RCN);
+            var table = rf4ceModule.GetConfigInfo().RtiConfigTable;
+            var req = new NlmePairRequest.NlmePairRequestStruct
+            {
+                logicalChannel = (byte) target.LogicalChannel,
+                destPanId = (ushort) target.PanId,
+                appCapabilities = table.ApplicationCapabilities.ByteValue,
+                keyExTransferCount = 3
+            };
+            for (int i = 0; i < target.IeeeAddress.AddressBytes.Length && i < 8; i++)
+                req.destNetworkAddress[i] = target.IeeeAddress.AddressBytes[i];
+            for (int i = 0; i < table.DeviceTypes.Count && i < 3; i++)
+                req.deviceTypeList[i] = (byte) table.DeviceTypes[i];
+            for (int i = 0; i < table.ProfileList.Count && i < 7; i++)
+                req.profileIdList[i] = (byte) table.ProfileList[i];
+            var data = new byte[sizeof(NlmePairRequest.NlmePairRequestStruct)];
+            Marshal.Copy((IntPtr) (&req), data, 0, data.Length);
+            rf4ceModule.InvalidateNIB();
+            SendAsyncRequest(RcnNlmCommandIds.RCN_NLME_PAIR_REQ, data, RcnNlmConfirmIds.RCN_NLME_PAIR_CNF, "RcnNlmePairRequest()");
+        }
+
+        private void SendAsyncRequest(RcnNlmCommandIds command, byte[] data, RcnNlmConfirmIds confirm, string caller)
+        {
+            rf4ceModule.LockModule();
+            try
+            {
+                var ret = protocolHandler.SendCommand(TIRF4CE.RpcCommandFieldType.RPC_CMD_AREQ, TIRF4CE.RpcCommandSubsystem.RPC_SYS_RCN, (byte) command, data, (byte) confirm);
+                if (!ret.isAck)
+                {
+                    RcnStatusReturn.CheckReturnStatus((RcnStatusReturn.RcnStatusCode) ret.data[0], caller);
                 }
             }
             finally

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Structs;
 using ObvaRo.ObvaRo3.USB;
 using ObvaRo.MiroMex.FlashLib;
@@ -93,6 +94,23 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn {
         public byte[] DeviceTypeList { get; set; }
         public byte[] ProfileIdList { get; set; }
         public int DiscoveryRequestLqi { get; set; }
+
+        public static NlmeDiscoveredEvent FromData(byte[] data) {
+            return new NlmeDiscoveredEvent {
+                Status = data[0],
+                LogicalChannel = data[1],
+                PanId = BitConverter.ToUInt16(data, 2),
+                IeeeAddress = new Address(data.Skip(4).Take(8)),
+                NodeCapabilities = data[12],
+                VendorId = BitConverter.ToUInt16(data, 13),
+                VendorString = Encoding.ASCII.GetString(data, 15, 7).TrimEnd('\0'),
+                AppCapabilities = data[22],
+                UserString = Encoding.ASCII.GetString(data, 23, 15).TrimEnd('\0'),
+                DeviceTypeList = data.Skip(38).Take(3).ToArray(),
+                ProfileIdList = data.Skip(41).Take(7).ToArray(),
+                DiscoveryRequestLqi = data[48]
+            };
+        }
 
         public override string ToString() {
             return "Discovery Event Descriptor:\n" +
@@ -196,6 +214,20 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn {
         public string UserString { get; set; }
         public byte[] DeviceTypeList { get; set; }
         public byte[] ProfileIdList { get; set; }
+
+        public static NlmePairConfirm FromData(byte[] data, bool msoProfile) {
+            return new NlmePairConfirm {
+                Status = data[0],
+                PairingRef = data[1],
+                NodeCapabilities = data[2],
+                VendorId = BitConverter.ToUInt16(data, 3),
+                VendorString = Encoding.ASCII.GetString(data, 5, 7).TrimEnd('\0'),
+                AppCapabilities = data[12],
+                UserString = Encoding.ASCII.GetString(data, 13, 15).TrimEnd('\0'),
+                DeviceTypeList = data.Skip(28).Take(3).ToArray(),
+                ProfileIdList = data.Skip(31).Take(7).ToArray()
+            };
+        }
 
         public override string ToString() {
             return "Pair Confirmation:\n" +

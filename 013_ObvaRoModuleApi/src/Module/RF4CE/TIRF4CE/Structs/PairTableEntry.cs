@@ -23,6 +23,24 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Structs {
         public int RecFrameCounter { get; set; }
         public byte[] ProfileDiscs { get; set; }
 
+        public static PairTableEntry FromData(byte[] data) {
+            return new PairTableEntry {
+                PairingRef = data[0],
+                SourceNetworkAddress = BitConverter.ToUInt16(data, 1),
+                LogicalChannel = data[3],
+                IeeeAddress = new Address(data.Skip(4).Take(8)),
+                PanId = BitConverter.ToUInt16(data, 12),
+                NetworkAddress = BitConverter.ToUInt16(data, 14),
+                RecCapabilities = data[16],
+                SecurityKeyValid = data[17],
+                SecurityKey = data.Skip(18).Take(16).ToArray(),
+                VendorIdentifier = BitConverter.ToUInt16(data, 34),
+                DeviceTypeList = data.Skip(36).Take(3).ToArray(),
+                RecFrameCounter = (int)BitConverter.ToUInt32(data, 39),
+                ProfileDiscs = data.Skip(43).Take(1).ToArray()
+            };
+        }
+
         /// <summary>
         /// Pack = 1 leaves no padding, so the fields add up to 1+2+1+8+2+2+1+1+16+2+3+4+1 = 44
         /// bytes. The field order must match the module's layout exactly.

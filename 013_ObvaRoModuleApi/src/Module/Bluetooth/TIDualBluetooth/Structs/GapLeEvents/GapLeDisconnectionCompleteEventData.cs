@@ -10,7 +10,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GapLeEvents
         {
             // Status prints as bare hex with no 0x prefix, and Reason is cast to the HCI error
             // enum for its name.
-            return $"GapLeDisconnectionCompleteEventData: Status={Status:X}, Reason={(HciErrorCodes)Reason}";
+            return $"GapLeDisconnectionCompleteEventData: Status={Status:X}, Reason={(TIDualBluetooth.HciErrorCodes)Reason}";
         }
 
         /// <summary>

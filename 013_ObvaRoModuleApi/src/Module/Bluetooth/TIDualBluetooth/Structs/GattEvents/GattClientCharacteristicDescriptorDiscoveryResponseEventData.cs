@@ -46,7 +46,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
                 offset += uuid.IsUuid16 ? 2 : 16;
 
                 var descriptor = new ServiceTable.CharacteristicDescriptorAttribute(
-                    uuid.IsUuid16 ? ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable.Attribute.AttributeTypeEnum.CharacteristicDescriptorDeclaration16 : ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable.Attribute.AttributeTypeEnum.CharacteristicDescriptorDeclaration128)
+                    uuid.IsUuid16 ? ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable.Attribute.AttributeTypeEnum.CharacteristicDescriptor16 : ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable.Attribute.AttributeTypeEnum.CharacteristicDescriptor128)
                 {
                     TypeUuid = uuid,
                     Handle = valueHandle

@@ -454,7 +454,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.MSO
             Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, "NlmePairEventHandler()", traceCat);
             try
             {
-                if (npce.Status != NlmePairConfirmEventArgs.PairStatus.Success)
+                if (npce.Status != RcnStatusReturn.RcnStatusCode.RCN_SUCCESS)
                 {
                     var errMsg = "Pair failed.";
                     Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, errMsg, traceCat);

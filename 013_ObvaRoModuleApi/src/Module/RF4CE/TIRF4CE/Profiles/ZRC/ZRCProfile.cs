@@ -85,7 +85,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZRC
             Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, "NlmePairEventHandler()", traceCat);
             try
             {
-                if (npce.Status != TIRF4CE.RfStatusValues.RTI_SUCCESS)
+                if (npce.Status != RcnStatusReturn.RcnStatusCode.RCN_SUCCESS)
                 {
                     var msg = "Pair failed.";
                     Trace.WriteLineIf(RRTrace.rf4ceTraceSwitch.TraceInfo, msg, traceCat);
