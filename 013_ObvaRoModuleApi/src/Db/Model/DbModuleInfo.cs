@@ -39,7 +39,7 @@ namespace ObvaRo.ModuleApi.Db.Model
                           string.Format("\t\tSerialNumber={0}\n", SerialNumber) +
                           string.Format("\t\tModuleType={0}\n", moduleType) +
                           "\t\tFirmware=" + FirmwareVersion + "\n" +
-                          string.Format("\tOnline={0}\n", OnlineStatus));
+                          string.Format("\t\tOnline={0}\n", OnlineStatus));
 
             foreach (DbPairInfo dbPairInfo in PairInfo)
             {
