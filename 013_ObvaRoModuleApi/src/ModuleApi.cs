@@ -427,7 +427,7 @@ namespace ObvaRo.ModuleApi
         /// Disconnects the whole host, not just this board. Modules that are not in openModules are
         /// ignored.
         /// </summary>
-        public void CloseModule(IModuleBoard module)
+        public virtual void CloseModule(IModuleBoard module)
         {
             Trace.WriteLineIf(traceSwitch.TraceInfo, "CloseModule()", traceCat);
             lock (searchLock) {

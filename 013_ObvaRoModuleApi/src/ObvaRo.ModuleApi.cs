@@ -146,7 +146,7 @@ namespace ObvaRo.ModuleApi
             Trace.WriteLineIf(ModuleApi.traceSwitch.TraceInfo, "Module configured as '" + configInfo.Name + "'", traceCat);
         }
 
-        public void CloseModule(IModuleBoard module)
+        public override void CloseModule(IModuleBoard module)
         {
             Trace.WriteLineIf(ModuleApi.traceSwitch.TraceInfo, "CloseModule()", traceCat);
 
