@@ -19,7 +19,6 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
         public event EventHandler<GapRemoteNameEventData>                          GapRemoteNameResultEvent;
         public event EventHandler<GapLeAdvertisingReportData>                      GapLeAdvertisingReportEvent;
         public event EventHandler<GapLeConnectionCompleteEventData>                GapLeConnectionCompleteEvent;
-        public event EventHandler<GapLeDisconnectionCompleteEventData>             GapLeDisconnectionCompleteEvent;
 
         private readonly TIDualBluetooth module;
 
@@ -226,11 +225,6 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
                 }
 
                 case (byte)GapEvent.LE_Disconnection_Complete:
-                {
-                    GapLeDisconnectionCompleteEvent?.Invoke(this, GapLeDisconnectionCompleteEventData.FromData(commandReturn.data));
-                    break;
-                }
-
                 case (byte)GapEvent.Authentication:
                 case (byte)GapEvent.LE_Encryption_Change:
                 case (byte)GapEvent.LE_Authentication:
