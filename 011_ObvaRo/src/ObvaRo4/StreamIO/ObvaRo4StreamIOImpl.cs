@@ -21,7 +21,8 @@ namespace ObvaRo.ObvaRo4.StreamIO
     {
         /// <summary>
         /// The legacy message types, the byte after the length in every frame. These numbers are the
-        /// protocol: a device (and the device stand-in) uses these names, never the numbers.
+        /// protocol: a device (and the device stand-in) uses these names, never the numbers. The protocol handler
+        /// tests the type byte against the NativeMessageType upload codes too, so none of these may equal them.
         /// </summary>
         public enum MsgType : byte
         {
@@ -307,15 +308,8 @@ namespace ObvaRo.ObvaRo4.StreamIO
         {
             var args = LocationInfo.IsMKI(locationInfo.RRType) || LocationInfo.IsMKII(locationInfo.RRType)
                 ? new IROutputChangedEventArgs(OutputListUtil.OutputListToOutputPowerArray(outputListUtil.GetIROutputs(), NumIROutputs))
-                : new IROutputChangedEventArgs(ToMKIIIOutputList(outputListUtil.GetIROutputs()));
+                : new IROutputChangedEventArgs(outputListUtil.GetIROutputs());
             IROutputsChanged?.Invoke(this, args);
-        }
-
-        private static MKIIIOutputList ToMKIIIOutputList(OutputList outputs)
-        {
-            var list = new MKIIIOutputList();
-            list.AddRange(outputs.Select(op => new MKIIIOutputPort(op.PortNumber, op.PowerLevel)));
-            return list;
         }
 
         #endregion
