@@ -12,7 +12,7 @@ using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.IP;
 using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.StreamIO;
-using static ObvaRo.USB.UsbHotPlugHandler;
+using static ObvaRo.Usb.UsbHotPlugHandler;
 using ObvaRo.Util;
 
 namespace ObvaRo.ModuleApi
@@ -57,7 +57,7 @@ namespace ObvaRo.ModuleApi
             // The hotplug handler is static and holds this instance through the lambda. Unplugging
             // is only logged. Plugging in raises PluggedInEvent only for a host already known from
             // a previous search.
-            USB.UsbDeviceFactory.UsbHotplugHandler.UsbPlugEvent += ((sender, uphea) =>
+            Usb.UsbDeviceFactory.UsbHotplugHandler.UsbPlugEvent += ((sender, uphea) =>
             {
                 var serialNumber = uphea.deviceSerialNumber;
                 if (uphea.plugEventType == DevicePlugEventEnum.Removed)

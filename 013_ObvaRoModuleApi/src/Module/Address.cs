@@ -103,7 +103,7 @@ namespace ObvaRo.ModuleApi.Module {
 		}
 
 		public override string ToString() {
-			return AddressBytes != null ? string.Join("-", AddressBytes.Reverse().Select(b => b.ToString("X2"))) : "";
+			return AddressBytes != null ? string.Join("-", Enumerable.Reverse(AddressBytes).Select(b => b.ToString("X2"))) : "";
 		}
 
 		/// <summary>
@@ -118,8 +118,8 @@ namespace ObvaRo.ModuleApi.Module {
 			// Parts are split on space, colon or dash and reversed; e.g. "01-03-fe-d7-23-00"
 			// stores 00,23,D7,FE,03,01. Fewer than six parts throws, extra parts keep the last six
 			// of the text, and an empty part makes byte.Parse throw.
-			return new Address(hexStr.Split(new[] { ' ', ':', '-' }).
-				Reverse().Select(s => byte.Parse(s, NumberStyles.HexNumber)).ToArray());
+			return new Address(Enumerable.Reverse(hexStr.Split(new[] { ' ', ':', '-' })).
+				Select(s => byte.Parse(s, NumberStyles.HexNumber)).ToArray());
 		}
 	}
 

@@ -1000,7 +1000,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
 
             // The bytes are printed in reverse order and joined with '-'. An empty array throws,
             // because Aggregate needs at least one element.
-            return address.Reverse().Select(b => FormatConversion.UintToHexString(b)).
+            return Enumerable.Reverse(address).Select(b => FormatConversion.UintToHexString(b)).
                            Aggregate((current, next) => current + "-" + next);
         }
     }

@@ -64,7 +64,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable
         {
             var sb = new StringBuilder("0x");
             // Prints the high byte first. For example, bytes {0x00, 0x28} print as "0x2800".
-            Value.Reverse().ToList().ForEach(b => sb.Append(String.Format("{0:X2}", b)));
+            Enumerable.Reverse(Value).ToList().ForEach(b => sb.Append(String.Format("{0:X2}", b)));
             return sb.ToString();
         }
 
