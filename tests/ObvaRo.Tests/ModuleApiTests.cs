@@ -18,10 +18,9 @@ namespace ObvaRo.Tests {
   public class ModuleApiTests {
     private static readonly string configDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");
 
-    // README.module.md, run from the program folder where the build puts Config/.
+    // README.module.md; the tests run in their output folder, where the build puts Config/.
     [Fact]
     public async Task ReadmeExample() {
-      Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
       IDbService db = new MemoryDbService();
       using (var bt = new BtApi(() => db))
       using (var rf4ce = new Rf4ceApi(() => db)) {
