@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ObvaRo.IR;
 using ObvaRo.IR.Protocols;
+using ObvaRo.ObvaRo4.StreamIO.XPort;
 using ObvaRo.Util.Serialization;
 using Xunit;
 
@@ -35,6 +36,11 @@ namespace ObvaRo.Tests
                 AssertSameSignal(dbl.Signal2, ((DoubleSignal)actual).Signal2);
                 return;
             }
+            if (expected is XMP1Signal xmp)
+            {
+                var x = (XMP1Signal)actual;
+                Assert.Equal((xmp.RegCode, xmp.KeyData, xmp.Tag, xmp.Owner), (x.RegCode, x.KeyData, x.Tag, x.Owner));
+            }
             var e = (ModulatedSignal)expected;
             var a = (ModulatedSignal)actual;
             Assert.Equal(e.ModulationFreq, a.ModulationFreq);
@@ -49,11 +55,11 @@ namespace ObvaRo.Tests
         }
 
         public static IEnumerable<object[]> Formats() =>
-            new[] { "xml", "json", "binary" }.SelectMany(f => new[] { new object[] { f, false }, new object[] { f, true } });
+            new[] { "xml", "json", "binary" }.SelectMany(f => new[] { "toggle", "double", "xmp1" }.Select(k => new object[] { f, k }));
 
         [Theory]
         [MemberData(nameof(Formats))]
-        public void SignalWrittenToFileReadsBackEqual(string format, bool doubleSignal)
+        public void SignalWrittenToFileReadsBackEqual(string format, string kind)
         {
             var press1 = Press(Nec, new byte[] { 2, 0, 0, 1, 0, 0, 0 });
             var toggleSig = (ModulatedSignal)ModulatedSignal.CreateToggleSignal(press1, Press(Nec, new byte[] { 2, 0, 0, 1, 0, 1, 0 }));
@@ -61,7 +67,9 @@ namespace ObvaRo.Tests
             toggleSig.RepeatPause = 100;
             toggleSig.PauseRepeatMode = ModulatedSignal.PauseRepeatType.ConstantStart;
             toggleSig.PulseCycleCounts = new[] { 21, 0, 0, 0, 21 };
-            IRPacket sig = doubleSignal ? new DoubleSignal(toggleSig, press1) { Name = "Power", UID = press1.UID } : toggleSig;
+            var xmpSig = new XMP1Signal { Name = "Play", UID = press1.UID, RegCode = 0x1234, KeyData = 0x5A, Tag = 3, Owner = 0xC };
+            xmpSig.CreateModSigDataFromXmpParams();
+            IRPacket sig = kind == "toggle" ? toggleSig : kind == "xmp1" ? xmpSig : new DoubleSignal(toggleSig, press1) { Name = "Power", UID = press1.UID };
 
             string file = Path.GetTempFileName();
             try
@@ -116,6 +124,33 @@ namespace ObvaRo.Tests
             Assert.Throws<DifferentSignalsException>(() => ModulatedSignal.CreateToggleSignal(press, Press(Nec, new byte[] { 2, 0, 0 })));
             Assert.Throws<DifferentSignalsException>(() => ModulatedSignal.CreateToggleSignal(press, Press(Nec, new byte[] { 2, 1, 1, 0, 1, 1, 1 })));
             Assert.Throws<NoRepeatException>(() => ModulatedSignal.CreateToggleSignal(press, Press(Nec, press.MainSignal, repeats: 0)));
+        }
+
+        // A network box that is never connected; its own marshaller makes the device data.
+        class OfflineXPort : ObvaRo4XPort
+        {
+            public OfflineXPort() : base(null, null, null) { }
+
+            public override DeviceInfo DeviceInformation { get; } = new ObvaRo4.StreamIO.IP.ObvaRo4IpDeviceInfo(
+                new byte[6], null, DeviceInfo.MicroTypeEnum.XS1L16, LocationInfo.ObvaRoType.ObvaRo4_IV_IP);
+        }
+
+        [Fact]
+        public void DoubleAndToggleSignalsAlternateFromOneOutputToTheNext()
+        {
+            var rr = new OfflineXPort();
+            var press1 = Press(Nec, new byte[] { 2, 0, 0, 1, 0, 0, 0 });
+            var press2 = Press(Nec, new byte[] { 2, 0, 0, 1, 0, 1, 0 });
+            var toggleSig = ModulatedSignal.CreateToggleSignal(press1, press2);
+            var dblSig = new DoubleSignal(press2, press1);
+            SignalDataCache cache = SignalDataCache.CreateInstance(rr);
+
+            foreach (var (sig, first, second) in new[] { (toggleSig, press1, press2), (dblSig, press2, press1) })
+            {
+                byte[] firstData = rr.SignalDataMarshaller.ToData(first), secondData = rr.SignalDataMarshaller.ToData(second);
+                Assert.NotEqual(firstData, secondData);
+                Assert.Equal(new[] { firstData, secondData, firstData }, Enumerable.Range(0, 3).Select(_ => cache.GetSignalData(sig, true)));
+            }
         }
 
         [Fact]
