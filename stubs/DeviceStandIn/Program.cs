@@ -1,5 +1,5 @@
 // Stand-in for a device: no IR device is attached to these machines, so this console program plays one networked
-// ObvaRo-X on this machine (or, with --xport, an irNetBox of the XPort kind) for the device jobs of 016 and 017.
+// ObvaRo-X on this machine (or, with --xport, an ObvaRo4 network box of the XPort kind) for the device jobs of 016 and 017.
 // It answers the lookup on UDP and the messages on TCP with the framing and message codes of 011
 // (ObvaRo4ProtocolHandler, ObvaRo4StreamIOImpl.MsgType), prints each IR output it is sent, and sends the signal of
 // the file named by --signal when it is asked to learn one or its RC detector is turned on.
@@ -68,7 +68,7 @@ namespace ObvaRo.DeviceStandIn
             var udp = new UdpClient(new IPEndPoint(address, udpPort));
             var tcp = new TcpListener(address, tcpPort);
             tcp.Start();
-            Console.WriteLine($"{(xport ? "irNetBox-III (XPort)" : "ObvaRo-X")} stand-in, serial {serial:X}, on {address}: lookup UDP {udpPort}, messages TCP {tcpPort}"
+            Console.WriteLine($"{(xport ? "ObvaRo4 network box (III) (XPort)" : "ObvaRo-X")} stand-in, serial {serial:X}, on {address}: lookup UDP {udpPort}, messages TCP {tcpPort}"
                 + (signal == null ? "" : $", signal {signal.Name}"));
             new Thread(() => Lookup(udp)) { IsBackground = true }.Start();
             while (true)

@@ -13,7 +13,7 @@ using ObvaRo.Util;
 namespace ObvaRo.ObvaRo4.StreamIO
 {
     /// <summary>
-    /// Base of the devices driven through a message stream (irNetBox over XPort or XS, ObvaRo-X over IP or USB).
+    /// Base of the devices driven through a message stream (ObvaRo4 network box over XPort or XS, ObvaRo-X over IP or USB).
     /// Every device operation is a message sent through an IMessageRouter with the ObvaRo4ProtocolHandler framing;
     /// IR output goes as ASYNC_IR_OUTPUT, answered by ASYNC_IR_OUTPUT_ACK and ASYNC_IR_COMPLETE.
     /// </summary>

@@ -6,7 +6,7 @@ using ObvaRo.ObvaRo4.StreamIO.XPort;
 namespace ObvaRo.ObvaRo4.StreamIO.XS
 {
     /// <summary>
-    /// The irNetBox-IV (XS): one instance per unit, a TCP message stream on the XPort port.
+    /// The ObvaRo4 network box (IV) (XS): one instance per unit, a TCP message stream on the XPort port.
     /// </summary>
     public class ObvaRo4XS : ObvaRo4IPStreamIO
     {

@@ -8,7 +8,7 @@ using ObvaRo.StreamIO;
 namespace ObvaRo.ObvaRo4.StreamIO.XS
 {
     /// <summary>
-    /// The UDP side (port 30718) of the XS based units, ObvaRo-X and irNetBox-IV.
+    /// The UDP side (port 30718) of the XS based units, ObvaRo-X and ObvaRo4 network box (IV).
     /// Their discovery block (reply to 00 00 00 F6) is at least 67 bytes:
     /// 0-2 zero, 3 0xF7, 4-9 MAC address, 10 product id (ProductDescriptor.ProductId),
     /// 11-14 serial number (big-endian), the rest reserved.
