@@ -3,30 +3,6 @@ using System.Linq;
 using System.Text;
 
 namespace ObvaRo.Module.Bluetooth.TIDualBluetooth {
-    public enum ADType : byte
-    {
-        Flags = 0x01,
-        IncompleteList16UUIDs = 0x02,
-        CompleteList16UUIDs = 0x03,
-        IncompleteList32UUIDs = 0x04,
-        CompleteList32UUIDs = 0x05,
-        IncompleteList128UUIDs = 0x06,
-        CompleteList128UUIDs = 0x07,
-        ShortenedLocalName = 0x08,
-        CompleteLocalName = 0x09,
-        TxPowerLevel = 0x0A,
-        ClassOfDevice = 0x0D
-    }
-
-    public enum Advt_Report_Type
-    {
-        rtConnectableUndirected = 0,
-        rtConnectableDirected,
-        rtScannableUndirected,
-        rtNonConnectableUndirected,
-        rtScanResponse
-    }
-
     [Serializable]
     public class AdvertisingInfo
     {
