@@ -4,7 +4,7 @@ using ObvaRo.ObvaRo4;
 namespace ObvaRo.Gui.IROutput
 {
     /// <summary>
-    /// Modeless IR output configuration of an irNetBox or ObvaRo-X: the outputs the device has enabled are shown as a
+    /// Modeless IR output configuration of an ObvaRo4 network box or ObvaRo-X: the outputs the device has enabled are shown as a
     /// new output group of the device, and each change is set on the device at once. OK keeps them as a named output
     /// group of the device; Cancel drops the group. The device is connected while the dialog is open.
     /// </summary>

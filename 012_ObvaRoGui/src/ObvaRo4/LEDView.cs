@@ -8,7 +8,7 @@ using IROutputChangedEventArgs = ObvaRo.IROutput.IROutputChangedEventArgs;
 namespace ObvaRo.Gui.ObvaRo4
 {
     /// <summary>
-    /// Output view of the irNetBox models before the MKIV: one LED per output. Checking an LED turns the output on at
+    /// Output view of the ObvaRo4 network box models before the MKIV: one LED per output. Checking an LED turns the output on at
     /// the Low level and picks it for the trackbar (MKIII only), which sets its level; unchecking turns it off. Changes
     /// are only raised through SingleIrOutputChanged; the LEDs are set again when OnIrOutputsChanged arrives.
     /// </summary>

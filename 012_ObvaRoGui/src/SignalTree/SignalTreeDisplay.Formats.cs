@@ -22,7 +22,7 @@ namespace ObvaRo.Gui.SignalTree
         private const string TEXT_FILE_FILTER = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
 
         /// <summary>
-        /// Imports a device from irNetBox signal data, as ExportDeviceToRR4 writes it: each signal
+        /// Imports a device from ObvaRo4 network box signal data, as ExportDeviceToRR4 writes it: each signal
         /// as the data block the device is sent ("max. lengths" then the block in hex).
         /// </summary>
         public void ImportDeviceFromRr4TxtFile()
@@ -37,7 +37,7 @@ namespace ObvaRo.Gui.SignalTree
                 if (line.Trim().Length == 0) continue;
                 var match = Regex.Match(line, @"^([^\t]+)\t(\d+) ([0-9A-Fa-f]+)$");
                 if (!match.Success)
-                    throw new InvalidDataException("Line " + lineNo + " of " + fileName + " is no irNetBox signal data.");
+                    throw new InvalidDataException("Line " + lineNo + " of " + fileName + " is no ObvaRo4 network box signal data.");
                 var signal = ObvaRo4XPort.DataBlockToModulatedSignal(match.Groups[3].Value, int.Parse(match.Groups[2].Value));
                 AddImportedSignal(device, match.Groups[1].Value, signal);
             }
@@ -106,7 +106,7 @@ namespace ObvaRo.Gui.SignalTree
         }
 
         /// <summary>
-        /// Exports the device as irNetBox signal data: the data block each signal is sent to the
+        /// Exports the device as ObvaRo4 network box signal data: the data block each signal is sent to the
         /// device as, so that ImportDeviceFromRr4TxtFile reads it back.
         /// </summary>
         public void ExportDeviceToRR4(AVDeviceTreeNode node)
