@@ -79,6 +79,24 @@ namespace ObvaRo.ObvaRo2.StreamIO
 			}
 		}
 
+        public void Connect()
+        {
+            if (!IsConnected)
+            {
+                io.Open();
+            }
+        }
+
+        public void Disconnect()
+        {
+            io.Close();
+        }
+
+        public bool IsConnected
+        {
+            get { return io != null && io.ConnState == StreamIoConnState.OPEN; }
+        }
+
         #endregion
 
         #region IObvaRo2 Members
@@ -696,7 +714,7 @@ namespace ObvaRo.ObvaRo2.StreamIO
 			}
 
             int errCode = ObvaRo2StreamIOImpl.HexToNum(new char[] { data[1], data[2] });
-            Debug.WriteLine("Raised RR2 error: " + new ObvaRo2Error((ErrorCode) errCode));
+            Debug.WriteLine("Raised RR2 error: " + new ObvaRo2Error(errCode));
             throw new ObvaRo2Exception("Error code from ObvaRo: " + errCode);
         }
         
@@ -928,11 +946,11 @@ namespace ObvaRo.ObvaRo2.StreamIO
         /// </summary>
 		private class SignalInputTimeout
 		{
-		    private IObvaRo rr;
+		    private ObvaRo2StreamIOImpl rr;
 		    private int timeout;
 		    private bool waiting;
 
-            public SignalInputTimeout(int initTimeout, IObvaRo initRR)
+            public SignalInputTimeout(int initTimeout, ObvaRo2StreamIOImpl initRR)
 			{
 				timeout = initTimeout;
 				rr = initRR;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ServiceModel.Channels;
 using System.Diagnostics;
 using System.Threading;
-using ObvaRo.ObvaRo4.Protocol;
 using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo3.USB;
 

@@ -1,7 +1,6 @@
 using ObvaRo.IR;
 using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo3.USB;
-using ObvaRo.WCF.ObvaRo3;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;

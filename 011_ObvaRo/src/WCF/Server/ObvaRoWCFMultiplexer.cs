@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading;
-using ObvaRo.Remote;
 
 namespace ObvaRo.WCF.Server
 {
