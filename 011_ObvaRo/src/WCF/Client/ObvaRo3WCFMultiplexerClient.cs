@@ -99,7 +99,7 @@ namespace ObvaRo.WCF.Client
         {
             if (LearningSignalIn != null)
             {
-                LearningSignalIn(sender, e);
+                LearningSignalIn(sender, (SignalEventArgs)e);
             }
         }
 
@@ -107,7 +107,7 @@ namespace ObvaRo.WCF.Client
         {
             if (RCDetectorSignalIn != null)
             {
-                RCDetectorSignalIn(sender, e);
+                RCDetectorSignalIn(sender, (SignalEventArgs)e);
             }
         }
 
@@ -262,7 +262,8 @@ namespace ObvaRo.WCF.Client
         {
             try
             {
-                Channel.OutputFlashCodeSignal(outSig);
+                // As on the service: no device interface outputs flash-code signals.
+                throw new NotImplementedException();
             }
             catch (System.ServiceModel.FaultException<ExceptionDetail> exc)
             {
@@ -274,11 +275,11 @@ namespace ObvaRo.WCF.Client
         /// Starts input on the service; the result comes back through the callback events, not a
         /// return value.
         /// </summary>
-        public void GetModulatedKeyboardSignal(int timeout)
+        public void GetKeyboardModulatedSignal(int timeout)
         {
             try
             {
-                Channel.GetModulatedKeyboardSignal(timeout);
+                Channel.GetKeyboardModulatedSignal(timeout);
             }
             catch (System.ServiceModel.FaultException<ExceptionDetail> exc)
             {
@@ -404,9 +405,29 @@ namespace ObvaRo.WCF.Client
             }
         }
 
-        public event EventHandler LearningSignalIn;
+        public event EventHandler<SignalEventArgs> LearningSignalIn;
 
-        public event EventHandler RCDetectorSignalIn;
+        public event EventHandler<SignalEventArgs> RCDetectorSignalIn;
+
+        public void Connect()
+        {
+            ObvaRoWCFClientHelper.Call(Channel.Connect);
+        }
+
+        public void Disconnect()
+        {
+            ObvaRoWCFClientHelper.Call(Channel.Disconnect);
+        }
+
+        public bool IsConnected
+        {
+            get { return ObvaRoWCFClientHelper.Call(() => Channel.IsConnected); }
+        }
+
+        public ISignalDataMarshaller SignalDataMarshaller
+        {
+            get { return ObvaRoWCFClientHelper.Call(() => Channel.SignalDataMarshaller); }
+        }
 
         public DeviceInfo DeviceInformation
         {
@@ -494,7 +515,7 @@ namespace ObvaRo.WCF.Client
         {
             try
             {
-                ((IObvaRo)Channel).OutputModulatedSignal(outSig);
+                ((IObvaRo3)Channel).OutputModulatedSignal(outSig);
             }
             catch (System.ServiceModel.FaultException<ExceptionDetail> exc)
             {
@@ -506,7 +527,7 @@ namespace ObvaRo.WCF.Client
         {
             try
             {
-                ((IObvaRo)Channel).OutputModulatedSignal(outSig, cacheSignalData);
+                ((IObvaRo3)Channel).OutputModulatedSignal(outSig, cacheSignalData);
             }
             catch (System.ServiceModel.FaultException<ExceptionDetail> exc)
             {

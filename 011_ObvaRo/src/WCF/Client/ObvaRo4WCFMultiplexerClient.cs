@@ -43,7 +43,7 @@ namespace ObvaRo.WCF.Client
 
             rrMuxClient.AddEventCallbacks();
 
-            rrMuxClient.LocationInformation = locInfo;
+            rrMuxClient.LocationInformation = (LocationInfo)locInfo;
 
             return rrMuxClient;
         }
@@ -55,7 +55,7 @@ namespace ObvaRo.WCF.Client
         public void Dispose()
         {
             // Close down remote RR
-            if (this.IsConnected())
+            if (this.IsConnected)
                 this.Disconnect();
 
             // Remove our callbacks
@@ -115,13 +115,13 @@ namespace ObvaRo.WCF.Client
         private void CallbackLearningSignalIn(object sender, EventArgs e)
         {
             if (LearningSignalIn != null)
-                LearningSignalIn(sender, e);
+                LearningSignalIn(sender, (SignalEventArgs)e);
         }
 
         private void CallbackIROutputsChanged(object sender, EventArgs e)
         {
             if (IROutputsChanged != null)
-                IROutputsChanged(sender, e);
+                IROutputsChanged(sender, (IROutputChangedEventArgs)e);
         }
 
         private void CallbackAsyncOutputComplete(IROutputAsyncResult asyncResult)
@@ -232,7 +232,7 @@ namespace ObvaRo.WCF.Client
         /// The entry is recorded before the call is sent, so a fast completion always finds its
         /// details. It stays if the send throws.
         /// </summary>
-        public void OutputIRPacketAsync(IRPacket irPacket, ObvaRo.ObvaRo4.MKIIIOutputList outputs, object state, IROutputAsyncCallback asyncCallback)
+        public void OutputIRPacketAsync(IRPacket irPacket, OutputList outputs, object state, IROutputAsyncCallback asyncCallback)
         {
             try
             {
@@ -252,7 +252,7 @@ namespace ObvaRo.WCF.Client
         /// Same bookkeeping as the overload above, with a postSignalDelay passed through to the
         /// service unchanged.
         /// </summary>
-        public void OutputIRPacketAsync(IRPacket irPacket, ObvaRo.ObvaRo4.MKIIIOutputList outputs, int postSignalDelay, object state, IROutputAsyncCallback asyncCallback)
+        public void OutputIRPacketAsync(IRPacket irPacket, OutputList outputs, int postSignalDelay, object state, IROutputAsyncCallback asyncCallback)
         {
             try
             {
@@ -266,13 +266,45 @@ namespace ObvaRo.WCF.Client
             }
         }
 
+        public AsyncOutputManager AsyncOutputManager
+        {
+            get { return ObvaRoWCFClientHelper.Call(() => Channel.AsyncOutputManager); }
+        }
+
+        public ObvaRo4.StreamIO.IP.NetworkInfo NetworkInfo
+        {
+            get { return ObvaRoWCFClientHelper.Call(() => Channel.NetworkInfo); }
+            set { ObvaRoWCFClientHelper.Call(() => Channel.NetworkInfo = value); }
+        }
+
+        public void ResetDevice(bool factory)
+        {
+            ObvaRoWCFClientHelper.Call(() => Channel.ResetDevice(factory));
+        }
+
+        public void StartContinuousIrOutput(IRPacket irPacket, OutputList outputs)
+        {
+            ObvaRoWCFClientHelper.Call(() => Channel.StartContinuousIrOutput(irPacket, outputs));
+        }
+
+        public void StopContinuousIrOutput(int[] outputs)
+        {
+            ObvaRoWCFClientHelper.Call(() => Channel.StopContinuousIrOutput(outputs));
+        }
+
+        public void StopContinuousIrOutput(int output)
+        {
+            ObvaRoWCFClientHelper.Call(() => Channel.StopContinuousIrOutput(output));
+        }
+
         #region IObvaRo4_II Members
 
         public void ResetIRMicro()
         {
             try
             {
-                this.Channel.ResetIRMicro();
+                // As on the service: no device interface resets the IR micro on its own.
+                throw new NotImplementedException();
             }
             catch (FaultException<ExceptionDetail> e)
             {
@@ -326,7 +358,8 @@ namespace ObvaRo.WCF.Client
         /// Raised by CallbackIROutputsChanged when the service reports a change in the output
         /// state.
         /// </summary>
-        public event EventHandler IROutputsChanged;
+        public event EventHandler<IROutputChangedEventArgs> IROutputsChanged;
+        public event EventHandler<ObvaRo4.StreamIO.ConnStateChangedEventArgs> ConnStateChanged;
 
         public void LockRR4()
         {
@@ -384,23 +417,26 @@ namespace ObvaRo.WCF.Client
         /// This is a remote call as well, so it can throw while the channel is faulted, including
         /// from Dispose.
         /// </summary>
-        public bool IsConnected()
+        public bool IsConnected
         {
-            try
+            get
             {
-                return this.Channel.IsConnected();
-            }
-            catch (FaultException<ExceptionDetail> e)
-            {
-                throw e.RemoteException();
+                try
+                {
+                    return this.Channel.IsConnected;
+                }
+                catch (FaultException<ExceptionDetail> e)
+                {
+                    throw e.RemoteException();
+                }
             }
         }
 
-        public void EnableIROutput(int output)
+        public void EnableIROutput(int output, int power)
         {
             try
             {
-                this.Channel.EnableIROutput(output);
+                this.Channel.EnableIROutput(output, power);
             }
             catch (FaultException<ExceptionDetail> e)
             {
@@ -426,7 +462,8 @@ namespace ObvaRo.WCF.Client
             {
                 try
                 {
-                    return this.Channel.HighPowerOutput;
+                    // As on the service: no device interface has a high-power switch any more.
+                    throw new NotImplementedException();
                 }
                 catch (FaultException<ExceptionDetail> e)
                 {
@@ -437,7 +474,7 @@ namespace ObvaRo.WCF.Client
             {
                 try
                 {
-                    this.Channel.HighPowerOutput = value;
+                    throw new NotImplementedException();
                 }
                 catch (FaultException<ExceptionDetail> e)
                 {
@@ -462,7 +499,7 @@ namespace ObvaRo.WCF.Client
         /// The getter returns the service's array; changing elements does not send anything back
         /// until the property is set again.
         /// </summary>
-        public bool[] EnabledIROutputs
+        public OutputList EnabledIROutputs
         {
             get
             {
@@ -488,13 +525,13 @@ namespace ObvaRo.WCF.Client
             }
         }
 
-        public int NoIROutputs
+        public int NumIROutputs
         {
             get
             {
                 try
                 {
-                    return this.Channel.NoIROutputs;
+                    return this.Channel.NumIROutputs;
                 }
                 catch (FaultException<ExceptionDetail> e)
                 {
@@ -623,7 +660,8 @@ namespace ObvaRo.WCF.Client
         {
             try
             {
-                this.Channel.OutputFlashCodeSignal(outSig);
+                // As on the service: no device interface outputs flash-code signals.
+                throw new NotImplementedException();
             }
             catch (FaultException<ExceptionDetail> e)
             {
@@ -636,11 +674,11 @@ namespace ObvaRo.WCF.Client
         /// Asks the service to capture a signal; the signal itself arrives later through the
         /// LearningSignalIn event.
         /// </summary>
-        public void GetModulatedKeyboardSignal(int timeout)
+        public void GetKeyboardModulatedSignal(int timeout)
         {
             try
             {
-                this.Channel.GetModulatedKeyboardSignal(timeout);
+                this.Channel.GetKeyboardModulatedSignal(timeout);
             }
             catch (FaultException<ExceptionDetail> e)
             {
@@ -775,14 +813,19 @@ namespace ObvaRo.WCF.Client
         /// <summary>
         /// Event triggered when the RR detects a signal using its normal mode RC detector
         /// </summary>
-        public event EventHandler RCDetectorSignalIn;
+        public event EventHandler<SignalEventArgs> RCDetectorSignalIn;
 
         #endregion
 
         /// <summary>
         /// Raised for learning signals forwarded from the callback object.
         /// </summary>
-        public event EventHandler LearningSignalIn;
+        public event EventHandler<SignalEventArgs> LearningSignalIn;
+
+        public ISignalDataMarshaller SignalDataMarshaller
+        {
+            get { return ObvaRoWCFClientHelper.Call(() => Channel.SignalDataMarshaller); }
+        }
 
         public DeviceInfo DeviceInformation
         {
@@ -871,7 +914,7 @@ namespace ObvaRo.WCF.Client
         {
             try
             {
-                ((IObvaRo)this.Channel).OutputModulatedSignal(outSig);
+                ((IObvaRo3)this.Channel).OutputModulatedSignal(outSig);
             }
             catch (FaultException<ExceptionDetail> e)
             {
@@ -883,7 +926,7 @@ namespace ObvaRo.WCF.Client
         {
             try
             {
-                ((IObvaRo)this.Channel).OutputModulatedSignal(outSig, cacheSignalData);
+                ((IObvaRo3)this.Channel).OutputModulatedSignal(outSig, cacheSignalData);
             }
             catch (FaultException<ExceptionDetail> e)
             {

@@ -82,6 +82,26 @@ namespace ObvaRo.WCF.Client
     internal static int udpBroadcastWaitTime = 2000;
 
     /// <summary>
+    /// Makes a service call, rethrowing a service fault as the exception it carries.
+    /// </summary>
+    internal static T Call<T>(Func<T> call)
+    {
+      try
+      {
+        return call();
+      }
+      catch (System.ServiceModel.FaultException<System.ServiceModel.ExceptionDetail> e)
+      {
+        throw e.RemoteException();
+      }
+    }
+
+    internal static void Call(Action call)
+    {
+      Call(() => { call(); return true; });
+    }
+
+    /// <summary>
     /// Clears the bits covered by MaskForTypes and sets Remote in their place, so flag bits outside
     /// the mask carry over unchanged.
     /// </summary>

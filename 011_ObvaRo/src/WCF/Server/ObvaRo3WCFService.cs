@@ -88,6 +88,30 @@ namespace ObvaRo.WCF.Server
             }
         }
 
+        /// <summary>
+        /// Calls the device the way every member here does: traced, with device errors sent back as
+        /// FaultException&lt;ExceptionDetail&gt;.
+        /// </summary>
+        protected T Forward<T>(Func<T> call, string value = null)
+        {
+            try
+            {
+                if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
+                    Trace.WriteLine($"{CallContext}: {new StackTrace().GetFrame(1).GetMethod().Name} ({value})", "RR_MUX");
+                return call();
+            }
+            catch (Exception ex)
+            {
+                ExceptionTrace(ex);
+                throw new FaultException<ExceptionDetail>(new ExceptionDetail(ex), ex.Message);
+            }
+        }
+
+        protected void Forward(Action call, string value = null)
+        {
+            Forward(() => { call(); return true; }, value);
+        }
+
         protected void PhysicalRR3LearningSignalIn(object sender, EventArgs e)
         {
             // Device events arrive with no WCF call context, which is why CallContext reports
@@ -173,8 +197,31 @@ namespace ObvaRo.WCF.Server
         /// These events are never raised by this class; device events reach clients through the
         /// callback channel instead.
         /// </summary>
-        public event EventHandler LearningSignalIn;
-        public event EventHandler RCDetectorSignalIn;
+        public event EventHandler<SignalEventArgs> LearningSignalIn;
+        public event EventHandler<SignalEventArgs> RCDetectorSignalIn;
+
+        public void Connect()
+        {
+            Forward(obvaRo3.Connect);
+        }
+
+        public void Disconnect()
+        {
+            Forward(obvaRo3.Disconnect);
+        }
+
+        public bool IsConnected
+        {
+            get { return Forward(() => obvaRo3.IsConnected); }
+        }
+
+        /// <summary>
+        /// The device's marshaller; it works on the service side only.
+        /// </summary>
+        public ISignalDataMarshaller SignalDataMarshaller
+        {
+            get { return Forward(() => obvaRo3.SignalDataMarshaller); }
+        }
 
         /// <summary>
         /// Retrieves device information.
@@ -615,9 +662,8 @@ namespace ObvaRo.WCF.Server
             {
                 try
                 {
-                    if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
-                        MethodTrace();
-                    obvaRo3.OutputFlashCodeSignal(outSig);
+                    // As with IrDa: no device interface outputs flash-code signals.
+                    throw new NotImplementedException();
                 }
                 catch (Exception ex)
                 {
@@ -630,13 +676,13 @@ namespace ObvaRo.WCF.Server
             /// As with GetModulatedSignal, any captured signal is delivered only through the client
             /// callback.
             /// </summary>
-            public void GetModulatedKeyboardSignal(int timeout)
+            public void GetKeyboardModulatedSignal(int timeout)
             {
                 try
                 {
                     if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
                         MethodTrace(timeout.ToString());
-                    obvaRo3.GetModulatedKeyboardSignal(timeout);
+                    obvaRo3.GetKeyboardModulatedSignal(timeout);
                 }
                 catch (Exception ex)
                 {

@@ -21,10 +21,12 @@ namespace ObvaRo.WCF.Server
 		/// connected while this list is non-empty.
 		/// </summary>
 		protected List<String> connectedClients = new List<string>();
+		private readonly ObvaRo4PortReservationManager portReservationManager;
 
 		public ObvaRo4WCFService(IObvaRo4_III obvaRo4) : base(obvaRo4)
 		{
 			this.obvaRo4 = obvaRo4;
+			portReservationManager = new ObvaRo4PortReservationManager(obvaRo4.NumIROutputs);
 		}
 
 		protected void ConnectedClientTrace() {
@@ -84,7 +86,8 @@ namespace ObvaRo.WCF.Server
 			}
 		}
 
-		public event EventHandler IROutputsChanged;
+		public event EventHandler<IROutputChangedEventArgs> IROutputsChanged;
+		public event EventHandler<ObvaRo4.StreamIO.ConnStateChangedEventArgs> ConnStateChanged;
 
 		public void LockRR4()
 		{
@@ -137,7 +140,7 @@ namespace ObvaRo.WCF.Server
 				// is still counted.
 				connectedClients.Add(OperationContext.Current.SessionId);
 				ConnectedClientTrace();
-				if (!obvaRo4.IsConnected())
+				if (!obvaRo4.IsConnected)
 				{
 					obvaRo4.Connect();
 					System.Diagnostics.Trace.WriteLineIf(RRTrace.rrMuxTraceSwitch.TraceVerbose, "Connected to physical RR4.", "RR_MUX");
@@ -183,24 +186,27 @@ namespace ObvaRo.WCF.Server
 			}
 		}
 
-		public bool IsConnected()
+		public new bool IsConnected
 		{
-			try
+			get
 			{
-				if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
+				try
 				{
-					MethodTrace();
+					if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
+					{
+						MethodTrace();
+					}
+					return obvaRo4.IsConnected;
 				}
-				return obvaRo4.IsConnected();
-			}
-			catch (Exception e)
-			{
-				ExceptionTrace(e);
-				throw new FaultException<ExceptionDetail>(new ExceptionDetail(e), e.Message);
+				catch (Exception e)
+				{
+					ExceptionTrace(e);
+					throw new FaultException<ExceptionDetail>(new ExceptionDetail(e), e.Message);
+				}
 			}
 		}
 
-		public void EnableIROutput(int output)
+		public void EnableIROutput(int output, int power)
 		{
 			try
 			{
@@ -208,7 +214,7 @@ namespace ObvaRo.WCF.Server
 				{
 					MethodTrace(output.ToString());
 				}
-				obvaRo4.EnableIROutput(output);
+				obvaRo4.EnableIROutput(output, power);
 			}
 			catch (Exception e)
 			{
@@ -244,7 +250,8 @@ namespace ObvaRo.WCF.Server
 					{
 						MethodTrace();
 					}
-					return obvaRo4.HighPowerOutput;
+					// No device interface has a high-power switch any more (outputs take a power level).
+					throw new NotImplementedException();
 				}
 				catch (Exception e)
 				{
@@ -260,7 +267,7 @@ namespace ObvaRo.WCF.Server
 					{
 						MethodTrace();
 					}
-					obvaRo4.HighPowerOutput = value;
+					throw new NotImplementedException();
 				}
 				catch (Exception e)
 				{
@@ -287,7 +294,7 @@ namespace ObvaRo.WCF.Server
 			}
 		}
 
-		public bool[] EnabledIROutputs
+		public OutputList EnabledIROutputs
 		{
 			get
 			{
@@ -323,14 +330,14 @@ namespace ObvaRo.WCF.Server
 			}
 		}
 
-		public int NoIROutputs
+		public int NumIROutputs
 		{
 			get
 			{
 				try
 				{
 					// The value is read before tracing so the trace can log it.
-					int noIROutputs = obvaRo4.NoIROutputs;
+					int noIROutputs = obvaRo4.NumIROutputs;
 					if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
 					{
 						MethodTrace(noIROutputs.ToString());
@@ -353,7 +360,7 @@ namespace ObvaRo.WCF.Server
 				{
 					MethodTrace(String.Format("{0}->{1}", output, pwr));
 				}
-				obvaRo4.SetIROutput(output, pwr);
+				((IObvaRo4_II)obvaRo4).SetIROutput(output, pwr);
 			}
 			catch (Exception e)
 			{
@@ -372,7 +379,7 @@ namespace ObvaRo.WCF.Server
 					{
 						MethodTrace();
 					}
-					return obvaRo4.IROutputState;
+					return ((IObvaRo4_II)obvaRo4).IROutputState;
 				}
 				catch (Exception e)
 				{
@@ -388,7 +395,7 @@ namespace ObvaRo.WCF.Server
 					{
 						MethodTrace();
 					}
-					obvaRo4.IROutputState = value;
+					((IObvaRo4_II)obvaRo4).IROutputState = value;
 				}
 				catch (Exception e)
 				{
@@ -402,7 +409,7 @@ namespace ObvaRo.WCF.Server
 		/// The client's asyncCallback is not invoked here. The result goes back through
 		/// IROutputCallback to the session's callback channel.
 		/// </summary>
-		public void OutputIRPacketAsync(IRPacket irPacket, MKIIIOutputList outputs, object state, IROutputAsyncCallback asyncCallback)
+		public void OutputIRPacketAsync(IRPacket irPacket, OutputList outputs, object state, IROutputAsyncCallback asyncCallback)
 		{
 			try
 			{
@@ -430,7 +437,7 @@ namespace ObvaRo.WCF.Server
 		/// <summary>
 		/// Same as the overload above, with a delay passed through after the signal.
 		/// </summary>
-		public void OutputIRPacketAsync(IRPacket irPacket, MKIIIOutputList outputs, int postSignalDelay, object state, IROutputAsyncCallback asyncCallback)
+		public void OutputIRPacketAsync(IRPacket irPacket, OutputList outputs, int postSignalDelay, object state, IROutputAsyncCallback asyncCallback)
 		{
 			try
 			{
@@ -460,7 +467,8 @@ namespace ObvaRo.WCF.Server
 				{
 					MethodTrace();
 				}
-				obvaRo4.ResetIRMicro();
+				// No device interface resets the IR micro on its own; ResetDevice resets the device.
+				throw new NotImplementedException();
 			}
 			catch (Exception e)
 			{
@@ -512,6 +520,52 @@ namespace ObvaRo.WCF.Server
 			{
 				ExceptionTrace(e);
 			}
+		}
+
+		public AsyncOutputManager AsyncOutputManager
+		{
+			get { return Forward(() => obvaRo4.AsyncOutputManager); }
+		}
+
+		public ObvaRo4.StreamIO.IP.NetworkInfo NetworkInfo
+		{
+			get { return Forward(() => obvaRo4.NetworkInfo); }
+			set { Forward(() => obvaRo4.NetworkInfo = value); }
+		}
+
+		public void ResetDevice(bool factory)
+		{
+			Forward(() => obvaRo4.ResetDevice(factory), factory.ToString());
+		}
+
+		public void StartContinuousIrOutput(IRPacket irPacket, OutputList outputs)
+		{
+			Forward(() => obvaRo4.StartContinuousIrOutput(irPacket, outputs));
+		}
+
+		public void StopContinuousIrOutput(int[] outputs)
+		{
+			Forward(() => obvaRo4.StopContinuousIrOutput(outputs));
+		}
+
+		public void StopContinuousIrOutput(int output)
+		{
+			Forward(() => obvaRo4.StopContinuousIrOutput(output), output.ToString());
+		}
+
+		public bool ReservePorts(int[] ports)
+		{
+			return Forward(() => portReservationManager.ReservePorts(ports).Success);
+		}
+
+		public void ReleasePorts(int[] ports)
+		{
+			Forward(() => portReservationManager.ReleasePorts(ports));
+		}
+
+		public int[] AvailablePorts()
+		{
+			return Forward(() => Enumerable.Range(1, portReservationManager.NumberOfPorts).Where(p => portReservationManager.AvailablePorts[p - 1]).ToArray());
 		}
 
 		#region Nested type: AsyncOPState
