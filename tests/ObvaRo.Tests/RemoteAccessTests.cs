@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -6,7 +7,9 @@ using System.Threading.Tasks;
 using ObvaRo.IR;
 using ObvaRo.ObvaRo2;
 using ObvaRo.ObvaRo2.StreamIO;
+using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.StreamIO;
+using ObvaRo.WCF.Server;
 using Xunit;
 
 namespace ObvaRo.Tests {
@@ -62,6 +65,47 @@ namespace ObvaRo.Tests {
       }
       finally {
         listener.Stop();
+      }
+    }
+
+    class Mux : IWCFMuxDescriptor {
+      public string MachineName => "muxhost";
+      public int LocalPort { get; set; }
+      public LocationInfo PhysicalDeviceLocationInfo { get; set; }
+    }
+
+    /// <summary>
+    /// The WCF multiplexer's lookup (UDP 30720): a request gets one reply per multiplexer with its port, the
+    /// type of the device it shares and its machine name; anything else gets no reply. (The multiplexer itself
+    /// can't start under Mono, whose WCF has no NetTcpContextBinding; README.)
+    /// </summary>
+    [Fact]
+    public void MuxLookupAnswersEachMultiplexerWithItsPortDeviceTypeAndMachine() {
+      var device = new ObvaRoXIpLocationInfo(new byte[6], 7, IPAddress.Loopback, LocationInfo.ObvaRoType.ObvaRoX_IP);
+      var muxes = new List<IWCFMuxDescriptor> {
+        new Mux { LocalPort = 40001, PhysicalDeviceLocationInfo = device },
+        new Mux { LocalPort = 40002, PhysicalDeviceLocationInfo = device }
+      };
+      UDPWCFMuxLookupListener.Startup(muxes);
+      try {
+        using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) {
+          client.Client.ReceiveTimeout = 2000;
+          var server = new IPEndPoint(IPAddress.Loopback, UDPWCFMuxLookupListener.UDP_LISTENER_PORT);
+          client.Send(new byte[] { 0, 0, 1, 0 }, 4, server);
+          client.Send(new byte[] { 0, 0, 0, 1, 9 }, 5, server);
+          IPEndPoint from = null;
+          foreach (int port in new[] { 40001, 40002 }) {
+            byte[] reply = client.Receive(ref from);
+            Assert.Equal(port, BitConverter.ToInt32(reply, 0));
+            Assert.Equal(7, BitConverter.ToInt32(reply, 4));
+            Assert.Equal((int)LocationInfo.ObvaRoType.ObvaRoX_IP, BitConverter.ToInt32(reply, 8));
+            Assert.Equal("muxhost", Encoding.ASCII.GetString(reply, 12, reply.Length - 12));
+          }
+          Assert.Equal(0, client.Available);
+        }
+      }
+      finally {
+        UDPWCFMuxLookupListener.Stop();
       }
     }
   }
