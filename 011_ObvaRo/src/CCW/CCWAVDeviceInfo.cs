@@ -17,6 +17,6 @@ namespace ObvaRo.CCW {
         public string deviceModelNumber;
         [MarshalAs(UnmanagedType.BStr)]
         public string remoteModelNumber;
-        public AVDeviceMngmt.AVDevice.AVDeviceType AVDeviceType;
+        public AvDeviceDb.AVDevice.AVDeviceType AVDeviceType;
     }
 }

@@ -29,7 +29,7 @@ namespace ObvaRo.CCW
                 if (locInfo is ObvaRo4XPortLocationInfo)
                 {
                     // Throws if the XPort location has a null MACAddress or IPAddress.
-                    macAddress = ObvaRo4XPort.MacAddrBytesToStr(((ObvaRo4XPortLocationInfo)locInfo).MACAddress);
+                    macAddress = ObvaRo4.StreamIO.IP.IpUtils.MacAddrBytesToStr(((ObvaRo4XPortLocationInfo)locInfo).MACAddress);
                     ipAddress = ((ObvaRo4XPortLocationInfo)locInfo).IPAddress.ToString();
                 }
                 else
