@@ -362,7 +362,7 @@ namespace ObvaRo.Remoting
                     throw new Exception("Unable to create the actual ObvaRo object.");
 
 				IObvaRo4 rr4 = rr as IObvaRo4;
-				if (rr4 != null && !rr4.IsConnected())
+				if (rr4 != null && !rr4.IsConnected)
 					rr4.Connect();
 				
 				return rr;
@@ -858,14 +858,14 @@ namespace ObvaRo.Remoting
 		/// <summary>
 		/// Storage of all the event handlers.
 		/// </summary>
-		protected Dictionary<EventHandler, Queue<ServerEventHandler>> handlerList;
+		protected Dictionary<Delegate, Queue<ServerEventHandler>> handlerList;
 
 		/// <summary>
 		/// Index into the handler list
 		/// </summary>
 		/// <param name="key">EventHandler that a listener wishes to subscribe to.</param>
 		/// <returns>The ServerEventHandler for the event.</returns>
-		public ServerEventHandler this[EventHandler key]
+		public ServerEventHandler this[Delegate key]
 		{
 			get
 			{
@@ -888,10 +888,10 @@ namespace ObvaRo.Remoting
 		/// </summary>
 		/// <param name="eh">Internal handler</param>
 		/// <param name="seh">Event handler to be chained to the external client's event</param>
-		public void AddHandler(EventHandler eh, ServerEventHandler seh)
+		public void AddHandler(Delegate eh, ServerEventHandler seh)
 		{
 			if (handlerList == null)
-				handlerList = new Dictionary<EventHandler, Queue<ServerEventHandler>>();
+				handlerList = new Dictionary<Delegate, Queue<ServerEventHandler>>();
 
 			Queue<ServerEventHandler> handlers = null;
 			if (!handlerList.TryGetValue(eh, out handlers))
@@ -906,7 +906,7 @@ namespace ObvaRo.Remoting
 		/// Stop listening to the event
 		/// </summary>
 		/// <param name="eh">Internal handler</param>
-		public void RemoveHandler(EventHandler eh)
+		public void RemoveHandler(Delegate eh)
 		{
 			if (handlerList == null)
 				return;

@@ -96,32 +96,35 @@ namespace ObvaRo.Remoting {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": GetIrDaPacket()", "RR_MUX"); }
-            actRR.GetIrDaPacket(timeout);
+            // No device interface reads IrDa packets any more.
+            throw new NotImplementedException();
         }
 
         public void OutputIrDaPacket(IrDaPacket outSig) {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": OutputIrDaPacket()", "RR_MUX"); }
-            actRR.OutputIrDaPacket(outSig);
+            // No device interface outputs IrDa packets any more.
+            throw new NotImplementedException();
         }
 
         public void OutputFlashCodeSignal(FlashCodeSignal outSig) {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": OutputFlashCodeSignal()", "RR_MUX"); }
-            actRR.OutputFlashCodeSignal(outSig);
+            // No device interface outputs flash-code signals.
+            throw new NotImplementedException();
         }
 
         /// <summary>
         /// Like GetIrDaPacket, this returns nothing. Any result has to come from the device's
         /// events.
         /// </summary>
-        public void GetModulatedKeyboardSignal(int timeout) {
+        public void GetKeyboardModulatedSignal(int timeout) {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": GetModulatedKeyboardSignal()", "RR_MUX"); }
-            actRR.GetModulatedKeyboardSignal(timeout);
+            actRR.GetKeyboardModulatedSignal(timeout);
         }
 
         public bool RCDetectorEnabled {
@@ -190,13 +193,13 @@ namespace ObvaRo.Remoting {
             actRR.StopTestSignal();
         }
 
-        public event EventHandler LearningSignalIn {
+        public event EventHandler<SignalEventArgs> LearningSignalIn {
             add {
                 IObvaRo3 actRR = rrMux.ActualRR;
                 if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": LearningSignalIn_add", "RR_MUX"); }
                 // The handler's Target must be a ServerEventHandler. Otherwise "as" yields null
                 // and target.Key throws NullReferenceException before anything is registered.
-                LocalEventHandlerWrapper localWrapper = new LocalEventHandlerWrapper(value);
+                LocalEventHandlerWrapper localWrapper = new LocalEventHandlerWrapper((s, e) => value(s, (SignalEventArgs)e));
                 ServerEventHandler target = value.Target as ServerEventHandler;
                 // Add runs before the device subscription. A second add with the same key throws
                 // ArgumentException here, so the device never gets two wrappers for one key.
@@ -217,13 +220,13 @@ namespace ObvaRo.Remoting {
             }
         }
 
-        public event EventHandler RCDetectorSignalIn {
+        public event EventHandler<SignalEventArgs> RCDetectorSignalIn {
             add {
                 IObvaRo3 actRR = rrMux.ActualRR;
                 if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": RCDetectorSignalIn_add", "RR_MUX"); }
                 // Same rules as LearningSignalIn: the Target must be a ServerEventHandler, and a
                 // duplicate key throws before the device is subscribed.
-                LocalEventHandlerWrapper localWrapper = new LocalEventHandlerWrapper(value);
+                LocalEventHandlerWrapper localWrapper = new LocalEventHandlerWrapper((s, e) => value(s, (SignalEventArgs)e));
                 ServerEventHandler target = value.Target as ServerEventHandler;
                 // Registered before subscribing, so a failed Add leaves the device without this
                 // wrapper.
@@ -307,14 +310,14 @@ namespace ObvaRo.Remoting {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": OutputModulatedSignal()", "RR_MUX"); }
-            ((IObvaRo)actRR).OutputModulatedSignal(outSig);
+            ((IObvaRo3)actRR).OutputModulatedSignal(outSig);
         }
 
         public void OutputModulatedSignal(IRPacket outSig, bool cacheSignalData) {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": OutputModulatedSignal()", "RR_MUX"); }
-            ((IObvaRo)actRR).OutputModulatedSignal(outSig, cacheSignalData);
+            ((IObvaRo3)actRR).OutputModulatedSignal(outSig, cacheSignalData);
         }
 
         public double EndOfSignalTimeout {
@@ -390,6 +393,41 @@ namespace ObvaRo.Remoting {
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": ModFreqToVal()", "RR_MUX"); }
             return actRR.ModFreqToVal(modFreq);
+        }
+
+        public void Connect() {
+            IObvaRo3 actRR = rrMux.ActualRR;
+            rrMux.SetBusy();
+            if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": Connect()", "RR_MUX"); }
+            actRR.Connect();
+        }
+
+        public void Disconnect() {
+            IObvaRo3 actRR = rrMux.ActualRR;
+            rrMux.SetBusy();
+            if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": Disconnect()", "RR_MUX"); }
+            actRR.Disconnect();
+        }
+
+        public bool IsConnected {
+            get {
+                IObvaRo3 actRR = rrMux.ActualRR;
+                rrMux.SetBusy();
+                if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": IsConnected_get", "RR_MUX"); }
+                return actRR.IsConnected;
+            }
+        }
+
+        /// <summary>
+        /// The device's marshaller; it works on the multiplexer's side only.
+        /// </summary>
+        public ISignalDataMarshaller SignalDataMarshaller {
+            get {
+                IObvaRo3 actRR = rrMux.ActualRR;
+                rrMux.SetBusy();
+                if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": SignalDataMarshaller_get", "RR_MUX"); }
+                return actRR.SignalDataMarshaller;
+            }
         }
 
         #region IDisposable Members

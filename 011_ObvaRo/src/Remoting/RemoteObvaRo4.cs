@@ -26,6 +26,8 @@ namespace ObvaRo.Remoting
 		/// <summary>
 		/// Constructor
 		/// </summary>
+        public event EventHandler<ObvaRo4.StreamIO.ConnStateChangedEventArgs> ConnStateChanged;
+
         public RemoteObvaRo4(ObvaRoMultiplexer initRRMux)
             : base(initRRMux)
         { 
@@ -36,7 +38,7 @@ namespace ObvaRo.Remoting
         /// Subscriptions are keyed by the ServerEventHandler behind the delegate; value.Target must
         /// be one, or serverEvent is null and reading its Key throws.
         /// </summary>
-        public event EventHandler IROutputsChanged
+        public event EventHandler<IROutputChangedEventArgs> IROutputsChanged
         {
             add
             {	
@@ -49,7 +51,7 @@ namespace ObvaRo.Remoting
 
 				// Cast the event to the server event type to get the key and create
 				// a unique wrapper for this new event handler
-				LocalEventHandlerWrapper localEventHandlerWrapper = new LocalEventHandlerWrapper(value);
+				LocalEventHandlerWrapper localEventHandlerWrapper = new LocalEventHandlerWrapper((s, e) => value(s, (IROutputChangedEventArgs)e));
 				// Dictionary.Add throws on a key already present, so a subscriber can hold only
 				// one IROutputsChanged registration at a time.
 				ServerEventHandler serverEvent = value.Target as ServerEventHandler;
@@ -58,7 +60,7 @@ namespace ObvaRo.Remoting
                 this.irOutputsChangedEvents.Add(serverEvent.Key, localEventHandlerWrapper);
 
                 // Add the wrapper as an event handler to the server
-                irObvaRo4.IROutputsChanged += new EventHandler(localEventHandlerWrapper.EventHandler);
+                irObvaRo4.IROutputsChanged += localEventHandlerWrapper.EventHandler;
             }
             // The indexer throws KeyNotFoundException for a key that was never added, so removing
             // twice or without a prior add fails.
@@ -78,7 +80,7 @@ namespace ObvaRo.Remoting
 				
                 // This detaches from the device selected now; if ActualRR changed since add, the
                 // wrapper stays attached to the earlier device.
-                irObvaRo4.IROutputsChanged -= new EventHandler(localEventHandlerWrapper.EventHandler);
+                irObvaRo4.IROutputsChanged -= localEventHandlerWrapper.EventHandler;
 
                 // The entry is removed only after the device unsubscribe returns, so a throwing
                 // device leaves the key in place for a later retry.
@@ -141,8 +143,10 @@ namespace ObvaRo.Remoting
 			irObvaRo4.Disconnect();
         }
 
-        public bool IsConnected()
-        {	
+        public new bool IsConnected
+        {
+            get
+            {
             IObvaRo4 irObvaRo4 = rrMux.ActualRR as IObvaRo4;
 
 			rrMux.SetBusy();
@@ -150,10 +154,11 @@ namespace ObvaRo.Remoting
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose)
                 Trace.WriteLine(rrMux.GetCallCxt() + ": IsConnected()", "RR_MUX");
             
-			return irObvaRo4.IsConnected();
+			return irObvaRo4.IsConnected;
+            }
         }
 
-        public void EnableIROutput(int output)
+        public void EnableIROutput(int output, int power)
         {
             IObvaRo4 irObvaRo4 = rrMux.ActualRR as IObvaRo4;
 
@@ -162,7 +167,7 @@ namespace ObvaRo.Remoting
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose)
                 Trace.WriteLine(rrMux.GetCallCxt() + ": EnableIROutput()", "RR_MUX");
             
-			irObvaRo4.EnableIROutput(output);
+			irObvaRo4.EnableIROutput(output, power);
         }
 
         public bool HighPowerOutput
@@ -176,7 +181,8 @@ namespace ObvaRo.Remoting
                 if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose)
                     Trace.WriteLine(rrMux.GetCallCxt() + ": HighPowerOutput_get", "RR_MUX");
                 
-				return irObvaRo4.HighPowerOutput;
+				// No device interface has a high-power switch any more (outputs take a power level).
+				throw new NotImplementedException();
             }
             set
             {
@@ -187,7 +193,7 @@ namespace ObvaRo.Remoting
                 if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose)
                     Trace.WriteLine(rrMux.GetCallCxt() + ": HighPowerOutput_set", "RR_MUX");
 
-                irObvaRo4.HighPowerOutput = value;
+                throw new NotImplementedException();
             }
         }
 
@@ -220,7 +226,7 @@ namespace ObvaRo.Remoting
         /// The array is passed through as the device returns or accepts it; this proxy neither
         /// copies nor checks its length against NoIROutputs.
         /// </summary>
-        public bool[] EnabledIROutputs
+        public OutputList EnabledIROutputs
         {
             get
             {
@@ -246,7 +252,7 @@ namespace ObvaRo.Remoting
             }
         }
 
-        public int NoIROutputs
+        public int NumIROutputs
         {
             get
             {
@@ -257,7 +263,7 @@ namespace ObvaRo.Remoting
                 if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose)
                     Trace.WriteLine(rrMux.GetCallCxt() + ": NoIROutputs_get", "RR_MUX");
                 
-				return irObvaRo4.NoIROutputs;
+				return irObvaRo4.NumIROutputs;
             }
         }        
     }

@@ -74,22 +74,25 @@ namespace ObvaRo.Remoting
 
         public void GetIrDaPacket(int timeout)
         {
-             cc.GetIrDaPacket(timeout);
+             // No device interface reads IrDa packets any more.
+             throw new NotImplementedException();
         }
         
         public void OutputIrDaPacket(IR.IrDaPacket outSig)
         {
-            cc.OutputIrDaPacket(outSig);
+            // No device interface outputs IrDa packets any more.
+            throw new NotImplementedException();
         }
 
 		public void OutputFlashCodeSignal(FlashCodeSignal outSig)
 		{
-			cc.OutputFlashCodeSignal(outSig);
+			// No device interface outputs flash-code signals.
+			throw new NotImplementedException();
 		}
 
-		public void GetModulatedKeyboardSignal(int timeout)
+		public void GetKeyboardModulatedSignal(int timeout)
 		{
-			cc.GetModulatedKeyboardSignal(timeout);
+			cc.GetKeyboardModulatedSignal(timeout);
 		}
         
         public bool RCDetectorEnabled
@@ -143,15 +146,15 @@ namespace ObvaRo.Remoting
             cc.StopTestSignal();
         }
 
-		public event System.EventHandler LearningSignalIn
+		public event System.EventHandler<SignalEventArgs> LearningSignalIn
 		{
 			add
 			{
 				if (learningSigInEVH == null)
 					learningSigInEVH = new RemoteEventHandlerList();
-				ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler(value, this));
+				ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler((s, e) => value(s, (SignalEventArgs)e), this));
 				learningSigInEVH.AddHandler(value, seh);
-				cc.LearningSignalIn += new EventHandler(seh.EventHandler);
+				cc.LearningSignalIn += seh.EventHandler;
 			}
 			remove
 			{
@@ -159,21 +162,21 @@ namespace ObvaRo.Remoting
 				{
 					ServerEventHandler seh = learningSigInEVH[value];
 					if (seh != null)
-						cc.LearningSignalIn -= new EventHandler(seh.EventHandler);
+						cc.LearningSignalIn -= seh.EventHandler;
 					learningSigInEVH.RemoveHandler(value);
 				}
 			}
 		}
 
-        public event System.EventHandler RCDetectorSignalIn
+        public event System.EventHandler<SignalEventArgs> RCDetectorSignalIn
         {
             add
             {
                 if (rcDetectorSigInEVH == null)
                     rcDetectorSigInEVH = new RemoteEventHandlerList();
-                ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler(value, this));
+                ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler((s, e) => value(s, (SignalEventArgs)e), this));
                 rcDetectorSigInEVH.AddHandler(value, seh);
-                cc.RCDetectorSignalIn += new EventHandler(seh.EventHandler);
+                cc.RCDetectorSignalIn += seh.EventHandler;
             }
             remove
             {
@@ -181,7 +184,7 @@ namespace ObvaRo.Remoting
                 {
                     ServerEventHandler seh = rcDetectorSigInEVH[value];
                     if (seh != null)
-                        cc.RCDetectorSignalIn -= new EventHandler(seh.EventHandler);
+                        cc.RCDetectorSignalIn -= seh.EventHandler;
                     rcDetectorSigInEVH.RemoveHandler(value);
                 }
             }
@@ -232,12 +235,12 @@ namespace ObvaRo.Remoting
 
         public void OutputModulatedSignal(IRPacket outSig)
         {
-            ((IObvaRo)cc).OutputModulatedSignal(outSig);
+            ((IObvaRo3)cc).OutputModulatedSignal(outSig);
         }
 
         public void OutputModulatedSignal(IRPacket outSig, bool cacheSignalData)
         {
-            ((IObvaRo)cc).OutputModulatedSignal(outSig, cacheSignalData);
+            ((IObvaRo3)cc).OutputModulatedSignal(outSig, cacheSignalData);
         }
 
         public double EndOfSignalTimeout
@@ -291,6 +294,32 @@ namespace ObvaRo.Remoting
             return cc.ModFreqToVal(modFreq);
         }
 
+        public void Connect()
+        {
+            cc.Connect();
+        }
+
+        public void Disconnect()
+        {
+            cc.Disconnect();
+        }
+
+        public bool IsConnected
+        {
+            get
+            {
+                return cc.IsConnected;
+            }
+        }
+
+        public ISignalDataMarshaller SignalDataMarshaller
+        {
+            get
+            {
+                return cc.SignalDataMarshaller;
+            }
+        }
+
         public void Dispose()
         {
             return;
@@ -310,15 +339,15 @@ namespace ObvaRo.Remoting
             cd = remoteRR4;
         }
 
-        public event System.EventHandler IROutputsChanged
+        public event System.EventHandler<IROutputChangedEventArgs> IROutputsChanged
         {
             add
             {
                 if (irOutputsChangedEVH == null)
                     irOutputsChangedEVH = new RemoteEventHandlerList();
-                ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler(value, this));
+                ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler((s, e) => value(s, (IROutputChangedEventArgs)e), this));
                 irOutputsChangedEVH.AddHandler(value, seh);
-                cd.IROutputsChanged += new EventHandler(seh.EventHandler);
+                cd.IROutputsChanged += seh.EventHandler;
             }
             remove
             {
@@ -326,11 +355,13 @@ namespace ObvaRo.Remoting
                 {
                     ServerEventHandler seh = irOutputsChangedEVH[value];
                     if (seh != null)
-                        cd.IROutputsChanged -= new EventHandler(seh.EventHandler);
+                        cd.IROutputsChanged -= seh.EventHandler;
                     irOutputsChangedEVH.RemoveHandler(value);
                 }
             }
         }
+
+        public event EventHandler<ObvaRo4.StreamIO.ConnStateChangedEventArgs> ConnStateChanged;
 
         public void LockRR4()
         {
@@ -352,25 +383,29 @@ namespace ObvaRo.Remoting
             cd.Disconnect();
         }
 
-        public bool IsConnected()
+        public new bool IsConnected
         {
-            return cd.IsConnected();
+            get
+            {
+                return cd.IsConnected;
+            }
         }
         
-        public void EnableIROutput(int output)
+        public void EnableIROutput(int output, int power)
         {
-            cd.EnableIROutput(output);
+            cd.EnableIROutput(output, power);
         }
 
         public bool HighPowerOutput
         {
             get
             {
-                return cd.HighPowerOutput;
+                // No device interface has a high-power switch any more (outputs take a power level).
+                throw new NotImplementedException();
             }
             set
             {
-                cd.HighPowerOutput = value;
+                throw new NotImplementedException();
             }
         }
 
@@ -384,7 +419,7 @@ namespace ObvaRo.Remoting
             cd.SetAllIROutputsEnabled(onOff);
         }
 
-        public bool[] EnabledIROutputs
+        public OutputList EnabledIROutputs
         {
             get
             {
@@ -396,12 +431,12 @@ namespace ObvaRo.Remoting
             }
         }
 
-        public int NoIROutputs
+        public int NumIROutputs
         {
             get
             {
                 if (noIROutputs == -1)
-                    noIROutputs = cd.NoIROutputs;
+                    noIROutputs = cd.NumIROutputs;
                 return noIROutputs;
             }
         }

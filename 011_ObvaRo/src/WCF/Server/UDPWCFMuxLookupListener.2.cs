@@ -8,18 +8,23 @@ namespace ObvaRo.WCF.Server
         /// <summary>
         /// The reply for one mux: the packed RRMuxUDPDataBlock header followed by the machine name.
         /// </summary>
-        internal static unsafe byte[] CreateUDPDataBlock(IWCFMuxDescriptor mux)
+        internal static byte[] CreateUDPDataBlock(IWCFMuxDescriptor mux)
         {
-            byte[] name = Encoding.ASCII.GetBytes(mux.MachineName);
+            return CreateUDPDataBlock(mux.LocalPort, mux.MachineName, mux.PhysicalDeviceLocationInfo.RRType);
+        }
+
+        internal static unsafe byte[] CreateUDPDataBlock(int port, string machineName, LocationInfo.ObvaRoType rrType)
+        {
+            byte[] name = Encoding.ASCII.GetBytes(machineName);
             int headerSize = Marshal.SizeOf(typeof(RRMuxUDPDataBlock));
             byte[] block = new byte[headerSize + name.Length];
             fixed (byte* p = block)
             {
                 *(RRMuxUDPDataBlock*)p = new RRMuxUDPDataBlock
                 {
-                    port = mux.LocalPort,
+                    port = port,
                     machNameLen = name.Length,
-                    RRType = (int)mux.PhysicalDeviceLocationInfo.RRType
+                    RRType = (int)rrType
                 };
             }
             name.CopyTo(block, headerSize);
