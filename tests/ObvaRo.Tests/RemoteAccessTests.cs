@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -7,19 +9,32 @@ using System.Threading.Tasks;
 using ObvaRo.IR;
 using ObvaRo.ObvaRo2;
 using ObvaRo.ObvaRo2.StreamIO;
+using ObvaRo.ObvaRo4;
+using ObvaRo.ObvaRo4.StreamIO.IP;
 using ObvaRo.ObvaRo4.StreamIO.X;
+using ObvaRo.Remoting;
 using ObvaRo.StreamIO;
+using ObvaRo.Util;
 using ObvaRo.WCF.Server;
 using Xunit;
 
 namespace ObvaRo.Tests {
   /// <summary>
+  /// The multiplexer lookup port and the device ports are fixed, and the device tests use them too: these tests run
+  /// on their own.
+  /// </summary>
+  [CollectionDefinition("FixedPorts", DisableParallelization = true)]
+  public class FixedPortsCollection {
+  }
+
+  /// <summary>
   /// The remote-access and older device layers of 011, each over 127.0.0.1.
   /// </summary>
+  [Collection("FixedPorts")]
   public class RemoteAccessTests {
     static ModulatedSignal TestSignal() {
       return new ModulatedSignal {
-        Name = "Power", ModulationFreq = 36000, Lengths = new[] { 0.5, 1.5 },
+        Name = "Power", ModulationFreq = 40000, Lengths = new[] { 0.5, 1.5 },
         SigData = new byte[] { 0, 1, 0, 0, 1 }, NoRepeats = 1, IntraSigPause = 40
       };
     }
@@ -106,6 +121,53 @@ namespace ObvaRo.Tests {
       }
       finally {
         UDPWCFMuxLookupListener.Stop();
+      }
+    }
+
+    static byte[] Lookup() {
+      using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) {
+        client.Client.ReceiveTimeout = 2000;
+        client.Send(new byte[] { 0, 0, 0, 1 }, 4, new IPEndPoint(IPAddress.Loopback, UDPWCFMuxLookupListener.UDP_LISTENER_PORT));
+        IPEndPoint from = null;
+        return client.Receive(ref from);
+      }
+    }
+
+    /// <summary>
+    /// The .NET Remoting multiplexer shares the device stand-in (an XPort network box): a client finds it by the
+    /// lookup, connects by the port and type it answers, and one signal passes through to the device.
+    /// </summary>
+    [Fact]
+    public void RemotingMultiplexerIsFoundByTheLookupAndPassesOneSignalToTheDevice() {
+      string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
+      var device = Process.Start(new ProcessStartInfo("mono", "\"" + standIn + "\" --xport") {
+        UseShellExecute = false, RedirectStandardOutput = true
+      });
+      var free = new TcpListener(IPAddress.Loopback, 0);
+      free.Start();
+      int muxPort = ((IPEndPoint)free.LocalEndpoint).Port;
+      free.Stop();
+      try {
+        device.StandardOutput.ReadLine();
+        LocationInfo physical = ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
+        ObvaRoMultiplexer.GetRRMuxServerInstance(physical, muxPort);
+
+        byte[] reply = Lookup();
+        Assert.Equal(muxPort, BitConverter.ToInt32(reply, 0));
+        var remote = (IObvaRo4)ObvaRoMultiplexer.GetRRMuxClientInstance(IPAddress.Loopback, muxPort,
+          (LocationInfo.ObvaRoType)BitConverter.ToInt32(reply, 8));
+        remote.EnableIROutput(2, 100);
+        remote.OutputModulatedSignal(TestSignal());
+        string line;
+        while ((line = device.StandardOutput.ReadLine()) != null && !line.StartsWith("IR output on")) {
+        }
+        Assert.StartsWith("IR output on 2", line);
+        Assert.Contains("carrier 40000 Hz", line);
+      }
+      finally {
+        ObvaRoMultiplexer.DisposeOfAll();
+        RRUtil.DisposeOfAllRedRats();
+        if (!device.HasExited) device.Kill();
       }
     }
   }
