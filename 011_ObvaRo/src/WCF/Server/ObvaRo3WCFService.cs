@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace ObvaRo.WCF.Server
 {
@@ -92,12 +93,12 @@ namespace ObvaRo.WCF.Server
         /// Calls the device the way every member here does: traced, with device errors sent back as
         /// FaultException&lt;ExceptionDetail&gt;.
         /// </summary>
-        protected T Forward<T>(Func<T> call, string value = null)
+        protected T Forward<T>(Func<T> call, string value = null, [CallerMemberName] string member = null)
         {
             try
             {
                 if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
-                    Trace.WriteLine($"{CallContext}: {new StackTrace().GetFrame(1).GetMethod().Name} ({value})", "RR_MUX");
+                    Trace.WriteLine($"{CallContext}: {member} ({value})", "RR_MUX");
                 return call();
             }
             catch (Exception ex)
@@ -107,9 +108,9 @@ namespace ObvaRo.WCF.Server
             }
         }
 
-        protected void Forward(Action call, string value = null)
+        protected void Forward(Action call, string value = null, [CallerMemberName] string member = null)
         {
-            Forward(() => { call(); return true; }, value);
+            Forward(() => { call(); return true; }, value, member);
         }
 
         protected void PhysicalRR3LearningSignalIn(object sender, EventArgs e)
