@@ -124,15 +124,6 @@ namespace ObvaRo.Tests {
       }
     }
 
-    static byte[] Lookup() {
-      using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) {
-        client.Client.ReceiveTimeout = 2000;
-        client.Send(new byte[] { 0, 0, 0, 1 }, 4, new IPEndPoint(IPAddress.Loopback, UDPWCFMuxLookupListener.UDP_LISTENER_PORT));
-        IPEndPoint from = null;
-        return client.Receive(ref from);
-      }
-    }
-
     /// <summary>
     /// The .NET Remoting multiplexer shares the device stand-in (an XPort network box): a client finds it by the
     /// lookup, connects by the port and type it answers, and one signal passes through to the device.
@@ -152,7 +143,13 @@ namespace ObvaRo.Tests {
         LocationInfo physical = ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
         ObvaRoMultiplexer.GetRRMuxServerInstance(physical, muxPort);
 
-        byte[] reply = Lookup();
+        byte[] reply;
+        using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) {
+          client.Client.ReceiveTimeout = 2000;
+          client.Send(new byte[] { 0, 0, 0, 1 }, 4, new IPEndPoint(IPAddress.Loopback, ObvaRoMultiplexer.UDP_LISTENER_PORT));
+          IPEndPoint from = null;
+          reply = client.Receive(ref from);
+        }
         Assert.Equal(muxPort, BitConverter.ToInt32(reply, 0));
         var remote = (IObvaRo4)ObvaRoMultiplexer.GetRRMuxClientInstance(IPAddress.Loopback, muxPort,
           (LocationInfo.ObvaRoType)BitConverter.ToInt32(reply, 8));
