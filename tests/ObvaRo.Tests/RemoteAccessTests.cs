@@ -15,6 +15,7 @@ using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.Remoting;
 using ObvaRo.StreamIO;
 using ObvaRo.Util;
+using ObvaRo.Util.Serialization;
 using ObvaRo.WCF.Server;
 using Xunit;
 
@@ -126,12 +127,17 @@ namespace ObvaRo.Tests {
 
     /// <summary>
     /// The .NET Remoting multiplexer shares the device stand-in (an XPort network box): a client finds it by the
-    /// lookup, connects by the port and type it answers, and one signal passes through to the device.
+    /// lookup, connects by the port and type it answers, one signal passes through to the device, and a signal the
+    /// device learns comes back to the client's event.
     /// </summary>
     [Fact]
-    public void RemotingMultiplexerIsFoundByTheLookupAndPassesOneSignalToTheDevice() {
+    public void RemotingMultiplexerIsFoundByTheLookupPassesOneSignalToTheDeviceAndOneLearnedBack() {
       string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
-      var device = Process.Start(new ProcessStartInfo("mono", "\"" + standIn + "\" --xport") {
+      string signalFile = Path.GetTempFileName() + ".xml";
+      var learnSignal = TestSignal();
+      learnSignal.Lengths = new[] { 0.6, 2.4 };
+      Serializer.IrPacketToXmlFile(learnSignal, signalFile);
+      var device = Process.Start(new ProcessStartInfo("mono", "\"" + standIn + "\" --xport --signal \"" + signalFile + "\"") {
         UseShellExecute = false, RedirectStandardOutput = true
       });
       var free = new TcpListener(IPAddress.Loopback, 0);
@@ -153,6 +159,9 @@ namespace ObvaRo.Tests {
         Assert.Equal(muxPort, BitConverter.ToInt32(reply, 0));
         var remote = (IObvaRo4)ObvaRoMultiplexer.GetRRMuxClientInstance(IPAddress.Loopback, muxPort,
           (LocationInfo.ObvaRoType)BitConverter.ToInt32(reply, 8));
+        // Under Mono the HTTP remoting channel keeps its connections to the multiplexer open: with the default limit of
+        // two connections per server the third call would time out (README).
+        ServicePointManager.DefaultConnectionLimit = 20;
         remote.EnableIROutput(2, 100);
         remote.OutputModulatedSignal(TestSignal());
         string line;
@@ -160,8 +169,20 @@ namespace ObvaRo.Tests {
         }
         Assert.StartsWith("IR output on 2", line);
         Assert.Contains("carrier 40000 Hz", line);
+
+        ModulatedSignal learned = null;
+        var learnedIn = new System.Threading.ManualResetEvent(false);
+        remote.LearningSignalIn += (sender, e) => {
+          learned = e.ModulatedSignal;
+          learnedIn.Set();
+        };
+        remote.GetModulatedSignal(5000);
+        Assert.True(learnedIn.WaitOne(5000));
+        Assert.Equal(learnSignal.Lengths.Length, learned.Lengths.Length);
+        Assert.Equal(2.4, learned.Lengths[1], 1);
       }
       finally {
+        File.Delete(signalFile);
         ObvaRoMultiplexer.DisposeOfAll();
         RRUtil.DisposeOfAllRedRats();
         if (!device.HasExited) device.Kill();
