@@ -321,7 +321,7 @@ namespace ObvaRo {
         /// The type of destination.
         /// Indicates RR-USB, RR3, etc etc..
         /// </summary>
-        public ObvaRoType RRType {
+        public virtual ObvaRoType RRType {
             set;
             get;
         }

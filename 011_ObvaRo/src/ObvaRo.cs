@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ObvaRo.ObvaRo3.USB;
 using ObvaRo.USB;
-using ObvaRo.USB.Xmos.Mono;
-using ObvaRo.USB.Xmos.Windows;
 
 namespace ObvaRo {
     /// <summary>
