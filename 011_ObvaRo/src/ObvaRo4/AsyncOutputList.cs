@@ -26,7 +26,7 @@ namespace ObvaRo.ObvaRo4
             {
                 if (outputPower[i] != OutputPower.OFF) //Avoid empty port entries.
                 {
-                    AsyncOutputPort port = new AsyncOutputPort(i + 1, SyncOutputList.OutputPowerToInt(outputPower[i]));
+                    AsyncOutputPort port = new AsyncOutputPort(i + 1, OutputListUtil.OutputPowerToInt(outputPower[i]));
                     list.Add(port);
                 }
             }
@@ -70,7 +70,7 @@ namespace ObvaRo.ObvaRo4
                 if (asyncList[i].PowerLevel != 0)
                 {
                     int port = asyncList[i].PortNumber;
-                    OutputPower pwr = SyncOutputList.IntToOutputPower(asyncList[i].PowerLevel);
+                    OutputPower pwr = OutputListUtil.IntToOutputPower(asyncList[i].PowerLevel);
                     outputPowerArray[port - 1] = pwr;
                 }
 
