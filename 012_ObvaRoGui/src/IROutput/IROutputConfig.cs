@@ -1,32 +1,84 @@
 using System;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Windows.Forms.Integration;
+using ObvaRo.Gui.ObvaRo4;
+using ObvaRo.Gui.ObvaRoX;
 using ObvaRo.ObvaRo4;
+using IROutputChangedEventArgs = ObvaRo.IROutput.IROutputChangedEventArgs;
 
 namespace ObvaRo.Gui.IROutput
 {
     /// <summary>
-    /// Modeless IR output configuration of an irNetBox or ObvaRo-X: the outputs the device has enabled are shown as a
-    /// new output group of the device, and each change is set on the device at once. OK keeps them as a named output
-    /// group of the device; Cancel drops the group. The device is connected while the dialog is open.
+    /// Modeless IR output configuration of an irNetBox or ObvaRo-X, with the output view SetOutputsDialog picks for the
+    /// device type. Each output changed in the view is set on the device at once, and the view then shows the outputs
+    /// read back from the device. The device is connected while the dialog is open.
     /// </summary>
-    public class IROutputConfig : SetOutputsDialog
+    public class IROutputConfig : Form
     {
-        public IROutputConfig(IObvaRo4 rr4) : base(DeviceGroup(rr4), rr4.LocationInformation.RRType)
+        private readonly IObvaRo4 rr4;
+
+        private event EventHandler IrOutputsChanged;
+
+        public IROutputConfig(IObvaRo4 rr4)
         {
+            this.rr4 = rr4;
+            LocationInfo.ObvaRoType rrType = rr4.LocationInformation.RRType;
             Text = "IR Output Configuration - " + rr4.LocationInformation;
-            IrOutputsChanged += (s, e) => irGroup.EnableOutputs(rr4);
+            ClientSize = new Size(390, 100);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            if (LocationInfo.IsObvaRo4(rrType) && LocationInfo.IsMKIV(rrType))
+            {
+                var panel = new PowerLevelDisplayPanel { Location = new Point(8, 8), Size = new Size(367, 85) };
+                Controls.Add(panel);
+                IrOutputsChanged += panel.OnIrOutputsChanged;
+                panel.SingleIrOutputChanged += (s, e) => SetOutput(((PowerLevelDisplayPanel.MKIVPanelOpChangedEventArgs)e).MKIVOutputPort);
+            }
+            else if (LocationInfo.IsObvaRo4(rrType))
+            {
+                var ledView = new LEDView { RR4Type = rrType, Location = new Point(90, 20), Size = new Size(209, 56) };
+                if (!LocationInfo.IsMKIII(rrType)) ledView.HideTrackbar();
+                Controls.Add(ledView);
+                IrOutputsChanged += ledView.OnIrOutputsChanged;
+                ledView.SingleIrOutputChanged += (s, e) => SetOutput(e is LEDView.MKIIILedOpChangedEventArgs mkIII
+                    ? new OutputPort(mkIII.MKIIIOutputPort.PortNumber, mkIII.MKIIIOutputPort.PowerLevel)
+                    : new OutputPort(((LEDView.MKIILedOpChangedEventArgs)e).SelectedPort, ((LEDView.MKIILedOpChangedEventArgs)e).OutputPower));
+            }
+            else if (LocationInfo.IsObvaRoX(rrType))
+            {
+                AddPortSelector();
+            }
+            else
+            {
+                throw new ArgumentException("This device has no IR output configuration: " + rr4.LocationInformation);
+            }
+            rr4.Connect();
             FormClosed += (s, e) => rr4.Disconnect();
+            OnIrOutputsChanged();
         }
 
-        private static IROutputGroup DeviceGroup(IObvaRo4 rr4)
+        /// <summary>
+        /// The WPF view stays in a method of its own, so the other views open where WPF is missing.
+        /// </summary>
+        private void AddPortSelector()
         {
-            LocationInfo li = rr4.LocationInformation;
-            if (!LocationInfo.IsObvaRo4(li.RRType) && !LocationInfo.IsObvaRoX(li.RRType))
-                throw new ArgumentException("This device has no IR output configuration: " + li);
-            rr4.Connect();
-            var groups = new IROutputGroupCollection(li);
-            var group = new IROutputGroup(groups.RegKeyName, IROutputGroupCollection.GetUniqueNewName(groups), groups);
-            foreach (OutputPort op in rr4.EnabledIROutputs) group.SetOutputState(op.PortNumber, op.PowerLevel);
-            return group;
+            var selector = new PowerLevelPortSelector();
+            Controls.Add(new ElementHost { Location = new Point(60, 20), Size = new Size(270, 57), Child = selector });
+            IrOutputsChanged += selector.OnIrOutputsChanged;
+            selector.SingleIrOutputChanged += (s, e) => SetOutput(((PowerLevelPortSelector.OpChangedEventArgs)e).OutputPort);
+        }
+
+        private void SetOutput(OutputPort op)
+        {
+            if (op.PowerLevel > 0) rr4.EnableIROutput(op.PortNumber, op.PowerLevel);
+            else rr4.DisableIROutput(op.PortNumber);
+            OnIrOutputsChanged();
+        }
+
+        private void OnIrOutputsChanged()
+        {
+            IrOutputsChanged?.Invoke(this, new IROutputChangedEventArgs(rr4.EnabledIROutputs));
         }
     }
 }

@@ -74,9 +74,9 @@ namespace ObvaRo.Gui.ObvaRo4
         {
             if (updating) return;
             int power = leds[port - 1].Checked ? IROutputGroup.OutputPowerToInt(OutputPower.LOW) : 0;
+            OnSetOutputPower(port, power);
             if (power > 0) SelectPort(port);
             else if (port == currentPort) DisableTrackbar();
-            OnSetOutputPower(port, power);
         }
 
         private void SelectPort(int port)

@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ObvaRo.AvDeviceDb;
+using ObvaRo.Config;
+using ObvaRo.Gui;
+using ObvaRo.Gui.IROutput;
+using ObvaRo.Gui.ObvaRoList;
+using ObvaRo.IR;
+using ObvaRo.SignalDbUtil;
+using ObvaRo.Util;
+using ObvaRo.Util.Serialization;
+using Xunit;
+using static ObvaRo.Tests.Dialogs;
+
+namespace ObvaRo.Tests
+{
+    /// <summary>
+    /// The device jobs of the signal database utility (017), started from its menus with the dialogs answered from the
+    /// test, against the device stand-in (stubs/DeviceStandIn) on 127.0.0.1, added through Add (IP Address).
+    /// </summary>
+    [Collection("WinForms")]
+    public class DeviceMenuTests : IDisposable
+    {
+        private const string KEY = Configuration.RootKey + "\\SignalDBUtil";
+        private const string ADDRESS = "127.0.0.1";
+        private static readonly double[] Nec = { 9.0, 4.5, 0.56, 1.69 };
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "DeviceMenuTests-" + Guid.NewGuid().ToString("N"));
+        private readonly Dictionary<string, object> savedOptions;
+        private readonly List<string> standInLines = new List<string>();
+        private Process standIn;
+        private SignalDbUtilForm form;
+
+        public DeviceMenuTests()
+        {
+            Directory.CreateDirectory(dir);
+            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
+                savedOptions = key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
+            SetOption("DisableAutoUpdate", "True");
+            SetOption("IncludeIrNbInSearch", false);
+            SetOption("LoadLastFile", false);
+            SetOption("DefaultObvaRo", "null");
+        }
+
+        public void Dispose()
+        {
+            form?.Dispose();
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
+            RRUtil.DisposeOfAllRedRats();
+            if (standIn != null && !standIn.HasExited) standIn.Kill();
+            Directory.Delete(dir, true);
+            Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + 0x12345, false);
+            Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\00-23-2D-5A-00-01", false);
+            try
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(KEY);
+            }
+            catch (IOException)
+            {
+                // Mono's registry may still be writing the key's values file.
+                Thread.Sleep(200);
+                Registry.CurrentUser.DeleteSubKeyTree(KEY);
+            }
+            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
+                foreach (var option in savedOptions) key.SetValue(option.Key, option.Value);
+        }
+
+        [Fact]
+        public void AddedDeviceIsFoundAgainBySearchAndChosenDefaultKeptAfterRestart()
+        {
+            StartStandIn();
+            StartForm();
+            AddByIpAddress(ADDRESS);
+            SetOption("IncludeIrNbInSearch", true);
+            string[] listed = null;
+            Run(() => { DeviceMenu.DropDownItems[0].PerformClick(); return 0; }, d =>
+            {
+                if (d is ObvaRoSearchDialog) return;
+                var list = Find<ListView>(d, null);
+                listed = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray();
+                list.Items[0].Selected = true;
+                Click("Select")(d);
+            }, true);
+            Assert.Equal(new[] { "ObvaRo-X IP" }, listed);
+            Assert.True(DeviceItems.Single().Checked);
+
+            form.Dispose();
+            RRUtil.DisposeOfAllRedRats();
+            StartForm();
+            Assert.Equal("ObvaRo-X IP", DeviceItems.Single().LocationInfo.ProductName);
+            Assert.True(DeviceItems.Single().Checked);
+        }
+
+        [Fact]
+        public void AddByInvalidIpAddressGivesErrorBox()
+        {
+            StartForm();
+            AddByIpAddress("999.1.2.3");
+            Assert.Single(Application.OpenForms.OfType<ExceptionMessageBox>(), box => All(box).Any(c => c.Text == "Error Connecting"));
+            Assert.Empty(DeviceItems);
+            Assert.False(form.IsDisposed);
+        }
+
+        [Fact]
+        public void TestSignalOutputSendsSelectedSignalThroughDevice()
+        {
+            StartStandIn();
+            StartWithDatabase();
+            SelectStandIn();
+            Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
+            Menu("Test Signal Output");
+            Assert.Contains("lengths 9 4.5 0.56 1.69 ms", WaitFor("IR output on"));
+        }
+
+        [Fact]
+        public void DecodeWindowNamesPressFromDatabase()
+        {
+            StartStandIn("--signal", SignalFile());
+            StartWithDatabase();
+            SelectStandIn();
+            Menu("Decode Window");
+            var decodeForm = Application.OpenForms.OfType<DecodeForm>().Single();
+            var output = Find<RichTextBox>(decodeForm, "outputTextBox");
+            Assert.True(WaitUntil(() => output.Text.Contains("TV: POWER")), output.Text);
+            decodeForm.Close();
+        }
+
+        [Fact]
+        public void CaptureParametersReadAndWrittenBack()
+        {
+            StartStandIn();
+            StartForm();
+            SelectStandIn();
+            decimal read = 0;
+            Run(() => Menu("Signal Capture Paramaters"), d =>
+            {
+                var minPause = All(d).OfType<NumericUpDown>().ElementAt(1);
+                read = minPause.Value;
+                minPause.Value = 12.5m;
+                Click("OK")(d);
+            });
+            Assert.Equal(10m, Math.Round(read, 1));
+            Assert.StartsWith("Capture parameters set: ", WaitFor("Capture parameters set"));
+            Run(() => Menu("Signal Capture Paramaters"), d =>
+            {
+                read = All(d).OfType<NumericUpDown>().ElementAt(1).Value;
+                Click("Cancel")(d);
+            });
+            Assert.Equal(12.5m, Math.Round(read, 1));
+        }
+
+        [Fact]
+        public void IrOutputConfigurationSetsPortPowerAndReadsItBack()
+        {
+            StartStandIn("--xport");
+            StartForm();
+            SelectStandIn();
+            Menu("IR Output Configuration");
+            var config = Application.OpenForms.OfType<IROutputConfig>().Single();
+            Find<CheckBox>(config, "2").Checked = true;
+            All(config).OfType<TrackBar>().Single().Value = 60;
+            Assert.Equal("IR outputs set: 2@60%", WaitFor("IR outputs set: 2@60%"));
+            config.Close();
+
+            Menu("IR Output Configuration");
+            config = Application.OpenForms.OfType<IROutputConfig>().Single();
+            Assert.Equal(new[] { "2" }, All(config).OfType<CheckBox>().Where(c => c.Checked).Select(c => c.Text));
+            config.Close();
+        }
+
+        [Fact]
+        public void AddSignalLearnsStandInSignal()
+        {
+            StartStandIn("--signal", SignalFile());
+            StartWithDatabase();
+            SelectStandIn();
+            Tree.SelectedNode = Tree.Nodes[0];
+            Run(() => Menu("Add Signal"), d =>
+            {
+                Type(Find<TextBox>(d, "sigNameTextBox"), "LEARNT");
+                Run(() => Find<Button>(d, "learnIRButton").PerformClick(), _ => { });
+                Find<Button>(d, "okButton").PerformClick();
+            });
+            var learnt = (ModulatedSignal)TreeDb().GetIRPacket("TV", "LEARNT");
+            Assert.Equal(Sig().MainSignal, learnt.MainSignal);
+            Assert.Equal(38000, learnt.ModulationFreq, 0);
+        }
+
+        [Fact]
+        public void WizardCaptureStepLearnsSelectedSignal()
+        {
+            StartStandIn("--signal", SignalFile());
+            StartWithDatabase();
+            SelectStandIn();
+            Tree.SelectedNode = Tree.Nodes[0];
+            Run(() => Menu("Using Wizard"), Click("nextButton"), Click("nextButton"), d =>
+            {
+                Find<ListView>(d, "signalListView").Items[0].Selected = true;
+                Run(() => Find<Button>(d, "startButton").PerformClick(), _ => { });
+                Find<Button>(d, "finishButton").PerformClick();
+            });
+            Assert.Equal(Sig().MainSignal, ((ModulatedSignal)TreeDb().GetIRPacket("TV", "POWER")).MainSignal);
+        }
+
+        #region Helpers
+
+        private static ModulatedSignal Sig()
+        {
+            return new ModulatedSignal { Name = "POWER", ModulationFreq = 38000, Lengths = Nec, MainSignal = new byte[] { 0, 1, 2, 2, 2, 3, 2 } };
+        }
+
+        private string SignalFile()
+        {
+            var file = Path.Combine(dir, "power.xml");
+            Serializer.IrPacketToXmlFile(Sig(), file);
+            return file;
+        }
+
+        private void StartStandIn(params string[] args)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
+            standIn = Process.Start(new ProcessStartInfo("mono", string.Join(" ", new[] { "\"" + exe + "\"", "--address", ADDRESS }.Concat(args)))
+            {
+                UseShellExecute = false, RedirectStandardOutput = true
+            });
+            standIn.OutputDataReceived += (s, e) => { if (e.Data != null) lock (standInLines) standInLines.Add(e.Data); };
+            standIn.BeginOutputReadLine();
+            WaitFor("stand-in");
+        }
+
+        private string WaitFor(string text)
+        {
+            string line = null;
+            WaitUntil(() => { lock (standInLines) return (line = standInLines.FirstOrDefault(l => l.Contains(text))) != null; });
+            Assert.True(line != null, "The stand-in printed no line with: " + text + "\n" + string.Join("\n", standInLines));
+            return line;
+        }
+
+        private static bool WaitUntil(Func<bool> done)
+        {
+            for (var end = DateTime.Now.AddSeconds(15); DateTime.Now < end; Thread.Sleep(20))
+            {
+                Application.DoEvents();
+                if (done()) return true;
+            }
+            return false;
+        }
+
+        private void StartForm()
+        {
+            // The start-up search warns when it finds nothing; the test host's arguments are no database either.
+            form = Run(() => new SignalDbUtilForm(), f => { if (!(f is ObvaRoSearchDialog)) f.Close(); }, true);
+            form.Show();
+        }
+
+        private void StartWithDatabase()
+        {
+            var db = new AVDeviceDB();
+            var tv = new AVDevice("TV", AVDevice.AVDeviceType.TV);
+            tv.AddSignal(Sig(), false);
+            db.AddAVDevice(tv);
+            var file = Path.Combine(dir, "db.xml");
+            GenericXmlSerializer<AVDeviceDB>.ToFile(db, file);
+            StartForm();
+            Run(() => Menu("Open Signal DB"), FileName(file));
+        }
+
+        private void AddByIpAddress(string address)
+        {
+            Run(() => DeviceMenu.DropDownItems[1].PerformClick(), d =>
+            {
+                Find<TextBox>(d, null).Text = address;
+                Click("OK")(d);
+            });
+        }
+
+        private void SelectStandIn()
+        {
+            AddByIpAddress(ADDRESS);
+            DeviceItems.Single().PerformClick();
+        }
+
+        private ToolStripMenuItem DeviceMenu => (ToolStripMenuItem)form.MainMenuStrip.Items[3];
+
+        private ObvaRoMenuItem[] DeviceItems => DeviceMenu.DropDownItems.OfType<ObvaRoMenuItem>().ToArray();
+
+        private TreeView Tree => All(form).OfType<TreeView>().Single();
+
+        private AVDeviceDB TreeDb()
+        {
+            var file = Path.Combine(dir, "saved.xml");
+            Run(() => Menu("Save As"), FileName(file));
+            return Serializer.AvDeviceDbFromXmlFile(file).Object;
+        }
+
+        private void Menu(string text)
+        {
+            form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(MenuItems).Single(i => i.Text == text).PerformClick();
+        }
+
+        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripMenuItem item)
+        {
+            return new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>().SelectMany(MenuItems));
+        }
+
+        private static void SetOption(string name, object value)
+        {
+            Configuration.Provider.GetOrCreateValue("SignalDBUtil", name, value).Value = value;
+        }
+
+        #endregion
+    }
+}
