@@ -10,7 +10,7 @@ using IROutputChangedEventArgs = ObvaRo.IROutput.IROutputChangedEventArgs;
 namespace ObvaRo.Gui.IROutput
 {
     /// <summary>
-    /// Modeless IR output configuration of an irNetBox or ObvaRo-X, with the output view SetOutputsDialog picks for the
+    /// Modeless IR output configuration of an ObvaRo4 network box or ObvaRo-X, with the output view SetOutputsDialog picks for the
     /// device type. Each output changed in the view is set on the device at once, and the view then shows the outputs
     /// read back from the device. The device is connected while the dialog is open.
     /// </summary>
