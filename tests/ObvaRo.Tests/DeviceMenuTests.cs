@@ -78,15 +78,18 @@ namespace ObvaRo.Tests
             AddByIpAddress(ADDRESS);
             SetOption("IncludeIrNbInSearch", true);
             string[] listed = null;
+            string props = null;
             Run(() => { DeviceMenu.DropDownItems[0].PerformClick(); return 0; }, d =>
             {
                 if (d is ObvaRoSearchDialog) return;
                 var list = Find<ListView>(d, null);
                 listed = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray();
                 list.Items[0].Selected = true;
+                Run(() => Click("Properties")(d), p => { props = Find<RichTextBox>(p, null).Text; Click("OK")(p); });
                 Click("Select")(d);
             }, true);
             Assert.Equal(new[] { "ObvaRo-X IP" }, listed);
+            Assert.Contains("Serial Number:\t\t" + 0x12345, props);
             Assert.True(DeviceItems.Single().Checked);
 
             form.Dispose();
