@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
-using ObvaRo.RemoteControl;
 
 namespace ObvaRo.Gui.RemoteControl
 {
