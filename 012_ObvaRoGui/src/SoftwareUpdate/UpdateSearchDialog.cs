@@ -7,7 +7,6 @@ using System.IO.Compression;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using ObvaRo.AppUtil;
 using ObvaRo.Config;
 
 namespace ObvaRo.Gui.SoftwareUpdate
