@@ -164,37 +164,6 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
             }
         }
 
-        public void GapPerformInquiry(int inquiryLength, int maxResponses)
-        {
-            Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceInfo, "GapPerformInquiry()", "BLUETOOTH");
-            SendGapCommand(GapCommand.Set_Inquiry_Mode, new byte[] { (byte)GapInquiryMode.Extended });
-            // The inquiry length is truncated to 16 bits and sent little-endian. For example,
-            // 0x0130 gives the bytes 0x30 and 0x01. maxResponses is truncated to one byte, so 256
-            // becomes 0.
-            byte[] pfx = BitConverter.GetBytes((UInt16)inquiryLength);
-            //  5 bytes for General Inquiry.
-            byte[] data = new byte[8] { 0, 0, 0, 0, 0, pfx[0], pfx[1], (byte)maxResponses };
-            SendGapCommand(GapCommand.Perform_Inquiry, data);
-        }
-
-        public void GapCancelInquiry()
-        {
-            Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceInfo, "GapCancelInquiry()", "BLUETOOTH");
-
-            SendGapCommand(GapCommand.Cancel_Inquiry, null);
-        }
-
-        public void GapQueryRemoteDeviceName(byte[] addressBytes)
-        {
-            SendGapCommand(GapCommand.Query_Remote_Device_Name, addressBytes);
-        }
-
-        public void LEScan()
-        {
-            Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceInfo, "Scan()", "BLUETOOTH");
-            throw new NotImplementedException("Have not yet done this...");
-        }
-
         public ModuleFactory.ModuleType ModuleType
         {
             get { return ModuleFactory.ModuleType.DUAL_BT_TI; }
@@ -238,41 +207,6 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
         public int PositionId
         {
             get { return positionId; }
-        }
-
-        public void LEAdvertise( BtTargetInfo target )
-        {
-            Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceInfo, "LEAdvertise()", "BLUETOOTH");
-            //  Defaults.
-            GapLeAdvertisingParameters advPars = new GapLeAdvertisingParameters
-            {
-                    AdvertisingIntervalMin   = 100,
-                    AdvertisingIntervalMax   = 100,
-                    AdvertisingChannelMap    = 0x07,
-                    ScanRequestFilter        = GAP_LE_Filter_Policy.NoFilter,
-                    ConnectRequestFilter     = GAP_LE_Filter_Policy.NoFilter,
-            };
-
-            GapLeConnectabilityParameters conPars = new GapLeConnectabilityParameters();
-            if( target == null )
-            {
-                conPars.ConnectabilityMode   = GAP_LE_Connectability_Mode.Connectable;
-                conPars.OwnAddressType        = GAP_LE_Address_Type.Public;
-            }
-            else
-            {
-                conPars.ConnectabilityMode   = GAP_LE_Connectability_Mode.DirectConnectable;
-                conPars.OwnAddressType        = GAP_LE_Address_Type.Public;
-                conPars.DirectAddressType    = target.LEAddressType;
-                conPars.DirectAddress        = target.AddressBytes;
-            }
-            // The leading 1 is placed ahead of the advertising and connectability parameter
-            // blocks, in that order.
-            List<byte> bytes = new List<byte>();
-            bytes.Add(1);
-            bytes.AddRange(advPars.ToData());
-            bytes.AddRange(conPars.ToData());
-            SendGapCommand(GapCommand.LE_Advertising_Enable, bytes.ToArray());
         }
 
         public void MakeDiscoverable(int time)
@@ -404,66 +338,6 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
                     Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceError, 
                         $"Unable to handle async command from '{commandReturn.subSystem}' subsystem.", "BLUETOOTH");
                     break;
-            }
-        }
-
-        protected void HandleAsyncGapMessage(TIDualBTProtocolHandler.CommandReturn commandReturn)
-        {
-            Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceInfo, 
-                $"HandleAsyncGapMessage() - GapEvent.{(GapEvent) commandReturn.opCode}", "BLUETOOTH");
-
-            switch (commandReturn.opCode)
-            {
-                case (byte)GapEvent.Inquiry_Entry_Result:
-                {
-                    GapInquiryEntryResultEvent?.Invoke(this, ObvaRo.Module.Bluetooth.TIDualBluetooth.Structs.GapInquiryEntryResult.StandardEntryFromData(commandReturn.data));
-                    break;
-                }
-
-                case (byte)GapEvent.Extended_Inquiry_Entry_Result:
-                {
-                    GapInquiryEntryResultEvent?.Invoke(this, ObvaRo.Module.Bluetooth.TIDualBluetooth.Structs.GapInquiryEntryResult.ExtendedEntryFromData(commandReturn.data));
-                    break;
-                }
-
-                case (byte)GapEvent.Inquiry_Result:
-                {
-                    GapInquiryResultEvent?.Invoke(this, new EventArgs());
-                    break;
-                }
-
-                case (byte)GapEvent.Remote_Name_Result:
-                {
-                    GapRemoteNameResultEvent?.Invoke(this, new GapRemoteNameEventData(commandReturn.data));
-                    break;
-                }
-
-                case (byte)GapEvent.LE_Connection_Complete:
-                {
-                    GapLeConnectionCompleteEvent?.Invoke(this, GapLeConnectionCompleteEventData.FromData(commandReturn.data));
-                    break;
-                }
-
-                case (byte)GapEvent.LE_Disconnection_Complete:
-                {
-                    GapLeDisconnectionCompleteEvent?.Invoke(this, GapLeDisconnectionCompleteEventData.FromData(commandReturn.data));
-                    break;
-                }
-
-                case (byte)GapEvent.Authentication:
-                case (byte)GapEvent.LE_Encryption_Change:
-                case (byte)GapEvent.LE_Authentication:
-                case (byte)GapEvent.LE_Connection_Parameter_Updated:
-                {
-                    Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceVerbose, $"No action on GAP event '{ (GapEvent) commandReturn.opCode }'.", "BLUETOOTH");
-                    break;
-                }
-
-                default:
-                {
-                    Trace.WriteLineIf(RRTrace.btTraceSwitch.TraceError, $"Unable to handle GAP event '{ (GapEvent) commandReturn.opCode }'.", "BLUETOOTH");
-                    break;
-                }
             }
         }
 
@@ -991,25 +865,6 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
             public int            hidId;
             public byte[]         bdAddress;
             public HidOpenStatus  openStatus;
-        }
-
-        public enum GAP_LE_Connectability_Mode : int
-        {
-            NonConnectable          = 0,
-            Connectable             = 1,
-            DirectConnectable       = 2,
-        }
-
-        public enum GAP_LE_Address_Type : int
-        {
-            Public                  = 0,
-            Random                  = 1
-        }
-
-        public enum GAP_LE_Filter_Policy : int
-        {
-            NoFilter                = 0,
-            WhiteList               = 1
         }
 
         public enum GAP_LE_Authenication_Event_Type : int
