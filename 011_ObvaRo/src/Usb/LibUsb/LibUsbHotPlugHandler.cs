@@ -79,8 +79,7 @@ namespace ObvaRo.Usb.LibUsb {
 
 		private void CheckEvents(object state) {
 			int completed = 0;
-			// Passes a null context rather than the stored one.
-			LibUsbImports.HandleEventsTimeoutCompleted(IntPtr.Zero, ref this.zeroTime, ref completed);
+			LibUsbImports.HandleEventsTimeoutCompleted(this.context, ref this.zeroTime, ref completed);
 			this.HandleHotplugEventData();
 		}
 

@@ -191,7 +191,7 @@ namespace ObvaRo.Usb.LibUsb {
 		/// With a zero timeval this handles pending events and returns without waiting.
 		/// </summary>
 		[DllImport(libUsb, EntryPoint = "libusb_handle_events_timeout_completed")]
-		public static extern int HandleEventsTimeoutCompleted(IntPtr context, ref Timeval tv, ref int completed);
+		public static extern int HandleEventsTimeoutCompleted(LibUsbContextHandle context, ref Timeval tv, ref int completed);
 
 	}
 }
