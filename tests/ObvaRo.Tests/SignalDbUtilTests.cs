@@ -12,6 +12,10 @@ using ObvaRo.Util.Serialization;
 using Xunit;
 using static ObvaRo.Tests.Dialogs;
 
+// The suite's static look-up tables (the device error lists among them) are built on first use without a lock, and
+// several tests use fixed ports: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ObvaRo.Tests
 {
     [CollectionDefinition("WinForms", DisableParallelization = true)]
