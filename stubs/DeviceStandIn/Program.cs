@@ -60,7 +60,7 @@ namespace ObvaRo.DeviceStandIn
                 Console.Error.WriteLine(e.Message + Environment.NewLine + Usage);
                 return 1;
             }
-            levels = new byte[xport ? ObvaRo4XPort.DEFAULT_LENGTH_ARRAY_SIZE : 3];
+            levels = new byte[xport ? ObvaRo4XPort.DEFAULT_LENGTH_ARRAY_SIZE : 4];
             // Min pause 10 ms, end of signal 50 ms (in length counts), length delta 10, 16 carrier periods.
             captureParams = new[] { Counts(10), Counts(50), 10u, 16u }.SelectMany(v => BitConverter.GetBytes(v.SwapBytes())).ToArray();
             address.GetAddressBytes().CopyTo(network, 0);

@@ -243,8 +243,8 @@ namespace ObvaRo.Tests {
         }
         byte[] sent = device.IrOutputs.Single();
         // Sequence and delay, one level per output, then the signal block with its carrier and lengths.
-        Assert.Equal(new byte[] { 0, 60, 0 }, sent.Skip(4).Take(3).ToArray());
-        Assert.Equal(rrx.SignalDataMarshaller.ToData(signal), sent.Skip(7).ToArray());
+        Assert.Equal(new byte[] { 0, 60, 0, 0 }, sent.Skip(4).Take(4).ToArray());
+        Assert.Equal(rrx.SignalDataMarshaller.ToData(signal), sent.Skip(8).ToArray());
 
         // Once its address is stored, the search as 017 runs it finds the device again by that address.
         ((ObvaRo4IpLocationInfo)li).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;

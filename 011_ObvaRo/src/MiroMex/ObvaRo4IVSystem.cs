@@ -32,7 +32,7 @@ namespace ObvaRo.MiroMex
         internal async Task <int> ReadAdcPortAsync(int port)
         {
             if (port < 1 || port > rrDevice.NumIROutputs)
-                throw new ObvaRoException($"Port value must be between 1 and {rrDevice.NumIROutputs}");
+                throw new ObvaRo4.ObvaRoException($"Port value must be between 1 and {rrDevice.NumIROutputs}");
             return await Task.Run( () => {
                 // Ports are 1-based to callers but 0-based on the wire, so port 3 is sent as byte
                 // 2.

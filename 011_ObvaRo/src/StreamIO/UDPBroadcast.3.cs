@@ -73,7 +73,7 @@ namespace ObvaRo.StreamIO
                 socket.BeginReceiveFrom(state.buffer, 0, UDPReadState.ReadBuffSize, SocketFlags.None, ref ipep2, new AsyncCallback(this.UDPRxCallback), state);
                 
                 // send the broadcast request
-                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceInfo, ObvaRo.Util.FormatConversion.ByteArrayToHexCharacterString("OUT", data), string.Format("{0} {1}", "NETWORK", GetConnectionDescription()));
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceInfo, ObvaRo.Util.RRUtil.DumpByteArray("OUT", data), string.Format("{0} {1}", "NETWORK", GetConnectionDescription()));
 
                 // After the send, replies are gathered in UDPRxCallback on pool threads while this
                 // thread sleeps for waitTime ms.
@@ -132,7 +132,7 @@ namespace ObvaRo.StreamIO
                 // own array before it is handed to the parent.
                 Array.Copy(state.buffer, 0, readData, 0, lenReceived);
 
-                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceInfo, ObvaRo.Util.FormatConversion.ByteArrayToHexCharacterString("IN", readData), string.Format("{0} {1}", "NETWORK", GetConnectionDescription()));
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceInfo, ObvaRo.Util.RRUtil.DumpByteArray("IN", readData), string.Format("{0} {1}", "NETWORK", GetConnectionDescription()));
 
                 // Create datagram object
                 UDPBroadcast.ReturnedDatagram retDatagram = new UDPBroadcast.ReturnedDatagram();
@@ -205,7 +205,7 @@ namespace ObvaRo.StreamIO
             // The socket is never closed or disposed in this method, on either the success or the
             // timeout path.
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.FormatConversion.ByteArrayToHexCharacterString("OUT", data), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
+            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.RRUtil.DumpByteArray("OUT", data), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
             socket.SendTo(data, remoteEP);
 
             System.Net.IPEndPoint conn = new IPEndPoint(IPAddress.Any, 0);
@@ -227,7 +227,7 @@ namespace ObvaRo.StreamIO
             socket.ReceiveFrom(ret, ref endpoint);
 
             // The full buffer is traced, including any unfilled tail.
-            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.FormatConversion.ByteArrayToHexCharacterString("IN", ret), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
+            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.RRUtil.DumpByteArray("IN", ret), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
             return ret;
         }
 

@@ -65,7 +65,7 @@ namespace ObvaRo.USB {
         protected Mutex endPoint3In           = null;
 
         /// <summary>Type of the device found.</summary>
-        protected DeviceInfo.MicroTypeEnum hwType;
+        protected DeviceInfo.HWTypes hwType;
 
         /// <summary>
         /// Event for when a ObvaRo USB device is plugged or unplugged from the system.

@@ -18,7 +18,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
         /// Main constructor.
         /// </summary>
         /// <param name="hwType">The type of hw device (ObvaRo/USB/Audio etc)</param>
-        public ObvaRo4SIODeviceInfo(MicroTypeEnum hwType) : base(hwType) { }
+        public ObvaRo4SIODeviceInfo(HWTypes hwType) : base(hwType) { }
 
         /// <summary>Returns the unique serial number of the device</summary>
         public byte[] SerialNo

@@ -87,6 +87,10 @@ namespace ObvaRo.ObvaRo4.StreamIO
         private EventWaitHandle rr4Lock;
         private Mutex outputMutex;
         private bool rcDetectorEnabled;
+        /// <summary>
+        /// The kind of the last capture started: 0 a modulated signal, 1 a keyboard signal.
+        /// </summary>
+        private byte captureKind;
 
         public event EventHandler<SignalEventArgs> LearningSignalIn;
         public event EventHandler<SignalEventArgs> RCDetectorSignalIn;
@@ -111,8 +115,6 @@ namespace ObvaRo.ObvaRo4.StreamIO
                 if (RCInputOneShot) RCDetectorEnabled = false;
             };
         }
-
-        public IMessageRouter MessageRouter => messageRouter;
 
         /// <summary>
         /// The message stream of a network unit: TCP to the XPort serial port.
@@ -306,7 +308,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
 
         protected void OnOutputStateChanged()
         {
-            var args = LocationInfo.IsMKI(locationInfo.RRType) || LocationInfo.IsMKII(locationInfo.RRType)
+            var args = !LocationInfo.IsObvaRoX(locationInfo.RRType) && (LocationInfo.IsMKI(locationInfo.RRType) || LocationInfo.IsMKII(locationInfo.RRType))
                 ? new IROutputChangedEventArgs(OutputListUtil.OutputListToOutputPowerArray(outputListUtil.GetIROutputs(), NumIROutputs))
                 : new IROutputChangedEventArgs(outputListUtil.GetIROutputs());
             IROutputsChanged?.Invoke(this, args);
@@ -509,6 +511,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
 
         private void StartCapture(byte kind, int timeout)
         {
+            captureKind = kind;
             byte[] data = new[] { kind }.Concat(BitConverter.GetBytes(EndianConversion.SwapBytes((uint)timeout))).ToArray();
             messageRouter.SendMessage(MsgType.IR_CAPTURE, data, true);
         }
@@ -519,7 +522,7 @@ namespace ObvaRo.ObvaRo4.StreamIO
         }
 
         /// <summary>
-        /// An uploaded signal block becomes a ModulatedSignal; an empty block means the capture timed out or was
+        /// An uploaded signal block becomes a ModulatedSignal (a KeyboardModulatedSignal after a keyboard capture); an empty block means the capture timed out or was
         /// cancelled.
         /// </summary>
         private void OnSignalIn(ObvaRo4ProtocolHandler.ReturnMsg msg, EventHandler<SignalEventArgs> handler)
@@ -535,7 +538,8 @@ namespace ObvaRo.ObvaRo4.StreamIO
                 {
                     var marshaller = (ObvaRo3SignalDataMarshaller)SignalDataMarshaller;
                     marshaller.AddData(msg.data);
-                    args = new SignalEventArgs(marshaller.GetModulatedSignalFromData(), null, SignalEventAction.MODULATED_SIGNAL);
+                    IRPacket signal = captureKind == 1 ? marshaller.GetKeyboardModulatedSignalFromData() : marshaller.GetModulatedSignalFromData();
+                    args = new SignalEventArgs(signal, null, SignalEventAction.MODULATED_SIGNAL);
                 }
             }
             catch (Exception e)

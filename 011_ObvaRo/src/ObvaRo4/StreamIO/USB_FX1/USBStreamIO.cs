@@ -6,7 +6,7 @@ using ObvaRo.StreamIO;
 
 namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
 {
-    public class USBStreamIO : RRFirmwareDevice, IStreamIo
+    public class USBStreamIO : RRFirmwareDevice, IStreamIO
     {
         private const int VR_RESET_XS1 = 0xD8;        // (216 (dec): reset XMega.)
 
@@ -14,12 +14,11 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
 
         protected const String ConnNotOpenMsg = "USB driver to device not open - please use Open() first.";
 
-        protected StreamIoConnState connState = StreamIoConnState.CLOSED;
+        protected ConnectionState connState = ConnectionState.CLOSED;
 
         protected Pipes AsyncDataInPipe = Pipes.EP2_IN;
 
-        public event EventHandler<DataReadEventArgs> DataRead;
-        public event EventHandler ConnectionClosed;
+        public event EventHandler DataRead;
 
         internal USBStreamIO(String devName)
             : base(devName)
@@ -45,7 +44,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
             // no new read is queued after the pipe is aborted.
             lock (driver)
             {
-                if (connState == StreamIoConnState.OPEN)
+                if (connState == ConnectionState.OPEN)
                 {
                     driver.BulkInAsync((int)AsyncDataInPipe);
                 }
@@ -56,12 +55,12 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
         {
             lock (driver)
             {
-                if (connState == StreamIoConnState.CLOSED)
+                if (connState == ConnectionState.CLOSED)
                 {
                     // The state is set to OPEN before the first read is queued so the completion
                     // handler will re-arm it.
                     driver.ContainerManagedOpen();
-                    connState = StreamIoConnState.OPEN;
+                    connState = ConnectionState.OPEN;
 
                     driver.AsyncDataIn += new EventHandler(USBAsyncDataIn);
                     driver.BulkInAsync((int)AsyncDataInPipe);
@@ -73,7 +72,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
         {
             lock (driver)
             {
-                if (connState == StreamIoConnState.OPEN)
+                if (connState == ConnectionState.OPEN)
                 {
                     // The pending read is aborted and given a short time to complete before the
                     // handler is detached and the driver closed.
@@ -84,21 +83,20 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
                     // method.
                     driver.AsyncDataIn -= new EventHandler(USBAsyncDataIn);
                     driver.ContainerManagedClose();
-                    connState = StreamIoConnState.CLOSED;
-                    ConnectionClosed?.Invoke(this, EventArgs.Empty);
+                    connState = ConnectionState.CLOSED;
                 }
             }
         }
 
         public void SendMsg(byte[] msg)
         {
-            if (connState != StreamIoConnState.OPEN)
+            if (connState != ConnectionState.OPEN)
                 throw new ObvaRoException(ConnNotOpenMsg);
 
             BulkOut(msg, USBStreamIO.DATA_TO_XS1);
         }
 
-        public String IoPortName
+        public String IOPortName
         {
             get
             {
@@ -106,7 +104,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.USB_FX1
             }
         }
         
-        public StreamIoConnState ConnState
+        public ConnectionState ConnState
         {
             get
             {

@@ -68,7 +68,10 @@ namespace ObvaRo.ObvaRo4.StreamIO.X
             base.Dispose();
         }
 
-        public override int NumIROutputs => 3;
+        /// <summary>
+        /// The three numbered ports and the blaster (4), as PortSelector numbers them.
+        /// </summary>
+        public override int NumIROutputs => 4;
 
         public override void Connect()
         {

@@ -25,7 +25,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
         /// <param name="initIPAddress">The IP of the irNetBox</param>
         /// <param name="hwType">The type of hw device (ObvaRo/USB/Audio etc)</param>
         /// <param name="pType">The product type</param>
-        public ObvaRo4XPortDeviceInfo(byte[] initMacAddress, IPAddress initIPAddress, MicroTypeEnum hwType, LocationInfo.ObvaRoType pType) : base(hwType)
+        public ObvaRo4XPortDeviceInfo(byte[] initMacAddress, IPAddress initIPAddress, HWTypes hwType, LocationInfo.ObvaRoType pType) : base(hwType)
         {           
             // The MAC array is stored as passed, not copied, so changes the caller makes later
             // show through MACAddress.

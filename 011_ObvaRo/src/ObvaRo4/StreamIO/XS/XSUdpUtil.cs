@@ -31,7 +31,8 @@ namespace ObvaRo.ObvaRo4.StreamIO.XS
                 case ProductDescriptor.ProductId.ObvaRo4_IV:
                     return new ObvaRo4XSLocationInfo(mac, ipAddress, LocationInfo.ObvaRoType.ObvaRo4_IV_IP);
                 default:
-                    throw new Exception("Unknown product in the discovery block: " + block[10]);
+                    // Another product on the same XS module: the search skips it, as it skips an unknown XPort unit.
+                    return null;
             }
         }
 

@@ -45,6 +45,8 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
                 Exception error = null;
                 try
                 {
+                    // Only the listed ports send, as in StartContinuousIrOutput.
+                    SetAllIROutputsEnabled(false);
                     EnabledIROutputs = outputs;
                     OutputModulatedSignal(irPacket);
                     Task.Delay(postSignalDelay).Wait();
