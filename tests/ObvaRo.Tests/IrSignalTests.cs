@@ -69,7 +69,9 @@ namespace ObvaRo.Tests
             toggleSig.PulseCycleCounts = new[] { 21, 0, 0, 0, 21 };
             var xmpSig = new XMP1Signal { Name = "Play", UID = press1.UID, RegCode = 0x1234, KeyData = 0x5A, Tag = 3, Owner = 0xC };
             xmpSig.CreateModSigDataFromXmpParams();
-            IRPacket sig = kind == "toggle" ? toggleSig : kind == "xmp1" ? xmpSig : new DoubleSignal(toggleSig, press1) { Name = "Power", UID = press1.UID };
+            // A signal entered as Pronto code keeps its type.
+            var pronto = new ProntoModulatedSignal("0000 006D 0002 0000 0020 0040 0020 0C00") { Name = "Power", UID = press1.UID };
+            IRPacket sig = kind == "toggle" ? toggleSig : kind == "xmp1" ? xmpSig : new DoubleSignal(toggleSig, pronto) { Name = "Power", UID = press1.UID };
 
             string file = Path.GetTempFileName();
             try

@@ -101,6 +101,16 @@ namespace ObvaRo.Util.Serialization.DataObjects
                     PopulateModSig((KeyboardModulatedSignal)ret);
                     break;
 
+                case "ObvaRo.IR.GewaModulatedSignal":
+                    ret = new GewaModulatedSignal();
+                    PopulateModSig((GewaModulatedSignal)ret);
+                    break;
+
+                case "ObvaRo.IR.ProntoModulatedSignal":
+                    ret = new ProntoModulatedSignal();
+                    PopulateModSig((ProntoModulatedSignal)ret);
+                    break;
+
                 default:
                     throw new Exception("Don't know how to handle IR signal type '" + IrPacketType + "'");
             }
