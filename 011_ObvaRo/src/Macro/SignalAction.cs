@@ -30,22 +30,17 @@ namespace ObvaRo.Macro
 
         public override Task ExecuteAsync()
         {
-            return Task.Run(() => Output(null, null, null, 0));
-        }
-
-        public override Task ExecuteAsync(IObvaRo rr)
-        {
-            return Task.Run(() => Output(rr, null, null, 0));
+            return Task.Run(() => Output(null, null, 0));
         }
 
         public override Task ExecuteAsync(IROutputGroup og)
         {
-            return Task.Run(() => Output(null, og, null, 0));
+            return Task.Run(() => Output(og, null, 0));
         }
 
         public override Task ExecuteAsync(int outputNumber, int outputPower = 33)
         {
-            return Task.Run(() => Output(null, null, outputNumber, outputPower));
+            return Task.Run(() => Output(null, outputNumber, outputPower));
         }
 
         protected IObvaRo GetObvaRo()
@@ -64,16 +59,16 @@ namespace ObvaRo.Macro
         }
 
         /// <summary>
-        /// A null rr means the device of this action (GetObvaRo). On an ObvaRo4-type device the outputs are set under the device lock (the group's, the
-        /// one output given, or all outputs) and turned off again after the send.
+        /// Sends to the device of this action (GetObvaRo); an ObvaRo4-type device goes through OutputUtil's output under
+        /// the device lock (the group's outputs, the one output given, or all outputs).
         /// </summary>
-        protected void Output(IObvaRo rr, IROutputGroup og, int? outputNumber, int outputPower)
+        protected void Output(IROutputGroup og, int? outputNumber, int outputPower)
         {
             if (Signal == null)
             {
                 throw new Exception("Signal " + SignalName + " of device " + DeviceName + " is not known.");
             }
-            rr = rr ?? GetObvaRo();
+            var rr = GetObvaRo();
             if (!(rr is IObvaRo3 rr3))
             {
                 throw new Exception("Device " + rr.LocationInformation + " cannot output IR signals.");
@@ -86,29 +81,7 @@ namespace ObvaRo.Macro
                 rr3.OutputModulatedSignal(Signal);
                 return;
             }
-            try
-            {
-                rr4.LockRR4();
-                if (!rr4.IsConnected) { rr4.Connect(); }
-                if (og != null)
-                {
-                    og.EnableOutputs(rr4);
-                }
-                else if (outputNumber != null)
-                {
-                    rr4.EnableIROutput((int)outputNumber, outputPower);
-                }
-                else
-                {
-                    rr4.SetAllIROutputsEnabled(true);
-                }
-                rr4.OutputModulatedSignal(Signal);
-                rr4.SetAllIROutputsEnabled(false);
-            }
-            finally
-            {
-                rr4.ReleaseRR4();
-            }
+            OutputUtil.Instance.RR4SignalOutput(rr4, og, outputNumber, outputPower, Signal);
         }
 
         public override object Clone()

@@ -1,5 +1,6 @@
 using System;
 using ObvaRo.ObvaRo3.USB;
+using ObvaRo.Usb;
 
 namespace ObvaRo.ObvaRo3
 {
@@ -7,9 +8,8 @@ namespace ObvaRo.ObvaRo3
     /// A USB ObvaRo3, known by its serial number and, once found, by its USB device name.
     /// </summary>
     [Serializable]
-    public class ObvaRo3LocationInfo : LocationInfo
+    public class ObvaRo3LocationInfo : UsbLocationInfo
     {
-        private int serialNumber;
         private string deviceName;
 
         public ObvaRo3LocationInfo()
@@ -20,50 +20,30 @@ namespace ObvaRo.ObvaRo3
         {
         }
 
-        public ObvaRo3LocationInfo(int serialNumber, string devName)
+        public ObvaRo3LocationInfo(int serialNumber, string devName) : base(serialNumber, 0, null)
         {
-            this.serialNumber = serialNumber;
             deviceName = devName;
             RRType = ObvaRoType.ObvaRo3_USB;
             LoadState();
         }
 
-        public int SerialNumber
-        {
-            get => serialNumber;
-            set
-            {
-                serialNumber = value;
-                LoadState();
-            }
-        }
+        public int SerialNo => SerialNumber;
 
-        public int SerialNo => serialNumber;
-
-        public string DeviceName
-        {
-            get => deviceName;
-            set => deviceName = value;
-        }
+        public override string DeviceName => deviceName;
 
         public override IObvaRo GetObvaRo()
         {
-            return deviceName != null ? ObvaRo3USBImpl.GetInstance(deviceName) : ObvaRo3USBImpl.GetInstance(serialNumber);
-        }
-
-        public override string GetUniqueKey()
-        {
-            return serialNumber.ToString();
+            return deviceName != null ? ObvaRo3USBImpl.GetInstance(deviceName) : ObvaRo3USBImpl.GetInstance(SerialNumber);
         }
 
         public override bool Equals(object obj)
         {
-            return obj != null && GetType() == obj.GetType() && ((ObvaRo3LocationInfo)obj).serialNumber == serialNumber;
+            return obj != null && GetType() == obj.GetType() && ((ObvaRo3LocationInfo)obj).SerialNumber == SerialNumber;
         }
 
         public override int GetHashCode()
         {
-            return serialNumber;
+            return SerialNumber;
         }
     }
 }

@@ -487,7 +487,7 @@ namespace ObvaRo.Util
         /// Holds the device lock across enable, send and disable, so another caller cannot change
         /// the enabled outputs mid-send. The finally block releases the lock even if a step throws.
         /// </summary>
-        protected void RR4SignalOutput(IObvaRo4 rr4, IROutputGroup og, int? outputNumber, int? outputPower, IRPacket signal)
+        internal void RR4SignalOutput(IObvaRo4 rr4, IROutputGroup og, int? outputNumber, int? outputPower, IRPacket signal)
         {
             try
             {
