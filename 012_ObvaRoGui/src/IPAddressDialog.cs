@@ -1,10 +1,11 @@
 using System.Drawing;
+using System.Net;
 using System.Windows.Forms;
 
 namespace ObvaRo.Gui
 {
     /// <summary>
-    /// Asks for the IP address of a network device; the text is returned as typed.
+    /// Asks for the IP address of a network device; OK closes it only on a valid address.
     /// </summary>
     public class IPAddressDialog : Form
     {
@@ -18,10 +19,17 @@ namespace ObvaRo.Gui
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MinimizeBox = MaximizeBox = false;
-            var okButton = new Button { Text = "OK", Location = new Point(94, 46), DialogResult = DialogResult.OK };
+            var okButton = new Button { Text = "OK", Location = new Point(94, 46) };
             var cancelButton = new Button { Text = "Cancel", Location = new Point(175, 46), DialogResult = DialogResult.Cancel };
             Controls.AddRange(new Control[] { new Label { Text = "IP Address:", Location = new Point(12, 17), AutoSize = true },
                 addressTextBox, okButton, cancelButton });
+            okButton.Click += (s, e) =>
+            {
+                if (IPAddress.TryParse(IPAddressString, out _))
+                    DialogResult = DialogResult.OK;
+                else
+                    CustomMessageBox.ShowDialog("Not a valid IP address: " + IPAddressString, Text, CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Warning);
+            };
             AcceptButton = okButton;
             CancelButton = cancelButton;
         }

@@ -707,11 +707,10 @@ namespace ObvaRo.SignalDbUtil
             IPAddressDialog ipDlg = new IPAddressDialog(Icon);
             if (ipDlg.ShowDialog() != DialogResult.OK)
                 return;
-            System.Net.IPAddress addr = null;
+            // Parse runs before the try block; the dialog only closes with OK on a valid address.
+            var addr = System.Net.IPAddress.Parse(ipDlg.IPAddressString);
             try
             {
-                // A bad address string ends in the error box of the last handler below.
-                addr = System.Net.IPAddress.Parse(ipDlg.IPAddressString);
                 bool exists = false;
                 // An address already in the list is refused, so the same network device does not
                 // appear twice.

@@ -100,13 +100,20 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
-        public void AddByInvalidIpAddressGivesErrorBox()
+        public void AddByInvalidIpAddressIsRefusedWithAMessage()
         {
-            StartForm();
-            AddByIpAddress("999.1.2.3");
-            Assert.Single(Application.OpenForms.OfType<ExceptionMessageBox>(), box => All(box).Any(c => c.Text == "Error Connecting"));
-            Assert.Empty(DeviceItems);
-            Assert.False(form.IsDisposed);
+            // The address dialog of Add (IP Address): OK on an address that is not valid shows a message and leaves
+            // the dialog open, so the menu never gets that address.
+            using (var ipDialog = new IPAddressDialog(null))
+            {
+                ipDialog.Show();
+                Find<TextBox>(ipDialog, null).Text = "999.1.2.3";
+                var messages = new List<string>();
+                Run(() => Find<Button>(ipDialog, "OK").PerformClick(), box => { messages.AddRange(All(box).Select(c => c.Text)); box.Close(); });
+                Assert.Contains("Not a valid IP address: 999.1.2.3", messages);
+                Assert.True(ipDialog.Visible);
+                Assert.Equal(DialogResult.None, ipDialog.DialogResult);
+            }
         }
 
         [Fact]
