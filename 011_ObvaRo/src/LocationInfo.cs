@@ -71,11 +71,9 @@ namespace ObvaRo {
             ObvaRo4_II_IP = ObvaRo4 | IP | MK_II,
             ObvaRo4_III_IP = ObvaRo4 | IP | MK_III,
             ObvaRo4_IV_IP = ObvaRo4 | IP | MK_IV,
-            ObvaRo4_III_USB = ObvaRo4 | USB | MK_III,
             ModAdaptorUSB = USB | ModAdaptor,
             ObvaRoX_USB = USB | ObvaRoX,
             ObvaRoX_IP = IP | ObvaRoX,
-            ANY_USB_AND_IP = USB | IP,
             /// <summary>
             /// Covers only the low 16 bits.
             /// </summary>

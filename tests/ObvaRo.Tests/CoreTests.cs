@@ -34,7 +34,6 @@ namespace ObvaRo.Tests {
       ObvaRo3Error error = new ObvaRo3Error(new byte[] { 0x00, 0x40, 0x99 });
       Assert.Equal(64, error.ErrorCode);
       Assert.Equal("Signal input was cancelled.", error.ErrorMessage);
-      Assert.Equal((int)ObvaRo3ErrorCodes.EC_EXPIRED, new ObvaRo3Error(new byte[] { 65 }).ErrorCode);
       Assert.Equal("Unknown Error", new ObvaRo3Error(7).ErrorMessage);
 
       // The network error list shares the ObvaRo3 one, which is already built above.

@@ -16,15 +16,4 @@ namespace ObvaRo.ObvaRo2
 		public const int SIGNAL_IN_FORMAT_ERROR = ObvaRo2Error.ERR_DATA_SIGNAL;
 		public const int SIGNAL_OUTPUT_TIMEOUT = ObvaRo2Error.ERR_DOWNLOAD_SIG_DATA;
 	}
-
-	/// <summary>
-	/// The codes the emulated ObvaRo2 (VirtualRR2) sends back to its client.
-	/// </summary>
-	public enum ObvaRo2ErrorCodes
-	{
-		OK = ObvaRo2Error.NO_ERROR,
-		EC_COMMAND_DATA_CORRUPT = ObvaRo2Error.ERR_CHECKSUM,
-		EC_SIGNAL_DATA_CORRUPT = ObvaRo2Error.ERR_DATA_CHECKSUM,
-		EC_AD_CORRUPT = ObvaRo2Error.ERR_SIG_INPUT_GENERAL
-	}
 }

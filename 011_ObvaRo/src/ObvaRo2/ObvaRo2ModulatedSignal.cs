@@ -41,15 +41,6 @@ namespace ObvaRo.ObvaRo2
         }
 
         /// <summary>
-        /// Constructor. A signal with neither name nor unique identifier, so just set data of signal.
-        /// </summary>
-        /// <param name="data">String data that this signal represents</param>
-        public ObvaRo2ModulatedSignal(String data)
-        {
-            DecodeData(data, this);
-        }
-
-        /// <summary>
         /// Constructor. As this is not a named signal, so just set data of signal.
         /// </summary>
         /// <param name="data">String data that this signal represents</param>

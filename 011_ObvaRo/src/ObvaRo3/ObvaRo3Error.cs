@@ -4,13 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace ObvaRo.ObvaRo3 {
     /// <summary>
-    /// Codes named by callers that react to one particular device error.
-    /// </summary>
-    public enum ObvaRo3ErrorCodes {
-        EC_EXPIRED = ObvaRo3Error.ERR_SIG_INPUT_EXPIRED
-    }
-
-    /// <summary>
     /// An error code returned by an ObvaRo3, with its message.
     /// </summary>
     [Serializable]
@@ -18,8 +11,6 @@ namespace ObvaRo.ObvaRo3 {
         public const int ERR_SIG_INPUT_CANCELLED = 64;
         public const string ERR_SIG_INPUT_CANCELLED_MSG = "Signal input was cancelled.";
 
-        public const int ERR_SIG_INPUT_EXPIRED = 65;
-        public const string ERR_SIG_INPUT_EXPIRED_MSG = "No signal was received before the input time expired.";
 
         /// <summary>
         /// The error record the device sends: the code is a big-endian u16.
@@ -70,7 +61,6 @@ namespace ObvaRo.ObvaRo3 {
                 return;
             errList = new Hashtable();
             errList.Add(ERR_SIG_INPUT_CANCELLED, ERR_SIG_INPUT_CANCELLED_MSG);
-            errList.Add(ERR_SIG_INPUT_EXPIRED, ERR_SIG_INPUT_EXPIRED_MSG);
         }
 
         public override string ToString() {

@@ -102,9 +102,6 @@ namespace ObvaRo.Util {
     /// <summary>Returns <c>true</c> if this platform can use the Registry.</summary>
     public static bool CanUseRegistry => IsWindows;
 
-    /// <summary>Returns <c>true</c> if this platform has the USB driver the older USB layer uses.</summary>
-    public static bool HaveUsbSupport => IsWindows;
-
     static string ReadProcessOutput(string name) {
       return ReadProcessOutput(name, null);
     }

@@ -35,17 +35,7 @@ namespace ObvaRo.ModuleApi.RcuController
         public abstract void Disconnect(Address targetAddress);
         public abstract void SendCommand(Address targetAddress, string command, bool press);
 
-        public virtual void Dispose()
-        {
-            lock (disconnectTimers)
-            {
-                foreach (var timer in disconnectTimers.Values)
-                {
-                    timer.Dispose();
-                }
-                disconnectTimers.Clear();
-            }
-        }
+        public abstract void Dispose();
 
         /// <summary>
         /// Starts the target's timer, or restarts it when it is already running.

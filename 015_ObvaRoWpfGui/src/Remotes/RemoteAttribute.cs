@@ -18,8 +18,3 @@ namespace ObvaRo.WpfGui.Remotes
     public string DisplayName { get; }
   }
 }
-
-// Imported by WpfRemoteControlBase; everything that file uses is found elsewhere, so it holds nothing.
-namespace BrateRen
-{
-}

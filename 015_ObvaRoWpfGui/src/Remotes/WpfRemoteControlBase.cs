@@ -7,7 +7,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Automation.Peers;
-using BrateRen;
 using Windows = System.Windows;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
