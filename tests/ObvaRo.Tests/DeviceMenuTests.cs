@@ -24,50 +24,26 @@ namespace ObvaRo.Tests
     /// The device jobs of the signal database utility (017), started from its menus with the dialogs answered from the
     /// test, against the device stand-in (stubs/DeviceStandIn) on 127.0.0.1, added through Add (IP Address).
     /// </summary>
-    [Collection("WinForms")]
-    public class DeviceMenuTests : IDisposable
+    public class DeviceMenuTests : SignalDbUtilFormFixture
     {
-        private const string KEY = Configuration.RootKey + "\\SignalDBUtil";
         private const string ADDRESS = "127.0.0.1";
         private static readonly double[] Nec = { 9.0, 4.5, 0.56, 1.69 };
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "DeviceMenuTests-" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, object> savedOptions;
         private readonly List<string> standInLines = new List<string>();
         private Process standIn;
-        private SignalDbUtilForm form;
 
-        public DeviceMenuTests()
+        public DeviceMenuTests() : base("DeviceMenuTests")
         {
-            Directory.CreateDirectory(dir);
-            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
-                savedOptions = key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
-            SetOption("DisableAutoUpdate", "True");
-            SetOption("IncludeIrNbInSearch", false);
-            SetOption("LoadLastFile", false);
-            SetOption("DefaultObvaRo", "null");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             form?.Dispose();
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
             RRUtil.DisposeOfAllRedRats();
             if (standIn != null && !standIn.HasExited) standIn.Kill();
-            Directory.Delete(dir, true);
             Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + 0x12345, false);
             Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\00-23-2D-5A-00-01", false);
-            try
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(KEY);
-            }
-            catch (IOException)
-            {
-                // Mono's registry may still be writing the key's values file.
-                Thread.Sleep(200);
-                Registry.CurrentUser.DeleteSubKeyTree(KEY);
-            }
-            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
-                foreach (var option in savedOptions) key.SetValue(option.Key, option.Value);
+            base.Dispose();
         }
 
         [Fact]
@@ -306,21 +282,6 @@ namespace ObvaRo.Tests
             var file = Path.Combine(dir, "saved.xml");
             Run(() => Menu("Save As"), FileName(file));
             return Serializer.AvDeviceDbFromXmlFile(file).Object;
-        }
-
-        private void Menu(string text)
-        {
-            form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(MenuItems).Single(i => i.Text == text).PerformClick();
-        }
-
-        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripMenuItem item)
-        {
-            return new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>().SelectMany(MenuItems));
-        }
-
-        private static void SetOption(string name, object value)
-        {
-            Configuration.Provider.GetOrCreateValue("SignalDBUtil", name, value).Value = value;
         }
 
         #endregion

@@ -148,110 +148,31 @@ namespace ObvaRo.Tests {
       Assert.DoesNotContain(found, li => LocationInfo.IsUSB(li.RRType));
     }
 
-    /// <summary>
-    /// A device of the test's own on 127.0.0.1: an ObvaRo-X that answers the lookup on UDP 30718 and the messages on
-    /// TCP 10001, and records the IR output it is sent.
-    /// </summary>
-    private class TestDevice : IDisposable {
-      private readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, ObvaRo4IPStreamIO.UDP_LISTENER_PORT));
-      private readonly TcpListener tcp = new TcpListener(IPAddress.Loopback, ObvaRo4XPort.XPORT_SERIAL_COMM_PORT);
-      public readonly List<byte[]> IrOutputs = new List<byte[]>();
-      public const int Serial = 0x0A0B0C0D;
-
-      public TestDevice() {
-        tcp.Start();
-        new Thread(Lookup) { IsBackground = true }.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
-      }
-
-      private void Lookup() {
-        try {
-          while (true) {
-            IPEndPoint from = null;
-            udp.Receive(ref from);
-            byte[] block = new byte[67];
-            block[3] = 0xF7;
-            new byte[] { 0x00, 0x23, 0x2D, 0x7E, 0x51, 0x02 }.CopyTo(block, 4);
-            block[10] = (byte)ProductDescriptor.ProductId.ObvaRo_X;
-            new byte[] { 0x0A, 0x0B, 0x0C, 0x0D }.CopyTo(block, 11);
-            udp.Send(block, block.Length, from);
-          }
-        } catch (Exception) {
-        }
-      }
-
-      private void Serve() {
-        try {
-          using TcpClient client = tcp.AcceptTcpClient();
-          NetworkStream stream = client.GetStream();
-          byte[] header = new byte[4];
-          while (Read(stream, header)) {
-            byte[] data = new byte[(header[1] << 8) | header[2]];
-            Read(stream, data);
-            var type = (MsgType)header[3];
-            byte[] reply;
-            switch (type) {
-              case MsgType.SERIAL_NO:
-                reply = Frame(type, new byte[2].Concat(Encoding.Unicode.GetBytes(Serial.ToString("X8"))).ToArray());
-                break;
-              case MsgType.DEVICE_VERSION:
-                reply = Frame(type, new byte[12].Concat(new byte[] { 1, 2 }).ToArray());
-                break;
-              case MsgType.ASYNC_IR_OUTPUT:
-                lock (IrOutputs) IrOutputs.Add(data);
-                reply = Frame(MsgType.ASYNC_IR_OUTPUT_ACK, data[1], data[0], 0, 1)
-                  .Concat(Frame(MsgType.ASYNC_IR_COMPLETE, data[0], data[1])).ToArray();
-                break;
-              default:
-                reply = Frame(type);
-                break;
-            }
-            stream.Write(reply, 0, reply.Length);
-          }
-        } catch (Exception) {
-        }
-      }
-
-      private static bool Read(NetworkStream stream, byte[] buffer) {
-        for (int n = 0, got; n < buffer.Length; n += got)
-          if ((got = stream.Read(buffer, n, buffer.Length - n)) == 0) return false;
-        return true;
-      }
-
-      public void Dispose() {
-        udp.Close();
-        tcp.Stop();
-      }
-    }
-
     [Fact]
     public void LocationFromIpAddressConnectsSendsOneSignalAndIsFoundByItsStoredAddress() {
-      using var device = new TestDevice();
+      using var standIn = new DeviceStandIn();
       var signal = new ModulatedSignal {
-        ModulationFreq = 38000, Lengths = new[] { 0.5, 1.5 }, SigData = new byte[] { 0, 1, 0, 0x7F }, IntraSigPause = 20
+        ModulationFreq = 40000, Lengths = new[] { 0.5, 1.5 }, SigData = new byte[] { 0, 1, 0, 0x7F }, IntraSigPause = 20
       };
       LocationInfo li = ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
+      var rrx = Assert.IsType<ObvaRoX>(li.GetObvaRo());
+      rrx.Connect();
       try {
-        var rrx = Assert.IsType<ObvaRoX>(li.GetObvaRo());
-        rrx.Connect();
-        try {
-          rrx.EnableIROutput(2, 60);
-          rrx.OutputModulatedSignal(signal);
-          Assert.Equal(TestDevice.Serial, rrx.DeviceInformation.SerialNumber);
-        } finally {
-          rrx.Dispose();
-        }
-        byte[] sent = device.IrOutputs.Single();
-        // Sequence and delay, one level per output, then the signal block with its carrier and lengths.
-        Assert.Equal(new byte[] { 0, 60, 0, 0 }, sent.Skip(4).Take(4).ToArray());
-        Assert.Equal(rrx.SignalDataMarshaller.ToData(signal), sent.Skip(8).ToArray());
-
-        // Once its address is stored, the search as 017 runs it finds the device again by that address.
-        ((ObvaRo4IpLocationInfo)li).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
-        Assert.Contains(li, RRUtil.FindRedRats());
+        rrx.EnableIROutput(2, 60);
+        rrx.OutputModulatedSignal(signal);
+        Assert.Equal(0x12345, rrx.DeviceInformation.SerialNumber);
       } finally {
-        Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + TestDevice.Serial, false);
+        rrx.Dispose();
       }
+      // The device reads the output port and power, the carrier and the lengths back out of what it was sent.
+      string output = null;
+      for (int i = 0; i < 50 && output == null; i++, Thread.Sleep(100))
+        lock (standIn.Lines) output = standIn.Lines.FirstOrDefault(l => l.StartsWith("IR output on"));
+      Assert.StartsWith("IR output on 2@60%: carrier 40000 Hz, lengths 0.5 1.5 ms", output);
+
+      // Once its address is stored, the search as 017 runs it finds the device again by that address.
+      ((ObvaRo4IpLocationInfo)li).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
+      Assert.Contains(li, RRUtil.FindRedRats());
     }
   }
 }

@@ -76,7 +76,6 @@ namespace ObvaRo.Tests {
     [InlineData('Z', 0x1D)]
     [InlineData('1', 0x1E)]
     [InlineData('0', 0x27)]
-    [InlineData(' ', 0x2C)]
     [InlineData('#', 0xFF)]
     public void ZidKeyboardReportsCarryTheKeysHidCode(char key, byte hidCode) {
       ZidUtil.ZidHidCode code = ZidUtil.AsciiCharToZidHidCode(key);

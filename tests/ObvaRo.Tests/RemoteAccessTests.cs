@@ -21,17 +21,8 @@ using Xunit;
 
 namespace ObvaRo.Tests {
   /// <summary>
-  /// The multiplexer lookup port and the device ports are fixed, and the device tests use them too: these tests run
-  /// on their own.
-  /// </summary>
-  [CollectionDefinition("FixedPorts", DisableParallelization = true)]
-  public class FixedPortsCollection {
-  }
-
-  /// <summary>
   /// The remote-access and older device layers of 011, each over 127.0.0.1.
   /// </summary>
-  [Collection("FixedPorts")]
   public class RemoteAccessTests {
     static ModulatedSignal TestSignal() {
       return new ModulatedSignal {

@@ -15,7 +15,6 @@ using Xunit;
 
 namespace ObvaRo.Tests {
   // Only the scheduler's engine classes: its window is WPF, which Mono does not have.
-  [Collection("Device stand-in")]
   public class SchedulerTests {
     static string Save(SchedulerState state) {
       // As Scheduler.SaveState writes the state file.

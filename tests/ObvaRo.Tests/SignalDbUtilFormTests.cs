@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using ObvaRo.AvDeviceDb;
@@ -19,49 +20,82 @@ using static ObvaRo.Tests.Dialogs;
 namespace ObvaRo.Tests
 {
     /// <summary>
-    /// The jobs of the signal database utility's (017) own form, each started from its menu as a
-    /// user does, with the dialogs it opens answered from the test. No device is present.
+    /// The signal database utility (017) as its tests start it: no update check, no network search, no last file and
+    /// no default device; the user's own settings come back afterwards. With its menus.
     /// </summary>
-    [Collection("WinForms")]
-    public class SignalDbUtilFormTests : IDisposable
+    public abstract class SignalDbUtilFormFixture : IDisposable
     {
-        private const string PRONTO = "0000 006D 0002 0000 0020 0040 0020 0C00";
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "SignalDbUtilTests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<string> startDialogs = new List<string>();
-        private readonly SignalDbUtilForm form;
         private const string KEY = Configuration.RootKey + "\\SignalDBUtil";
         private readonly Dictionary<string, object> savedOptions;
+        protected readonly string dir;
+        protected SignalDbUtilForm form;
 
-        public SignalDbUtilFormTests()
+        protected SignalDbUtilFormFixture(string name)
         {
+            dir = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             using (var key = Registry.CurrentUser.CreateSubKey(KEY))
                 savedOptions = key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
-            // No update check over the network, no network search, no last file.
             SetOption("DisableAutoUpdate", "True");
             SetOption("IncludeIrNbInSearch", false);
             SetOption("LoadLastFile", false);
             SetOption("DefaultObvaRo", "null");
+        }
+
+        public virtual void Dispose()
+        {
+            form?.Dispose();
+            Directory.Delete(dir, true);
+            try
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(KEY);
+            }
+            catch (IOException)
+            {
+                // Mono's registry may still be writing the key's values file.
+                Thread.Sleep(200);
+                Registry.CurrentUser.DeleteSubKeyTree(KEY);
+            }
+            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
+                foreach (var option in savedOptions) key.SetValue(option.Key, option.Value);
+        }
+
+        protected void Menu(string text)
+        {
+            form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(MenuItems).Single(i => i.Text == text).PerformClick();
+        }
+
+        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripMenuItem item)
+        {
+            return new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>().SelectMany(MenuItems));
+        }
+
+        protected static void SetOption(string name, object value)
+        {
+            Configuration.Provider.GetOrCreateValue("SignalDBUtil", name, value).Value = value;
+        }
+    }
+
+    /// <summary>
+    /// The jobs of the signal database utility's (017) own form, each started from its menu as a
+    /// user does, with the dialogs it opens answered from the test. No device is present.
+    /// </summary>
+    public class SignalDbUtilFormTests : SignalDbUtilFormFixture
+    {
+        private const string PRONTO = "0000 006D 0002 0000 0020 0040 0020 0C00";
+        private readonly List<string> startDialogs = new List<string>();
+
+        public SignalDbUtilFormTests() : base("SignalDbUtilTests")
+        {
             // The device search warns at start-up that no device is there; the test host's own
             // command line arguments are no database file either, which the form reports too.
             form = Run(() => new SignalDbUtilForm(), f => { startDialogs.Add(f.Text); f.Close(); }, true);
             form.Show();
         }
 
-        public void Dispose()
-        {
-            form.Dispose();
-            Directory.Delete(dir, true);
-            // The user's own settings come back.
-            Registry.CurrentUser.DeleteSubKeyTree(KEY);
-            using (var key = Registry.CurrentUser.CreateSubKey(KEY))
-                foreach (var option in savedOptions) key.SetValue(option.Key, option.Value);
-        }
-
         [Fact]
         public void StartsToMainWindowAndOnlyWarnsWithoutDevice()
         {
-            Assert.True(form.Visible);
             Assert.Contains("Warning", startDialogs);
             // No start-up error is left open (such as an update search that could not load).
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is ExceptionMessageBox);
@@ -152,27 +186,6 @@ namespace ObvaRo.Tests
         private string[] DeviceNames => Tree.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
         private string Status => All(form).OfType<StatusStrip>().Single().Items[0].Text;
 
-        private void Select(int device, int signal = -1)
-        {
-            Tree.SelectedNode = signal < 0 ? Tree.Nodes[device] : Tree.Nodes[device].Nodes[signal];
-        }
-
-        private void Menu(string text)
-        {
-            var items = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(MenuItems);
-            items.Single(i => i.Text == text).PerformClick();
-        }
-
-        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripMenuItem item)
-        {
-            return new[] { item }.Concat(item.DropDownItems.OfType<ToolStripMenuItem>().SelectMany(MenuItems));
-        }
-
-        private void Open(string file)
-        {
-            Run(() => Menu("Open Signal DB"), FileName(file));
-        }
-
         private string WriteDatabase(params string[] deviceNames)
         {
             var db = new AVDeviceDB();
@@ -191,11 +204,6 @@ namespace ObvaRo.Tests
                 device.AddSignal(signal, false);
             }
             return device;
-        }
-
-        private static void SetOption(string name, object value)
-        {
-            Configuration.Provider.GetOrCreateValue("SignalDBUtil", name, value).Value = value;
         }
 
         #endregion

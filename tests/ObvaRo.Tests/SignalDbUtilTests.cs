@@ -18,16 +18,10 @@ using static ObvaRo.Tests.Dialogs;
 
 namespace ObvaRo.Tests
 {
-    [CollectionDefinition("WinForms", DisableParallelization = true)]
-    public class WinFormsCollection
-    {
-    }
-
     /// <summary>
     /// The edits of the signal database utility (017) as its menus start them on the tree, with
     /// the dialogs they open answered from the test. No device is present.
     /// </summary>
-    [Collection("WinForms")]
     public class SignalDbUtilTests : IDisposable
     {
         private const string PRONTO = "0000 006D 0002 0000 0020 0040 0020 0C00";
