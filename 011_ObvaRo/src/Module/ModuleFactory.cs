@@ -4,6 +4,7 @@ namespace ObvaRo.Module
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
+    using System.Reflection;
 
     public class ModuleFactory
     {
@@ -42,8 +43,9 @@ namespace ObvaRo.Module
                 var type = typeof(IModuleBoard);
 
                 // Scans every loaded assembly for a class implementing IModuleBoard whose
-                // ModuleType attribute matches; the first match wins.
-                foreach (var assemblyTpye in AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).Where(t => type.IsAssignableFrom(t) && t.IsClass))
+                // ModuleType attribute matches; the first match wins. An assembly whose types cannot
+                // all load (Mono has no WPF) holds no board and is skipped.
+                foreach (var assemblyTpye in AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes).Where(t => type.IsAssignableFrom(t) && t.IsClass))
                 {
                     var targetModAttr = Attribute.GetCustomAttribute(assemblyTpye, typeof(ModuleTypeAttribute)) as ModuleTypeAttribute;
                     if (targetModAttr != null && (int)targetModAttr.ModuleType == typeId)
@@ -51,6 +53,8 @@ namespace ObvaRo.Module
                         // The matched class needs a constructor taking host, position and protocol
                         // handler, in that order.
                         retModule = (IModuleBoard)Activator.CreateInstance(assemblyTpye, (IModuleHost)host, position, moduleHostProtocolHandler);
+                        // The host shows each command the board sends.
+                        retModule.CommandSentEvent += (sender, args) => host.IndicateModuleOutput(args.ModuleId);
                         moduleList.Add(position, retModule);
                         Trace.WriteLineIf(RRTrace.moduleTraceSwitch.TraceInfo, $"Have module. Type id = {(ModuleType)typeId}", "MODULE");
                         return retModule;
@@ -60,6 +64,18 @@ namespace ObvaRo.Module
                 // Returns null and caches nothing when no class matches, so a later call scans
                 // again.
                 return null;
+            }
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException)
+            {
+                return Type.EmptyTypes;
             }
         }
     }

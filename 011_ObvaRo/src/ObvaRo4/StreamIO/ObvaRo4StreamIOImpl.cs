@@ -55,7 +55,17 @@ namespace ObvaRo.ObvaRo4.StreamIO
             GET_NETWORK_INFO = 0x1B,        // reply: MAC address (6 bytes), IP address (4 bytes)
             ADC_PORT_READ = 0x20,
             SET_DAC_LEVELS = 0x21,
-            SEND_MODULE_MSG = 0x30,
+            SEND_MODULE_MSG = 0x30,         // [slot][board message]; no reply frame, the board answers in RED_BUS_IN
+            RESET_MODULE = 0x31,            // [slot, 1 = factory reset]; reply: 1 if the board was reset
+            INDICATE_MODULE_OUTPUT = 0x32,  // [slot]: the box shows that the board sent
+            GET_MODULE_REGISTRATION = 0x33, // reply: one ModuleFactory registration byte per board (USB module adaptor)
+            DISPLAY_TEXT = 0x34,            // [character set, text]; no text clears the display
+            GET_DISPLAY_TYPE = 0x35,        // reply: [display type]
+            GET_IR_DISPLAY_MODE = 0x36,     // reply: [mode]
+            SET_IR_DISPLAY_MODE = 0x37,
+            GET_CLOCK = 0x38,               // reply: the clock bytes
+            SET_CLOCK = 0x39,
+            GET_BOARD_POWER_LEVELS = 0x3A,  // reply: one u16 per supply, millivolts, big-endian
             NARROW_BAND_UPLOAD = 0x40,      // device -> host: a signal block from the RC detector
             WIDE_BAND_UPLOAD = 0x41,        // device -> host: a learned signal block
             STORE_NARROW_BAND_UPLOAD = 0x42,
@@ -312,6 +322,17 @@ namespace ObvaRo.ObvaRo4.StreamIO
                 ? new IROutputChangedEventArgs(OutputListUtil.OutputListToOutputPowerArray(outputListUtil.GetIROutputs(), NumIROutputs))
                 : new IROutputChangedEventArgs(outputListUtil.GetIROutputs());
             IROutputsChanged?.Invoke(this, args);
+        }
+
+        public PortDriveMode[] PortDriveModes
+        {
+            get => messageRouter.SendMessage(MsgType.GET_PORT_DRIVE_MODES, null, true).data.Select(b => (PortDriveMode)b).ToArray();
+            set => messageRouter.SendMessage(MsgType.SET_PORT_DRIVE_MODES, value.Select(m => (byte)m).ToArray(), true);
+        }
+
+        public void SetGlobalName(byte[] nameValue)
+        {
+            messageRouter.SendMessage(MsgType.SET_GLOBAL_NAME, nameValue, true);
         }
 
         #endregion

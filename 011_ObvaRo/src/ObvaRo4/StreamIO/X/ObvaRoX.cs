@@ -134,17 +134,6 @@ namespace ObvaRo.ObvaRo4.StreamIO.X
             messageRouter.SendMessage(MsgType.LED_PATTERN, new byte[] { 1 }, true);
         }
 
-        public PortDriveMode[] PortDriveModes
-        {
-            get => messageRouter.SendMessage(MsgType.GET_PORT_DRIVE_MODES, null, true).data.Select(b => (PortDriveMode)b).ToArray();
-            set => messageRouter.SendMessage(MsgType.SET_PORT_DRIVE_MODES, value.Select(m => (byte)m).ToArray(), true);
-        }
-
-        public void SetGlobalName(byte[] nameValue)
-        {
-            messageRouter.SendMessage(MsgType.SET_GLOBAL_NAME, nameValue, true);
-        }
-
         public void SetIpAssignment(byte ipAssignmentValue)
         {
             messageRouter.SendMessage(MsgType.SET_IP_ASSIGNMENT, new[] { ipAssignmentValue }, true);

@@ -11,7 +11,8 @@ namespace ObvaRo.ObvaRo4.StreamIO.XS
     /// The UDP side (port 30718) of the XS based units, ObvaRo-X and ObvaRo4 network box (IV).
     /// Their discovery block (reply to 00 00 00 F6) is at least 67 bytes:
     /// 0-2 zero, 3 0xF7, 4-9 MAC address, 10 product id (ProductDescriptor.ProductId),
-    /// 11-14 serial number (big-endian), the rest reserved.
+    /// 11-14 serial number (big-endian); a network box (IV) then gives at 15 the number of boards in its module slots and
+    /// from 16 one ModuleFactory registration byte for each; the rest reserved.
     /// </summary>
     public static class XSUdpUtil
     {
@@ -29,7 +30,10 @@ namespace ObvaRo.ObvaRo4.StreamIO.XS
                 case ProductDescriptor.ProductId.ObvaRo_X:
                     return new ObvaRoXIpLocationInfo(mac, serialNumber, ipAddress, LocationInfo.ObvaRoType.ObvaRoX_IP);
                 case ProductDescriptor.ProductId.ObvaRo4_IV:
-                    return new ObvaRo4XSLocationInfo(mac, ipAddress, LocationInfo.ObvaRoType.ObvaRo4_IV_IP);
+                    return new ObvaRo4XSLocationInfo(mac, ipAddress, LocationInfo.ObvaRoType.ObvaRo4_IV_IP)
+                    {
+                        ModuleInformation = block.Skip(16).Take(block[15]).ToArray()
+                    };
                 default:
                     // Another product on the same XS module: the search skips it, as it skips an unknown XPort unit.
                     return null;

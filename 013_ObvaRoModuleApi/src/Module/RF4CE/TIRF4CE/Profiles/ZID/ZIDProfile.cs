@@ -119,7 +119,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZID
                 // only the layout.
                 byte[] pressHoldReleaseCommandArguments = ZidUtil.BuildZidKeyboardReportData(zidHidCode);
                 Module.Rcn.RcnNlmeSendData(targetIndex, TIRF4CE.RtiProfileId.RTI_PROFILE_ZID,
-                                           TIRF4CE.RpcCommandSubsystem.RPC_SYS_RCN, (ushort)Module.GetConfigTable().VendorId, options,
+                                           TIRF4CE.RpcCommandSubsystem.RPC_SYS_RCN, (ushort)Module.GetConfigInfo().RtiConfigTable.VendorId, options,
                                            pressHoldReleaseCommandArguments);
             }
             finally
