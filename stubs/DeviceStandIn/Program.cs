@@ -1,5 +1,6 @@
 // Stand-in for a device: no IR device is attached to these machines, so this console program plays one networked
-// ObvaRo-X on this machine (or, with --xport, an ObvaRo4 network box of the XPort kind) for the device jobs of 016 and 017.
+// ObvaRo-X on this machine (or, with --xport, an ObvaRo4 network box of the XPort kind; with --mk4, an ObvaRo4 network
+// box (IV) of the XS kind, a module host with an RF4CE board in slot 1) for the device jobs of 013, 016 and 017.
 // It answers the lookup on UDP and the messages on TCP with the framing and message codes of 011
 // (ObvaRo4ProtocolHandler, ObvaRo4StreamIOImpl.MsgType), prints each IR output it is sent, and sends the signal of
 // the file named by --signal when it is asked to learn one or its RC detector is turned on.
@@ -14,6 +15,7 @@ using System.Text;
 using System.Threading;
 using ObvaRo.IR;
 using ObvaRo.MiroMex.FlashLib;
+using ObvaRo.Module;
 using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.IP;
@@ -27,15 +29,18 @@ namespace ObvaRo.DeviceStandIn
 {
     internal static class Program
     {
-        private const string Usage = "DeviceStandIn [--address IP] [--udp-port N] [--tcp-port N] [--xport] [--serial N] [--signal FILE]";
+        private const string Usage = "DeviceStandIn [--address IP] [--udp-port N] [--tcp-port N] [--xport | --mk4] [--serial N] [--signal FILE]";
         private static IPAddress address = IPAddress.Loopback;
         private static int udpPort = ObvaRo4IPStreamIO.UDP_LISTENER_PORT, tcpPort = ObvaRo4XPort.XPORT_SERIAL_COMM_PORT;
-        private static bool xport;
+        private static bool xport, mk4;
+        private static readonly Dictionary<int, ModuleBoard> boards = new Dictionary<int, ModuleBoard>();
         private static int serial = 0x12345;
         private static ModulatedSignal signal;
         private static readonly byte[] mac = { 0x00, 0x23, 0x2D, 0x5A, 0x00, 0x01 };
         private static byte[] levels, captureParams, gpio = new byte[4 * GPIO_Pins.NumPins], network = new byte[9];
         private static byte[] ledColour = { 0, 0, 100 };
+        private static byte[] clock = new byte[0];
+        private static byte irDisplayMode;
 
         private static int Main(string[] args)
         {
@@ -49,6 +54,7 @@ namespace ObvaRo.DeviceStandIn
                         case "--udp-port": udpPort = int.Parse(args[++i]); break;
                         case "--tcp-port": tcpPort = int.Parse(args[++i]); break;
                         case "--xport": xport = true; break;
+                        case "--mk4": mk4 = true; break;
                         case "--serial": serial = int.Parse(args[++i]); break;
                         case "--signal": signal = LoadSignal(args[++i]); break;
                         default: throw new ArgumentException("Unknown option " + args[i]);
@@ -60,7 +66,8 @@ namespace ObvaRo.DeviceStandIn
                 Console.Error.WriteLine(e.Message + Environment.NewLine + Usage);
                 return 1;
             }
-            levels = new byte[xport ? ObvaRo4XPort.DEFAULT_LENGTH_ARRAY_SIZE : 4];
+            levels = new byte[xport || mk4 ? ObvaRo4XPort.DEFAULT_LENGTH_ARRAY_SIZE : 4];
+            if (mk4) boards.Add(1, new Rf4ceBoard(1, serial));
             // Min pause 10 ms, end of signal 50 ms (in length counts), length delta 10, 16 carrier periods.
             captureParams = new[] { Counts(10), Counts(50), 10u, 16u }.SelectMany(v => BitConverter.GetBytes(v.SwapBytes())).ToArray();
             address.GetAddressBytes().CopyTo(network, 0);
@@ -68,7 +75,7 @@ namespace ObvaRo.DeviceStandIn
             var udp = new UdpClient(new IPEndPoint(address, udpPort));
             var tcp = new TcpListener(address, tcpPort);
             tcp.Start();
-            Console.WriteLine($"{(xport ? "ObvaRo4 network box (III) (XPort)" : "ObvaRo-X")} stand-in, serial {serial:X}, on {address}: lookup UDP {udpPort}, messages TCP {tcpPort}"
+            Console.WriteLine($"{(xport ? "ObvaRo4 network box (III) (XPort)" : mk4 ? "ObvaRo4 network box (IV) (XS)" : "ObvaRo-X")} stand-in, serial {serial:X}, on {address}: lookup UDP {udpPort}, messages TCP {tcpPort}"
                 + (signal == null ? "" : $", signal {signal.Name}"));
             new Thread(() => Lookup(udp)) { IsBackground = true }.Start();
             while (true)
@@ -137,8 +144,11 @@ namespace ObvaRo.DeviceStandIn
             byte[] block = new byte[ObvaRo4IPStreamIO.XsDiscoveryBlockSize];
             block[3] = 0xF7;
             mac.CopyTo(block, 4);
-            block[10] = (byte)ProductDescriptor.ProductId.ObvaRo_X;
+            block[10] = (byte)(mk4 ? ProductDescriptor.ProductId.ObvaRo4_IV : ProductDescriptor.ProductId.ObvaRo_X);
             BitConverter.GetBytes(((uint)serial).SwapBytes()).CopyTo(block, 11);
+            // The boards in the module slots: their number, then a registration byte each.
+            block[15] = (byte)boards.Count;
+            boards.Values.Select(b => b.RegistrationByte).ToArray().CopyTo(block, 16);
             return block;
         }
 
@@ -162,7 +172,7 @@ namespace ObvaRo.DeviceStandIn
             return record;
         }
 
-        private static byte[] Legacy(MsgType type, params byte[] data) =>
+        internal static byte[] Legacy(MsgType type, params byte[] data) =>
             new[] { (byte)(data.Length >> 8), (byte)data.Length, (byte)type }.Concat(data).ToArray();
 
         private static byte[] Native(NativeMessageType type, params byte[] data) =>
@@ -198,7 +208,8 @@ namespace ObvaRo.DeviceStandIn
                         Send(Native(native, infoSent ? Encoding.ASCII.GetBytes("ObvaRo device stand-in") : new byte[0]));
                         continue;
                     }
-                    Send(Answer((MsgType)header[3], data, Send));
+                    byte[] reply = Answer((MsgType)header[3], data, Send);
+                    if (reply != null) Send(reply);
                 }
             }
             catch (IOException)
@@ -259,6 +270,39 @@ namespace ObvaRo.DeviceStandIn
                     return Legacy(type, new byte[levels.Length]);
                 case MsgType.GET_NETWORK_INFO:
                     return Legacy(type, mac.Concat(address.GetAddressBytes()).ToArray());
+                case MsgType.SET_GLOBAL_NAME:
+                    Console.WriteLine("Name set: " + Encoding.ASCII.GetString(data));
+                    break;
+                case MsgType.DISPLAY_TEXT:
+                    Console.WriteLine(data.Length > 1 ? "Display: " + Encoding.ASCII.GetString(data, 1, data.Length - 1) : "Display cleared");
+                    break;
+                case MsgType.GET_DISPLAY_TYPE:
+                    return Legacy(type, 1);
+                case MsgType.GET_IR_DISPLAY_MODE:
+                    return Legacy(type, irDisplayMode);
+                case MsgType.SET_IR_DISPLAY_MODE:
+                    irDisplayMode = data[0];
+                    break;
+                case MsgType.GET_CLOCK:
+                    return Legacy(type, clock);
+                case MsgType.SET_CLOCK:
+                    clock = data;
+                    break;
+                case MsgType.GET_BOARD_POWER_LEVELS:
+                    // 5 V and 3.3 V supplies, in millivolts.
+                    return Legacy(type, 0x13, 0x88, 0x0C, 0xE4);
+                case MsgType.SEND_MODULE_MSG:
+                    // The board answers in RED_BUS_IN messages of its own; an empty slot reports NoModule.
+                    if (boards.TryGetValue(data[0], out ModuleBoard board)) board.Receive(data.Skip(1).ToArray(), send);
+                    else send(Legacy(MsgType.RED_BUS_IN, data[0], (byte)ModuleResponse.StatusEnum.NoModule));
+                    return null;
+                case MsgType.RESET_MODULE:
+                    bool reset = boards.TryGetValue(data[0], out board);
+                    board?.Reset(data[1] == 1);
+                    return Legacy(type, (byte)(reset ? 1 : 0));
+                case MsgType.INDICATE_MODULE_OUTPUT:
+                    Console.WriteLine($"Module {data[0]} output shown");
+                    break;
             }
             return Legacy(type);
         }
