@@ -178,6 +178,25 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void NetworkBoxIvShowsTheLearnPromptAndTakesANewName()
+        {
+            StartStandIn("--mk4", "--signal", SignalFile());
+            StartWithDatabase();
+            SelectStandIn();
+            Tree.SelectedNode = Tree.Nodes[0];
+            Run(() => Menu("Add Signal"), d =>
+            {
+                Type(Find<TextBox>(d, "sigNameTextBox"), "LEARNT");
+                Run(() => Find<Button>(d, "learnIRButton").PerformClick(), _ => { });
+                Find<Button>(d, "okButton").PerformClick();
+            });
+            WaitFor("Display: Waiting for IR  signal input...");
+            WaitFor("Display cleared");
+            Assert.True(OutputUtil.Instance.ChangeObvaRoName(ADDRESS, "Lounge"));
+            WaitFor("Name set: Lounge");
+        }
+
+        [Fact]
         public void WizardCaptureStepLearnsSelectedSignal()
         {
             StartStandIn("--signal", SignalFile());

@@ -165,10 +165,7 @@ namespace ObvaRo.Tests {
         rrx.Dispose();
       }
       // The device reads the output port and power, the carrier and the lengths back out of what it was sent.
-      string output = null;
-      for (int i = 0; i < 50 && output == null; i++, Thread.Sleep(100))
-        lock (standIn.Lines) output = standIn.Lines.FirstOrDefault(l => l.StartsWith("IR output on"));
-      Assert.StartsWith("IR output on 2@60%: carrier 40000 Hz, lengths 0.5 1.5 ms", output);
+      Assert.StartsWith("IR output on 2@60%: carrier 40000 Hz, lengths 0.5 1.5 ms", standIn.Line("IR output on"));
 
       // Once its address is stored, the search as 017 runs it finds the device again by that address.
       ((ObvaRo4IpLocationInfo)li).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;

@@ -116,20 +116,29 @@ namespace ObvaRo.Tests {
   sealed class DeviceStandIn : IDisposable {
     const int Serial = 0x12345;
     public readonly List<string> Lines = new List<string>();
-    readonly Process process = new Process { StartInfo = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe")
-      + " --serial " + Serial) { UseShellExecute = false, RedirectStandardOutput = true } };
+    readonly Process process;
 
-    public DeviceStandIn() {
+    public DeviceStandIn(params string[] options) {
+      process = new Process { StartInfo = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe")
+        + " --serial " + Serial + " " + string.Join(" ", options)) { UseShellExecute = false, RedirectStandardOutput = true } };
       process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Lines) Lines.Add(e.Data); };
       process.Start();
       process.BeginOutputReadLine();
       for (int i = 0; i < 100 && Lines.Count == 0; i++) Thread.Sleep(100);
     }
 
-    // The address the program stored for the device goes with it.
+    // The first line the device printed that starts so, waited for.
+    public string Line(string start) {
+      for (int i = 0; i < 50; i++, Thread.Sleep(100))
+        lock (Lines) if (Lines.Any(l => l.StartsWith(start))) return Lines.First(l => l.StartsWith(start));
+      return null;
+    }
+
+    // The address the program stored for the device goes with it (an ObvaRo-X keeps it by serial, a network box by MAC).
     public void Dispose() {
       process.Kill();
       Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + Serial, false);
+      Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\00-23-2D-5A-00-01", false);
     }
   }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using ObvaRo.ModuleApi;
 using ObvaRo.ModuleApi.Db;
@@ -10,33 +11,131 @@ using ObvaRo.ModuleApi.Module;
 using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth;
 using ObvaRo.ModuleApi.Module.RF4CE;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE;
+using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZID;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZRC;
 using ObvaRo.ModuleApi.RcuController;
+using ObvaRo.ModuleApiGui.Rf4ce.Rf4ceModuleInfo;
+using ObvaRo.ModuleApiGui.Rf4ce.TargetList;
+using ObvaRo.Module;
+using ObvaRo.ObvaRo4.StreamIO.IP;
 using Xunit;
 
 namespace ObvaRo.Tests {
   public class ModuleApiTests {
     private static readonly string configDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");
 
-    // README.module.md; the tests run in their output folder, where the build puts Config/.
+    // The README example, against the device stand-in's network box (IV) added by its address as 017's Add (IP Address)
+    // does; the tests run in their output folder, where the build puts Config/.
     [Fact]
     public async Task ReadmeExample() {
+      using var standIn = AddedNetworkBox();
       IDbService db = new MemoryDbService();
       using (var bt = new BtApi(() => db))
       using (var rf4ce = new Rf4ceApi(() => db)) {
         Console.WriteLine($"{bt.ConfigService.ConfigList.Count} Bluetooth and {rf4ce.ConfigService.ConfigList.Count} RF4CE configurations");
-        var hosts = await rf4ce.GetModuleHostsInfoAsync(rescan: true, includeNetworkSearch: false);
+        var hosts = await rf4ce.GetModuleHostsInfoAsync(rescan: true);
         Console.WriteLine($"{hosts.Count} module hosts");
-        Assert.Empty(hosts);
-        Assert.Equal(1, bt.ConfigService.ConfigList.Count);
-        Assert.Equal(1, rf4ce.ConfigService.ConfigList.Count);
+        foreach (var info in rf4ce.GetModuleInfoForHost(hosts[0].SerialNumber, ModuleType.TIRf4ce)) {
+          var board = rf4ce.GetModule(info.SerialNumber);
+          rf4ce.OpenModule(board);
+          rf4ce.SetConfig(board, "ZRC");
+          Console.WriteLine($"{rf4ce.Discover(info.SerialNumber).Count} RF4CE targets in range of board {info.SerialNumber}");
+        }
+        Assert.Single(hosts);
+        Assert.Equal("Module 1 (TIRf4ce): discovery for device type RTI_DEVICE_TYPE_WILDCARD, profiles 01: 1 node(s)", standIn.Line("Module 1 (TIRf4ce): discovery"));
+      }
+    }
+
+    // The stand-in's network box (IV) with its RF4CE board in slot 1, stored by its address so that the search finds it.
+    static DeviceStandIn AddedNetworkBox() {
+      var standIn = new DeviceStandIn("--mk4");
+      ((ObvaRo4IpLocationInfo)ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback)).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
+      return standIn;
+    }
+
+    // Found, opened and configured; the board's serial number is the box's 0x12345 (74565) and its slot.
+    static async Task<(Rf4ceApi api, IModuleBoard board)> OpenBoard(IDbService db, string config) {
+      var api = new Rf4ceApi(() => db);
+      var info = (await api.GetAllModuleInfosAsync(rescan: true)).Single();
+      Assert.Equal(745651, info.SerialNumber);
+      var board = api.GetModule(info.SerialNumber);
+      api.OpenModule(board, resetModule: true);
+      api.SetConfig(board, config);
+      return (api, board);
+    }
+
+    [Fact]
+    public async Task Rf4ceBoardPairsWithTheTargetItDiscoversAndTheListsShowIt() {
+      using var standIn = AddedNetworkBox();
+      var db = new MemoryDbService();
+      var (rf4ce, board) = await OpenBoard(db, "ZRC");
+      using (rf4ce) {
+        var target = rf4ce.Discover(745651).Single();
+        Assert.Equal(("11-22-33-44-55-66", "Set-top box", 20), (target.IeeeAddress.ToString(), target.UserString, target.LogicalChannel));
+        Assert.False(rf4ce.Pair(745651, "11-22-33-44-55-67", doDiscover: false));
+        // Without a discovery the pair requests try the channels in turn; the target answers on its own.
+        Assert.True(rf4ce.Pair(745651, "11-22-33-44-55-66", doDiscover: false));
+        Assert.Equal("Module 1 (TIRf4ce): pair request to 11-22-33-44-55-66 on channel 20: paired as 0", standIn.Line("Module 1 (TIRf4ce): pair request to 11-22-33-44-55-66 on channel 20"));
+        var ex = Assert.Throws<Exception>(() => rf4ce.Pair(745651, "11-22-33-44-55-66", doDiscover: false));
+        Assert.Equal("This module is already paired with the target device '11-22-33-44-55-66'.", ex.Message);
+
+        var module = db.GetModule(745651);
+        var pair = module.PairInfo.Single();
+        Assert.Equal(("Set-top box", 0, "ZRC", true), (pair.Target.Name, pair.Index, pair.ConfigName, pair.Rf4ceIsPaired));
+        var moduleItem = new ModuleListViewItem(module, null, false);
+        Assert.Equal(("745651", "ObvaRo4_IV_IP"), (moduleItem.SubItems[(int)ModuleListViewItem.Columns.SerialNumber].Text, moduleItem.SubItems[(int)ModuleListViewItem.Columns.HostType].Text));
+        var targetItem = new Rf4ceTargetListViewItem(pair.Target, pair, 745651);
+        Assert.Equal(("11-22-33-44-55-66", "Paired", "0"), (targetItem.SubItems[0].Text, targetItem.SubItems[(int)Rf4ceTargetListViewItem.Columns.PairState].Text,
+          targetItem.SubItems[(int)Rf4ceTargetListViewItem.Columns.PairIndex].Text));
+      }
+    }
+
+    [Fact]
+    public async Task KeysAndKeyboardReportsReachThePairedTargetAndTheBoxShowsThem() {
+      using var standIn = AddedNetworkBox();
+      var (rf4ce, board) = await OpenBoard(new MemoryDbService(), "ZID");
+      using (rf4ce) {
+        Assert.True(rf4ce.Pair(745651, "11-22-33-44-55-66", doDiscover: true));
+        rf4ce.SendCommand(745651, 0, "Power", TIRF4CE.KeyState.Pressed);
+        Assert.Equal("Module 1 (TIRf4ce): ZRC ZRC_POWER UserControlPressed to 11-22-33-44-55-66 (pairing 0, vendor 0)", standIn.Line("Module 1 (TIRf4ce): ZRC"));
+        Assert.NotNull(standIn.Line("Module 1 output shown"));
+        rf4ce.SendZidCommand(745651, 0, 'a', TIRF4CE.KeyState.Pressed);
+        Assert.Equal("Module 1 (TIRf4ce): ZID keyboard report HID_KEYBOARD_A to 11-22-33-44-55-66 (pairing 0, vendor 7)", standIn.Line("Module 1 (TIRf4ce): ZID"));
+        var ex = Assert.Throws<Exception>(() => rf4ce.SendCommand(745651, 1, "ok", TIRF4CE.KeyState.Released));
+        Assert.StartsWith("RcnNlmeSendData() failed", ex.Message);
+      }
+    }
+
+    [Fact]
+    public async Task UnpairAndClearPairingInfoEmptyTheBoardsTableAndTheDatabase() {
+      using var standIn = AddedNetworkBox();
+      var db = new MemoryDbService();
+      var (rf4ce, board) = await OpenBoard(db, "ZRC");
+      using (rf4ce) {
+        var address = Address.Parse("11-22-33-44-55-66");
+        rf4ce.Pair(745651, address.ToString(), doDiscover: false);
+        rf4ce.Unpair(745651, address);
+        Assert.Empty(db.GetModule(745651).PairInfo);
+        Assert.NotNull(standIn.Line("Module 1 (TIRf4ce): unpaired 0"));
+        Assert.Throws<Exception>(() => rf4ce.Unpair(745651, address));
+
+        rf4ce.Pair(745651, address.ToString(), doDiscover: false);
+        rf4ce.ClearPairingInfo(745651);
+        Assert.Empty(db.GetModule(745651).PairInfo);
+        Assert.Empty(((TIRF4CE)board).GetPairedDevices());
+        rf4ce.ResetModule(board);
+        Assert.NotNull(standIn.Line("Module 1 (TIRf4ce): reset"));
+        rf4ce.CloseModule(board);
+        Assert.Empty(rf4ce.OpenModules);
+        Assert.False(board.Host.IsConnected);
       }
     }
 
     [Fact]
     public void ShippedConfigurationsReadBackIntoTheirConfigClasses() {
-      var rf4ce = (TIRF4CEConfigInfo)new RfConfigService(new DirectoryInfo(Path.Combine(configDir, "RF4CE"))).ConfigList.Single();
-      Assert.Equal("ZRC", rf4ce.Name);
+      var rf4ceConfigs = new RfConfigService(new DirectoryInfo(Path.Combine(configDir, "RF4CE"))).ConfigList;
+      var rf4ce = (TIRF4CEConfigInfo)rf4ceConfigs.Single(c => c.Name == "ZRC");
+      Assert.Equal(typeof(ZIDProfile), Type.GetType(((TIRF4CEConfigInfo)rf4ceConfigs.Single(c => c.Name == "ZID")).DecoratorProfileType));
       Assert.Equal(typeof(ZRCProfile), Type.GetType(rf4ce.ProfileType));
       Assert.Equal(TIRF4CE.RtiProfileId.RTI_PROFILE_ZRC, rf4ce.RtiConfigTable.ProfileList.Single());
       Assert.Equal(0x13, rf4ce.RtiConfigTable.ApplicationCapabilities.ByteValue); // user string, 1 device type, 1 profile
@@ -84,11 +183,12 @@ namespace ObvaRo.Tests {
     }
   }
 
-  // The README example's own database service: devices and modules are kept in memory, in one
-  // object that outlives every "using"; pairings and targets are not kept by this example.
+  // The README example's own database service: devices, modules, their pairings and the targets are kept in memory, in
+  // one object that outlives every "using".
   class MemoryDbService : IDbService, IMetaDataService, IObvaRoDeviceService, IModuleService, ITargetService {
     private readonly List<DbObvaRoDeviceInfo> devices = new List<DbObvaRoDeviceInfo>();
     private readonly List<DbModuleInfo> modules = new List<DbModuleInfo>();
+    private readonly List<DbTargetInfo> targets = new List<DbTargetInfo>();
     public IMetaDataService MetadataService => this;
     public IObvaRoDeviceService ObvaRoDeviceService => this;
     public IModuleService ModuleService => this;
@@ -101,29 +201,42 @@ namespace ObvaRo.Tests {
     public void DeleteObvaRo(string uniqueKey) => devices.RemoveAll(d => d.UniqueKey == uniqueKey);
     void IObvaRoDeviceService.SetToAllOffline() => devices.ForEach(d => d.OnlineStatus = DbUtil.OnlineStatusEnum.Offline);
 
+    // A module's pairings are rows of their own: updating the module keeps them.
     public IList<DbModuleInfo> Modules => modules;
-    public void AddOrUpdateModule(DbModuleInfo m) { DeleteModule(m.SerialNumber); modules.Add(m); }
+    public void AddOrUpdateModule(DbModuleInfo m) { m.PairInfo = GetModule(m.SerialNumber)?.PairInfo ?? m.PairInfo; DeleteModule(m.SerialNumber); modules.Add(m); }
     public DbModuleInfo GetModule(int serialNumber) => modules.FirstOrDefault(m => m.SerialNumber == serialNumber);
     public void DeleteModule(int serialNumber) => modules.RemoveAll(m => m.SerialNumber == serialNumber);
     void IModuleService.SetToAllOffline() => modules.ForEach(m => m.OnlineStatus = DbUtil.OnlineStatusEnum.Offline);
     public void SeobleNorStatusForModulesOnHost(int host, DbUtil.OnlineStatusEnum status) => modules.Where(m => m.Host?.SerialNumber == host).ToList().ForEach(m => m.OnlineStatus = status);
     public void RemoveModuleHostFromModules(int host) => modules.Where(m => m.Host?.SerialNumber == host).ToList().ForEach(m => m.Host = null);
 
-    public void AddOrUpdatePairInfoForModule(int moduleSerialNumber, DbPairInfo pairInfo, DbTargetInfo.ConnTypeEnum connType) => throw new NotSupportedException();
+    public void AddOrUpdatePairInfoForModule(int moduleSerialNumber, DbPairInfo pairInfo, DbTargetInfo.ConnTypeEnum connType) {
+      DeletePairInfo(moduleSerialNumber, pairInfo.Target.AddressObj);
+      GetModule(moduleSerialNumber).PairInfo.Add(pairInfo);
+    }
+    public void AddOrUpdateRf4ceModuleTargetPairInfo(int moduleSerialNumber, string configName, Address targetAddress, bool isPared, int index) =>
+      AddOrUpdatePairInfoForModule(moduleSerialNumber, new DbPairInfo {
+        Target = GetTarget(DbTargetInfo.ConnTypeEnum.RF4CE, targetAddress) ?? new DbTargetInfo { Address = targetAddress.ToString(), ConnType = DbTargetInfo.ConnTypeEnum.RF4CE },
+        ConfigName = configName, Rf4ceIsPaired = isPared, Index = index
+      }, DbTargetInfo.ConnTypeEnum.RF4CE);
+    public void DeletePairInfo(int moduleSerialNumber, Address targetAddress) {
+      var module = GetModule(moduleSerialNumber);
+      module.PairInfo = module.PairInfo.Where(p => !p.Target.AddressObj.Equals(targetAddress)).ToList();
+    }
+    public void AddOrUpdateTarget(DbTargetInfo dbTargetInfo) { targets.RemoveAll(t => t.Address == dbTargetInfo.Address); targets.Add(dbTargetInfo); }
+    public IList<DbTargetInfo> Targets => targets;
+    public IList<DbTargetInfo> GetTargetsOfConnType(DbTargetInfo.ConnTypeEnum connType) => targets.Where(t => t.ConnType == connType).ToList();
+    public DbTargetInfo GetTarget(DbTargetInfo.ConnTypeEnum connType, Address address) => targets.FirstOrDefault(t => t.ConnType == connType && t.AddressObj.Equals(address));
+    public RF4CETargetInfo GetRf4ceTargetInfoFromPairInfo(DbPairInfo p) =>
+      new RF4CETargetInfo { Address = p.Target.AddressObj, Name = p.Target.Name, Index = p.Index, ConfigName = p.ConfigName, IsPaired = p.Rf4ceIsPaired };
+
     public void UpdateBtModuleTargetPairState(int moduleSerialNumber, Address targetAddress, BtTargetInfo.PairStateEnum newPairState, int index) => throw new NotSupportedException();
-    public void AddOrUpdateRf4ceModuleTargetPairInfo(int moduleSerialNumber, string configName, Address targetAddress, bool isPared, int index) => throw new NotSupportedException();
-    public void DeletePairInfo(int moduleSerialNumber, Address targetAddress) => throw new NotSupportedException();
     public void DeleteAllPairInfoForModule(int moduleSerialNumber) => throw new NotSupportedException();
     public IList<DbModuleInfo> GetModulesPairedWithTarget(Address targetAddress) => throw new NotSupportedException();
-    public void AddOrUpdateTarget(DbTargetInfo dbTargetInfo) => throw new NotSupportedException();
-    public IList<DbTargetInfo> Targets => throw new NotSupportedException();
-    public IList<DbTargetInfo> GetTargetsOfConnType(DbTargetInfo.ConnTypeEnum connType) => throw new NotSupportedException();
-    public DbTargetInfo GetTarget(DbTargetInfo.ConnTypeEnum connType, Address address) => throw new NotSupportedException();
     public string GetNameForTarget(Address address) => throw new NotSupportedException();
     public void DeleteTarget(Address address) => throw new NotSupportedException();
     public BtTargetInfo GetBtTargetInfoFromAddress(int moduleSerialNumber, Address address) => throw new NotSupportedException();
     public BtTargetInfo GetBtTargetInfoFromPairInfo(DbPairInfo dbPairInfo) => throw new NotSupportedException();
-    public RF4CETargetInfo GetRf4ceTargetInfoFromPairInfo(DbPairInfo dbPairInfo) => throw new NotSupportedException();
   }
 
 }
