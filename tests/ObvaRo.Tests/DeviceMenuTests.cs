@@ -162,24 +162,7 @@ namespace ObvaRo.Tests
         [Fact]
         public void AddSignalLearnsStandInSignal()
         {
-            StartStandIn("--signal", SignalFile());
-            StartWithDatabase();
-            SelectStandIn();
-            Tree.SelectedNode = Tree.Nodes[0];
-            Run(() => Menu("Add Signal"), d =>
-            {
-                Type(Find<TextBox>(d, "sigNameTextBox"), "LEARNT");
-                Run(() => Find<Button>(d, "learnIRButton").PerformClick(), _ => { });
-                Find<Button>(d, "okButton").PerformClick();
-            });
-            var learnt = (ModulatedSignal)TreeDb().GetIRPacket("TV", "LEARNT");
-            Assert.Equal(Sig().MainSignal, learnt.MainSignal);
-            Assert.Equal(38000, learnt.ModulationFreq, 0);
-        }
-
-        [Fact]
-        public void NetworkBoxIvShowsTheLearnPromptAndTakesANewName()
-        {
+            // A network box (IV) shows the prompt while it learns.
             StartStandIn("--mk4", "--signal", SignalFile());
             StartWithDatabase();
             SelectStandIn();
@@ -192,8 +175,9 @@ namespace ObvaRo.Tests
             });
             WaitFor("Display: Waiting for IR  signal input...");
             WaitFor("Display cleared");
-            Assert.True(OutputUtil.Instance.ChangeObvaRoName(ADDRESS, "Lounge"));
-            WaitFor("Name set: Lounge");
+            var learnt = (ModulatedSignal)TreeDb().GetIRPacket("TV", "LEARNT");
+            Assert.Equal(Sig().MainSignal, learnt.MainSignal);
+            Assert.Equal(38000, learnt.ModulationFreq, 0);
         }
 
         [Fact]

@@ -143,6 +143,13 @@ namespace ObvaRo.Tests {
     }
 
     [Fact]
+    public void NetworkBoxIvTakesANewNameFoundByItsAddress() {
+      using var standIn = new DeviceStandIn("--mk4");
+      Assert.True(OutputUtil.Instance.ChangeObvaRoName("127.0.0.1", "Lounge"));
+      Assert.Equal("Name set: Lounge", standIn.Line("Name set"));
+    }
+
+    [Fact]
     public void SearchRunsOnAMachineWithNoDevices() {
       LocationInfo[] found = RRUtil.FindRedRats();
       Assert.DoesNotContain(found, li => LocationInfo.IsUSB(li.RRType));
