@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ObvaRo.ObvaRo3.USB;
-using ObvaRo.USB;
 
 namespace ObvaRo {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo4.StreamIO;
-using ObvaRo.USB;
 using ObvaRo.IR;
 using ObvaRo.Util;
 using ObvaRo.WCF;

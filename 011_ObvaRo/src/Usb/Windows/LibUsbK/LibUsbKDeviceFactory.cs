@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using ObvaRo.USB.Xmos;
 
 namespace ObvaRo.Usb.Windows.LibUsbK
 {

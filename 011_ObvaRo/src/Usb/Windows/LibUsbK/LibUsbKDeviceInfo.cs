@@ -1,5 +1,4 @@
 using System;
-using ObvaRo.USB.Xmos;
 
 namespace ObvaRo.Usb.Windows.LibUsbK
 {
