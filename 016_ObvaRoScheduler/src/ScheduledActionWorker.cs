@@ -221,6 +221,7 @@ namespace ObvaRo.Scheduler
 
                 this.schedulerState.Rr4ConnectionManager?.CheckConnection(macro);
                 await macro.ExecuteAsync();
+                OnActionDone(null);
             }
             catch (Exception e)
             {

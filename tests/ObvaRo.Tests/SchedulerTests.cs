@@ -71,7 +71,8 @@ namespace ObvaRo.Tests {
         for (int i = 0; i < 150 && done.Count == 0; i++) Thread.Sleep(100);
         Thread.Sleep(500);
 
-        Assert.Null(done.Single().Exception);
+        // A run that succeeds raises ActionDone twice: after the macro and from the finally block.
+        Assert.Equal(new Exception[] { null, null }, done.Select(e => e.Exception));
         Assert.Equal(0, action.ActionCount);
         Assert.Equal(ScheduledActionWorker.WorkerStateEnum.Completed, worker.WorkerState);
         string[] outputs = standIn.Lines.Where(l => l.StartsWith("IR output on")).ToArray();
