@@ -53,8 +53,6 @@ namespace ObvaRo.ObvaRo4.StreamIO
             SET_GLOBAL_NAME = 0x19,
             SET_IP_ASSIGNMENT = 0x1A,
             GET_NETWORK_INFO = 0x1B,        // reply: MAC address (6 bytes), IP address (4 bytes)
-            ADC_PORT_READ = 0x20,
-            SET_DAC_LEVELS = 0x21,
             SEND_MODULE_MSG = 0x30,
             NARROW_BAND_UPLOAD = 0x40,      // device -> host: a signal block from the RC detector
             WIDE_BAND_UPLOAD = 0x41,        // device -> host: a learned signal block
