@@ -51,7 +51,6 @@ namespace ObvaRo.Gui.MacroEditor
             AddButton("Down", 534, 220, (s, e) => MoveAction(1));
             AddButton("Signal DB...", 214, 248, OpenSignalDb);
             AddButton("Apply", 564, 310, ApplyAction);
-            AddButton("Run", 564, 418, RunMacro);
             macroListBox.SelectedIndexChanged += (s, e) => { nameTextBox.Text = SelectedMacro?.Name; ShowActions(); };
             actionListView.SelectedIndexChanged += (s, e) => ShowAction();
             deviceComboBox.SelectedIndexChanged += (s, e) =>
@@ -260,23 +259,6 @@ namespace ObvaRo.Gui.MacroEditor
             action.Pause = (int)pauseUpDown.Value;
             ((MacroListViewItem)actionListView.SelectedItems[0]).UpdateGUI();
             OnDataChanged(new MacroEditorEventArgs(SelectedMacro));
-        }
-
-        private async void RunMacro(object sender, EventArgs e)
-        {
-            var macro = SelectedMacro;
-            if (macro == null)
-            {
-                return;
-            }
-            try
-            {
-                await macro.ExecuteAsync();
-            }
-            catch (Exception ex)
-            {
-                new ExceptionMessageBox("Error running macro " + macro.Name, ex) { Icon = Icon }.Show(this);
-            }
         }
     }
 }
