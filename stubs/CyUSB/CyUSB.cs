@@ -17,24 +17,14 @@ namespace CyUSB
 
     public struct USB_DEVICE_DESCRIPTOR
     {
-        public byte bLength, bDescriptorType;
-        public ushort bcdUSB;
-        public byte bDeviceClass, bDeviceSubClass, bDeviceProtocol, bMaxPacketSize0;
-        public ushort idVendor, idProduct, bcdDevice;
-        public byte iManufacturer, iProduct, iSerialNumber, bNumConfigurations;
     }
 
     public struct USB_CONFIGURATION_DESCRIPTOR
     {
-        public byte bLength, bDescriptorType;
-        public ushort wTotalLength;
-        public byte bNumInterfaces, bConfigurationValue, iConfiguration, bmAttributes, MaxPower;
     }
 
     public struct USB_INTERFACE_DESCRIPTOR
     {
-        public byte bLength, bDescriptorType, bInterfaceNumber, bAlternateSetting, bNumEndpoints;
-        public byte bInterfaceClass, bInterfaceSubClass, bInterfaceProtocol, iInterface;
     }
 
     public class USBDeviceList : IEnumerable<USBDevice>, IDisposable
