@@ -1,13 +1,11 @@
 // Stand-in for the libusbK .NET wrapper (the libusbK SDK's C# layer over libusbK.dll), which is not served here.
 // Only the members 011 calls; it reaches no driver and finds no USB device, and no hot-plug event ever comes.
+// Its flags are those of the first commit's 011_ObvaRo/src/libusbK/AllKEnums.cs, built into this project.
 using System;
 using System.Runtime.InteropServices;
 
 namespace libusbK
 {
-    [Flags] public enum KLST_FLAG { NONE = 0 }
-    [Flags] public enum KHOT_FLAG { NONE = 0, PLUG_ALL_ON_INIT = 1 }
-    [Flags] public enum KLST_SYNC_FLAG { NONE = 0, ADDED = 2, REMOVED = 4 }
     public enum USB_DESCRIPTOR_TYPE : byte { DEVICE = 1, STRING = 3 }
 
     public struct KLST_PATTERN_MATCH
