@@ -17,10 +17,6 @@ namespace ObvaRo.ObvaRo4 {
         }
 
         /// <summary>
-        /// Create a instance of the class with the MKIII output list parameter. 
-        /// </summary>
-        /// <param name="mkIIIOutputList"></param>
-        /// <summary>
         /// The MKIII form, built from the ports of an output list.
         /// </summary>
         public IROutputChangedEventArgs(OutputList outputList)
@@ -28,6 +24,10 @@ namespace ObvaRo.ObvaRo4 {
             MKIIIOutputList.AddRange(outputList.Select(op => new MKIIIOutputPort(op.PortNumber, op.PowerLevel)));
         }
 
+        /// <summary>
+        /// Create a instance of the class with the MKIII output list parameter. 
+        /// </summary>
+        /// <param name="mkIIIOutputList"></param>
         public IROutputChangedEventArgs(MKIIIOutputList mkIIIOutputList) {
             // MKIII form: EnabledIROutputs stays null, so readers must check IsMKIII before using
             // either list.

@@ -23,11 +23,11 @@ namespace ObvaRo.Remoting
             new System.Collections.Generic.Dictionary<object, LocalEventHandlerWrapper>();
 
 		
+        public event EventHandler<ObvaRo4.StreamIO.ConnStateChangedEventArgs> ConnStateChanged;
+
 		/// <summary>
 		/// Constructor
 		/// </summary>
-        public event EventHandler<ObvaRo4.StreamIO.ConnStateChangedEventArgs> ConnStateChanged;
-
         public RemoteObvaRo4(ObvaRoMultiplexer initRRMux)
             : base(initRRMux)
         { 

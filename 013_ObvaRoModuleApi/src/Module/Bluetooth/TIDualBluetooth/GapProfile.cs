@@ -327,10 +327,6 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
             LE_SetPairingResponse            = 0x51,
         };
 
-        /// <summary>
-        /// The two sets of names share values. For example, NO_ERROR and SUCCESS are both 0.
-        /// Converting a value to its name can therefore return either one.
-
         public enum GapDiscoverabilityMode : byte
         {
             NonDiscoverableMode                        = 0,

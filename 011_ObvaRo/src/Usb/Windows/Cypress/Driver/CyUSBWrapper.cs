@@ -31,14 +31,14 @@ namespace ObvaRo.Usb.Windows.Cypress.Driver {
         public static int USBTimeout { get; set; } = 1;
 
         /// <summary>
-        /// Vendor IDs pick which attached devices are counted: ObvaRoVID when rrDevice is true,
-        /// CypressVID otherwise.
+        /// Vendor IDs pick which attached devices are counted: CypressVID for DeviceType.Cypress,
+        /// ObvaRoVID otherwise.
         /// </summary>
         public const ushort ObvaRoVID = 0x112A;
         public const ushort CypressVID = 0x4B4;
         /// <summary>
         /// Name prefixes are followed by a zero-based index among devices of one vendor, so
-        /// "ObvaRoII-0" is the first ObvaRoVID device in list order.
+        /// "ObvaRo-0" is the first ObvaRoVID device in list order.
         /// </summary>
         public const string OBVARO_II_NAME = "ObvaRo-";
         public const string CYDEV_NAME = "CyDev-";
@@ -195,8 +195,7 @@ namespace ObvaRo.Usb.Windows.Cypress.Driver {
 
         //Extracts the device number from its name
         protected static int ExtractDeviceNumber(string deviceName) {
-            // Any name without the OBVARO_II_NAME prefix is assumed to carry the CYDEV_NAME
-            // prefix; both prefixes are used only for their length.
+            // The number is what follows the first '-', whatever the prefix.
             return int.Parse(deviceName.Substring(deviceName.IndexOf('-') + 1));
         }
 
