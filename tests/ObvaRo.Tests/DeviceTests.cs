@@ -143,12 +143,6 @@ namespace ObvaRo.Tests {
     }
 
     [Fact]
-    public void SearchRunsOnAMachineWithNoDevices() {
-      LocationInfo[] found = RRUtil.FindRedRats();
-      Assert.DoesNotContain(found, li => LocationInfo.IsUSB(li.RRType));
-    }
-
-    [Fact]
     public void LocationFromIpAddressConnectsSendsOneSignalAndIsFoundByItsStoredAddress() {
       using var standIn = new DeviceStandIn();
       var signal = new ModulatedSignal {

@@ -55,14 +55,16 @@ namespace ObvaRo.Tests {
       listener.Start();
       int port = ((IPEndPoint)listener.LocalEndpoint).Port;
       try {
-        var device = ObvaRo2Device(listener, ObvaRo2StreamIOImpl.FormatData(""));
+        // An answer without data: "[", "#", the checksum 00 (the character sum modulo 256), "]".
+        var device = ObvaRo2Device(listener, "[#00]");
         var rr2 = new ObvaRo2StreamIOImpl(new TcpConn(port, IPAddress.Loopback));
         Assert.True(rr2.IsConnected);
         rr2.OutputModulatedSignal(TestSignal());
         rr2.Disconnect();
         string sent = await device;
-        Assert.StartsWith("[PF", sent);
-        Assert.Equal(ObvaRo2StreamIOImpl.FormatData(sent.Substring(1, sent.IndexOf('#') - 1)), sent);
+        // P, then the carrier as 4 MHz / 40 kHz = 0x64, the lengths 0.5 and 1.5 ms in 4 MHz ticks, the coded data, the
+        // pause of 40 ms in 2 us units, one repeat, and the checksum.
+        Assert.Equal("[PF64L07D01770X411060P4E20R01#58]", sent);
 
         device = ObvaRo2Device(listener, "[!05]");
         rr2 = new ObvaRo2StreamIOImpl(new TcpConn(port, IPAddress.Loopback));

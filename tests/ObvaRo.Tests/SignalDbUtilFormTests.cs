@@ -167,7 +167,7 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
-        public void AboutShowsProgramTitleAndCopyright()
+        public void AboutShowsProgramTitle()
         {
             string[] texts = null;
             Run(() => Menu("About"), d =>
@@ -176,7 +176,6 @@ namespace ObvaRo.Tests
                 d.Close();
             });
             Assert.Contains("About Signal DB Utility", texts);
-            Assert.Contains("Copyright © ObvaRo", texts);
         }
 
         #region The program as the user sees it

@@ -77,7 +77,7 @@ namespace ObvaRo.Tests
                 listed = Find<ListView>(d, "signalListView").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                 Run(() => Find<Button>(d, "cancelButton").PerformClick(), Click("Yes"));
             });
-            Assert.Equal(AVDevice.GetDefaultSignalNameSet(AVDevice.AVDeviceType.TV), listed);
+            Assert.Equal("POWER 0 1 2 3 4 5 6 7 8 9 CHANNELUP CHANNELDOWN VOLUP VOLDOWN MUTE MENU UP DOWN LEFT RIGHT OK".Split(' '), listed);
             Assert.Equal(new[] { "TV" }, db.GetAVDeviceNames());
             Assert.Empty(changes);
         }
