@@ -227,7 +227,7 @@ namespace ObvaRo.Tests
             return line;
         }
 
-        private static bool WaitUntil(Func<bool> done)
+        internal static bool WaitUntil(Func<bool> done)
         {
             for (var end = DateTime.Now.AddSeconds(15); DateTime.Now < end; Thread.Sleep(20))
             {

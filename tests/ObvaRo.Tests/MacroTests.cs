@@ -98,6 +98,8 @@ namespace ObvaRo.Tests {
       dlg.DataChanged += (s, e) => events.Add(e is MacroEditorNameChangeEventArgs n
         ? $"rename {n.OldName}->{n.NewName} while {n.Macro.Name}" : $"changed {e.Macro.Name} {e.Macro.MacroActions.Count}");
       dlg.Show();
+      Assert.True(DeviceMenuTests.WaitUntil(() => dlg.Controls.OfType<Button>().Any(b => b.Text == "New")
+        && dlg.Controls.OfType<TextBox>().Any() && dlg.Controls.OfType<ListBox>().Any()));
       void Click(string text) => dlg.Controls.OfType<Button>().Single(b => b.Text == text).PerformClick();
 
       Click("New");

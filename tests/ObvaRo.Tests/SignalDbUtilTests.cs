@@ -105,6 +105,7 @@ namespace ObvaRo.Tests
             tree.AttemptToLoadDatabaseFile += offered.Add;
             Drop(dbFile, devFile);
             Assert.Equal(new[] { dbFile }, offered);
+            Assert.True(DeviceMenuTests.WaitUntil(() => All(tree).OfType<TreeView>().Any()));
             Assert.Equal(new[] { "TV", "DVD" }, DeviceNames);
         }
 
