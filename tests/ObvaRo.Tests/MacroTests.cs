@@ -84,6 +84,7 @@ namespace ObvaRo.Tests {
         var beep = Assert.IsType<BeepAction>(actions[1]);
         Assert.Equal((BeepAction.BeepPitch.HIGH, 3, 120), (beep.Pitch, beep.NumTimes, beep.Duration));
       } finally {
+        File.Delete(file);
         // The device location keeps its settings under its serial number.
         Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\77", false);
       }

@@ -18,7 +18,7 @@ namespace ObvaRo.Tests {
   public class ModuleApiTests {
     private static readonly string configDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");
 
-    // README.module.md; the tests run in their output folder, where the build puts Config/.
+    // README.md, "The RF module API (013, 014)"; the tests run in their output folder, where the build puts Config/.
     [Fact]
     public async Task ReadmeExample() {
       IDbService db = new MemoryDbService();

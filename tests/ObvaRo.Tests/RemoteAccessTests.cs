@@ -126,7 +126,7 @@ namespace ObvaRo.Tests {
     [Fact]
     public void RemotingMultiplexerIsFoundByTheLookupPassesOneSignalToTheDeviceAndOneLearnedBack() {
       string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
-      string signalFile = Path.GetTempFileName() + ".xml";
+      string signalFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
       var learnSignal = TestSignal();
       learnSignal.Lengths = new[] { 0.6, 2.4 };
       Serializer.IrPacketToXmlFile(learnSignal, signalFile);

@@ -36,14 +36,19 @@ namespace ObvaRo.Tests {
         new BeepAction { Position = 2, NumTimes = 2 } } });
       state.AddScheduledAction(new ScheduledAction { Name = "Evening", Enabled = true, MacroName = "Lights",
         StartDateTime = new DateTime(2030, 1, 2, 18, 30, 0), ActionCount = 5, RepeatPeriod = TimeSpan.FromHours(25) });
-      string file = Save(state);
+      string file = Save(state), again = file;
+      try {
+        var loaded = Load(file);
 
-      var loaded = Load(file);
-
-      Assert.Equal(File.ReadAllText(file), File.ReadAllText(Save(loaded)));
-      var action = loaded.Actions.Single();
-      Assert.Equal(("Lights", TimeSpan.FromHours(25), 5), (action.MacroName, action.RepeatPeriod, action.ActionCount));
-      Assert.Equal(new[] { 0, 1, 0 }, ((ModulatedSignal)((SignalAction)loaded.Macros.Single().MacroActions[0]).Signal).MainSignal.Select(b => (int)b));
+        again = Save(loaded);
+        Assert.Equal(File.ReadAllText(file), File.ReadAllText(again));
+        var action = loaded.Actions.Single();
+        Assert.Equal(("Lights", TimeSpan.FromHours(25), 5), (action.MacroName, action.RepeatPeriod, action.ActionCount));
+        Assert.Equal(new[] { 0, 1, 0 }, ((ModulatedSignal)((SignalAction)loaded.Macros.Single().MacroActions[0]).Signal).MainSignal.Select(b => (int)b));
+      } finally {
+        File.Delete(file);
+        File.Delete(again);
+      }
     }
 
     static ModulatedSignal Sig(string name, params byte[] main) =>
