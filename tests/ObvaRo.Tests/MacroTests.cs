@@ -84,6 +84,7 @@ namespace ObvaRo.Tests {
         var beep = Assert.IsType<BeepAction>(actions[1]);
         Assert.Equal((BeepAction.BeepPitch.HIGH, 3, 120), (beep.Pitch, beep.NumTimes, beep.Duration));
       } finally {
+        File.Delete(file);
         // The device location keeps its settings under its serial number.
         Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\77", false);
       }
@@ -98,6 +99,8 @@ namespace ObvaRo.Tests {
       dlg.DataChanged += (s, e) => events.Add(e is MacroEditorNameChangeEventArgs n
         ? $"rename {n.OldName}->{n.NewName} while {n.Macro.Name}" : $"changed {e.Macro.Name} {e.Macro.MacroActions.Count}");
       dlg.Show();
+      Assert.True(DeviceMenuTests.WaitUntil(() => dlg.Controls.OfType<Button>().Any(b => b.Text == "New")
+        && dlg.Controls.OfType<TextBox>().Any() && dlg.Controls.OfType<ListBox>().Any()));
       void Click(string text) => dlg.Controls.OfType<Button>().Single(b => b.Text == text).PerformClick();
 
       Click("New");

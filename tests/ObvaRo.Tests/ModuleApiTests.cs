@@ -24,8 +24,8 @@ namespace ObvaRo.Tests {
   public class ModuleApiTests {
     private static readonly string configDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");
 
-    // The README example, against the device stand-in's network box (IV) added by its address as 017's Add (IP Address)
-    // does; the tests run in their output folder, where the build puts Config/.
+    // README.md, "The RF module API (013, 014)", against the device stand-in's network box (IV) added by its address as
+    // 017's Add (IP Address) does; the tests run in their output folder, where the build puts Config/.
     [Fact]
     public async Task ReadmeExample() {
       using var standIn = AddedNetworkBox();

@@ -53,8 +53,6 @@ namespace ObvaRo.ObvaRo4.StreamIO
             SET_GLOBAL_NAME = 0x19,
             SET_IP_ASSIGNMENT = 0x1A,
             GET_NETWORK_INFO = 0x1B,        // reply: MAC address (6 bytes), IP address (4 bytes)
-            ADC_PORT_READ = 0x20,
-            SET_DAC_LEVELS = 0x21,
             SEND_MODULE_MSG = 0x30,         // [slot][board message]; no reply frame, the board answers in RED_BUS_IN
             RESET_MODULE = 0x31,            // [slot, 1 = factory reset]; reply: 1 if the board was reset
             INDICATE_MODULE_OUTPUT = 0x32,  // [slot]: the box shows that the board sent
