@@ -124,6 +124,7 @@ namespace ObvaRo.ModuleApi
                 if (resetModule)
                 {
                     host.ResetModule((btModule).PositionId, false);
+                    btModule.Init();
                 }
                 else
                 {
