@@ -1,6 +1,7 @@
 // Stand-in for a device: no IR device is attached to these machines, so this console program plays one networked
 // ObvaRo-X on this machine (or, with --xport, an ObvaRo4 network box of the XPort kind; with --mk4, an ObvaRo4 network
-// box (IV) of the XS kind, a module host with an RF4CE board in slot 1) for the device jobs of 013, 016 and 017.
+// box (IV) of the XS kind, a module host with an RF4CE board in slot 1 and a Bluetooth board in slot 2) for the device
+// jobs of 013, 016 and 017.
 // It answers the lookup on UDP and the messages on TCP with the framing and message codes of 011
 // (ObvaRo4ProtocolHandler, ObvaRo4StreamIOImpl.MsgType), prints each IR output it is sent, and sends the signal of
 // the file named by --signal when it is asked to learn one or its RC detector is turned on.
@@ -67,7 +68,11 @@ namespace ObvaRo.DeviceStandIn
                 return 1;
             }
             levels = new byte[xport || mk4 ? ObvaRo4XPort.DEFAULT_LENGTH_ARRAY_SIZE : 4];
-            if (mk4) boards.Add(1, new Rf4ceBoard(1, serial));
+            if (mk4)
+            {
+                boards.Add(1, new Rf4ceBoard(1, serial));
+                boards.Add(2, new BluetoothBoard(2, serial));
+            }
             // Min pause 10 ms, end of signal 50 ms (in length counts), length delta 10, 16 carrier periods.
             captureParams = new[] { Counts(10), Counts(50), 10u, 16u }.SelectMany(v => BitConverter.GetBytes(v.SwapBytes())).ToArray();
             address.GetAddressBytes().CopyTo(network, 0);

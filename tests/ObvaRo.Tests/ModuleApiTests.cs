@@ -46,7 +46,8 @@ namespace ObvaRo.Tests {
       }
     }
 
-    // The stand-in's network box (IV) with its RF4CE board in slot 1, stored by its address so that the search finds it.
+    // The stand-in's network box (IV) with its RF4CE board in slot 1 and its Bluetooth board in slot 2, stored by its
+    // address so that the search finds it.
     static DeviceStandIn AddedNetworkBox() {
       var standIn = new DeviceStandIn("--mk4");
       ((ObvaRo4IpLocationInfo)ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback)).ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
@@ -56,7 +57,7 @@ namespace ObvaRo.Tests {
     // Found, opened and configured; the board's serial number is the box's 0x12345 (74565) and its slot.
     static async Task<(Rf4ceApi api, IModuleBoard board)> OpenBoard(IDbService db, string config) {
       var api = new Rf4ceApi(() => db);
-      var info = (await api.GetAllModuleInfosAsync(rescan: true)).Single();
+      var info = (await api.GetAllModuleInfosAsync(rescan: true)).Single(m => m.ModuleType == (int)ModuleType.TIRf4ce);
       Assert.Equal(745651, info.SerialNumber);
       var board = api.GetModule(info.SerialNumber);
       api.OpenModule(board, resetModule: true);
