@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using ObvaRo.ModuleApi;
 using ObvaRo.ModuleApi.Db;
 using ObvaRo.ModuleApi.Db.Model;
+using ObvaRo.ModuleApi.Model;
 using ObvaRo.ModuleApi.Module;
 using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth;
+using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs;
 using ObvaRo.ModuleApi.Module.RF4CE;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE;
 using ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZID;
@@ -132,6 +135,135 @@ namespace ObvaRo.Tests {
       }
     }
 
+    // The set-top box that the stand-in's Bluetooth board has in range.
+    static readonly Address SetTopBox = Address.Parse("22-33-44-55-66-77");
+
+    // The Bluetooth board in slot 2, found, opened with a reset and configured as Miami.
+    static async Task<(BtApi api, TIDualBluetooth board)> OpenBtBoard(IDbService db) {
+      var api = new BtApi(() => db);
+      await api.GetAllModuleInfosAsync(rescan: true);
+      var board = (TIDualBluetooth)api.GetModule(745652, ModuleType.BluetoothTiStack);
+      api.OpenModule(board, resetModule: true);
+      api.SetConfig(board, "Miami");
+      return (api, board);
+    }
+
+    [Fact]
+    public async Task BluetoothBoardBesideTheRf4ceOneOpensTakesTheMiamiConfigurationAndStoresIt() {
+      using var standIn = AddedNetworkBox();
+      var db = new MemoryDbService();
+      using (var bt = new BtApi(() => db)) {
+        var infos = await bt.GetAllModuleInfosAsync(rescan: true);
+        Assert.Equal(new[] { (745651, (int)ModuleType.TIRf4ce), (745652, (int)ModuleType.BluetoothTiStack) }, infos.Select(m => (m.SerialNumber, m.ModuleType)).OrderBy(m => m.SerialNumber));
+        var info = infos.Single(m => m.SerialNumber == 745652);
+        Assert.Equal(("00-00-01-23-45-02", "BluetoothTiStack board stand-in 1.0"), (info.Address, info.FirmwareVersion));
+        var board = (TIDualBluetooth)bt.GetModule(745652);
+        bt.OpenModule(board, resetModule: true);
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): reset"));
+        bt.CheckModuleFirmwareVersion(board);
+        bt.SetConfig(board, "Miami");
+        Assert.Equal("Module 2 (BluetoothTiStack): advertising data set: 02-01-06-0B-09-4F-62-76-61-52-6F-20-52-43-55", standIn.Line("Module 2 (BluetoothTiStack): advertising data"));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): ActiveConfig set to Miami"));
+        bt.StoreConfigOnModule(board);
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): configuration Miami stored"));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): configuration auto-load on"));
+        // Another caller opening the board without a reset gets the controller of the configuration the board holds.
+        using (var other = new BtApi(() => db)) {
+          other.OpenModule(board);
+          Assert.Equal("Miami", other.GetRcuControllerForModule(board).ConfigInfo.Name);
+        }
+      }
+    }
+
+    [Fact]
+    public async Task ScansFindTheSetTopBoxInRangeAndItsNameAndTheCancelsEndThem() {
+      using var standIn = AddedNetworkBox();
+      var db = new MemoryDbService();
+      var (bt, board) = await OpenBtBoard(db);
+      using (bt) {
+        // The inquiry gives the box without its name, so the scan asks for it.
+        var found = bt.Scan(board, 1, 10).Single();
+        Assert.Equal(("22-33-44-55-66-77", "Set-top box"), (found.Address.ToString(), found.Name));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): name request for 22-33-44-55-66-77: Set-top box"));
+        var target = db.GetTargetsOfConnType(DbTargetInfo.ConnTypeEnum.Bluetooth).Single();
+        Assert.Equal(("Set-top box", 0x000438, -60), (target.Name, target.DeviceClass, target.RSSI));
+        Assert.Null(bt.FindRemoteDeviceName(board, Address.Parse("22-33-44-55-66-78")));
+
+        var scan = Task.Run(() => bt.Scan(board, 30, 10));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): inquiry for 30 x 1.28 s"));
+        bt.CancelScan(board);
+        Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(5000)));
+        Assert.Null(await scan);
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): inquiry cancelled"));
+
+        GapLeAdvertisingReportData report = null;
+        bt.LeAdvertisingReportEvent += (s, r) => report = r;
+        var leScan = Task.Run(() => bt.LeScan(board));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): LE scan: 1 advertiser"));
+        bt.LeCancelScan(board);
+        Assert.Same(leScan, await Task.WhenAny(leScan, Task.Delay(5000)));
+        Assert.Equal(("22-33-44-55-66-77", "Set-top box"), (report.Address.ToString(), report.Name));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): LE scan cancelled"));
+      }
+    }
+
+    [Fact]
+    public async Task AdvertisingOrDiscoverableBoardIsConnectedByTheSetTopBoxAndThePairStateStored() {
+      using var standIn = AddedNetworkBox();
+      var db = new MemoryDbService();
+      var (bt, board) = await OpenBtBoard(db);
+      using (bt) {
+        var result = (GapDiscoverResult)bt.Advertise(board);
+        Assert.Equal(("22-33-44-55-66-77", 1, false), (new Address(result.Address).ToString(), result.TargetId, result.IsMaster));
+        Assert.Equal("Module 2 (BluetoothTiStack): LE advertising (Connectable): 22-33-44-55-66-77 connected as 1", standIn.Line("Module 2 (BluetoothTiStack): LE advertising"));
+        var pair = db.GetModule(745652).PairInfo.Single();
+        Assert.Equal(("22-33-44-55-66-77", BtTargetInfo.PairStateEnum.Connected, 1, "Miami"), (pair.Target.Address, pair.BtPairState, pair.Index, pair.ConfigName));
+
+        var disconnected = new ManualResetEvent(false);
+        bt.TargetDisconnectedEvent += (s, e) => disconnected.Set();
+        bt.DisconnectFromTarget(board, SetTopBox);
+        Assert.True(disconnected.WaitOne(5000));
+        pair = db.GetModule(745652).PairInfo.Single();
+        Assert.Equal((BtTargetInfo.PairStateEnum.Paired, -1), (pair.BtPairState, pair.Index));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): 22-33-44-55-66-77 (connection 1) disconnected"));
+
+        Assert.True(bt.MakeDiscoverable(board).Success);
+        pair = db.GetModule(745652).PairInfo.Single();
+        Assert.Equal((BtTargetInfo.PairStateEnum.Connected, 2), (pair.BtPairState, pair.Index));
+        Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): LE advertising (Connectable): 22-33-44-55-66-77 connected as 2"));
+      }
+    }
+
+    [Fact]
+    public async Task KeysPressedAndReleasedReachTheConnectedSetTopBoxThroughBtApiAndItsController() {
+      using var standIn = AddedNetworkBox();
+      var db = new MemoryDbService();
+      var (bt, board) = await OpenBtBoard(db);
+      using (bt) {
+        // Found by a scan, the set-top box is a target whose pair state the connection stores.
+        bt.Scan(board, 1, 1);
+        var target = await bt.ConnectToTargetAsync(board, SetTopBox);
+        Assert.Equal(("Set-top box", BtTargetInfo.PairStateEnum.Connected, 1), (target.Name, target.PairState, target.Index));
+        Assert.Equal("Module 2 (BluetoothTiStack): LE advertising (DirectConnectable to 22-33-44-55-66-77): 22-33-44-55-66-77 connected as 1",
+          standIn.Line("Module 2 (BluetoothTiStack): LE advertising"));
+
+        const string notification = "Module 2 (BluetoothTiStack): notification to 22-33-44-55-66-77 (connection 1) on handle 93: ";
+        await bt.SendCommandAsync(board, SetTopBox, "Up", press: true);
+        Assert.Equal(notification + "42-00, key 0x0042 pressed", standIn.Line(notification + "42-00"));
+        Assert.NotNull(standIn.Line("Module 2 output shown"));
+        await bt.SendCommandAsync(board, SetTopBox, "Up", press: false);
+        Assert.Equal(notification + "00-00, key released", standIn.Line(notification + "00-00"));
+        bt.GetRcuControllerForModule(board).SendCommand(SetTopBox, "back", true);
+        Assert.Equal(notification + "24-02, key 0x0224 pressed", standIn.Line(notification + "24-02"));
+
+        var disconnected = new ManualResetEvent(false);
+        bt.TargetDisconnectedEvent += (s, e) => disconnected.Set();
+        bt.DisconnectFromTarget(board, SetTopBox);
+        Assert.True(disconnected.WaitOne(5000));
+        Assert.Equal(BtTargetInfo.PairStateEnum.Paired, db.GetBtTargetInfoFromAddress(745652, SetTopBox).PairState);
+      }
+    }
+
     [Fact]
     public void ShippedConfigurationsReadBackIntoTheirConfigClasses() {
       var rf4ceConfigs = new RfConfigService(new DirectoryInfo(Path.Combine(configDir, "RF4CE"))).ConfigList;
@@ -211,7 +343,10 @@ namespace ObvaRo.Tests {
     public void SeobleNorStatusForModulesOnHost(int host, DbUtil.OnlineStatusEnum status) => modules.Where(m => m.Host?.SerialNumber == host).ToList().ForEach(m => m.OnlineStatus = status);
     public void RemoveModuleHostFromModules(int host) => modules.Where(m => m.Host?.SerialNumber == host).ToList().ForEach(m => m.Host = null);
 
+    // A target the database does not hold yet comes in with its pairing.
     public void AddOrUpdatePairInfoForModule(int moduleSerialNumber, DbPairInfo pairInfo, DbTargetInfo.ConnTypeEnum connType) {
+      var target = GetTarget(connType, pairInfo.Target.AddressObj);
+      if (target == null) { pairInfo.Target.ConnType = connType; targets.Add(pairInfo.Target); } else pairInfo.Target = target;
       DeletePairInfo(moduleSerialNumber, pairInfo.Target.AddressObj);
       GetModule(moduleSerialNumber).PairInfo.Add(pairInfo);
     }
@@ -231,12 +366,23 @@ namespace ObvaRo.Tests {
     public RF4CETargetInfo GetRf4ceTargetInfoFromPairInfo(DbPairInfo p) =>
       new RF4CETargetInfo { Address = p.Target.AddressObj, Name = p.Target.Name, Index = p.Index, ConfigName = p.ConfigName, IsPaired = p.Rf4ceIsPaired };
 
-    public void UpdateBtModuleTargetPairState(int moduleSerialNumber, Address targetAddress, BtTargetInfo.PairStateEnum newPairState, int index) => throw new NotSupportedException();
+    // A module's first link to a known target adds its pairing.
+    public void UpdateBtModuleTargetPairState(int moduleSerialNumber, Address targetAddress, BtTargetInfo.PairStateEnum newPairState, int index) {
+      var module = GetModule(moduleSerialNumber);
+      var pair = module.PairInfo.FirstOrDefault(p => p.Target.AddressObj.Equals(targetAddress));
+      if (pair == null) module.PairInfo.Add(pair = new DbPairInfo { Target = GetTarget(DbTargetInfo.ConnTypeEnum.Bluetooth, targetAddress) });
+      pair.BtPairState = newPairState;
+      pair.Index = index;
+    }
+    public BtTargetInfo GetBtTargetInfoFromAddress(int moduleSerialNumber, Address address) =>
+      GetModule(moduleSerialNumber).PairInfo.Where(p => p.Target.AddressObj.Equals(address)).Select(p => new BtTargetInfo {
+        Address = address, Name = p.Target.Name, Index = p.Index, ConfigName = p.ConfigName, PairState = p.BtPairState,
+        LeAddressType = (GapProfile.GapLeAddressType)p.Target.LEAddressType
+      }).FirstOrDefault();
     public void DeleteAllPairInfoForModule(int moduleSerialNumber) => throw new NotSupportedException();
     public IList<DbModuleInfo> GetModulesPairedWithTarget(Address targetAddress) => throw new NotSupportedException();
     public string GetNameForTarget(Address address) => throw new NotSupportedException();
     public void DeleteTarget(Address address) => throw new NotSupportedException();
-    public BtTargetInfo GetBtTargetInfoFromAddress(int moduleSerialNumber, Address address) => throw new NotSupportedException();
     public BtTargetInfo GetBtTargetInfoFromPairInfo(DbPairInfo dbPairInfo) => throw new NotSupportedException();
   }
 
