@@ -137,9 +137,11 @@ namespace ObvaRo.Tests {
       return null;
     }
 
-    // The address the program stored for the device goes with it (an ObvaRo-X keeps it by serial, a network box by MAC).
+    // The device objects and the address the program stored for the device go with it (an ObvaRo-X keeps it by
+    // serial, a network box by MAC).
     public void Dispose() {
       process.Kill();
+      RRUtil.DisposeOfAllRedRats();
       Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + Serial, false);
       Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\00-23-2D-5A-00-01", false);
     }
