@@ -58,8 +58,6 @@ namespace ObvaRo.SignalDbUtil
                 this.sigViewDialog.Show();
                 this.sigViewDialog.Closing += SignalViewDialogClosing;
             }
-
-            this.StartSignalDecoding();
         }
 
         protected override void Dispose(bool disposing)

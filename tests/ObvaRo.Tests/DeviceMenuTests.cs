@@ -109,11 +109,16 @@ namespace ObvaRo.Tests
             StartStandIn("--signal", SignalFile());
             StartWithDatabase();
             SelectStandIn();
-            Menu("Decode Window");
-            var decodeForm = Application.OpenForms.OfType<DecodeForm>().Single();
-            var output = Find<RichTextBox>(decodeForm, "outputTextBox");
-            Assert.True(WaitUntil(() => output.Text.Contains("TV: POWER")), output.Text);
-            decodeForm.Close();
+            // A second window in the same run gets the press too.
+            for (int window = 0; window < 2; window++)
+            {
+                Menu("Decode Window");
+                DecodeForm decodeForm = null;
+                Assert.True(WaitUntil(() => (decodeForm = Application.OpenForms.OfType<DecodeForm>().SingleOrDefault()) != null));
+                var output = Find<RichTextBox>(decodeForm, "outputTextBox");
+                Assert.True(WaitUntil(() => output.Text.Contains("TV: POWER")), output.Text);
+                decodeForm.Close();
+            }
         }
 
         [Fact]
