@@ -104,6 +104,29 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void TestSignalOutputSendsOnOutputsDeviceHolds()
+        {
+            // Outputs set in one run are kept by the device; the next run sends on them without opening the view.
+            StartStandIn("--xport");
+            StartForm();
+            SelectStandIn();
+            Menu("IR Output Configuration");
+            IROutputConfig config = null;
+            Assert.True(WaitUntil(() => (config = Application.OpenForms.OfType<IROutputConfig>().SingleOrDefault()) != null));
+            Find<CheckBox>(config, "3").Checked = true;
+            All(config).OfType<TrackBar>().Single().Value = 40;
+            WaitFor("IR outputs set: 3@40%");
+            config.Close();
+            form.Dispose();
+            RRUtil.DisposeOfAllRedRats();
+            StartWithDatabase();
+            SelectStandIn();
+            Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
+            Menu("Test Signal Output");
+            Assert.StartsWith("IR output on 3@40%: ", WaitFor("IR output on"));
+        }
+
+        [Fact]
         public void DecodeWindowNamesPressFromDatabase()
         {
             StartStandIn("--signal", SignalFile());

@@ -107,7 +107,12 @@ namespace ObvaRo.ObvaRo4.StreamIO
             this.protocolHandler = protocolHandler ?? retryMessageRouter;
             if (messageRouter == null) return;
             asyncProtocolHandler = new AsyncProtocolHandler(messageRouter, rrType);
-            messageRouter.ConnectionStateChanged += (s, e) => ConnStateChanged?.Invoke(this, e);
+            messageRouter.ConnectionStateChanged += (s, e) =>
+            {
+                // The device keeps its enabled outputs: they are read on connect, so output goes to them.
+                if (e.ConnectionState == ConnectionStatus.CONNECTED) _ = EnabledIROutputs;
+                ConnStateChanged?.Invoke(this, e);
+            };
             this.protocolHandler.WideBandIrDataEvent += (s, msg) => OnSignalIn(msg, LearningSignalIn);
             this.protocolHandler.NarrowBandIrDataEvent += (s, msg) =>
             {
