@@ -109,7 +109,7 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
-        public void AddSignalFromProntoData()
+        public void AddSignalFromProntoDataAndExportItAsJson()
         {
             Run(() => tree.AddSignal(), d =>
             {
@@ -124,6 +124,9 @@ namespace ObvaRo.Tests
             var signal = (ModulatedSignal)db.GetIRPacket("TV", "VOLUP");
             Assert.InRange(signal.ModulationFreq, 37000, 39000);
             Assert.Equal("VOLUP", Tree.SelectedNode.Text);
+            var file = Path.Combine(dir, "volup.json");
+            Run(() => tree.ExportSignal((SignalTreeNode)Tree.SelectedNode), FileName(file));
+            Assert.Equal("VOLUP", Serializer.IrPacketFromJsonFile(file).Name);
         }
 
         [Fact]

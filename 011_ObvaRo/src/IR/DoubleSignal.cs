@@ -16,6 +16,7 @@ namespace ObvaRo.IR
         {
             Signal1 = signal1;
             Signal2 = signal2;
+            UID = Guid.NewGuid().ToByteArray();
         }
 
         public IRPacket Signal1 { get; set; }

@@ -56,6 +56,7 @@ namespace ObvaRo.IR
             MainSignal = onceLen > 0 ? once : repeat;
             RepeatSignal = repeat;
             NoRepeats = repeatLen > 0 ? 1 : 0;
+            UID = Guid.NewGuid().ToByteArray();
         }
     }
 }
