@@ -212,9 +212,12 @@ namespace ObvaRo.Tests
         [Fact]
         public void ProntoExportGivesProntoCodeOfEachSignal()
         {
+            // The repeat closes with its own gap (0E94), not the pause after the first part (0689).
+            const string repeated = "0000 006D 0002 0002 0157 00AC 0015 0689 0157 0056 0015 0E94";
+            db.GetAVDevice("TV").AddSignal(new ProntoModulatedSignal(repeated) { Name = "CH+" }, false);
             var file = Path.Combine(dir, "tv.txt");
             Run(() => tree.ExportDeviceToPronto((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
-            Assert.Equal(new[] { "POWER\t" + PRONTO, "MUTE\t" + PRONTO }, File.ReadAllLines(file));
+            Assert.Equal(new[] { "POWER\t" + PRONTO, "MUTE\t" + PRONTO, "CH+\t" + repeated }, File.ReadAllLines(file));
         }
 
         [Fact]

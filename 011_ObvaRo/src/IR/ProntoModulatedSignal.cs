@@ -9,7 +9,7 @@ namespace ObvaRo.IR
     /// A signal given as Pronto hex words: type (0000 modulated, 0100 unmodulated), carrier word
     /// (one carrier period is word × 0.241246 us), number of burst pairs sent once, number of
     /// burst pairs repeated, then the pairs (pulse, gap) counted in carrier periods. The last gap
-    /// of a sequence becomes IntraSigPause.
+    /// of the first sequence becomes IntraSigPause, that of the repeated one RepeatPause.
     /// </summary>
     [Serializable]
     public class ProntoModulatedSignal : ModulatedSignal
@@ -52,6 +52,7 @@ namespace ObvaRo.IR
             byte[] once = ToIndexes(4, onceLen - 1);
             byte[] repeat = ToIndexes(4 + onceLen, repeatLen - 1);
             IntraSigPause = (onceLen > 0 ? words[3 + onceLen] : words[3 + onceLen + repeatLen]) * periodMs;
+            RepeatPause = repeatLen > 0 ? words[3 + onceLen + repeatLen] * periodMs : 0;
             Lengths = lengths.ToArray();
             MainSignal = onceLen > 0 ? once : repeat;
             RepeatSignal = repeat;

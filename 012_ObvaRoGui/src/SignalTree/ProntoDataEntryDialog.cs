@@ -71,18 +71,20 @@ namespace ObvaRo.Gui.SignalTree
         /// <summary>
         /// The Pronto code of a signal (type 0000, or 0100 without carrier): the main signal is the
         /// part sent once and the repeat part (the main signal again when there is none) is sent
-        /// while the button is held, each closed by the pause between signals.
+        /// while the button is held, closed by the pause between signals and the repeat pause (where
+        /// the signal has one).
         /// </summary>
         internal static string ToProntoCode(ModulatedSignal sig)
         {
             // Pronto counts in carrier periods of word × 0.241246 us; without a carrier 38 kHz is used.
             int carrierWord = (int)Math.Round(1e6 / ((sig.ModulationFreq > 0 ? sig.ModulationFreq : 38000) * 0.241246));
             double periodMs = carrierWord * 0.241246 / 1000.0;
-            int[] ToCounts(byte[] part) => part.Select(i => sig.Lengths[i]).Concat(new[] { sig.IntraSigPause })
+            int[] ToCounts(byte[] part, double pause) => part.Select(i => sig.Lengths[i]).Concat(new[] { pause })
                 .Select(ms => Math.Max(1, (int)Math.Round(ms / periodMs))).ToArray();
 
-            int[] once = ToCounts(sig.MainSignal);
-            int[] repeat = sig.NoRepeats > 0 ? ToCounts(sig.RepeatSignal.Length > 0 ? sig.RepeatSignal : sig.MainSignal) : new int[0];
+            int[] once = ToCounts(sig.MainSignal, sig.IntraSigPause);
+            int[] repeat = sig.NoRepeats > 0 ? ToCounts(sig.RepeatSignal.Length > 0 ? sig.RepeatSignal : sig.MainSignal,
+                sig.RepeatPause > 0 ? sig.RepeatPause : sig.IntraSigPause) : new int[0];
             var words = new[] { sig.ModulationFreq > 0 ? 0x0000 : 0x0100, carrierWord, once.Length / 2, repeat.Length / 2 }
                 .Concat(once).Concat(repeat);
             return string.Join(" ", words.Select(w => w.ToString("X4")));
