@@ -177,6 +177,20 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void RenameToNameInUseIsRefusedAndLosesNothing()
+        {
+            Run(() => tree.AddAVDevice(), Fill("devNameTextBox", "DVD"));
+            Assert.Throws<ArgumentException>(() => Run(() => tree.EditSignal((SignalTreeNode)Tree.Nodes[0].Nodes[1]), Fill("sigNameTextBox", "POWER")));
+            Assert.Throws<ArgumentException>(() => Run(() => tree.EditAVDevice((AVDeviceTreeNode)Tree.Nodes[1]), Fill("devNameTextBox", "TV")));
+            var wizard = Assert.Throws<ArgumentException>(() => Run(() => tree.EditDeviceWizard((AVDeviceTreeNode)Tree.Nodes[1]),
+                Fill("devNameTextBox", "TV", "nextButton"), Click("nextButton"), Click("finishButton")));
+            Assert.Equal("A device with the name TV already exists.", wizard.Message);
+            Assert.Equal(new[] { "TV", "DVD" }, db.GetAVDeviceNames());
+            Assert.Equal(new[] { "TV", "DVD" }, DeviceNames);
+            Assert.Equal(new[] { "POWER", "MUTE" }, db.GetAVDevice("TV").GetSignalNames());
+        }
+
+        [Fact]
         public void TreeSelectionTellsDeviceFromSignal()
         {
             var selected = new List<string>();

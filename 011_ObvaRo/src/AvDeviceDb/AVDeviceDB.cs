@@ -44,8 +44,13 @@ namespace ObvaRo.AvDeviceDb
             devices.Add(device);
         }
 
+        /// <summary>
+        /// Two devices of one name come only from a rename to a name in use: refused as on add, before anything is removed.
+        /// </summary>
         public void RemoveAVDevice(string name)
         {
+            if (devices.Count(d => d.Name == name) > 1)
+                throw new ArgumentException("A device with the name " + name + " already exists.");
             devices.RemoveAll(d => d.Name == name);
         }
 

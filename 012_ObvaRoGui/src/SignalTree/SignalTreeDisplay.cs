@@ -91,7 +91,17 @@ namespace ObvaRo.Gui.SignalTree
         {
             var oldName = node.AVDevice.Name;
             var wizard = new NewDeviceMngr(avDeviceDB, node.AVDevice, RRIOLocation);
-            if (wizard.Start() != NewDeviceMngr.WizardResult.SUCCESS) return;
+            try
+            {
+                if (wizard.Start() != NewDeviceMngr.WizardResult.SUCCESS) return;
+            }
+            catch (ArgumentException)
+            {
+                // The database refused a name another device has, before removing anything; the device keeps its own.
+                node.AVDevice.Name = oldName;
+                OnDataChanged(new SignalDbDataChangedEventArgs { OldDeviceName = oldName, NewDeviceName = oldName });
+                throw;
+            }
             // The wizard stores the device again, at the end of the database, so its node moves too.
             node.Remove();
             var newNode = new AVDeviceTreeNode(wizard.NewAVDevice);
@@ -113,8 +123,12 @@ namespace ObvaRo.Gui.SignalTree
             var oldName = node.AVDevice.Name;
             var dlg = new EditAVDeviceDialog(node.AVDevice, null) { Icon = Icon };
             if (dlg.ShowDialog(this) != DialogResult.OK) return;
+            var newName = node.AVDevice.Name;
+            // A name another device has is refused, as on add: the device keeps its own, its other edits stay.
+            if (Array.FindAll(avDeviceDB.AVDevices, d => d.Name == newName).Length > 1) node.AVDevice.Name = oldName;
             node.Refresh();
             if (dlg.Changed) OnDataChanged(new SignalDbDataChangedEventArgs { OldDeviceName = oldName, NewDeviceName = node.AVDevice.Name });
+            if (node.AVDevice.Name != newName) throw new ArgumentException("A device with the name " + newName + " already exists.");
         }
 
         public void DeleteAVDevice(AVDeviceTreeNode node)
@@ -225,6 +239,9 @@ namespace ObvaRo.Gui.SignalTree
             var oldSignal = node.IRPacket;
             var dlg = new EditSignalDialog(oldSignal, RRIOLocation, device.DoubleSignals, device.SignalType, enabledFeatures) { Icon = Icon };
             if (dlg.ShowDialog(this) != DialogResult.OK || !dlg.DataChanged) return;
+            // A name another signal of the device has is refused, as on add, before the old signal is removed.
+            if (dlg.IRPacket.Name != oldSignal.Name && device.GetSignal(dlg.IRPacket.Name) != null)
+                throw new ArgumentException("A signal with the name " + dlg.IRPacket.Name + " already exists in device " + device.Name + ".");
             devNode.ReplaceSignal(oldSignal, dlg.IRPacket);
             OnDataChanged(new SignalDbDataChangedEventArgs
             {
