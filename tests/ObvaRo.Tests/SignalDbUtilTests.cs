@@ -235,6 +235,18 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void ExportsSkipSignalsTheWizardLeftUnlearned()
+        {
+            Run(() => tree.NewDeviceWizard(), Fill("devNameTextBox", "Box", "nextButton"), Click("nextButton"), Click("finishButton"));
+            var pronto = Path.Combine(dir, "pronto.txt");
+            var rr4 = Path.Combine(dir, "rr4.txt");
+            Run(() => tree.ExportDeviceToPronto((AVDeviceTreeNode)Tree.Nodes[1]), FileName(pronto));
+            Run(() => tree.ExportDeviceToRR4((AVDeviceTreeNode)Tree.Nodes[1]), FileName(rr4));
+            Assert.Empty(File.ReadAllLines(pronto));
+            Assert.Empty(File.ReadAllLines(rr4));
+        }
+
+        [Fact]
         public void LircExportWritesRawCodesInMicroseconds()
         {
             var file = Path.Combine(dir, "tv.conf");

@@ -182,13 +182,15 @@ namespace ObvaRo.Gui.SignalTree
         }
 
         /// <summary>
-        /// The device's signals by name; the two halves of a double signal as NAME-1 and NAME-2.
+        /// The device's signals by name; the two halves of a double signal as NAME-1 and NAME-2. A signal that holds no
+        /// data (a button the wizard left unlearned) is skipped.
         /// </summary>
         private static Dictionary<string, ModulatedSignal> ModulatedSignals(AVDevice device)
         {
             var signals = new Dictionary<string, ModulatedSignal>();
             foreach (var sig in device.Signals)
             {
+                if (!sig.HasData()) continue;
                 if (sig is DoubleSignal dbl)
                 {
                     signals[sig.Name + "-1"] = (ModulatedSignal)dbl.Signal1;
