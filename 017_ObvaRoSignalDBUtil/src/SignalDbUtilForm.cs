@@ -1076,6 +1076,8 @@ namespace ObvaRo.SignalDbUtil
                             SetProgramState(new AVDeviceDB());
                             signalTreeDisplay.ImportDeviceFromXML(fName);
                             options.LastFile = fName;
+                            // The tree reports the import as a device added; the new database only holds the file opened.
+                            dataChanged = false;
                         }
                     }
                     else
@@ -1103,11 +1105,13 @@ namespace ObvaRo.SignalDbUtil
             finally
             {
                 // The database is swapped in finally, and only when parsing succeeded, so a failed
-                // open leaves the current database and filename untouched.
+                // open leaves the current database and filename untouched. A database just opened holds
+                // no unsaved change (one the user declined to save before the open is gone).
                 if (newAVDeviceDB != null)
                 {
                     FileName = fName;
                     SetProgramState(newAVDeviceDB);
+                    dataChanged = false;
                 }
             }
         }

@@ -139,6 +139,16 @@ namespace ObvaRo.Tests
             Run(() => Menu("Open Signal DB"), FileName(file), Click("Yes"));
             Assert.Equal(new[] { "TV" }, DeviceNames);
             Assert.Equal("POWER", Tree.Nodes[0].Nodes[0].Text);
+            Assert.Empty(ExitAsks());
+        }
+
+        [Fact]
+        public void ExitAfterOpenAsksNotToSave()
+        {
+            // A change the user did not save when the open asked.
+            Run(() => Menu("Add Device/Remote"), Fill("devNameTextBox", "TV"));
+            Run(() => Menu("Open Signal DB"), Click("No"), FileName(WriteDatabase("DVD")));
+            Assert.Empty(ExitAsks());
         }
 
         [Fact]
@@ -185,6 +195,16 @@ namespace ObvaRo.Tests
         private TreeView Tree => All(TreeDisplay).OfType<TreeView>().Single();
         private string[] DeviceNames => Tree.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
         private string Status => All(form).OfType<StatusStrip>().Single().Items[0].Text;
+
+        /// <summary>
+        /// The titles of the questions File → Exit asks, each answered No.
+        /// </summary>
+        private List<string> ExitAsks()
+        {
+            var asked = new List<string>();
+            Run(() => { Menu("Exit"); return 0; }, d => { asked.Add(d.Text); Click("No")(d); }, true);
+            return asked;
+        }
 
         private string WriteDatabase(params string[] deviceNames)
         {
