@@ -110,7 +110,7 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
-        public void AddSignalFromProntoData()
+        public void AddSignalFromProntoDataAndExportItAsJson()
         {
             Run(() => tree.AddSignal(), d =>
             {
@@ -125,6 +125,9 @@ namespace ObvaRo.Tests
             var signal = (ModulatedSignal)db.GetIRPacket("TV", "VOLUP");
             Assert.InRange(signal.ModulationFreq, 37000, 39000);
             Assert.Equal("VOLUP", Tree.SelectedNode.Text);
+            var file = Path.Combine(dir, "volup.json");
+            Run(() => tree.ExportSignal((SignalTreeNode)Tree.SelectedNode), FileName(file));
+            Assert.Equal("VOLUP", Serializer.IrPacketFromJsonFile(file).Name);
         }
 
         [Fact]
@@ -175,6 +178,20 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void RenameToNameInUseIsRefusedAndLosesNothing()
+        {
+            Run(() => tree.AddAVDevice(), Fill("devNameTextBox", "DVD"));
+            Assert.Throws<ArgumentException>(() => Run(() => tree.EditSignal((SignalTreeNode)Tree.Nodes[0].Nodes[1]), Fill("sigNameTextBox", "POWER")));
+            Assert.Throws<ArgumentException>(() => Run(() => tree.EditAVDevice((AVDeviceTreeNode)Tree.Nodes[1]), Fill("devNameTextBox", "TV")));
+            var wizard = Assert.Throws<ArgumentException>(() => Run(() => tree.EditDeviceWizard((AVDeviceTreeNode)Tree.Nodes[1]),
+                Fill("devNameTextBox", "TV", "nextButton"), Click("nextButton"), Click("finishButton")));
+            Assert.Equal("A device with the name TV already exists.", wizard.Message);
+            Assert.Equal(new[] { "TV", "DVD" }, db.GetAVDeviceNames());
+            Assert.Equal(new[] { "TV", "DVD" }, DeviceNames);
+            Assert.Equal(new[] { "POWER", "MUTE" }, db.GetAVDevice("TV").GetSignalNames());
+        }
+
+        [Fact]
         public void TreeSelectionTellsDeviceFromSignal()
         {
             var selected = new List<string>();
@@ -210,9 +227,24 @@ namespace ObvaRo.Tests
         [Fact]
         public void ProntoExportGivesProntoCodeOfEachSignal()
         {
+            // The repeat closes with its own gap (0E94), not the pause after the first part (0689).
+            const string repeated = "0000 006D 0002 0002 0157 00AC 0015 0689 0157 0056 0015 0E94";
+            db.GetAVDevice("TV").AddSignal(new ProntoModulatedSignal(repeated) { Name = "CH+" }, false);
             var file = Path.Combine(dir, "tv.txt");
             Run(() => tree.ExportDeviceToPronto((AVDeviceTreeNode)Tree.Nodes[0]), FileName(file));
-            Assert.Equal(new[] { "POWER\t" + PRONTO, "MUTE\t" + PRONTO }, File.ReadAllLines(file));
+            Assert.Equal(new[] { "POWER\t" + PRONTO, "MUTE\t" + PRONTO, "CH+\t" + repeated }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void ExportsSkipSignalsTheWizardLeftUnlearned()
+        {
+            Run(() => tree.NewDeviceWizard(), Fill("devNameTextBox", "Box", "nextButton"), Click("nextButton"), Click("finishButton"));
+            var pronto = Path.Combine(dir, "pronto.txt");
+            var rr4 = Path.Combine(dir, "rr4.txt");
+            Run(() => tree.ExportDeviceToPronto((AVDeviceTreeNode)Tree.Nodes[1]), FileName(pronto));
+            Run(() => tree.ExportDeviceToRR4((AVDeviceTreeNode)Tree.Nodes[1]), FileName(rr4));
+            Assert.Empty(File.ReadAllLines(pronto));
+            Assert.Empty(File.ReadAllLines(rr4));
         }
 
         [Fact]
