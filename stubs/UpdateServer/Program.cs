@@ -32,8 +32,9 @@ namespace UpdateServer
             while (true)
             {
                 TcpClient client;
+                // Stop ends the loop: the accept fails (under Mono as a disposed socket).
                 try { client = listener.AcceptTcpClient(); }
-                catch (SocketException) { return; }
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { return; }
                 ThreadPool.QueueUserWorkItem(_ => Answer(client));
             }
         }
