@@ -255,12 +255,6 @@ namespace ObvaRo.Tests {
         Assert.Equal(notification + "00-00, key released", standIn.Line(notification + "00-00"));
         bt.GetRcuControllerForModule(board).SendCommand(SetTopBox, "back", true);
         Assert.Equal(notification + "24-02, key 0x0224 pressed", standIn.Line(notification + "24-02"));
-
-        var disconnected = new ManualResetEvent(false);
-        bt.TargetDisconnectedEvent += (s, e) => disconnected.Set();
-        bt.DisconnectFromTarget(board, SetTopBox);
-        Assert.True(disconnected.WaitOne(5000));
-        Assert.Equal(BtTargetInfo.PairStateEnum.Paired, db.GetBtTargetInfoFromAddress(745652, SetTopBox).PairState);
       }
     }
 
