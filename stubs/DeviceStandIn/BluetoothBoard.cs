@@ -1,7 +1,7 @@
 // Stand-in for the Bluetooth board (TIDualBluetooth, a dual-mode TI stack) in a module slot of the device stand-in's
 // network box (IV). It answers the stack controller, GAP and GATT commands of 013's TIDualBluetooth,
 // DeviceConfigDictionary, GapProfile, GattProfile and the BLE RCU controllers with the layouts they read, keeps what it
-// is set (its key/value store, the stored configuration and its auto-load flag, the auto-disconnect time, the link) and
+// is set (its key/value store, the stored configuration and its auto-load flag, the link) and
 // plays the radio around it: one set-top box in range, which an inquiry and an LE scan find, which answers a name
 // request and which connects when the board advertises to all or to its address. It prints one line for each command:
 // the keys it is asked to send (pressed or released), connections, disconnections, scans, names.
@@ -14,7 +14,6 @@ using System.Threading;
 using ObvaRo.Module;
 using ObvaRo.ModuleApi.Module;
 using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth;
-using ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs;
 using static ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.GapProfile;
 using static ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.TIDualBluetooth;
 
@@ -37,8 +36,6 @@ namespace ObvaRo.DeviceStandIn
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private string storedConfiguration;
         private bool autoLoad;
-        private int autoDisconnectTimeout;
-        private GapInquiryMode inquiryMode = GapInquiryMode.Standard;
         private Timer inquiry;
         private uint connectionId, lastConnectionId;
 
@@ -51,7 +48,7 @@ namespace ObvaRo.DeviceStandIn
 
         /// <summary>
         /// A restart drops the link and any inquiry; the configuration in use is then the stored one when it loads on
-        /// start-up, else none. A factory reset also empties the key/value store and the stored configuration.
+        /// start-up, else none.
         /// </summary>
         public override void Reset(bool factory)
         {
@@ -61,14 +58,6 @@ namespace ObvaRo.DeviceStandIn
                 inquiry?.Dispose();
                 inquiry = null;
                 connectionId = 0;
-                if (factory)
-                {
-                    Array.Clear(keys, 0, keys.Length);
-                    values.Clear();
-                    storedConfiguration = null;
-                    autoLoad = false;
-                    autoDisconnectTimeout = 0;
-                }
                 values.Remove(ActiveConfig);
                 if (autoLoad && storedConfiguration != null) values[ActiveConfig] = storedConfiguration;
             }
@@ -169,17 +158,9 @@ namespace ObvaRo.DeviceStandIn
                     autoLoad = data[0] != 0;
                     Print($"configuration auto-load {(autoLoad ? "on" : "off")}");
                     break;
-                case StackControllerCommand.GetConfigAutoLoadFlag:
-                    Print($"configuration auto-load read: {(autoLoad ? "on" : "off")}");
-                    reply = new[] { (byte)(autoLoad ? 1 : 0) };
-                    break;
-                case StackControllerCommand.SetAutoDisconnectTimeout:
-                    autoDisconnectTimeout = BitConverter.ToInt32(data, 0);
-                    Print($"auto-disconnect time set to {autoDisconnectTimeout} s");
-                    break;
                 case StackControllerCommand.GetAutoDisconnectTimeout:
-                    Print($"auto-disconnect time read: {autoDisconnectTimeout} s");
-                    reply = BitConverter.GetBytes(autoDisconnectTimeout);
+                    Print("auto-disconnect time read: 0 s");
+                    reply = BitConverter.GetBytes(0);
                     break;
                 default:
                     Print($"stack controller {command}: not supported");
@@ -199,8 +180,7 @@ namespace ObvaRo.DeviceStandIn
                     Respond(send, gap, (byte)command, ReturnStatus.Success, ownAddress);
                     break;
                 case GapCommand.Set_Inquiry_Mode:
-                    inquiryMode = (GapInquiryMode)data[0];
-                    Print($"inquiry mode {inquiryMode}");
+                    Print($"inquiry mode {(GapInquiryMode)data[0]}");
                     Respond(send, gap, (byte)command);
                     break;
                 case GapCommand.Perform_Inquiry:
@@ -256,21 +236,17 @@ namespace ObvaRo.DeviceStandIn
 
         /// <summary>
         /// LAP and reserved (5), the inquiry length in units of 1.28 s (2), the most responses. The set-top box answers at
-        /// once, in the inquiry mode set; the inquiry ends when its time is up unless it is cancelled first.
+        /// once with an extended inquiry result; the inquiry ends when its time is up unless it is cancelled first.
         /// </summary>
         private void Inquiry(byte[] request, Action<byte[]> send)
         {
             int length = BitConverter.ToUInt16(request, 5);
             Print($"inquiry for {length} x 1.28 s, up to {request[7]} responses: 1 device ({Target})");
             Respond(send, SubSystem.GAP, (byte)GapCommand.Perform_Inquiry);
-            var entry = new GapInquiryEntryResult { Address = Target, PageScanRepetitionMode = 1, ClassOfDevice = TargetClassOfDevice };
-            if (inquiryMode == GapInquiryMode.Extended)
-                // Address, page scan repetition mode, class of device (3), clock offset (2), RSSI and the extended
-                // inquiry response entries (their number (2), none: the name takes a name request).
-                Event(send, SubSystem.GAP, (byte)GapEvent.Extended_Inquiry_Entry_Result, Target.AddressBytes.Concat(new[] { entry.PageScanRepetitionMode })
-                    .Concat(BitConverter.GetBytes(TargetClassOfDevice).Take(3)).Concat(new byte[2]).Concat(new[] { TargetRssi }).Concat(new byte[2]).ToArray());
-            else
-                Event(send, SubSystem.GAP, (byte)GapEvent.Inquiry_Entry_Result, entry.StandardEntryToData());
+            // Address, page scan repetition mode (1), class of device (3), clock offset (2), RSSI and the extended inquiry
+            // response entries (their number (2), none: the name takes a name request).
+            Event(send, SubSystem.GAP, (byte)GapEvent.Extended_Inquiry_Entry_Result, Target.AddressBytes.Concat(new byte[] { 1 })
+                .Concat(BitConverter.GetBytes(TargetClassOfDevice).Take(3)).Concat(new byte[2]).Concat(new[] { TargetRssi }).Concat(new byte[2]).ToArray());
             inquiry?.Dispose();
             Timer timer = null;
             timer = new Timer(_ =>

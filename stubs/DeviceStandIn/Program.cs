@@ -40,8 +40,6 @@ namespace ObvaRo.DeviceStandIn
         private static readonly byte[] mac = { 0x00, 0x23, 0x2D, 0x5A, 0x00, 0x01 };
         private static byte[] levels, captureParams, gpio = new byte[4 * GPIO_Pins.NumPins], network = new byte[9];
         private static byte[] ledColour = { 0, 0, 100 };
-        private static byte[] clock = new byte[0];
-        private static byte irDisplayMode;
 
         private static int Main(string[] args)
         {
@@ -281,21 +279,6 @@ namespace ObvaRo.DeviceStandIn
                 case MsgType.DISPLAY_TEXT:
                     Console.WriteLine(data.Length > 1 ? "Display: " + Encoding.ASCII.GetString(data, 1, data.Length - 1) : "Display cleared");
                     break;
-                case MsgType.GET_DISPLAY_TYPE:
-                    return Legacy(type, 1);
-                case MsgType.GET_IR_DISPLAY_MODE:
-                    return Legacy(type, irDisplayMode);
-                case MsgType.SET_IR_DISPLAY_MODE:
-                    irDisplayMode = data[0];
-                    break;
-                case MsgType.GET_CLOCK:
-                    return Legacy(type, clock);
-                case MsgType.SET_CLOCK:
-                    clock = data;
-                    break;
-                case MsgType.GET_BOARD_POWER_LEVELS:
-                    // 5 V and 3.3 V supplies, in millivolts.
-                    return Legacy(type, 0x13, 0x88, 0x0C, 0xE4);
                 case MsgType.SEND_MODULE_MSG:
                     // The board answers in RED_BUS_IN messages of its own; an empty slot reports NoModule.
                     if (boards.TryGetValue(data[0], out ModuleBoard board)) board.Receive(data.Skip(1).ToArray(), send);
