@@ -707,7 +707,8 @@ namespace ObvaRo.SignalDbUtil
             IPAddressDialog ipDlg = new IPAddressDialog(Icon);
             if (ipDlg.ShowDialog() != DialogResult.OK)
                 return;
-            // Parse runs before the try block; the dialog only closes with OK on a valid address.
+            // Parse runs before the try block, so a bad address string is not caught by the socket
+            // handlers below.
             var addr = System.Net.IPAddress.Parse(ipDlg.IPAddressString);
             try
             {
@@ -1076,8 +1077,6 @@ namespace ObvaRo.SignalDbUtil
                             SetProgramState(new AVDeviceDB());
                             signalTreeDisplay.ImportDeviceFromXML(fName);
                             options.LastFile = fName;
-                            // The tree reports the import as a device added; the new database only holds the file opened.
-                            dataChanged = false;
                         }
                     }
                     else
@@ -1105,12 +1104,12 @@ namespace ObvaRo.SignalDbUtil
             finally
             {
                 // The database is swapped in finally, and only when parsing succeeded, so a failed
-                // open leaves the current database and filename untouched. A database just opened holds
-                // no unsaved change (one the user declined to save before the open is gone).
+                // open leaves the current database and filename untouched.
                 if (newAVDeviceDB != null)
                 {
                     FileName = fName;
                     SetProgramState(newAVDeviceDB);
+                    // A database just opened holds no unsaved change (one the user declined to save before the open is gone).
                     dataChanged = false;
                 }
             }

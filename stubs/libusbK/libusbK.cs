@@ -1,6 +1,6 @@
 // Stand-in for the libusbK .NET wrapper (the libusbK SDK's C# layer over libusbK.dll), which is not served here.
 // Only the members 011 calls; it reaches no driver and finds no USB device, and no hot-plug event ever comes.
-// Its flags are those of the first commit's 011_ObvaRo/src/libusbK/AllKEnums.cs, built into this project.
+// Its flags are those of 011_ObvaRo/src/libusbK/AllKEnums.cs, built into this project.
 using System;
 using System.Runtime.InteropServices;
 

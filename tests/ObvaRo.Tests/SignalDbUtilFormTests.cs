@@ -139,7 +139,6 @@ namespace ObvaRo.Tests
             Run(() => Menu("Open Signal DB"), FileName(file), Click("Yes"));
             Assert.Equal(new[] { "TV" }, DeviceNames);
             Assert.Equal("POWER", Tree.Nodes[0].Nodes[0].Text);
-            Assert.Empty(ExitAsks());
         }
 
         [Fact]

@@ -43,8 +43,7 @@ namespace ObvaRo.Module
                 var type = typeof(IModuleBoard);
 
                 // Scans every loaded assembly for a class implementing IModuleBoard whose
-                // ModuleType attribute matches; the first match wins. An assembly whose types cannot
-                // all load (Mono has no WPF) holds no board and is skipped.
+                // ModuleType attribute matches; the first match wins.
                 foreach (var assemblyTpye in AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes).Where(t => type.IsAssignableFrom(t) && t.IsClass))
                 {
                     var targetModAttr = Attribute.GetCustomAttribute(assemblyTpye, typeof(ModuleTypeAttribute)) as ModuleTypeAttribute;
@@ -67,6 +66,9 @@ namespace ObvaRo.Module
             }
         }
 
+        /// <summary>
+        /// An assembly whose types cannot all load (Mono has no WPF) holds no board and is skipped.
+        /// </summary>
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)
         {
             try

@@ -148,8 +148,9 @@ namespace ObvaRo.StreamIO
             catch (Exception ex)
             {
                 // Errors go to DataRead listeners, since nothing on this callback thread can catch
-                // a throw. Under Mono a receive that Close ends fails so instead of as disposed: its
-                // socket is no longer the connection's, and it is ignored as well.
+                // a throw.
+                // Under Mono a receive that Close ended fails with a socket error, not as disposed;
+                // its socket is no longer the connection's, and it is ignored as well.
                 if (((AsyncReadState)ar.AsyncState).readSocket == socket)
                     OnDataRead(new DataReadEventArgs(ex));
             }
