@@ -260,7 +260,6 @@ namespace ObvaRo.ModuleApi
 
                 if (manageRcuControllers)
                 {
-                    var controller = GetRcuControllerByName(btModule, configInfo);
                     // A module is configured once only. ResetModule removes the controller, and
                     // after that SetConfig can run again.
                     if (rcuContollers.ContainsKey(btModule))
@@ -268,6 +267,8 @@ namespace ObvaRo.ModuleApi
                         throw new Exception("The module has already been configured, so please reset first before attempting to reconfigure.");
                     }
 
+                    // Built after the check: the controller subscribes to the module's events.
+                    var controller = GetRcuControllerByName(btModule, configInfo);
                     rcuContollers.Add(btModule, controller);
                     //issue config commands down to the module
                     controller.Init();

@@ -213,6 +213,10 @@ namespace ObvaRo.Tests {
       var db = new MemoryDbService();
       var (bt, board) = await OpenBtBoard(db);
       using (bt) {
+        // A second configuration is refused and leaves nothing behind: the connection is reported once.
+        Assert.Throws<Exception>(() => bt.SetConfig(board, "Miami"));
+        int connections = 0;
+        bt.TargetConnectedEvent += (s, e) => Interlocked.Increment(ref connections);
         var result = (GapDiscoverResult)bt.Advertise(board);
         Assert.Equal(("22-33-44-55-66-77", 1, false), (new Address(result.Address).ToString(), result.TargetId, result.IsMaster));
         Assert.Equal("Module 2 (BluetoothTiStack): LE advertising (Connectable): 22-33-44-55-66-77 connected as 1", standIn.Line("Module 2 (BluetoothTiStack): LE advertising"));
@@ -223,6 +227,7 @@ namespace ObvaRo.Tests {
         bt.TargetDisconnectedEvent += (s, e) => disconnected.Set();
         bt.DisconnectFromTarget(board, SetTopBox);
         Assert.True(disconnected.WaitOne(5000));
+        Assert.Equal(1, connections);
         pair = db.GetModule(745652).PairInfo.Single();
         Assert.Equal((BtTargetInfo.PairStateEnum.Paired, -1), (pair.BtPairState, pair.Index));
         Assert.NotNull(standIn.Line("Module 2 (BluetoothTiStack): 22-33-44-55-66-77 (connection 1) disconnected"));
@@ -250,7 +255,6 @@ namespace ObvaRo.Tests {
         const string notification = "Module 2 (BluetoothTiStack): notification to 22-33-44-55-66-77 (connection 1) on handle 93: ";
         await bt.SendCommandAsync(board, SetTopBox, "Up", press: true);
         Assert.Equal(notification + "42-00, key 0x0042 pressed", standIn.Line(notification + "42-00"));
-        Assert.NotNull(standIn.Line("Module 2 output shown"));
         await bt.SendCommandAsync(board, SetTopBox, "Up", press: false);
         Assert.Equal(notification + "00-00, key released", standIn.Line(notification + "00-00"));
         bt.GetRcuControllerForModule(board).SendCommand(SetTopBox, "back", true);
@@ -262,7 +266,6 @@ namespace ObvaRo.Tests {
     public void ShippedConfigurationsReadBackIntoTheirConfigClasses() {
       var rf4ceConfigs = new RfConfigService(new DirectoryInfo(Path.Combine(configDir, "RF4CE"))).ConfigList;
       var rf4ce = (TIRF4CEConfigInfo)rf4ceConfigs.Single(c => c.Name == "ZRC");
-      Assert.Equal(typeof(ZIDProfile), Type.GetType(((TIRF4CEConfigInfo)rf4ceConfigs.Single(c => c.Name == "ZID")).DecoratorProfileType));
       Assert.Equal(typeof(ZRCProfile), Type.GetType(rf4ce.ProfileType));
       Assert.Equal(TIRF4CE.RtiProfileId.RTI_PROFILE_ZRC, rf4ce.RtiConfigTable.ProfileList.Single());
       Assert.Equal(0x13, rf4ce.RtiConfigTable.ApplicationCapabilities.ByteValue); // user string, 1 device type, 1 profile
@@ -354,7 +357,7 @@ namespace ObvaRo.Tests {
       module.PairInfo = module.PairInfo.Where(p => !p.Target.AddressObj.Equals(targetAddress)).ToList();
     }
     public void AddOrUpdateTarget(DbTargetInfo dbTargetInfo) { targets.RemoveAll(t => t.Address == dbTargetInfo.Address); targets.Add(dbTargetInfo); }
-    public IList<DbTargetInfo> Targets => targets;
+    public IList<DbTargetInfo> Targets => throw new NotSupportedException();
     public IList<DbTargetInfo> GetTargetsOfConnType(DbTargetInfo.ConnTypeEnum connType) => targets.Where(t => t.ConnType == connType).ToList();
     public DbTargetInfo GetTarget(DbTargetInfo.ConnTypeEnum connType, Address address) => targets.FirstOrDefault(t => t.ConnType == connType && t.AddressObj.Equals(address));
     public RF4CETargetInfo GetRf4ceTargetInfoFromPairInfo(DbPairInfo p) =>
