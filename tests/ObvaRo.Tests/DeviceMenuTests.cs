@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using ObvaRo.AvDeviceDb;
-using ObvaRo.Config;
 using ObvaRo.Gui;
 using ObvaRo.Gui.IROutput;
 using ObvaRo.Gui.ObvaRoList;
@@ -28,8 +25,7 @@ namespace ObvaRo.Tests
     {
         private const string ADDRESS = "127.0.0.1";
         private static readonly double[] Nec = { 9.0, 4.5, 0.56, 1.69 };
-        private readonly List<string> standInLines = new List<string>();
-        private Process standIn;
+        private DeviceStandIn standIn;
 
         public DeviceMenuTests() : base("DeviceMenuTests")
         {
@@ -39,17 +35,14 @@ namespace ObvaRo.Tests
         {
             form?.Dispose();
             foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
-            RRUtil.DisposeOfAllRedRats();
-            if (standIn != null && !standIn.HasExited) standIn.Kill();
-            Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRoX\\" + 0x12345, false);
-            Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\00-23-2D-5A-00-01", false);
+            standIn?.Dispose();
             base.Dispose();
         }
 
         [Fact]
         public void AddedDeviceIsFoundAgainBySearchAndChosenDefaultKeptAfterRestart()
         {
-            StartStandIn();
+            standIn = new DeviceStandIn();
             StartForm();
             AddByIpAddress(ADDRESS);
             SetOption("IncludeIrNbInSearch", true);
@@ -95,19 +88,19 @@ namespace ObvaRo.Tests
         [Fact]
         public void TestSignalOutputSendsSelectedSignalThroughDevice()
         {
-            StartStandIn();
+            standIn = new DeviceStandIn();
             StartWithDatabase();
             SelectStandIn();
             Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
             Menu("Test Signal Output");
-            Assert.Contains("lengths 9 4.5 0.56 1.69 ms", WaitFor("IR output on"));
+            Assert.Contains("lengths 9 4.5 0.56 1.69 ms", standIn.Line("IR output on"));
         }
 
         [Fact]
         public void TestSignalOutputSendsOnOutputsDeviceHolds()
         {
             // Outputs set in one run are kept by the device; the next run sends on them without opening the view.
-            StartStandIn("--xport");
+            standIn = new DeviceStandIn("--xport");
             StartForm();
             SelectStandIn();
             Menu("IR Output Configuration");
@@ -115,7 +108,7 @@ namespace ObvaRo.Tests
             Assert.True(WaitUntil(() => (config = Application.OpenForms.OfType<IROutputConfig>().SingleOrDefault()) != null));
             Find<CheckBox>(config, "3").Checked = true;
             All(config).OfType<TrackBar>().Single().Value = 40;
-            WaitFor("IR outputs set: 3@40%");
+            Assert.NotNull(standIn.Line("IR outputs set: 3@40%"));
             config.Close();
             form.Dispose();
             RRUtil.DisposeOfAllRedRats();
@@ -123,13 +116,13 @@ namespace ObvaRo.Tests
             SelectStandIn();
             Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
             Menu("Test Signal Output");
-            Assert.StartsWith("IR output on 3@40%: ", WaitFor("IR output on"));
+            Assert.StartsWith("IR output on 3@40%: ", standIn.Line("IR output on"));
         }
 
         [Fact]
         public void DecodeWindowNamesPressFromDatabase()
         {
-            StartStandIn("--signal", SignalFile());
+            standIn = new DeviceStandIn("--signal", SignalFile());
             StartWithDatabase();
             SelectStandIn();
             // A second window in the same run gets the press too.
@@ -147,7 +140,7 @@ namespace ObvaRo.Tests
         [Fact]
         public void CaptureParametersReadAndWrittenBack()
         {
-            StartStandIn();
+            standIn = new DeviceStandIn();
             StartForm();
             SelectStandIn();
             decimal read = 0;
@@ -159,7 +152,7 @@ namespace ObvaRo.Tests
                 Click("OK")(d);
             });
             Assert.Equal(10m, Math.Round(read, 1));
-            Assert.StartsWith("Capture parameters set: ", WaitFor("Capture parameters set"));
+            Assert.StartsWith("Capture parameters set: ", standIn.Line("Capture parameters set"));
             Run(() => Menu("Signal Capture Paramaters"), d =>
             {
                 read = All(d).OfType<NumericUpDown>().ElementAt(1).Value;
@@ -171,14 +164,14 @@ namespace ObvaRo.Tests
         [Fact]
         public void IrOutputConfigurationSetsPortPowerAndReadsItBack()
         {
-            StartStandIn("--xport");
+            standIn = new DeviceStandIn("--xport");
             StartForm();
             SelectStandIn();
             Menu("IR Output Configuration");
             var config = Application.OpenForms.OfType<IROutputConfig>().Single();
             Find<CheckBox>(config, "2").Checked = true;
             All(config).OfType<TrackBar>().Single().Value = 60;
-            Assert.Equal("IR outputs set: 2@60%", WaitFor("IR outputs set: 2@60%"));
+            Assert.Equal("IR outputs set: 2@60%", standIn.Line("IR outputs set: 2@60%"));
             config.Close();
 
             Menu("IR Output Configuration");
@@ -191,7 +184,7 @@ namespace ObvaRo.Tests
         public void AddSignalLearnsStandInSignal()
         {
             // A network box (IV) shows the prompt while it learns.
-            StartStandIn("--mk4", "--signal", SignalFile());
+            standIn = new DeviceStandIn("--mk4", "--signal", SignalFile());
             StartWithDatabase();
             SelectStandIn();
             Tree.SelectedNode = Tree.Nodes[0];
@@ -201,8 +194,8 @@ namespace ObvaRo.Tests
                 Run(() => Find<Button>(d, "learnIRButton").PerformClick(), _ => { });
                 Find<Button>(d, "okButton").PerformClick();
             });
-            WaitFor("Display: Waiting for IR  signal input...");
-            WaitFor("Display cleared");
+            Assert.NotNull(standIn.Line("Display: Waiting for IR  signal input..."));
+            Assert.NotNull(standIn.Line("Display cleared"));
             var learnt = (ModulatedSignal)TreeDb().GetIRPacket("TV", "LEARNT");
             Assert.Equal(Sig().MainSignal, learnt.MainSignal);
             Assert.Equal(38000, learnt.ModulationFreq, 0);
@@ -211,7 +204,7 @@ namespace ObvaRo.Tests
         [Fact]
         public void WizardCaptureStepLearnsSelectedSignal()
         {
-            StartStandIn("--signal", SignalFile());
+            standIn = new DeviceStandIn("--signal", SignalFile());
             StartWithDatabase();
             SelectStandIn();
             Tree.SelectedNode = Tree.Nodes[0];
@@ -236,26 +229,6 @@ namespace ObvaRo.Tests
             var file = Path.Combine(dir, "power.xml");
             Serializer.IrPacketToXmlFile(Sig(), file);
             return file;
-        }
-
-        private void StartStandIn(params string[] args)
-        {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
-            standIn = Process.Start(new ProcessStartInfo("mono", string.Join(" ", new[] { "\"" + exe + "\"", "--address", ADDRESS }.Concat(args)))
-            {
-                UseShellExecute = false, RedirectStandardOutput = true
-            });
-            standIn.OutputDataReceived += (s, e) => { if (e.Data != null) lock (standInLines) standInLines.Add(e.Data); };
-            standIn.BeginOutputReadLine();
-            WaitFor("stand-in");
-        }
-
-        private string WaitFor(string text)
-        {
-            string line = null;
-            WaitUntil(() => { lock (standInLines) return (line = standInLines.FirstOrDefault(l => l.Contains(text))) != null; });
-            Assert.True(line != null, "The stand-in printed no line with: " + text + "\n" + string.Join("\n", standInLines));
-            return line;
         }
 
         internal static bool WaitUntil(Func<bool> done)

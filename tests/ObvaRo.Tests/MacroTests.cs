@@ -127,14 +127,14 @@ namespace ObvaRo.Tests {
       process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Lines) Lines.Add(e.Data); };
       process.Start();
       process.BeginOutputReadLine();
-      for (int i = 0; i < 100 && Lines.Count == 0; i++) Thread.Sleep(100);
+      DeviceMenuTests.WaitUntil(() => { lock (Lines) return Lines.Count > 0; });
     }
 
-    // The first line the device printed that starts so, waited for.
+    // The first line the device printed that starts so, waited for (the windows of the test's thread go on working).
     public string Line(string start) {
-      for (int i = 0; i < 50; i++, Thread.Sleep(100))
-        lock (Lines) if (Lines.Any(l => l.StartsWith(start))) return Lines.First(l => l.StartsWith(start));
-      return null;
+      string line = null;
+      DeviceMenuTests.WaitUntil(() => { lock (Lines) return (line = Lines.FirstOrDefault(l => l.StartsWith(start))) != null; });
+      return line;
     }
 
     // The device objects and the address the program stored for the device go with it (an ObvaRo-X keeps it by

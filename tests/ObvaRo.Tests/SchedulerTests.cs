@@ -73,8 +73,7 @@ namespace ObvaRo.Tests {
         worker.SetupWorker();
         Thread.Sleep(1000);
         Assert.Empty(done);
-        for (int i = 0; i < 150 && done.Count == 0; i++) Thread.Sleep(100);
-        Thread.Sleep(500);
+        Assert.True(DeviceMenuTests.WaitUntil(() => { lock (done) return done.Count == 2; }));
 
         // A run that succeeds raises ActionDone twice: after the macro and from the finally block.
         Assert.Equal(new Exception[] { null, null }, done.Select(e => e.Exception));
@@ -97,11 +96,8 @@ namespace ObvaRo.Tests {
       var setup = new Thread(worker.SetupWorker) { IsBackground = true };
       setup.Start();
       Form box = null;
-      for (int i = 0; i < 100 && box == null; i++) {
-        Thread.Sleep(100);
-        box = Application.OpenForms.Cast<Form>().FirstOrDefault();
-      }
-      box?.Invoke((Action)box.Close);
+      Assert.True(DeviceMenuTests.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Event disabled")) != null));
+      box.Invoke((Action)box.Close);
 
       Assert.True(setup.Join(5000));
       Assert.False(action.Enabled);
