@@ -50,9 +50,9 @@ namespace ObvaRo.DeviceStandIn
         /// A restart drops the link and any inquiry; the configuration in use is then the stored one when it loads on
         /// start-up, else none.
         /// </summary>
-        public override void Reset(bool factory)
+        public override void Reset()
         {
-            base.Reset(factory);
+            base.Reset();
             lock (stateLock)
             {
                 inquiry?.Dispose();

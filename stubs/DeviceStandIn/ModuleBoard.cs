@@ -29,9 +29,9 @@ namespace ObvaRo.DeviceStandIn
         /// </summary>
         public byte RegistrationByte => (byte)(((int)Type << 4) | slot);
 
-        public virtual void Reset(bool factory)
+        public virtual void Reset()
         {
-            Print(factory ? "factory reset" : "reset");
+            Print("reset");
         }
 
         /// <summary>

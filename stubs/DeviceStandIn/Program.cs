@@ -286,7 +286,7 @@ namespace ObvaRo.DeviceStandIn
                     return null;
                 case MsgType.RESET_MODULE:
                     bool reset = boards.TryGetValue(data[0], out board);
-                    board?.Reset(data[1] == 1);
+                    board?.Reset();
                     return Legacy(type, (byte)(reset ? 1 : 0));
                 case MsgType.INDICATE_MODULE_OUTPUT:
                     Console.WriteLine($"Module {data[0]} output shown");

@@ -53,9 +53,9 @@ namespace ObvaRo.DeviceStandIn
             items[(byte)RcnNetworkInformationBase.RCN_NIB_STARTED] = new byte[] { 0 };
         }
 
-        public override void Reset(bool factory)
+        public override void Reset()
         {
-            base.Reset(factory);
+            base.Reset();
             items[(byte)RcnNetworkInformationBase.RCN_NIB_STARTED] = new byte[] { 0 };
         }
 
