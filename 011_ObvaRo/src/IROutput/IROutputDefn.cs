@@ -64,6 +64,7 @@ namespace ObvaRo.IROutput
                 // Setting the hardware changes outputType, so in a copy this has to come after any
                 // direct OutputType assignment.
                 locInfo = value;
+                outputGroup = null;
 
                 if (locInfo == null)
                 {
@@ -80,9 +81,8 @@ namespace ObvaRo.IROutput
                 }
                 else if (locInfo is ObvaRo4LocationInfo) 
                 {
-                    // An empty name is not null, so an empty group name still selects group mode
-                    // here.
-                    if (outputGroupName != null)
+                    // Only a non-empty group name selects group mode here.
+                    if (!string.IsNullOrEmpty(outputGroupName))
                     {
                         outputType = OutputTypeEnum.OBVARO4_GROUP;
                     }
@@ -150,6 +150,7 @@ namespace ObvaRo.IROutput
             set
             {
                 outputGroupName = value;
+                outputGroup = null;
                 // Only a non-empty name switches to group mode; null or "" leaves the output
                 // number and the type as they are.
                 if (outputGroupName != null && outputGroupName.Length> 0)//0 is the 'NONE' group).
@@ -196,8 +197,8 @@ namespace ObvaRo.IROutput
                     IObvaRo4 rr4 = ObvaRo4XPort.GetInstance((ObvaRo4XPortLocationInfo)locInfo);
                     if (outputType == OutputTypeEnum.OBVARO4_GROUP)
                     {
-                        // The group is looked up once and cached; later changes to OutputGroup do
-                        // not clear the cache, so the first group found stays in use.
+                        // The group is looked up once and cached until OutputGroup or the
+                        // hardware changes.
                         if (outputGroup == null)
                         {
                             IROutputGroupCollection outputGroups = new IROutputGroupCollection((ObvaRo4XPortLocationInfo)locInfo, false);
