@@ -53,6 +53,7 @@ namespace ObvaRo
 			set
 			{
 				locInfo = value;
+				this.outputGroup = null;
 				if (locInfo == null)
 				{
 					outputType = OutputTypeEnum.NONE;
@@ -66,10 +67,8 @@ namespace ObvaRo
 				}
 				else if (locInfo is ObvaRo4LocationInfo)
 				{
-					// A null group name means a single output; an empty string still selects group
-					// mode here. The OBVARO3 branch sets it to "", so switching device from
-					// ObvaRo3 to irNetBox gives OBVARO4_GROUP.
-					if (outputGroupName != null)
+					// A null or empty group name means a single output.
+					if (!string.IsNullOrEmpty(outputGroupName))
 						outputType = OutputTypeEnum.OBVARO4_GROUP;
 					else
 						outputType = OutputTypeEnum.OBVARO4_SINGLE_OP;
@@ -107,6 +106,7 @@ namespace ObvaRo
 			set
 			{
 				this.outputGroupName = value;
+				this.outputGroup = null;
 				// An empty or null name does not clear outputNo or change the type; only a
 				// non-empty name switches to group mode.
 				if (outputGroupName != null  &&  outputGroupName.Length > 0)
@@ -160,7 +160,7 @@ namespace ObvaRo
 				{
 					IROutputGroupCollection grps = new IROutputGroupCollection((ObvaRo4XPortLocationInfo)this.locInfo);
 					// The group is looked up by name once and then cached; changing OutputGroup
-					// later does not clear this cache.
+					// later clears this cache.
 					this.outputGroup = grps.GetGroup(this.outputGroupName);
 					if (this.outputGroup == null)
 						throw new Exception("Unable to find output group '" + this.outputGroupName + "' for irNetBox '" + this.locInfo.Name + "'.");
