@@ -36,7 +36,7 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth {
         }
 
         public static string AddressAsString(byte[] address) {
-            if (address == null) return "";
+            if (address == null || address.Length == 0) return "";
             return address.Reverse().Select(b => FormatConversion.UintToHexString(b)).Aggregate((current, next) => current + "-" + next);
         }
 
