@@ -52,14 +52,15 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth.ServiceTable
         }
 
         /// <summary>
-        /// The array is sized by the non-null count but indexed by raw position. Conversion is
-        /// delegated to the Service itself.
+        /// The array is sized by the non-null count and filled in the same dense order. Each
+        /// attribute converts itself given the previous converted entry.
         /// </summary>
         public void ConvertAttributesToDualBTModuleFormat()
         {
             for(int i = 0; i < Table.Count; i++)
             { 
                  Table[i].GattAttributes = new GattAttribute[Table[i].Attributes.Where(x => x != null).Select(x => x).ToArray().Length];
+                int k = 0;
                 for (int j = 0; j < Table[i].Attributes.Length; j++)
                 {
                     if (Table[i].Attributes[j] != null)
@@ -68,10 +69,11 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth.ServiceTable
                         {
                             var offset = Table[i].Attributes[j].Data[0] + (Table[i].Attributes[j].Data[1] << 8);
                             var includedService = Table.Find(x => x.StartHandle == offset);
-                            Table[i].GattAttributes[j] = new IncludeService(Table[i].Attributes[j].Handle, includedService);
+                            Table[i].GattAttributes[k] = new IncludeService(Table[i].Attributes[j].Handle, includedService);
                         }
                         else
-                            Table[i].ConvertToDualBTModuleFormat(j);
+                            Table[i].GattAttributes[k] = Table[i].Attributes[j].ConvertToDualBTModuleFormat(k > 0 ? Table[i].GattAttributes[k - 1] : null);
+                        k++;
                     }
                 }
             }
