@@ -100,7 +100,7 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth.Structs
 
         private static byte[] SetCompleteLocalNameAdEntry(List<AdEntry> adEntries, string name)
         {
-            int index = adEntries.FindIndex(v => v.adType == CompleteLocalNameAdType);
+            int index = adEntries?.FindIndex(v => v.adType == CompleteLocalNameAdType) ?? -1;
             if (index < 0)
             {
                 return null;
@@ -126,7 +126,7 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth.Structs
                 for (int i = 0; i < this.AdvertData.Length; i++)
                 {
                     byte l = this.AdvertData[i++];
-                    if (i >= this.AdvertData.Length)
+                    if (l == 0 || i >= this.AdvertData.Length)
                     {
                         break;
                     }
@@ -143,7 +143,7 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth.Structs
                 for (int i = 0; i < this.ScanData.Length; i++)
                 {
                     byte l = this.ScanData[i++];
-                    if (i >= this.ScanData.Length)
+                    if (l == 0 || i >= this.ScanData.Length)
                     {
                         break;
                     }
