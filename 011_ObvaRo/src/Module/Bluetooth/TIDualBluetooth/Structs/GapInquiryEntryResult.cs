@@ -40,11 +40,11 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth.Structs
             data[6] = this.PageScanRepetitionMode;
             data[7] = this.PageScanPeriodMode;
             data[8] = this.PageScanMode;
-            data[9] = (byte)((this.ClassOfDevice >> 16) & 0xFF);
+            data[9] = (byte)((this.ClassOfDevice >> 0) & 0xFF);
             data[10] = (byte)((this.ClassOfDevice >> 8) & 0xFF);
-            data[11] = (byte)((this.ClassOfDevice >> 0) & 0xFF);
-            data[12] = (byte)((this.ClockOffset >> 8) & 0xFF);
-            data[13] = (byte)((this.ClockOffset >> 0) & 0xFF);
+            data[11] = (byte)((this.ClassOfDevice >> 16) & 0xFF);
+            data[12] = (byte)((this.ClockOffset >> 0) & 0xFF);
+            data[13] = (byte)((this.ClockOffset >> 8) & 0xFF);
 
             return (data);
         }
