@@ -92,15 +92,16 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
 
             // The lock keeps each send paired with its own reply. The wait has no timeout, so a
             // reply that never comes blocks this caller and every other sender.
+            CommandReturn commandReturn;
             lock (commsLock)
             {
                 readWait.Reset();
                 moduleHostProtocolHandler.SendModuleMessage(modulePositionId, bytes);
                 readWait.WaitOne();
+                commandReturn = this.commandReturn;
             }
             
-            // The reply is read after the lock is released. A send that starts in the meantime
-            // could overwrite it first.
+            // The reply is copied while the lock is held, so a later send cannot replace it here.
             if (commandReturn.exception != null)
             {
                 if (commandReturn.exception is ModuleStalledException)
@@ -148,11 +149,13 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
             if (RRTrace.btTraceSwitch.TraceVerbose)
                 Trace.WriteLine($"NATIVE CMD: {nativeCommand} {FormatConversion.ByteArrayToHexCharacterString("OUT", data)}", "BLUETOOTH");
 
+            NativeReturn nativeReturn;
             lock (commsLock)
             {
                 readWait.Reset();
                 moduleHostProtocolHandler.SendNativeModuleMessage(modulePositionId, nativeCommand, data);
                 readWait.WaitOne();
+                nativeReturn = this.nativeReturn;
             }
             
             // A native reply succeeds only when its status byte is 1. The status stays 0 if the
