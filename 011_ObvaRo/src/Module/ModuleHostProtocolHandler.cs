@@ -33,9 +33,9 @@ namespace ObvaRo.Module
         {
             if (moduleMessageHandlers.ContainsKey(moduleId))
             {
-                // Saves the first dictionary entry before removing, so AddIncomingMessageHandler
+                // Saves the entry being replaced before removing, so AddIncomingMessageHandler
                 // can put a handler back later.
-                incomingMessageHandler = moduleMessageHandlers.First();
+                incomingMessageHandler = new KeyValuePair<int, Action<ModuleResponse>>(moduleId, moduleMessageHandlers[moduleId]);
                 moduleMessageHandlers.Remove(moduleId);
             }
 
