@@ -200,7 +200,7 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE
 					break;
 
 				case TIRF4CE.RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER:
-					this.FrameCounter = nibProp.Value[0];
+					this.FrameCounter = (int)BitConverter.ToUInt32(nibProp.Value, 0);
 					break;
 
 				case TIRF4CE.RcnNetworkInformationBase.RCN_NIB_NWK_INDICATE_DISCOVERY_REQUESTS:
