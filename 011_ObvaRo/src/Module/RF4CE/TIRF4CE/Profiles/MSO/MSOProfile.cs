@@ -355,13 +355,13 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE.Profiles.MSO
                 networkPairWait.Reset();
                 module.RcnNlmePairRequest ( discoveredTargetInfo );
                 TargetInfo.Address = TIRF4CE.Eui64AddressAsString ( discoveredTargetInfo.IeeeAddress );
-                // Waits up to 30 seconds. A timeout is not detected here: bindingState is still
-                // BINDING, so the pair counts as successful.
-                networkPairWait.WaitOne(30000);
+                // Waits up to 30 seconds. A timeout counts as a failed pair.
+                bool pairConfirmed = networkPairWait.WaitOne(30000);
                 module.NlmePairEvent -= NlmePairEventHandler;
 
-                if (bindingState != BindingStateEnum.BINDING)
+                if (!pairConfirmed || bindingState != BindingStateEnum.BINDING)
                 {
+                    OnBindingStateChange(BindingStateEnum.NOTBOUND, "Pair timed out.");
                     OnPairingStateChange(PairStateEnum.UNPAIRED, TargetInfo as RF4CETargetInfo);
                     OnValidationStateChange(ValidationStateEnum.NOTVALIDATED);
                     return false; // Failed to pair.
