@@ -147,14 +147,15 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE.Profiles.ZRC
                 // PAIRING is announced before the request is sent. The final state is announced
                 // after the wait ends.
                 OnPairingStateChange(PairStateEnum.PAIRING, this.TargetInfo as RF4CETargetInfo);
+                pairResult = PairStateEnum.UNPAIRED;
                 module.NlmePairEvent += NlmePairEventHandler;
                 // The handler is attached before the wait is reset and the request sent, so a
                 // quick confirmation still releases the wait.
                 networkPairWait.Reset();
                 module.RcnNlmePairRequest(discoveredTargetInfo);
                 TargetInfo.Address = TIRF4CE.Eui64AddressAsString(discoveredTargetInfo.IeeeAddress);
-                // On timeout, pairResult keeps whatever value it already had, because only the
-                // handler assigns it.
+                // On timeout, pairResult stays UNPAIRED, because it is reset above and only the
+                // handler assigns it afterwards.
                 networkPairWait.WaitOne(PAIR_TIMEOUT * 1000); // Window of "opportunity" for target to pair.
                 module.NlmePairEvent -= NlmePairEventHandler;
                 OnPairingStateChange(pairResult, this.TargetInfo as RF4CETargetInfo);
