@@ -51,6 +51,11 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE
           return new byte[Message.RF4CE_EXTENDED_ADDRESS_SIZE];
         }
 
+        if (Address == "255.255.255.255")
+        {
+          return (byte[])Message.RF4CE_BROADCAST_ADDRESS.Clone();
+        }
+
         var retVal = new byte[Message.RF4CE_EXTENDED_ADDRESS_SIZE];
         var bytes = Address.Split(':');
 
@@ -75,8 +80,8 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE
 
           if (newAddr.Equals(TIRF4CE.Eui64AddressAsString(Message.RF4CE_BROADCAST_ADDRESS)))
           {
-            // The broadcast address is stored in dotted form. The getter cannot parse that form
-            // back, so it reads it as zeros.
+            // The broadcast address is stored in dotted form. The getter maps that form back to
+            // the broadcast address.
             this.Address = "255.255.255.255";
           }
           else
