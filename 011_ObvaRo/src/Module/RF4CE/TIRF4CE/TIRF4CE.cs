@@ -323,8 +323,8 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
             byte fw = srd.Value[0];
             // The firmware version comes packed into one byte, and the masks and shifts below
             // split it into three fields.
-            int major = (fw & 0x70) >> 5;
-            int minor = (fw & 0x16) >> 2;
+            int major = (fw & 0xE0) >> 5;
+            int minor = (fw & 0x1C) >> 2;
             // The revision is the low two bits; for example 0x27 gives rev 3.
             int rev = (fw & 0x03);
             srd = RtiReadItemEx(0xFF, (byte) RtiConfigParameter.RTI_CONST_ITEM_RR_FW_TYPE, 1);
@@ -400,9 +400,10 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
         public void ClearPairingInfo() {
             lock (moduleLock) {
                 // In RTI mode the startup control is written as 1 before Init.
-                if (ApiInUse == ApiEnum.RTI) // RTI Startup control I < Data.ResetStateTable>
+                if (ApiInUse == ApiEnum.RTI) { // RTI Startup control I < Data.ResetStateTable>
                     RtiWriteItemEx(0xFF, (byte) RtiConfigParameter.RTI_CP_ITEM_STARTUP_CTRL, 1, new byte[] {0x01});
-                else {
+                    RtiInitRequest();
+                } else {
                     // The pairing table is fetched once before the loop. Each unpair clears the
                     // cache, but the loop keeps enumerating the list it already has.
                     foreach (Structs.PairTableEntry p in GetNIB().PairTable)
@@ -495,48 +496,49 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
             if (configTable != null) return configTable;
             lock (moduleLock) {
                 var rtiConfId = 0xFF;
-                configTable = new ConfigTable();
+                var table = new ConfigTable();
                 RtiStatusReturn rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_STARTUP_CTRL, 1);
-                configTable.StartupOption = (ConfigTable.StartupOptionEnum) rsr.Value[0];
+                table.StartupOption = (ConfigTable.StartupOptionEnum) rsr.Value[0];
 
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_NODE_CAPABILITIES, 1);
-                configTable.NodeCapabilities = new NodeCapabilities {ByteValue = rsr.Value[0]};
+                table.NodeCapabilities = new NodeCapabilities {ByteValue = rsr.Value[0]};
 
                 // 8 - 2 = 6 bytes are read, the same fixed size that SetConfigTable pads to.
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_NODE_SUPPORTED_TGT_TYPES,
                     (int) RCN_MAX_ATTRIB_SIZE_EXCEPT_PAIR_TBL - 2);
                 List<ConfigTable.RtiDeviceType> sdt =
                     rsr.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType) dt).ToList();
-                configTable.SupportTargetTypes = sdt;
+                table.SupportTargetTypes = sdt;
 
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_APPL_CAPABILITIES, 1);
-                configTable.ApplicationCapabilities = new ApplicationCapabilities {ByteValue = rsr.Value[0]};
+                table.ApplicationCapabilities = new ApplicationCapabilities {ByteValue = rsr.Value[0]};
                 // The count packed in the capabilities byte sets how many device-type bytes are
                 // requested next. A count of 0 asks for a zero-length read.
-                int numDevTypes = configTable.ApplicationCapabilities.NumSupportedDeviceTypes;
+                int numDevTypes = table.ApplicationCapabilities.NumSupportedDeviceTypes;
 
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_APPL_DEV_TYPE_LIST, numDevTypes);
                 sdt = rsr.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType) dt).ToList();
-                configTable.DeviceTypes = sdt;
+                table.DeviceTypes = sdt;
 
 
                 // The profile list length likewise comes from the capabilities byte. Profile bytes
                 // are not filtered for zero, unlike the device types.
-                int numProfiles = configTable.ApplicationCapabilities.NumSupportedProfiles;
+                int numProfiles = table.ApplicationCapabilities.NumSupportedProfiles;
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_APPL_PROFILE_ID_LIST, numProfiles);
                 List<RtiProfileId> ps = rsr.Value.Select(p => (RtiProfileId) p).ToList();
-                configTable.ProfileList = ps;
+                table.ProfileList = ps;
 
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_VENDOR_ID, 2);
                 // The vendor id comes low byte first; bytes 9D 10 give 0x10 << 8 + 0x9D = 0x109D.
                 int vendorId = rsr.Value[1] << 8;
                 vendorId += rsr.Value[0];
-                configTable.VendorId = vendorId;
+                table.VendorId = vendorId;
 
                 rsr = RtiReadItemEx(rtiConfId, (byte) RtiConfigParameter.RTI_CP_ITEM_VENDOR_NAME, 7);
                 // Trailing NULs in the fixed 7-byte field are removed from the name.
-                configTable.VendorName = Encoding.UTF8.GetString(rsr.Value).Replace("\0", "");
-                return configTable;
+                table.VendorName = Encoding.UTF8.GetString(rsr.Value).Replace("\0", "");
+                configTable = table;
+                return table;
             }
         }
 
@@ -792,35 +794,35 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
             // InvalidateNIB after reset, init, config changes, pair confirms and unpairs.
             if (nib != null) return nib;
             CheckApi(ApiEnum.RCN);
-            nib = new NetworkInformationBase();
+            var newNib = new NetworkInformationBase();
             lock (moduleLock) {
                 // Each get is sent with index 0, and its confirm is handed to AddData as returned;
                 // an ack reply hands in null.
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_START, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_BASE_CHANNEL, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_LQI_THRESHOLD, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_REPETITION_INTERVAL, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DUTY_CYCLE, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_INDICATE_DISCOVERY_REQUESTS, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_IN_POWER_SAVE, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_DISCOVERY_REPETITIONS, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_CSMA_BACKOFFS, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_FRAME_RETRIES, 0));
-                nib.AddData(
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_START, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_BASE_CHANNEL, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_LQI_THRESHOLD, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_REPETITION_INTERVAL, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DUTY_CYCLE, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_INDICATE_DISCOVERY_REQUESTS, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_IN_POWER_SAVE, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_DISCOVERY_REPETITIONS, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_CSMA_BACKOFFS, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_FRAME_RETRIES, 0));
+                newNib.AddData(
                     RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_REPORTED_NODE_DESCRIPTORS, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_RESPONSE_WAIT_TIME, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_SCAN_DURATION, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_USER_STRING, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_CUSTOM_START, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_IDENTIFIER, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_STRING, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_STARTED, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_IEEE_ADDRESS, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_PAN_ID, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_SHORT_ADDRESS, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_AGILITY_ENABLE, 0));
-                nib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_TRANSMIT_POWER, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_RESPONSE_WAIT_TIME, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_SCAN_DURATION, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_USER_STRING, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_CUSTOM_START, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_IDENTIFIER, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_STRING, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_STARTED, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_IEEE_ADDRESS, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_PAN_ID, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_SHORT_ADDRESS, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_AGILITY_ENABLE, 0));
+                newNib.AddData(RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_TRANSMIT_POWER, 0));
 
                 // Pairing-table indexes are read from 0 upward until AddPairTableEntry returns
                 // false.
@@ -828,10 +830,11 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
                 bool inPairingTableRange = true;
                 while (inPairingTableRange) {
                     Structs.NlmeGetConfirm nResp = RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_PAIRING_TABLE, (byte) ptEntry++);
-                    inPairingTableRange = nib.AddPairTableEntry(nResp);
+                    inPairingTableRange = newNib.AddPairTableEntry(nResp);
                 }
+                nib = newNib;
             }
-            return nib;
+            return newNib;
         }
 
         protected void SetNIB() {
