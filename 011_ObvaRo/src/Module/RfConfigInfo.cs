@@ -86,9 +86,9 @@ namespace ObvaRo.Module
               RfConfigInfo config = serializer.Deserialize(sr) as RfConfigInfo;
 
               // The first file read with a given Name wins and later ones are dropped, so the
-              // result depends on the order GetFiles returns. A config or list entry with a null
-              // Name throws here and is logged as a bad file.
-              if (config != null && configList.All(c => c.Name.Equals(config.Name) == false))
+              // result depends on the order GetFiles returns. A null Name is compared like any
+              // other Name.
+              if (config != null && configList.All(c => string.Equals(c.Name, config.Name) == false))
               {
                 configList.Add(config);
               }
