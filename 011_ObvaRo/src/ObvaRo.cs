@@ -10,11 +10,19 @@ namespace ObvaRo {
     /// Initializes LibUsbDotNet from embedded resources.
     /// </summary>
     public static class ModuleInitializer {
+        private static Assembly libUsbAssembly;
+
         public static void Initialize() {
-            // Every failed assembly lookup in the domain runs this handler, whatever name was
-            // requested, and always answers with the embedded LibUsbDotNet image.
+            // Every failed assembly lookup in the domain runs this handler; it answers only requests
+            // for LibUsbDotNet, with the embedded image, which is loaded once and reused.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, a) => {
                 Trace.WriteLineIf(RRTrace.sdkTraceSwitch.TraceVerbose, string.Format("Resolving: {0}", a.Name));
+                if (!string.Equals(new AssemblyName(a.Name).Name, "LibUsbDotNet", StringComparison.OrdinalIgnoreCase)) {
+                    return null;
+                }
+                if (libUsbAssembly != null) {
+                    return libUsbAssembly;
+                }
 
                 // The resource name is built from the short name of this assembly, so renaming the
                 // assembly or its default namespace changes the name looked up here.
@@ -27,7 +35,7 @@ namespace ObvaRo {
                     // A single Read is relied on to fill the whole buffer; its return count is not
                     // checked.
                     stream.Read(assemblyData, 0, assemblyData.Length);
-                    var assembly = Assembly.Load(assemblyData);
+                    var assembly = libUsbAssembly = Assembly.Load(assemblyData);
                     Trace.WriteLineIf(RRTrace.sdkTraceSwitch.TraceInfo, "LibUsbDotNet loaded from resources.");
                     return assembly;
                 }
