@@ -212,8 +212,9 @@ namespace ObvaRo.ObvaRo2.StreamIO
             {
                 // The read and the write are done under one lock so that concurrent setters on
                 // this object cannot lose each other's change to the other bits.
-                lock(this)
+                try
                 {
+                    learnSignalLock.WaitOne();
                     // Only bit 0 is cleared here, and then set again if needed; bits 1..7 of the
                     // stored byte are kept.
                     int curVal = ReadEEPROM(BLINK_CONTROL_POS) & 0xfe;
@@ -222,6 +223,10 @@ namespace ObvaRo.ObvaRo2.StreamIO
                         curVal++;
                     }
                     WriteEEPROM(BLINK_CONTROL_POS, curVal);
+                }
+                finally
+                {
+                    learnSignalLock.ReleaseMutex();
                 }
             }
         }
@@ -379,7 +384,15 @@ namespace ObvaRo.ObvaRo2.StreamIO
             }
             string sendStr = ObvaRo2ModulatedSignal.ModSignalToObvaRo2Data((ModulatedSignal)outSig);
             // The 'P' command carries a signal in the form built by ModSignalToObvaRo2Data.
-            SendMessage("P" + sendStr);
+            try
+            {
+                learnSignalLock.WaitOne();
+                SendMessage("P" + sendStr);
+            }
+            finally
+            {
+                learnSignalLock.ReleaseMutex();
+            }
         }
         
         /// <summary>
