@@ -1388,7 +1388,8 @@ namespace ObvaRo.ObvaRo3.USB
                     {
                         // The thread sleeps until ReadRCDetectorSignal pulses after an enqueue. It
                         // never exits, and runs as a background thread.
-                        Monitor.Wait(rcSignalInQueue);
+                        if (rcSignalInQueue.Count == 0)
+                            Monitor.Wait(rcSignalInQueue);
                     }
             }
         }
