@@ -71,7 +71,10 @@ namespace ObvaRo.ObvaRo4
                 {
                     int port = asyncList[i].PortNumber;
                     OutputPower pwr = OutputListUtil.IntToOutputPower(asyncList[i].PowerLevel);
-                    outputPowerArray[port - 1] = pwr;
+                    if (port <= IROutputGroup.NO_OUTPUTS)
+                    {
+                        outputPowerArray[port - 1] = pwr;
+                    }
                 }
 
             }
@@ -100,7 +103,10 @@ namespace ObvaRo.ObvaRo4
                 if (asyncList[i].PowerLevel != 0)
                 {
                     int port = asyncList[i].PortNumber;
-                    intPowerArray[port - 1] = asyncList[i].PowerLevel;
+                    if (port <= IROutputGroup.NO_OUTPUTS)
+                    {
+                        intPowerArray[port - 1] = asyncList[i].PowerLevel;
+                    }
                 }
 
             }
