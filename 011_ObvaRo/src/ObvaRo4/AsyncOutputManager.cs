@@ -24,6 +24,7 @@ namespace ObvaRo.ObvaRo4
         private readonly LinkedList<OutputInfo> outputList = new LinkedList<OutputInfo>();
         private readonly object outputListLock = new object();
         private bool running = false;
+        private bool signalPending = false;
 
         /// <summary>
         /// The tag passed to the device with each send, used to match its completion callback back
@@ -148,8 +149,11 @@ namespace ObvaRo.ObvaRo4
                     Trace.WriteLine($"Signal OP queued. OPs - {outputs}, queue size - {outputList.Count}", "ASYNC-OP");
                 // The worker waits on outputList itself rather than on outputListLock, so the
                 // pulse has to go through that monitor.
-                lock (outputList) 
+                lock (outputList)
+                {
+                    signalPending = true;
                     Monitor.Pulse(outputList);
+                }
             }
 
             // Arms the timeout check once; it runs every opListCheckInterval until the outputs go
@@ -268,7 +272,9 @@ namespace ObvaRo.ObvaRo4
                         {
                             // No timeout here; the loop wakes only on a pulse from QueueSignal, a
                             // completion, or a timeout clearing a port.
-                            Monitor.Wait(outputList);
+                            if (!signalPending)
+                                Monitor.Wait(outputList);
+                            signalPending = false;
                         }
                     }
                 }
@@ -384,7 +390,10 @@ namespace ObvaRo.ObvaRo4
 
             // Freed ports may unblock a queued entry that FindNextSignal skipped before.
             lock (outputList) 
+            {
+                signalPending = true;
                 Monitor.Pulse(outputList);
+            }
 
             if (IsIdle() && checkingBusyList)
             {
@@ -395,14 +404,14 @@ namespace ObvaRo.ObvaRo4
             var seqNum = (int) asyncResult.State;
             // Only sends queued with a callback have an entry; a missing key means no client
             // callback is called.
-            if (clientAsyncCallbackList.ContainsKey(seqNum))
+            IROutputAsyncCallback callback = null;
+            lock (asyncCallbackListLock)
             {
-                IROutputAsyncCallback callback;
-                lock (asyncCallbackListLock)
-                {
-                    callback = clientAsyncCallbackList[seqNum];
+                if (clientAsyncCallbackList.TryGetValue(seqNum, out callback))
                     clientAsyncCallbackList.Remove(seqNum);
-                }
+            }
+            if (callback != null)
+            {
 
                 // Called outside the lock so a client callback that queues more output cannot
                 // deadlock on asyncCallbackListLock.
@@ -443,7 +452,7 @@ namespace ObvaRo.ObvaRo4
                         opBusyArray[i].busy = false;
                         if (RRTrace.asyncOutputTraceSwitch.TraceInfo)
                             Trace.WriteLine($"Element {i} cleared from output busy array.", "ASYNC-OP");
-                        lock(outputList) Monitor.Pulse(outputList);
+                        lock(outputList) { signalPending = true; Monitor.Pulse(outputList); }
                     }
                 }
             }
@@ -455,7 +464,7 @@ namespace ObvaRo.ObvaRo4
                 checkingBusyList = false;
                 // Once every output is idle, pending client callbacks are dropped, so a completion
                 // arriving later does not reach its client.
-                clientAsyncCallbackList.Clear(); // Paranoid.
+                lock (asyncCallbackListLock) clientAsyncCallbackList.Clear(); // Paranoid.
             }
 
             if (RRTrace.asyncOutputTraceSwitch.TraceVerbose)
