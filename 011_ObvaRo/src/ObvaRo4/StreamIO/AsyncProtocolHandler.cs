@@ -257,8 +257,9 @@ namespace ObvaRo.ObvaRo4.StreamIO
 					callbacksTimedOut.Add( asyncCallbackList[key] );
 					this.asyncCallbackList.Remove( key );
 
-					// Each timed-out entry frees one overlap slot, matching the increment done
-					// when it was sent.
+					// Each timed-out entry that was never acked frees one overlap slot, matching
+					// the increment done when it was sent; an ack has already freed the others.
+					if( callbacksTimedOut[callbacksTimedOut.Count - 1].MsgState == AsyncMessageState.SENT_NO_ACK )
 					lock( overlappedAsyncIROutputLock )
 					{
 						--overlappedAsyncIROutputCount;
