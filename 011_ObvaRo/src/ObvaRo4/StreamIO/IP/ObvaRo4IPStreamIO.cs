@@ -63,7 +63,15 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
                 LocationInfo li;
                 foreach (UdpBroadcast.ReturnedDatagram d in ds)
                 {
-                    li = DiscoveryBlockToLocationInfo(d.data, d.ipAddress, validate);
+                    try
+                    {
+                        li = DiscoveryBlockToLocationInfo(d.data, d.ipAddress, validate);
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceError, "Error during irNetBox discovery reply parse: " + e.Message, "NETWORK");
+                        continue;
+                    }
                     // Contains uses MAC-based Equals, so a unit answering twice is listed once.
                     if (li != null && !found.Contains(li)) found.Add(li);
                 }
