@@ -14,8 +14,8 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
     public abstract class ObvaRo4IpLocationInfo : ObvaRo4LocationInfo
     {
         /// <summary>
-        /// Cached hash of the MAC; only recomputed when MACAddress is set, so the constructor path
-        /// leaves it at zero.
+        /// Cached hash of the MAC; computed in the MAC constructor and recomputed when MACAddress
+        /// is set.
         /// </summary>
         protected int hashValue;
         protected byte[] macAddress;
@@ -42,6 +42,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
             if (macAddress.Length != 6)
                 throw new Exception("Invalid MAC address data.");
             this.macAddress = macAddress;
+            hashValue = CalcHash(macAddress);
             this.ipAddress = ipAddress;
       
             RRType = rrType;
