@@ -299,14 +299,15 @@ namespace ObvaRo.ObvaRo4.StreamIO
                             messageHandled = true;
                             break;
                         
-                        // Unlike the other upload cases this leaves messageHandled false, so the
-                        // message is also queued as a reply for a waiting sender.
+                        // Like the other upload cases this sets messageHandled, so the message
+                        // goes only to the event and is not queued as a reply.
                         case (byte)MsgType.NARROW_BAND_UPLOAD:
                         case (byte)NativeMessageType.NARROW_BAND_UPLOAD:
                             // Events run on the thread pool, so they get a copy; the buffers here
                             // are replaced or reused as reading goes on.
                             var narrowRtnMsgCopy = readData.rtnMsg.Clone();
                             Task.Run(() => NarrowBandIrDataEvent?.Invoke(this, narrowRtnMsgCopy));
+                            messageHandled = true;
                             break;
 
                         case (byte)MsgType.WIDE_BAND_UPLOAD:
