@@ -34,6 +34,9 @@ namespace ObvaRo.ObvaRo4.StreamIO
             // layer adds no retry to async traffic.
             messageRouter.HandleAsyncMessageAck += (byte[] d, bool scb, bool pe) => { HandleAsyncMessageAck?.Invoke(d, scb, pe); };
             messageRouter.HandleAsyncIROutputComplete += (byte[] d) => { HandleAsyncIROutputComplete?.Invoke(d); };
+            messageRouter.IncomingModuleMessageEvent += (s, e) => { IncomingModuleMessageEvent?.Invoke(this, e); };
+            messageRouter.WideBandIrDataEvent += (s, e) => { WideBandIrDataEvent?.Invoke(this, e); };
+            messageRouter.NarrowBandIrDataEvent += (s, e) => { NarrowBandIrDataEvent?.Invoke(this, e); };
 
             messageRouter.ConnectionStateChanged += MessageRouterConnectionStateChanged;
             connectionPollTimer = new ConnectionPollTimer(MonitorConnection,
