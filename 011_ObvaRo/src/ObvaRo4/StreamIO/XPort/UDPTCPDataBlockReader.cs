@@ -98,8 +98,9 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
 
 			tcpConn.SendMsg(msg);  // Send command
 
-			// Block waiting to receive all data.
-			tcpReadWait.WaitOne();
+			// Block waiting to receive all data, bounded so a short or dropped reply cannot hang.
+			if (!tcpReadWait.WaitOne(tcpConn.ConnectTimeout, false))
+				tcpReadData.exception = new Exception(string.Format("Timed out waiting for {0} bytes from XPort.", tcpReadData.returnSize));
 
 			// Should have all data by now
 			tcpConn.Close();
@@ -144,7 +145,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
                 System.Array.Copy(dre.ReadData, 0, this.tcpReadData.buffer, this.tcpReadData.offset, dre.ReadData.Length);
 				this.tcpReadData.offset += dre.ReadData.Length;
 				// A reply of exactly returnSize bytes releases the waiting thread; fewer bytes
-				// leave it blocked, as the wait has no timeout.
+				// leave it blocked until the wait times out.
 				if (tcpReadData.offset >= tcpReadData.returnSize)
 				{
 					// Finished
