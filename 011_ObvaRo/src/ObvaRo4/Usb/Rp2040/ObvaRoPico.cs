@@ -748,8 +748,11 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
             }
             
             // The event is raised on a thread-pool thread so handlers never block the bulk-in
-            // path. It also fires for every partial packet, when siea is null.
-            Task.Run(() => { LearningSignalIn?.Invoke(this, siea); });
+            // path. It does not fire for partial packets, when siea is null.
+            if (siea != null)
+            {
+                Task.Run(() => { LearningSignalIn?.Invoke(this, siea); });
+            }
 
             //if expecting more signals return, otherwise reset
             if ((RrPicoBulkCommandsEnum) bulkDataIn.TransferType != RrPicoBulkCommandsEnum.BC_MOD_SIGNAL_PACKET)
