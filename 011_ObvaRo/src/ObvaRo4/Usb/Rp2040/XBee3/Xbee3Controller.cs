@@ -111,6 +111,10 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040.XBee3
         {
             // The buffer is cleared first so that a stale reply cannot be mistaken for this one.
             apiMessageRtnData = Array.Empty<byte>();
+            // Any signal left by a reply that arrived after an earlier timeout is discarded.
+            while (apiMessageWait.Wait(0))
+            {
+            }
             if (cmd.Length != 2)
             {
                 throw new ObvaRoPicoException("AT command must be two characters.");
