@@ -202,33 +202,35 @@ namespace ObvaRo.StreamIO
         public static byte[] SendUDPPacket(System.Net.IPAddress destIP, byte[] data, int destPort, int retSize) 
         {
             System.Net.IPEndPoint remoteEP = new IPEndPoint(destIP, destPort);
-            // The socket is never closed or disposed in this method, on either the success or the
+            // The socket is closed when this method returns, on both the success and the
             // timeout path.
-            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.RRUtil.DumpByteArray("OUT", data), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
-            socket.SendTo(data, remoteEP);
+            using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.RRUtil.DumpByteArray("OUT", data), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
+                socket.SendTo(data, remoteEP);
 
-            System.Net.IPEndPoint conn = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint endpoint = (EndPoint)conn;
-            byte[] ret = new byte[retSize];
-            int noTimeouts = 0;
-            // Polling stops after more than 100 checks 10 ms apart, about 1 s, which matches
-            // UDP_TIMEOUT. The sleeps can overrun, so the real wait may be longer.
-            while(socket.Available == 0)
-            {                
-                Thread.Sleep(10);
-                noTimeouts++;
-                if (noTimeouts > 100)
-                    throw new StreamIOTimeoutException("Timeout waiting for UDP data from IP address " + destIP);
+                System.Net.IPEndPoint conn = new IPEndPoint(IPAddress.Any, 0);
+                EndPoint endpoint = (EndPoint)conn;
+                byte[] ret = new byte[retSize];
+                int noTimeouts = 0;
+                // Polling stops after more than 100 checks 10 ms apart, about 1 s, which matches
+                // UDP_TIMEOUT. The sleeps can overrun, so the real wait may be longer.
+                while(socket.Available == 0)
+                {                
+                    Thread.Sleep(10);
+                    noTimeouts++;
+                    if (noTimeouts > 100)
+                        throw new StreamIOTimeoutException("Timeout waiting for UDP data from IP address " + destIP);
+                }
+                
+                // ret is always retSize bytes long. A shorter reply leaves trailing zeros, and a
+                // longer one throws a SocketException because the datagram does not fit.
+                socket.ReceiveFrom(ret, ref endpoint);
+
+                // The full buffer is traced, including any unfilled tail.
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.RRUtil.DumpByteArray("IN", ret), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
+                return ret;
             }
-            
-            // ret is always retSize bytes long. A shorter reply leaves trailing zeros, and a
-            // longer one throws a SocketException because the datagram does not fit.
-            socket.ReceiveFrom(ret, ref endpoint);
-
-            // The full buffer is traced, including any unfilled tail.
-            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, ObvaRo.Util.RRUtil.DumpByteArray("IN", ret), string.Format("{0} {1}", "NETWORK", GetConnectionDescription(destIP, destPort)));
-            return ret;
         }
 
         /// <summary>
