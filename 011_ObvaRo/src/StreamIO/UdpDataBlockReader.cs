@@ -18,32 +18,34 @@ namespace ObvaRo.StreamIO
         public static byte[] UdpRead(IPAddress ipAddress, byte[] data, int port, int maxSize, int timeout)
         {
             IPEndPoint sendEndPoint = new IPEndPoint(ipAddress, port);
-            Socket udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, FormatConversion.ByteArrayToHexCharacterString("OUT", data), "NETWORK " + GetConnectionDescription(ipAddress, port));
-            udpSocket.SendTo(data, sendEndPoint);
-
-            EndPoint receiveEndPoint = new IPEndPoint(IPAddress.Any, 0);
-            byte[] rxData = new byte[maxSize];
-
-            int time = 0;
-            // Polls every 10 ms; timeout is in milliseconds, so timeout 1000 allows about 100
-            // polls before StreamIOTimeoutException is thrown.
-            while (udpSocket.Available == 0)
+            using (Socket udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
             {
-                Thread.Sleep(10);
-                time++;
-                if (time > timeout / 10)
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, FormatConversion.ByteArrayToHexCharacterString("OUT", data), "NETWORK " + GetConnectionDescription(ipAddress, port));
+                udpSocket.SendTo(data, sendEndPoint);
+
+                EndPoint receiveEndPoint = new IPEndPoint(IPAddress.Any, 0);
+                byte[] rxData = new byte[maxSize];
+
+                int time = 0;
+                // Polls every 10 ms; timeout is in milliseconds, so timeout 1000 allows about 100
+                // polls before StreamIOTimeoutException is thrown.
+                while (udpSocket.Available == 0)
                 {
-                    throw new StreamIOTimeoutException("Timeout waiting for UDP data from IP address " + ipAddress);
+                    Thread.Sleep(10);
+                    time++;
+                    if (time > timeout / 10)
+                    {
+                        throw new StreamIOTimeoutException("Timeout waiting for UDP data from IP address " + ipAddress);
+                    }
                 }
+                // Receives from any sender, not only ipAddress.
+                int byteCount = udpSocket.ReceiveFrom(rxData, ref receiveEndPoint);
+
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, FormatConversion.ByteArrayToHexCharacterString("IN", rxData, byteCount), "NETWORK " + GetConnectionDescription(ipAddress, port));
+
+                // Only the bytes actually received are returned.
+                return rxData.Take(byteCount).ToArray();
             }
-            // Receives from any sender, not only ipAddress.
-            int byteCount = udpSocket.ReceiveFrom(rxData, ref receiveEndPoint);
-
-            Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, FormatConversion.ByteArrayToHexCharacterString("IN", rxData, byteCount), "NETWORK " + GetConnectionDescription(ipAddress, port));
-
-            // Only the bytes actually received are returned.
-            return rxData.Take(byteCount).ToArray();
         }
 
         protected static string GetConnectionDescription(IPAddress destAddress, int port)
