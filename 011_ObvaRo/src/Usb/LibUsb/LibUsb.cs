@@ -149,9 +149,9 @@ namespace ObvaRo.USB.LibUsb
             /** The libusb_hotplug_register_callback() function is available. */
             LIBUSB_CAP_HAS_HOTPLUG = 1,
             /** The library can access HID devices without requiring user intervention. */
-            LIBUSB_CAP_HAS_HID_ACCESS = 2,
+            LIBUSB_CAP_HAS_HID_ACCESS = 0x0100,
             /** The library supports detaching of the default USB driver. */
-            LIBUSB_CAP_SUPPORTS_DETACH_KERNEL_DRIVER = 3
+            LIBUSB_CAP_SUPPORTS_DETACH_KERNEL_DRIVER = 0x0101
         }
 
         [Flags]
@@ -389,7 +389,7 @@ namespace ObvaRo.USB.LibUsb
             // A zero timeval makes libusb process any pending events and return without blocking,
             // so the timer thread is never held. Hotplug callbacks run inside this call and only
             // enqueue, so the queue is drained right after.
-            LibUsbImports.HandleEventsTimeoutCompleted(IntPtr.Zero, ref this.zeroTime, ref completed);
+            LibUsbImports.HandleEventsTimeoutCompleted(this.context.DangerousGetHandle(), ref this.zeroTime, ref completed);
 
             HandleHotplugEventData();
         }
