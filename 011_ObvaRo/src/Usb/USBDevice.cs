@@ -391,7 +391,7 @@ namespace ObvaRo.USB {
         /// wrapped to release it even if the read throws.
         /// </summary>
         protected void GetConfigurationInformation() {
-            endPoint0.WaitOne();
+            MutexWaitOneHandleError(endPoint0);
             try {
                 byte[] val = driver.GetConfigDescriptor();
                 configDescriptor = new ConfigDescriptor(val);
