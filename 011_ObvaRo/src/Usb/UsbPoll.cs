@@ -124,6 +124,7 @@ namespace ObvaRo.Usb
             }
             catch (Exception e)
             {
+                PollRunning = false;
                 Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceError, e.Message);
             }
             finally
