@@ -337,7 +337,7 @@ namespace ObvaRo.USB.Windows.Cypress
         /// </summary>
         protected void GetConfigurationInformation()
         {
-            endPoint0.WaitOne();
+            MutexWaitOneHandleError(endPoint0);
             try
             {
                 byte[] data = driver.GetConfigDescriptor();
@@ -379,6 +379,8 @@ namespace ObvaRo.USB.Windows.Cypress
             }
             ushort vendorID = 0, productID = 0;
             Version version;
+            try
+            {
             byte[] data = driver.GetDeviceDescriptor();
             try
             {
@@ -423,7 +425,11 @@ namespace ObvaRo.USB.Windows.Cypress
             }
             // create
             deviceInfo = new UsbDeviceInfo(manufuctorer, product, serialNo, vendorID, (ProductDescriptor.ProductId)productID, DeviceName, version);
-            endPoint0.ReleaseMutex();
+            }
+            finally
+            {
+                endPoint0.ReleaseMutex();
+            }
         }
 
         /// <summary>
