@@ -148,7 +148,17 @@ namespace ObvaRo.USB.Windows.LibUsbK
                 Length = (ushort)data.Length
             };
 
-            var isSuccess = UsbDevice.ControlTransfer(setup, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out var transfered, IntPtr.Zero);
+            bool isSuccess;
+            int transfered;
+            var dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                isSuccess = UsbDevice.ControlTransfer(setup, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out transfered, IntPtr.Zero);
+            }
+            finally
+            {
+                dataHandle.Free();
+            }
             if (isSuccess)
             {
                 return transfered;
@@ -183,7 +193,17 @@ namespace ObvaRo.USB.Windows.LibUsbK
             };
 
             var dataIn = new byte[64];
-            var isSuccess = UsbDevice.ControlTransfer(setup, Marshal.UnsafeAddrOfPinnedArrayElement(dataIn, 0), dataIn.Length, out var transfered, IntPtr.Zero);
+            bool isSuccess;
+            int transfered;
+            var dataInHandle = GCHandle.Alloc(dataIn, GCHandleType.Pinned);
+            try
+            {
+                isSuccess = UsbDevice.ControlTransfer(setup, Marshal.UnsafeAddrOfPinnedArrayElement(dataIn, 0), dataIn.Length, out transfered, IntPtr.Zero);
+            }
+            finally
+            {
+                dataInHandle.Free();
+            }
 
             if (!isSuccess)
             {
