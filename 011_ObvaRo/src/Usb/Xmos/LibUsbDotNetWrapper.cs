@@ -238,12 +238,14 @@ namespace ObvaRo.USB.Xmos {
             int size = Marshal.SizeOf(typeof(libusbK.USB_DEVICE_DESCRIPTOR));
             IntPtr data = Marshal.AllocHGlobal(size);
             int xferred = 0;
-            // 0x01 is the USB device descriptor type; the transfer result is not checked, so a
-            // failed read still returns whatever the buffer held.
-            usb.GetDescriptor(0x01, 0, 0, data, size, out xferred);
+            // 0x01 is the USB device descriptor type; a failed read frees the buffer and throws.
+            if (!usb.GetDescriptor(0x01, 0, 0, data, size, out xferred)) {
+                Marshal.FreeHGlobal(data);
+                throw new Exception("Unable to read USB device descriptor.");
+            }
             object o = Marshal.PtrToStructure(data, typeof(libusbK.USB_DEVICE_DESCRIPTOR));
-            // The unmanaged buffer is freed only on this path; an exception in GetDescriptor or
-            // PtrToStructure would leak it.
+            // The unmanaged buffer is freed here or on a failed read; an exception in GetDescriptor
+            // or PtrToStructure would leak it.
             Marshal.FreeHGlobal(data);
             return (libusbK.USB_DEVICE_DESCRIPTOR)o;
         }
