@@ -177,10 +177,11 @@ namespace ObvaRo.USB.Xmos.Windows {
                     break;
                 }
             }
+            // The id is read while the list is still held. If no serial matched, a wrapper with a
+            // null Usb and an empty id is returned, and later calls on it will fail.
+            var matchedDeviceId = usbDevice != null ? kInfo.DeviceID : string.Empty;
             usbDevs.Free();
-            // kInfo holds the last item visited. If no serial matched, a wrapper with a null Usb
-            // is returned, and later calls on it will fail.
-            return new LibUsbKWrapper(usbDevice, kInfo.DeviceID);
+            return new LibUsbKWrapper(usbDevice, matchedDeviceId);
         }
 
         public override void ClaimInterface(int interfaceIndex) {
@@ -229,7 +230,12 @@ namespace ObvaRo.USB.Xmos.Windows {
             int transferred;
             // The buffer address is taken with UnsafeAddrOfPinnedArrayElement, and data must be
             // non-empty because element 0 is indexed.
-            return Usb.ControlTransfer(SetupPacket, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out transferred, IntPtr.Zero);
+            var dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try {
+                return Usb.ControlTransfer(SetupPacket, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out transferred, IntPtr.Zero);
+            } finally {
+                dataHandle.Free();
+            }
         }
 
         public override byte[] ControlTransferIn(int command) {
@@ -246,7 +252,14 @@ namespace ObvaRo.USB.Xmos.Windows {
             SetupPacket.Length = 64;
             var buffer = new byte[64];
 
-            if (!Usb.ControlTransfer(SetupPacket, Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0), buffer.Length, out transferred, IntPtr.Zero)) {
+            bool transferOk;
+            var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            try {
+                transferOk = Usb.ControlTransfer(SetupPacket, Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0), buffer.Length, out transferred, IntPtr.Zero);
+            } finally {
+                bufferHandle.Free();
+            }
+            if (!transferOk) {
                 var message = string.Format("Error reading data. Command={0}. Error code={1}", command, Marshal.GetLastWin32Error());
                 Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceError, message, traceCat);
                 throw new VendorRequestFailedException(message);
