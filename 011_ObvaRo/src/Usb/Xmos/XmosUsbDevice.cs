@@ -175,6 +175,9 @@ namespace ObvaRo.Usb.Xmos
                 return;
             }
 
+            if (poll.PollRunning) {
+                StopUsbReadPoll();
+            }
             usb.InternalPlugEvent -= UsbOnInternalPlugEvent;
             usb.Dispose();
             usb = null;
