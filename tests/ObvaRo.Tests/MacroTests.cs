@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using ObvaRo.AvDeviceDb;
 using ObvaRo.Config;
 using ObvaRo.Gui.MacroEditor;
 using ObvaRo.IR;
@@ -150,8 +151,8 @@ namespace ObvaRo.Tests {
   public class OutputGroupEditorTests {
     [Fact]
     public void GroupMadeInTheEditorIsKeptForItsDevice() {
-      using var standIn = new DeviceStandIn();
-      // Added by its address, then found by the device search, where the editor looks for it.
+      using var standIn = new DeviceStandIn("--mk4");
+      // A network box (IV), added by its address, then found by the device search, where the editor looks for it.
       var device = (ObvaRo4IpLocationInfo)ObvaRo4IPStreamIO.GetLocationInfoFromIpAddress(IPAddress.Loopback);
       device.ResolveMethod = ObvaRo4IpLocationInfo.RESOLVE.IP_ADDRESS;
       RRUtil.FindRedRats();
@@ -166,11 +167,22 @@ namespace ObvaRo.Tests {
 
       // As a new start of the program reads the device's groups.
       var group = new IROutputGroupCollection(device).GetGroup(name);
+      string file = Path.GetTempFileName();
       try {
         Assert.Equal(device, group.ParentLocationInfo);
         Assert.Equal(new[] { OutputPower.OFF, OutputPower.LOW, OutputPower.OFF }, group.GetEnabledOutputs(true).Take(3).ToArray());
+
+        // A signal sent by the group's name goes out on the group's output.
+        var tv = new AVDevice("TV", AVDevice.AVDeviceType.TV);
+        tv.AddSignal(new ModulatedSignal { Name = "POWER", ModulationFreq = 38000, Lengths = new[] { 9.0, 4.5 }, MainSignal = new byte[] { 0, 1 } }, false);
+        var db = new AVDeviceDB();
+        db.AddAVDevice(tv);
+        GenericXmlSerializer<AVDeviceDB>.ToFile(db, file);
+        OutputUtil.Instance.OutputSignal(name, file, "TV", "POWER");
+        Assert.StartsWith("IR output on 2@", standIn.Line("IR output on"));
       } finally {
         Registry.CurrentUser.DeleteSubKeyTree(Configuration.RootKey + "\\ObvaRo4\\" + device.GetUniqueKey(), false);
+        File.Delete(file);
       }
     }
   }

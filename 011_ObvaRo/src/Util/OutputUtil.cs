@@ -309,7 +309,9 @@ namespace ObvaRo.Util
             if (string.IsNullOrEmpty(deviceName)) { throw new ArgumentNullException("deviceName"); }
             if (string.IsNullOrEmpty(signalName)) { throw new ArgumentNullException("signalName"); }
 
-            var rr = GetObvaRo(outputName, doNetworkLookup);
+            IObvaRo rr;
+            try { rr = GetObvaRo(outputName, doNetworkLookup); }
+            catch (Exception) { rr = null; }
             // Try to look for outputs group
             IROutputGroup[] outputGroups = null;
             if (rr == null)
@@ -388,7 +390,8 @@ namespace ObvaRo.Util
             IROutputGroup[] outputGroups = null;
             if (outputName != null)
             {
-                rr = GetObvaRo(outputName, doNetworkLookup);
+                try { rr = GetObvaRo(outputName, doNetworkLookup); }
+                catch (Exception) { rr = null; }
                 // Try to look for outputs group
                 if (rr == null)
                 {
