@@ -236,6 +236,11 @@ namespace ObvaRo.Util
                 retVal.Add(
                     rrList.Values.Where(rr => rr is ObvaRoXUsbLocationInfo).ToArray());
             }
+            if (LocationInfo.IsObvaRoPico(types))
+            {
+                retVal.Add(
+                    rrList.Values.Where(rr => LocationInfo.IsObvaRoPico(rr.RRType)).ToArray());
+            }
 
             if (!LocationInfo.IsIP(types) &&
                 !LocationInfo.IsObvaRoX_IP(types) &&
