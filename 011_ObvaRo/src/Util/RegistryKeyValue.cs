@@ -40,6 +40,7 @@ namespace ObvaRo.Util {
                     break;
                 case LOCAL_MACHINE:
                     // Writing to LOCAL_MACHINE may be refused, so the key falls back to read-only.
+                    bool readOnly = false;
                     try {
                         regKey = Registry.LocalMachine.OpenSubKey(initKey, true);
                         if (regKey == null) {
@@ -49,11 +50,12 @@ namespace ObvaRo.Util {
                     } catch (SecurityException) {
                         //Most probably only have Read permission
                         regKey = Registry.LocalMachine.OpenSubKey(initKey, false);
+                        readOnly = true;
                     }
-                    // If the fallback key is read-only and the value is missing, this SetValue
-                    // throws.
-                    Object regVal2 = regKey.GetValue(name);
-                    if (regVal2 == null) {
+                    // If the fallback key is read-only and the value is missing, the default is not
+                    // written and reads fall back to it.
+                    Object regVal2 = regKey == null ? null : regKey.GetValue(name);
+                    if (regVal2 == null && regKey != null && !readOnly) {
                         regKey.SetValue(name, defaultValue);
                     }
                     break;
