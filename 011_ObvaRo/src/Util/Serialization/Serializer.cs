@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.Json;
 using ObvaRo.AvDeviceDb;
@@ -128,9 +130,50 @@ namespace ObvaRo.Util.Serialization
         {
             var fileInfo = new FileInfo(fileName);
             var serializer = new BinaryFormatter();
+            serializer.Binder = new IrPacketBinder();
             using (var fileStream = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read))
             {
                 return (IRPacket)serializer.Deserialize(fileStream);
+            }
+        }
+
+        private sealed class IrPacketBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Type not allowed: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    var definition = type.GetGenericTypeDefinition();
+                    if (definition != typeof(List<>) && definition != typeof(Nullable<>))
+                    {
+                        return false;
+                    }
+                    foreach (var argument in type.GetGenericArguments())
+                    {
+                        if (!IsAllowed(argument))
+                        {
+                            return false;
+                        }
+                    }
+                    return true;
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)
+                    || type.Assembly == typeof(IRPacket).Assembly;
             }
         }
 
