@@ -61,7 +61,20 @@ namespace ObvaRo.WCF.Client
             // Remove our callbacks
 
             this.Channel.RemoveEventCallbacks();
-            
+
+            // Close the duplex channel, or abort it if it cannot be closed cleanly
+            try
+            {
+                this.Close();
+            }
+            catch (CommunicationException)
+            {
+                this.Abort();
+            }
+            catch (TimeoutException)
+            {
+                this.Abort();
+            }
         }
 
         /// <summary>
@@ -108,7 +121,7 @@ namespace ObvaRo.WCF.Client
 
         /// <summary>
         /// Maps each sequence number to the caller's state and callback until the completion
-        /// arrives. The dictionary has no lock of its own.
+        /// arrives. Every access locks the dictionary, as completions come on a WCF thread.
         /// </summary>
         protected Dictionary<int, CallbackDetails> callbackDetails = new Dictionary<int, CallbackDetails>();
 
@@ -129,17 +142,21 @@ namespace ObvaRo.WCF.Client
             // The sequence number travels back in State and is swapped for the caller's own state
             // object before the callback runs.
             int sequenceNumber = (int)asyncResult.State;
-            // If the sequence number is unknown or was already completed, the result is logged and
-            // dropped, so the callback runs at most once.
-            if (!callbackDetails.ContainsKey(sequenceNumber))
+            CallbackDetails cbd;
+            lock (callbackDetails)
             {
-                Trace.WriteLineIf(RRTrace.rrMuxTraceSwitch.TraceError, "Error (CallbackAsyncOutputComplete) - no call back details for sequence number " + sequenceNumber);
-                return;
+                // If the sequence number is unknown or was already completed, the result is logged and
+                // dropped, so the callback runs at most once.
+                if (!callbackDetails.ContainsKey(sequenceNumber))
+                {
+                    Trace.WriteLineIf(RRTrace.rrMuxTraceSwitch.TraceError, "Error (CallbackAsyncOutputComplete) - no call back details for sequence number " + sequenceNumber);
+                    return;
+                }
+                cbd = callbackDetails[sequenceNumber];
+                // The entry is removed before the callback runs, so a call to the callback that
+                // re-enters this class does not find the entry again.
+                callbackDetails.Remove(sequenceNumber);
             }
-            CallbackDetails cbd = callbackDetails[sequenceNumber];
-            // The entry is removed before the callback runs, so a call to the callback that
-            // re-enters this class does not find the entry again.
-            callbackDetails.Remove(sequenceNumber);
             if (cbd.AsyncCallback != null)
             {
                 asyncResult.State = cbd.State;
@@ -239,7 +256,10 @@ namespace ObvaRo.WCF.Client
                 int sn = Interlocked.Increment(ref seqNumber);
                 // Dictionary.Add throws on a duplicate key; the sequence numbers from Interlocked
                 // stay unique until the counter wraps.
-                callbackDetails.Add(sn, new CallbackDetails() { State = state, AsyncCallback = asyncCallback });
+                lock (callbackDetails)
+                {
+                    callbackDetails.Add(sn, new CallbackDetails() { State = state, AsyncCallback = asyncCallback });
+                }
                 ((IObvaRo4_III)this.Channel).OutputIRPacketAsync(irPacket, outputs, sn, null);
             }
             catch (FaultException<ExceptionDetail> e)
@@ -257,7 +277,10 @@ namespace ObvaRo.WCF.Client
             try
             {
                 int sn = Interlocked.Increment(ref seqNumber);
-                callbackDetails.Add(sn, new CallbackDetails() { State = state, AsyncCallback = asyncCallback });
+                lock (callbackDetails)
+                {
+                    callbackDetails.Add(sn, new CallbackDetails() { State = state, AsyncCallback = asyncCallback });
+                }
                 ((IObvaRo4_III)this.Channel).OutputIRPacketAsync(irPacket, outputs, postSignalDelay, sn, null);
             }
             catch (FaultException<ExceptionDetail> e)
