@@ -151,9 +151,11 @@ namespace ObvaRo.WCF.Server
             {
                 // The handlers are attached before the callback channel is read. An event that
                 // fires in between finds callback null and is dropped by the null check in the
-                // handlers. Calling this twice attaches each handler twice, so every signal would
-                // reach the client twice.
+                // handlers. Each handler is detached first, so calling this twice still leaves a
+                // single copy attached.
+                obvaRo3.LearningSignalIn -= PhysicalRR3LearningSignalIn;
                 obvaRo3.LearningSignalIn += PhysicalRR3LearningSignalIn;
+                obvaRo3.RCDetectorSignalIn -= PhysicalRR3RCDetectorSignalIn;
                 obvaRo3.RCDetectorSignalIn += PhysicalRR3RCDetectorSignalIn;
                 if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
                     MethodTrace();
@@ -177,8 +179,8 @@ namespace ObvaRo.WCF.Server
             try
             {
                 // Detaching a handler that was never attached does nothing in .NET, so this is
-                // harmless before AddEventCallbacks. After a double add, one call here leaves one
-                // copy of each handler attached.
+                // harmless before AddEventCallbacks. After a repeated add, one call here detaches
+                // the single attached copy of each handler.
                 obvaRo3.LearningSignalIn -= PhysicalRR3LearningSignalIn;
                 obvaRo3.RCDetectorSignalIn -= PhysicalRR3RCDetectorSignalIn;
                 if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
