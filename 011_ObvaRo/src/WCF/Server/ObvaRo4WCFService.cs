@@ -36,10 +36,12 @@ namespace ObvaRo.WCF.Server
 		/// <summary>
 		/// Registers the calling session's callback channel under its session id, so output-change
 		/// events and async send results can reach that client. The device event handlers are
-		/// attached again on every call.
+		/// attached only once, however many sessions call this.
 		/// </summary>
 		public void AddEventCallbacks()
 		{
+			obvaRo4.LearningSignalIn -= PhysicalRR3LearningSignalIn;
+			obvaRo4.IROutputsChanged -= PhysicalRR4IROutputsChanged;
 			obvaRo4.LearningSignalIn += PhysicalRR3LearningSignalIn;
 			obvaRo4.IROutputsChanged += PhysicalRR4IROutputsChanged;
 			if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
@@ -52,13 +54,11 @@ namespace ObvaRo.WCF.Server
 		}
 
 		/// <summary>
-		/// Detaches the device handlers and forgets the calling session's callback. A session that
-		/// never registered only produces an error trace.
+		/// Forgets the calling session's callback; the device handlers, shared by all sessions, are
+		/// detached when no session is left. A session that never registered only produces an error trace.
 		/// </summary>
 		public void RemoveEventCallbacks()
 		{
-			obvaRo4.LearningSignalIn -= PhysicalRR3LearningSignalIn;
-			obvaRo4.IROutputsChanged -= PhysicalRR4IROutputsChanged;
 			if (RRTrace.rrMuxTraceSwitch.TraceVerbose)
 			{
 				MethodTrace();
@@ -70,6 +70,11 @@ namespace ObvaRo.WCF.Server
 			else
 			{
 				System.Diagnostics.Trace.WriteLineIf(RRTrace.rrMuxTraceSwitch.TraceError, "Unable to find callback reference to remove it for session id: " + OperationContext.Current.SessionId, "RR_MUX");
+			}
+			if (callbacks.Count == 0)
+			{
+				obvaRo4.LearningSignalIn -= PhysicalRR3LearningSignalIn;
+				obvaRo4.IROutputsChanged -= PhysicalRR4IROutputsChanged;
 			}
 		}
 
