@@ -69,9 +69,12 @@ namespace ObvaRo.Gui
         {
             var cmb = CreateDialog(text, title, buttons, icon, hideMsgOptionVisible);
             cmb.StartPosition = FormStartPosition.CenterScreen;
-            // A modeless form is not closed by a button's DialogResult, so OK needs an explicit
+            // A modeless form is not closed by a button's DialogResult, so each button needs an explicit
             // Close handler.
             cmb.btnOK.Click += (_, __) => cmb.Close();
+            cmb.btnCancel.Click += (_, __) => cmb.Close();
+            cmb.btnNo.Click += (_, __) => cmb.Close();
+            cmb.btnYes.Click += (_, __) => cmb.Close();
             // Returns at once; the caller keeps the form to read HideMsgCheckBox or to close it.
             cmb.Show();
             return cmb;
