@@ -38,6 +38,8 @@ namespace ObvaRo.Gui.FileMenuUtils
 		{
 			fileName = null;
 			ops.New();
+			unsavedChanges = false;
+			model?.AcceptChanges();
 		}
 
 		private void DoLoad()
@@ -130,7 +132,7 @@ namespace ObvaRo.Gui.FileMenuUtils
 
 		protected void OnClose()
 		{
-			CheckSaveAndContinue(FileMenuAction.Close, ops.Close);
+			CheckSaveAndContinue(FileMenuAction.Close, () => { ops.Close(); unsavedChanges = false; model?.AcceptChanges(); });
 		}
 
 		protected void OnExit(object eventArgs) {
