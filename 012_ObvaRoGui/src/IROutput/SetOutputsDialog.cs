@@ -326,9 +326,9 @@ namespace ObvaRo.Gui.IROutput
 
 		private void CancelButtonClick(object sender, EventArgs e) {
 			// Removes the registry value stored under the group's name in its key. If the key is
-			// missing nothing happens, but a missing value makes DeleteValue throw.
+			// missing nothing happens, and a missing value is ignored as well.
 			RegistryKey obvaRoKey = Registry.CurrentUser.OpenSubKey("Software\\ObvaRo\\" + irGroup.RegKey, true);
-			obvaRoKey?.DeleteValue(irGroup.Name);
+			obvaRoKey?.DeleteValue(irGroup.Name, false);
 		}
 
 
