@@ -78,6 +78,12 @@ namespace ObvaRo.Tests
                 Run(() => Find<Button>(d, "cancelButton").PerformClick(), Click("Yes"));
             });
             Assert.Equal("POWER 0 1 2 3 4 5 6 7 8 9 CHANNELUP CHANNELDOWN VOLUP VOLDOWN MUTE MENU UP DOWN LEFT RIGHT OK".Split(' '), listed);
+            // With the device type cleared, the wizard goes on with the device's type.
+            Run(() => tree.NewDeviceWizard(), d =>
+            {
+                Find<ComboBox>(d, "devTypeComboBox").SelectedIndex = -1;
+                Fill("devNameTextBox", "Box", "nextButton")(d);
+            }, d => Run(() => Find<Button>(d, "cancelButton").PerformClick(), Click("Yes")));
             Assert.Equal(new[] { "TV" }, db.GetAVDeviceNames());
             Assert.Empty(changes);
         }

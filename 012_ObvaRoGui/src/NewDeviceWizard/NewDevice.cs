@@ -255,7 +255,9 @@ namespace ObvaRo.Gui.NewDeviceWizard
 	
 		protected AVDevice.AVDeviceType GetAVDeviceType()
 		{
-			// Enum.Parse throws when nothing is selected, since SelectedItem is then null.
+			// When nothing is selected, SelectedItem is null and the device keeps its current type.
+			if (devTypeComboBox.SelectedItem == null)
+				return avDevice.DeviceType;
 			return (AVDevice.AVDeviceType)Enum.Parse(typeof(AVDevice.AVDeviceType), 
 				(string)devTypeComboBox.SelectedItem);
 		}
