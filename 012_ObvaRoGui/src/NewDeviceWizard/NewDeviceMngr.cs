@@ -183,11 +183,11 @@ namespace ObvaRo.Gui.NewDeviceWizard
                 // Write order matters: when editing, the stored entry with this name is removed
                 // first so the same device is not stored twice.
                 this.result = WizardResult.SUCCESS;
-                if (this.editing)
+                if (this.editing && this.devDB != null)
                 {
                     this.devDB.RemoveAVDevice(this.avDevice.Name);
                 }
-                this.devDB.AddAVDevice(this.avDevice);
+                this.devDB?.AddAVDevice(this.avDevice);
                 return;
             }
             if (dir == WizardDirection.BACK)
