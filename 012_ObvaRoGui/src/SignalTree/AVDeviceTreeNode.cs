@@ -48,6 +48,18 @@ namespace ObvaRo.Gui.SignalTree
             // The device is updated before the tree, so the node only appears if the device
             // accepts the signal.
             this.avDevice.AddSignal(newSignal, overwrite);
+            if(overwrite)
+            {
+                for(int i=0; i<this.Nodes.Count; i++)
+                {
+                    SignalTreeNode node = (SignalTreeNode)this.Nodes[i];
+                    if(node.IRPacket != null && node.IRPacket.Name == newSignal.Name)
+                    {
+                        node.IRPacket = newSignal;
+                        return;
+                    }
+                }
+            }
             this.Nodes.Add(new SignalTreeNode(newSignal));
         }
 
