@@ -249,6 +249,7 @@ namespace ObvaRo.Gui.SignalTree
             // 
             // devTypeComboBox
             // 
+            this.devTypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.devTypeComboBox.Location = new System.Drawing.Point(104, 56);
             this.devTypeComboBox.Name = "devTypeComboBox";
             this.devTypeComboBox.Size = new System.Drawing.Size(144, 21);
@@ -372,7 +373,7 @@ namespace ObvaRo.Gui.SignalTree
         }
 
         /// <summary>
-        /// Throws if nothing is selected, because the null item is passed to Enum.Parse.
+        /// The list style (DropDownList) keeps the item the constructor selects, so SelectedItem is not null here.
         /// </summary>
         protected AVDevice.AVDeviceType GetAVDeviceType()
         {
