@@ -202,6 +202,27 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void ProntoDataEnteredAfterACaptureReplacesIt()
+        {
+            standIn = new DeviceStandIn("--mk4", "--signal", SignalFile());
+            StartWithDatabase();
+            SelectStandIn();
+            Tree.SelectedNode = Tree.Nodes[0];
+            Run(() => Menu("Add Signal"), d =>
+            {
+                Type(Find<TextBox>(d, "sigNameTextBox"), "ENTERED");
+                Run(() => Find<Button>(d, "learnIRButton").PerformClick(), _ => { });
+                Run(() => Find<Button>(d, "prontoDataButton").PerformClick(), p =>
+                {
+                    Find<TextBox>(p, null).Text = "0000 006D 0002 0000 0020 0040 0020 0C00";
+                    Find<Button>(p, "OK").PerformClick();
+                });
+                Find<Button>(d, "okButton").PerformClick();
+            });
+            Assert.IsType<ProntoModulatedSignal>(TreeDb().GetIRPacket("TV", "ENTERED"));
+        }
+
+        [Fact]
         public void WizardCaptureStepLearnsSelectedSignal()
         {
             standIn = new DeviceStandIn("--signal", SignalFile());

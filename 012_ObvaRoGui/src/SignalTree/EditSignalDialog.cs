@@ -312,7 +312,9 @@ namespace ObvaRo.Gui.SignalTree
             if (pDlg.ShowDialog() == DialogResult.OK)
             {
                 pDlg.ProntoSignal.Name = irPacket.Name;
+                pDlg.ProntoSignal.UID = irPacket.UID;
                 irPacket = pDlg.ProntoSignal;
+                newIRPacket = null;
                 DataChanged = true;
             }
             pDlg.Dispose();
