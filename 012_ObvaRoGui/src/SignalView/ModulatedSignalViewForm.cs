@@ -243,7 +243,7 @@ namespace ObvaRo.Gui.SignalView
             // 
             this.ownerNumericUpDown.Location = new System.Drawing.Point(102, 101);
             this.ownerNumericUpDown.Maximum = new decimal(new int[] {
-            10000,
+            15,
             0,
             0,
             0});
@@ -256,7 +256,7 @@ namespace ObvaRo.Gui.SignalView
             // 
             this.tagNumericUpDown.Location = new System.Drawing.Point(102, 77);
             this.tagNumericUpDown.Maximum = new decimal(new int[] {
-            1000,
+            15,
             0,
             0,
             0});
@@ -269,7 +269,7 @@ namespace ObvaRo.Gui.SignalView
             // 
             this.keyDataNumericUpDown.Location = new System.Drawing.Point(102, 53);
             this.keyDataNumericUpDown.Maximum = new decimal(new int[] {
-            1000,
+            255,
             0,
             0,
             0});
@@ -282,7 +282,7 @@ namespace ObvaRo.Gui.SignalView
             // 
             this.regCodeNumericUpDown.Location = new System.Drawing.Point(102, 28);
             this.regCodeNumericUpDown.Maximum = new decimal(new int[] {
-            1000000,
+            65535,
             0,
             0,
             0});
@@ -837,6 +837,7 @@ namespace ObvaRo.Gui.SignalView
                     newTempLenValues[newTempLenValues.Length - 1] = lengthValueDialog.LengthValue;
                 }
                 tempLenValues = newTempLenValues;
+                if (GetSelectedPart() is ModulatedSignal lenSig) lenSig.Lengths = tempLenValues;
                 SetLengthValues();
                 DataChanged = true;
             }
@@ -874,6 +875,13 @@ namespace ObvaRo.Gui.SignalView
                     yield return tb;
         }
 
+        private IRPacket GetSelectedPart()
+        {
+            if (sig is DoubleSignal dblSig)
+                return doubleSignalPartBox.SelectedIndex == 0 ? dblSig.Signal1 : dblSig.Signal2;
+            return sig;
+        }
+
         private void DoubleSignalPartBoxSelectedIndexChanged(object sender, EventArgs e)
         {
             DoubleSignal dblSig = sig as DoubleSignal;
@@ -907,7 +915,7 @@ namespace ObvaRo.Gui.SignalView
         {
             // This also fires when SetGuiState fills the name, so the IRPacket setter resets
             // DataChanged afterwards.
-            sig.Name = sigNameBox.Text;
+            GetSelectedPart().Name = sigNameBox.Text;
             DataChanged = true;
         }
 
