@@ -37,6 +37,12 @@ namespace ObvaRo.Gui.SignalView
 
         public void AddIRPacket(IRPacket newIRPacket)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new MethodInvoker(() => AddIRPacket(newIRPacket)));
+                return;
+            }
+
             irPackets.Add(newIRPacket);
 
             // Drawing resizes the control, so it must run on the UI thread.
@@ -120,6 +126,7 @@ namespace ObvaRo.Gui.SignalView
 
             Size = new Size(width, height);
 
+            if (offScreenBuffer != null) offScreenBuffer.Dispose();
             offScreenBuffer = new Bitmap(width, height);
             Graphics g = Graphics.FromImage(offScreenBuffer);
 
@@ -165,6 +172,8 @@ namespace ObvaRo.Gui.SignalView
                 verticalPos += vHeight + V_BORDER;
             }
 
+            g.Dispose();
+
             // Refresh paints by copying the buffer in OnPaint.
             Refresh();
         }
@@ -178,7 +187,7 @@ namespace ObvaRo.Gui.SignalView
 
         protected void DrawModulatedSignal(Graphics g, ModulatedSignal modSig, float xScale, int vPos)
         {
-            var blackPen = new Pen(Color.Black, 1);
+            using var blackPen = new Pen(Color.Black, 1);
 
             int lineHeight = vPos + vHeight;
 
@@ -201,7 +210,7 @@ namespace ObvaRo.Gui.SignalView
         {
             var keySignal = (IKeyboardSignal) modSig;
 
-            var blackPen = new Pen(Color.Black, 1);
+            using var blackPen = new Pen(Color.Black, 1);
 
             int lineHeight = vPos + vHeight;
 
@@ -241,7 +250,7 @@ namespace ObvaRo.Gui.SignalView
         /// <returns>Where we ended up on x scale</returns>
         protected float DrawPartModSignal(Graphics g, double[] lengths, byte[] data, float xScale, float xPos, int vPos)
         {
-            var blackPen = new Pen(Color.Red, 1);
+            using var blackPen = new Pen(Color.Red, 1);
 
             int maxHeight = vPos + vHeight;
 
