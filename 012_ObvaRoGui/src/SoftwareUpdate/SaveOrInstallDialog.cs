@@ -17,6 +17,7 @@ namespace ObvaRo.Gui.SoftwareUpdate
         private readonly UpdateCheckResult updateCheckResult;
         private ProgressBarDialog pbDlg;
         private readonly string swFileName;
+        private bool installerLaunched;
 
         private IContainer components;
         private Button yesButton;
@@ -56,6 +57,7 @@ namespace ObvaRo.Gui.SoftwareUpdate
             {
                 if (System.Diagnostics.Process.Start(swFileName) != null)
                 {
+                    installerLaunched = true;
                     //allow time for window to launch
                     Thread.Sleep(2000);
                     System.Windows.Forms.Application.Exit();
@@ -105,7 +107,14 @@ namespace ObvaRo.Gui.SoftwareUpdate
 
         private void UpdateSearchDialogClosing(object sender, EventArgs e)
         {
-            if(File.Exists(swFileName)) File.Delete(swFileName);
+            if (installerLaunched) return;
+            try
+            {
+                if(File.Exists(swFileName)) File.Delete(swFileName);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         protected override void Dispose(bool disposing)
