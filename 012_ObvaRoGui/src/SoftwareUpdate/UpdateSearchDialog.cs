@@ -200,7 +200,7 @@ namespace ObvaRo.Gui.SoftwareUpdate
             //Download the zip file
             string tempPath = Path.GetTempPath();
             WebClient wc = new WebClient();
-            string downloadedFile = "http://www.softwaredownloads.example/downloads/" + zipFileFullName;
+            string downloadedFile = "https://www.softwaredownloads.example/downloads/" + zipFileFullName;
             try
             {
                     wc.DownloadFile(downloadedFile, tempPath + zipFileFullName);
