@@ -304,6 +304,8 @@ namespace ObvaRo.ModuleApi
                 {
                     throw new Exception("There is no active configuration on the device for storage.", ex);
                 }
+
+                throw;
             }
             finally
             {
