@@ -13,6 +13,11 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
         /// </summary>
         private readonly TIDualBTProtocolHandler.CommandReturn commandReturn;
 
+        /// <summary>
+        /// True only when the exception was built from a command reply.
+        /// </summary>
+        private readonly bool hasCommandReturn;
+
         private readonly int btpsErrorCode;
         private readonly int hciErrorCode;
         public BluetoothProtocolException(String message)
@@ -43,6 +48,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
         public BluetoothProtocolException(TIDualBTProtocolHandler.CommandReturn commandReturn)
         {
             this.commandReturn = commandReturn;
+            this.hasCommandReturn = true;
             if(commandReturn.data.Length >= 4)
             {
                 // The first four bytes of the reply are read as a signed stack error code in host
@@ -266,11 +272,18 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
         /// <summary>
         /// The controller code is shown when one was derived, because it is more specific than the
         /// wrapping stack code. Otherwise the stack code is shown by name and number.
+        /// An exception built from a message shows that message, with the stack code when one was given.
         /// </summary>
         public override string Message
         {
             get
             {
+                if(!this.hasCommandReturn)
+                {
+                    return this.btpsErrorCode == 0
+                        ? base.Message
+                        : $"{base.Message}: Error={BtpsErrorCode} ({btpsErrorCode})";
+                }
                 if(this.hciErrorCode == 0)
                 {
                     return $"BluetoothProtocolException: Status={ReturnStatus}, Error={BtpsErrorCode} ({btpsErrorCode})";
