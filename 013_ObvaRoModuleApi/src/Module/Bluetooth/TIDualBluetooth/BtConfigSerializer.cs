@@ -12,8 +12,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
         public BtConfigData Serialize(Address address, BluetoothTiDualConfigInfo btConfigInfo)
         {
             // Byte arrays become space-separated two-digit uppercase hex, e.g. {0x0A, 0xFF} gives
-            // "0A FF". Key reports are not written here, so a round trip through this pair of
-            // methods drops them.
+            // "0A FF". Key reports are written too, so they survive a round trip through this
+            // pair of methods.
             return new BtConfigData
             {
                 AutoDisconnect = btConfigInfo.AutoDisconnect,
@@ -30,7 +30,14 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
                 DeviceName = btConfigInfo.DeviceName,
                 SdpRecord = BytesToString(btConfigInfo.SdpRecord),
                 AdvertisingData = Serialize(btConfigInfo.AdvertisingInfo),
-                ServiceTable = Serialize(btConfigInfo.ServiceTable)
+                ServiceTable = Serialize(btConfigInfo.ServiceTable),
+                KeyReports = btConfigInfo.KeyReports?.Select(k => new KeyReportDataSer
+                {
+                    KeyName = k.KeyName,
+                    Handle = k.Handle,
+                    KeyDownReport = BytesToString(k.KeyDownReport),
+                    KeyUpReport = BytesToString(k.KeyUpReport)
+                }).ToList()
             };
         }
 
