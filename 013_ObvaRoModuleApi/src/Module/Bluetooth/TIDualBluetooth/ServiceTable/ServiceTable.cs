@@ -167,8 +167,9 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable
 
                     // This must run before att.Handle is overwritten, because it matches on the
                     // old handle the include still refers to.
-                    foreach (var inc in includeAttributes.Where(i => i.ServiceHandle == att.Handle))
+                    foreach (var inc in includeAttributes.Where(i => i.ServiceHandle == att.Handle).ToList())
                     {
+                        includeAttributes.Remove(inc);
                         // The end group handle moves by the same amount as the start. For example,
                         // an include pointing at 20..25 whose service now starts at 12 becomes
                         // 12..17.
