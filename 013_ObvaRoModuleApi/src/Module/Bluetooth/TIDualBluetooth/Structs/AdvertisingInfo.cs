@@ -95,7 +95,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs
 
         private static byte[] SetCompleteLocalNameAdEntry(List<AdEntry> adEntries, string name)
         {
-            var idx = adEntries.FindIndex(v => v.adType == (byte)GapProfile.ADType.CompleteLocalName);
+            var idx = adEntries?.FindIndex(v => v.adType == (byte)GapProfile.ADType.CompleteLocalName) ?? -1;
             if (idx < 0)
             {
                 return null;
@@ -126,6 +126,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs
                 for (var i = 0; i < AdvertData.Length; i++)
                 {
                     var entryLength = AdvertData[i++];
+                    if (entryLength == 0 || i >= AdvertData.Length)
+                        break;
                     var adType = AdvertData[i++];
                     parsedAdvertData.Add(new AdEntry() { adType = adType, adData = AdvertData.Skip(i).Take(entryLength - 1).ToArray() });
                     i += entryLength - 2;
@@ -137,6 +139,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs
                 for (var i = 0; i < ScanData.Length; i++)
                 {
                     var entryLength = ScanData[i++];
+                    if (entryLength == 0 || i >= ScanData.Length)
+                        break;
                     var adType = ScanData[i++];
                     parsedScanData.Add(new AdEntry() { adType = adType, adData = ScanData.Skip(i).Take(entryLength - 1).ToArray() });
                     i += entryLength - 2;
@@ -151,6 +155,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs
                 for (var i = 0; i < AdvertData.Length; i++)
                 {
                     var entryLength = AdvertData[i++];
+                    if (entryLength == 0 || i >= AdvertData.Length)
+                        break;
                     if (AdvertData[i++] == (byte)type)
                     {
                         return AdvertData.Skip(i).Take(entryLength - 1).ToArray();
@@ -163,6 +169,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs
                 for (var i = 0; i < ScanData.Length; i++)
                 {
                     var entryLength = ScanData[i++];
+                    if (entryLength == 0 || i >= ScanData.Length)
+                        break;
                     if (ScanData[i++] == (byte)type)
                     {
                         return ScanData.Skip(i).Take(entryLength - 1).ToArray();
