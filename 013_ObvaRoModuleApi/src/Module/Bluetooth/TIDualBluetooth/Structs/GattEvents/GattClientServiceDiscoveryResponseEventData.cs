@@ -18,8 +18,10 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public override string ToString()
         {
-            var info = new StringBuilder($"{base.ToString()}, Services found={Services.Count}, " +
-                                         $"Handle range=0x{Services.First().StartHandle:X4}->0x{Services.Last().EndHandle:X4}");
+            var info = new StringBuilder($"{base.ToString()}, Services found={Services.Count}" +
+                                         (Services.Count > 0
+                                             ? $", Handle range=0x{Services.First().StartHandle:X4}->0x{Services.Last().EndHandle:X4}"
+                                             : string.Empty));
             foreach (var serv in Services)
             {
                 info.Append($"\n\t>>> {serv}");
