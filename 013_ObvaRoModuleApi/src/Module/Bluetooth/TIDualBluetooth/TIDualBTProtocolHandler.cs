@@ -60,11 +60,13 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
                 Trace.WriteLine(FormatConversion.ByteArrayToHexCharacterString("OUT", bytes), "BLUETOOTH");
             }
 
+            CommandReturn commandReturn;
             lock (commsLock)
             {
                 readWait.Reset();
                 moduleHostProtocolHandler.SendModuleMessage(modulePositionId, bytes);
                 readWait.WaitOne();
+                commandReturn = this.commandReturn;
             }
 
             if (commandReturn.exception != null)
@@ -108,11 +110,13 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
                 Trace.WriteLine(string.Format("NATIVE CMD: {0} {1}", nativeCommand, FormatConversion.ByteArrayToHexCharacterString("OUT", data)), "BLUETOOTH");
             }
 
+            NativeReturn nativeReturn;
             lock (commsLock)
             {
                 readWait.Reset();
                 moduleHostProtocolHandler.SendNativeModuleMessage(modulePositionId, nativeCommand, data);
                 readWait.WaitOne();
+                nativeReturn = this.nativeReturn;
             }
 
             if (nativeReturn.status != 1)
