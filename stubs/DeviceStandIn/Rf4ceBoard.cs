@@ -51,6 +51,7 @@ namespace ObvaRo.DeviceStandIn
             items[(byte)RtiConfigParameter.RTI_CP_ITEM_CONFIG_NAME] = Encoding.ASCII.GetBytes("NULL\0");
             items[(byte)RcnNetworkInformationBase.RCN_NIB_IEEE_ADDRESS] = ieeeAddress;
             items[(byte)RcnNetworkInformationBase.RCN_NIB_STARTED] = new byte[] { 0 };
+            items[(byte)RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER] = new byte[4];
         }
 
         public override void Reset()

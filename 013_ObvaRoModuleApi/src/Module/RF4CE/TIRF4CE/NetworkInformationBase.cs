@@ -69,7 +69,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
                     DutyCycle = BitConverter.ToUInt16(nibProp.Value, 0);
                     break;
                 case RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER:
-                    FrameCounter = nibProp.Value[0];
+                    FrameCounter = BitConverter.ToInt32(nibProp.Value, 0);
                     break;
                 case RcnNetworkInformationBase.RCN_NIB_NWK_INDICATE_DISCOVERY_REQUESTS:
                     IndicateDiscoveryRequests = nibProp.Value[0] == 0x01;
