@@ -396,14 +396,15 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.MSO
                 TargetInfo.Address = discoveredTargetInfo.IeeeAddress;
 
                 // Wait
-                networkPairWait.WaitOne(30000);
+                var pairConfirmed = networkPairWait.WaitOne(30000);
 
                 module.Rcn.NlmePairEvent -= NlmePairEventHandler;
 
-                // Only a failed confirm moves the state out of BINDING, because
-                // NlmePairEventHandler sets NOTBOUND.
-                if (bindingState != BindingStateEnum.BINDING)
+                // A failed confirm moves the state out of BINDING, because
+                // NlmePairEventHandler sets NOTBOUND; no confirm within the wait also fails.
+                if (!pairConfirmed || bindingState != BindingStateEnum.BINDING)
                 {
+                    OnBindingStateChange(BindingStateEnum.NOTBOUND, "Pair timed out");
                     OnPairingStateChange(PairStateEnum.UNPAIRED, TargetInfo as RF4CETargetInfo);
                     OnValidationStateChange(ValidationStateEnum.NOTVALIDATED);
                     return false;
