@@ -35,8 +35,8 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZRC
         protected ManualResetEvent networkPairWait = new ManualResetEvent(false);
         protected ManualResetEvent pairWait = new ManualResetEvent(false);
         /// <summary>
-        /// Written on the radio event thread and read after the wait, so it holds whatever the last
-        /// confirm set. If no confirm arrives, it keeps its previous value.
+        /// Written on the radio event thread and read after the wait. Pair sets it to UNPAIRED
+        /// before each request, so if no confirm arrives it stays UNPAIRED.
         /// </summary>
         protected PairStateEnum pairResult;
 
@@ -58,10 +58,11 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZRC
                 // fast confirm cannot be missed.
                 module.Rcn.NlmePairEvent += NlmePairEventHandler;
                 networkPairWait.Reset();
+                pairResult = PairStateEnum.UNPAIRED;
                 module.Rcn.RcnNlmePairRequest(discoveredTargetInfo);
                 TargetInfo.Address = discoveredTargetInfo.IeeeAddress;
-                // The return value of the wait is ignored. On timeout the result is decided by the
-                // stale pairResult, not by a timeout state.
+                // The return value of the wait is ignored. On timeout pairResult keeps the
+                // UNPAIRED value set before the request.
                 networkPairWait.WaitOne(PAIR_TIMEOUT * 1000);
                 // The handler is unsubscribed before the final state is reported, so a late
                 // confirm cannot change the result afterwards.
