@@ -55,6 +55,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE {
                 Trace.WriteLine(FormatConversion.ByteArrayToHexCharacterString("OUT", buff), "TIRF4CE");
             // The lock keeps one command in flight, because a single wait handle and a single
             // reply slot are shared by every caller.
+            CommandReturn commandReturn;
             lock (commsLock) {
                 // Reset before sending so a reply left over from an earlier exchange cannot
                 // satisfy this wait.
@@ -63,10 +64,10 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE {
                 if (!readWait.WaitOne(tirf4ceComTimeout)) {
                     throw new Exception($"Comm timeout while sending RcnNlmCommand command '{command}'");
                 }
+                commandReturn = this.commandReturn;
             }
 
-            // Reply fields are read after the lock is released, so they hold whatever the last
-            // synchronous reply stored.
+            // Reply fields are copied while the lock is held, so they belong to this exchange.
             if (commandReturn.exception != null) {
                 if (commandReturn.exception is ModuleStalledException) {
                     // Listeners hear about the stall before the original exception is rethrown to
@@ -110,12 +111,14 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE {
         public byte[] SendNativeMessage(NativeMessageType nativeCommand, byte[] data) {
             if (RRTrace.rf4ceTraceSwitch.TraceVerbose)
                 Trace.WriteLine($"NATIVE CMD: {nativeCommand} {FormatConversion.ByteArrayToHexCharacterString("OUT", data)}", "TIRF4CE");
+            NativeReturn nativeReturn;
             lock (commsLock) {
                 readWait.Reset();
                 moduleHostProtocolHandler.SendNativeModuleMessage(modulePositionId, nativeCommand, data);
                 // Unlike command frames, this wait has no timeout and blocks until some
                 // synchronous reply arrives.
                 readWait.WaitOne();
+                nativeReturn = this.nativeReturn;
             }
             // Status 1 is the only value accepted as success.
             if (nativeReturn.status != 1) {
