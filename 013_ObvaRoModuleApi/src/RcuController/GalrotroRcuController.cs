@@ -257,7 +257,16 @@ namespace ObvaRo.ModuleApi.RcuController
 
                 //Send the connect command.
                 responseWait.Reset();
-                byte[] responseData = BtModule.SendHidCommand(HidCommand.Connect_Remote_Host, entry.StandardEntryToData());
+                byte[] responseData;
+                try
+                {
+                    responseData = BtModule.SendHidCommand(HidCommand.Connect_Remote_Host, entry.StandardEntryToData());
+                }
+                catch
+                {
+                    BtModule.HidProfile.HidOpenConfirmationEvent -= confirmInfoReceived;
+                    throw;
+                }
                 // The HID id from the command response is stored early so a close indication
                 // before confirmation can still be matched to this connect.
                 if (responseData.Length >= 4)
