@@ -259,6 +259,8 @@ namespace ObvaRo.Tests {
         Assert.Equal(notification + "00-00, key released", standIn.Line(notification + "00-00"));
         bt.GetRcuControllerForModule(board).SendCommand(SetTopBox, "back", true);
         Assert.Equal(notification + "24-02, key 0x0224 pressed", standIn.Line(notification + "24-02"));
+        bt.GetRcuControllerForModule(board).SendCommand(SetTopBox, "home", true);
+        Assert.Equal(notification + "23-02, key 0x0223 pressed", standIn.Line(notification + "23-02"));
       }
     }
 

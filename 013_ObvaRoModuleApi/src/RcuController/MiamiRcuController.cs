@@ -21,7 +21,7 @@ namespace ObvaRo.ModuleApi.RcuController
             { "LEFT", new byte[] { 0x44, 0x00 } },
             { "RIGHT", new byte[] { 0x45, 0x00 } },
             { "OK", new byte[] { 0x41, 0x00 } },
-            { "HOME", new byte[] { 0x17, 0x02 } },
+            { "HOME", new byte[] { 0x23, 0x02 } },
             { "MENU", new byte[] { 0x8D, 0x00 } },
             { "BACK", new byte[] { 0x24, 0x02 } },
             { "PLAY", new byte[] { 0xCD, 0x00 } },
