@@ -160,7 +160,7 @@ namespace ObvaRo.WpfGui.Remotes
           case ButtonPressRoutedEventArgs.OutputStateEnum.Released:
             // Waits at most 5 s for the press output to finish, so the release does not overtake
             // the press. After the timeout it continues anyway.
-            if (buttonPressState != ButtonPressState.PressSent)
+            if (buttonPressState == ButtonPressState.PressSent)
               keyPressMutex.WaitOne(5000);
             buttonPressState = ButtonPressState.Inactive;
 						// Stops repeating before the release is forwarded, so no Repeated event
