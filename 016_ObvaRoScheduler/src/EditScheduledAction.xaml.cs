@@ -53,6 +53,7 @@ namespace ObvaRo.Scheduler
             if (scheduledAction.StartDateTime.HasValue)
             {
                 this.datePicker.DisplayDate = scheduledAction.StartDateTime.Value;
+                this.datePicker.SelectedDate = scheduledAction.StartDateTime.Value.Date;
             }
 
             if (scheduledAction.StartDateTime.HasValue)
@@ -171,7 +172,7 @@ namespace ObvaRo.Scheduler
             }
 
             // Seconds come from the time picker, and any fraction of a second is dropped.
-            DateTime date = this.datePicker.DisplayDate;
+            DateTime date = this.datePicker.SelectedDate ?? this.datePicker.DisplayDate;
             TimeSpan time = this.timePicker.Time.Value;
             DateTime startDateTime = new DateTime(date.Year, date.Month, date.Day, time.Hours, time.Minutes, time.Seconds);
             // The past-start check is skipped for indefinite events, because the worker moves them
