@@ -59,6 +59,7 @@ namespace ObvaRo.Scheduler.Logging {
             set {
                 // Only rules that are active now are changed. defaultLogLevel is the minimum level
                 // given to rules created later.
+                defaultLogLevel = value ? LogLevel.Debug : LogLevel.Info;
                 foreach (NLog.Config.LoggingRule rule in LogManager.Configuration.LoggingRules) {
                     if (value) {
                         rule.EnableLoggingForLevel(LogLevel.Debug);
