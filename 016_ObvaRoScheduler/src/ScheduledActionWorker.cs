@@ -142,7 +142,10 @@ namespace ObvaRo.Scheduler
                 // The timer keeps running on its period here; only nextTimeout is recalculated for
                 // display.
                 case WorkerStateEnum.DoingRepeat:
-                    this.nextTimeout = CalculateNextTimeout(this.action.StartDateTime.Value, this.action.RepeatPeriod);
+                    if (this.action.RepeatPeriod.Ticks != 0)
+                    {
+                        this.nextTimeout = CalculateNextTimeout(this.action.StartDateTime.Value, this.action.RepeatPeriod);
+                    }
                     break;
 
                 case WorkerStateEnum.Completed:
@@ -221,7 +224,6 @@ namespace ObvaRo.Scheduler
 
                 this.schedulerState.Rr4ConnectionManager?.CheckConnection(macro);
                 await macro.ExecuteAsync();
-                OnActionDone(null);
             }
             catch (Exception e)
             {

@@ -73,10 +73,11 @@ namespace ObvaRo.Tests {
         worker.SetupWorker();
         Thread.Sleep(1000);
         Assert.Empty(done);
-        Assert.True(DeviceMenuTests.WaitUntil(() => { lock (done) return done.Count == 2; }));
+        Assert.True(DeviceMenuTests.WaitUntil(() => { lock (done) return done.Count > 0; }));
 
-        // A run that succeeds raises ActionDone twice: after the macro and from the finally block.
-        Assert.Equal(new Exception[] { null, null }, done.Select(e => e.Exception));
+        // A run that succeeds raises ActionDone once, from the finally block.
+        Thread.Sleep(500);
+        Assert.Equal(new Exception[] { null }, done.Select(e => e.Exception));
         Assert.Equal(0, action.ActionCount);
         Assert.Equal(ScheduledActionWorker.WorkerStateEnum.Completed, worker.WorkerState);
         string[] outputs = standIn.Lines.Where(l => l.StartsWith("IR output on")).ToArray();
@@ -85,6 +86,16 @@ namespace ObvaRo.Tests {
         Assert.Contains("data 00-01-01-02-", outputs[1]);
         worker.Dispose();
       }
+    }
+
+    [Fact]
+    public void RepeatsWithoutPeriodRunOnceMoreWithoutFailing() {
+      // A state file may hold repeats with a zero period, which the editor refuses.
+      var action = new ScheduledAction { Name = "Zero", Enabled = true, StartDateTime = DateTime.Now.AddHours(1), ActionCount = 3 };
+      var worker = new ScheduledActionWorker(action, new SchedulerState());
+      worker.DoTimerAction(null);
+      Assert.Equal((ScheduledActionWorker.WorkerStateEnum.DoingRepeat, 2), (worker.WorkerState, action.ActionCount));
+      worker.Dispose();
     }
 
     [Fact]
