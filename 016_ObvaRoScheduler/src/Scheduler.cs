@@ -840,7 +840,7 @@ namespace ObvaRo.Scheduler{
                 searchDlg = new ObvaRoSearchDialog();
                 // The device search runs in the background while the modal search dialog blocks
                 // here. FindRRs closes that dialog when the search completes.
-                Task.Run(FindRRs);
+                searchDlg.Shown += (s, a) => Task.Run(FindRRs);
                 
                 searchDlg.ShowDialog();
                 
