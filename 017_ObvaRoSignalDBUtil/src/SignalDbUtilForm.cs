@@ -908,9 +908,9 @@ namespace ObvaRo.SignalDbUtil
                 {
                     searchDlg = new ObvaRoSearchDialog();
                     Exception searchEx = null;
-                    // The task is started before ShowDialog so that the modal dialog blocks the
-                    // user while the search runs in the background.
-                    Task.Run(() =>
+                    // The task is started once the dialog is shown, so its window handle exists
+                    // for Invoke, and the modal dialog blocks the user while the search runs.
+                    searchDlg.Shown += (s, a) => Task.Run(() =>
                     {
                         try
                         {
