@@ -280,7 +280,7 @@ namespace ObvaRo.USB.Cypress {
 		protected void GetConfigurationInformation(){
             // Holds the endpoint-0 mutex so other processes do not interleave control transfers
             // while the descriptor is read.
-            endPoint0.WaitOne();
+            MutexWaitOneHandleError(endPoint0);
             try {
                 var rawData = driver.GetConfigDescriptor();
                 configDescriptor = new ConfigDescriptor(rawData);

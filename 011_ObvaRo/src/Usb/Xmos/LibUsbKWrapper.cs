@@ -193,10 +193,10 @@ namespace ObvaRo.USB.Xmos {
                     break;
                 }
             }
-            // If no serial matched, usb stays null and deviceInfo holds the last enumeration
-            // state, yet a wrapper is still returned.
+            // The id is read while the list is still held; empty when no serial matched.
+            string deviceId = usb != null ? deviceInfo.DeviceID : string.Empty;
             lst.Free();
-            return new LibUsbKWrapper(usb, deviceInfo.DeviceID);
+            return new LibUsbKWrapper(usb, deviceId);
         }
 
         /// <summary>
@@ -238,7 +238,10 @@ namespace ObvaRo.USB.Xmos {
             int size = Marshal.SizeOf(typeof(libusbK.USB_DEVICE_DESCRIPTOR));
             IntPtr data = Marshal.AllocHGlobal(size);
             int xferred;
-            usb.GetDescriptor(0x01, 0, 0, data, size, out xferred);
+            if (!usb.GetDescriptor(0x01, 0, 0, data, size, out xferred)) {
+                Marshal.FreeHGlobal(data);
+                throw new Exception("Unable to read USB device descriptor.");
+            }
             object o = Marshal.PtrToStructure(data, typeof(libusbK.USB_DEVICE_DESCRIPTOR));
             Marshal.FreeHGlobal(data);
             return (libusbK.USB_DEVICE_DESCRIPTOR)o;
@@ -279,10 +282,12 @@ namespace ObvaRo.USB.Xmos {
             pack.Index = 0;
             pack.Length = (ushort) data.Length;
             int xferred;
-            // UnsafeAddrOfPinnedArrayElement does not pin the array; it must stay unmoved for the
-            // duration of the call.
-            bool res = usb.ControlTransfer(pack, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out xferred, IntPtr.Zero);
-            return res;
+            var dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try {
+                return usb.ControlTransfer(pack, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out xferred, IntPtr.Zero);
+            } finally {
+                dataHandle.Free();
+            }
         }
 
         /// <summary>
@@ -302,7 +307,13 @@ namespace ObvaRo.USB.Xmos {
             pack.Index = 0;
             pack.Length = 64;
             byte[] data = new byte[64];
-            bool res = usb.ControlTransfer(pack, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out xferred, IntPtr.Zero);
+            bool res;
+            var dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try {
+                res = usb.ControlTransfer(pack, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0), data.Length, out xferred, IntPtr.Zero);
+            } finally {
+                dataHandle.Free();
+            }
             if (!res) {
                 string err = string.Format("Error reading data. Command={0}. Error code={1}", command, Marshal.GetLastWin32Error());
                 Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceError, err, "USB");

@@ -117,6 +117,7 @@ namespace ObvaRo.USB.Xmos
                 }
             }
             catch (Exception e) {
+                PollRunning = false;
                 Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceError, e.Message);
             }
             finally

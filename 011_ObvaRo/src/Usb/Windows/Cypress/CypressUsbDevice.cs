@@ -286,7 +286,7 @@ namespace ObvaRo.Usb.Windows.Cypress
 
         protected void GetConfigurationInformation()
         {
-            endPoint0.WaitOne();
+            MutexWaitOneHandleError(endPoint0);
             try
             {
                 byte[] data = driver.GetConfigDescriptor();
@@ -322,8 +322,8 @@ namespace ObvaRo.Usb.Windows.Cypress
             }
             ushort vendID = 0, prodID = 0;
             Version prodVersion;
-            // If this call throws, the mutex is never released, since the release at the end is
-            // not in a finally.
+            try
+            {
             byte[] data = driver.GetDeviceDescriptor();
             try
             {
@@ -371,7 +371,11 @@ namespace ObvaRo.Usb.Windows.Cypress
                 // If this goes wrong then just ignore it, as we can argue that it is better to fail on the actual communication send.
             }
             deviceInfo = new UsbDeviceInfo(vendStr, prodStr, serialNumber, vendID, (ProductDescriptor.ProductId)prodID, DeviceName, prodVersion);
-            endPoint0.ReleaseMutex();
+            }
+            finally
+            {
+                endPoint0.ReleaseMutex();
+            }
         }
 
         public UsbDeviceInfo DeviceInformation
