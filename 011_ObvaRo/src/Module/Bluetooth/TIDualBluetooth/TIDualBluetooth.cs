@@ -595,9 +595,9 @@ namespace ObvaRo.Module.Bluetooth.TIDualBluetooth
 
         public static string BtAddressAsString(byte[] address)
         {
-            if (address == null) return "";
+            if (address == null || address.Length == 0) return "";
             // Bytes are reversed, so the last byte prints first. For example, {0x01,0x02} gives
-            // "02-01". An empty array makes Aggregate throw InvalidOperationException.
+            // "02-01".
             return address.Reverse().Select(b => ObvaRo.Util.FormatConversion.UintToHexString(b)).Aggregate((current, next) => current + "-" + next);
         }
 

@@ -65,15 +65,15 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
       }
       // The lock serializes requests so replies are not mixed up; the reset must come before
       // sending, or an earlier Set would release the wait at once.
+      CommandReturn commandReturn;
       lock (commsLock) {
         readWait.Reset();
         moduleHostProtocolHandler.SendModuleMessage(modulePositionId, mdata);
         if (!readWait.WaitOne(tirf4ceComTimeout)) {
           throw new Exception(string.Format("Comm timeout while sending TIRF4CE command {0}", command));
         }
+        commandReturn = this.commandReturn;
       }
-      // The reply fields are read outside the lock; they hold the last reply given to this
-      // handler.
       if (commandReturn.exception != null) {
         throw new Exception("Error while handling incoming data from module: " + commandReturn.exception.Message, commandReturn.exception);
       }
@@ -108,12 +108,14 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
       if (RRTrace.rf4ceTraceSwitch.TraceVerbose) {
         Trace.WriteLine(string.Format("NATIVE CMD: {0} {1}", nativeCommand, ObvaRo.Util.FormatConversion.ByteArrayToHexCharacterString("OUT", data)), "TIRF4CE");
       }
+      NativeReturn nativeReturn;
       lock (commsLock) {
         readWait.Reset();
         moduleHostProtocolHandler.SendNativeModuleMessage(modulePositionId, nativeCommand, data);
         // Unlike SendCommand this waits with no timeout, so a missing reply blocks the caller
         // while holding the lock.
         readWait.WaitOne();
+        nativeReturn = this.nativeReturn;
       }
       // Native replies report success as status 0x01; anything else throws.
       if (nativeReturn.status != 0x01) {

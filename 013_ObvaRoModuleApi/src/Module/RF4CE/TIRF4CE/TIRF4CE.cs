@@ -120,11 +120,10 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
 
             var version = s.Value[0];
 
-            // The version byte is read as packed bit fields: bits 5-6 give major, bits 2 and 4
-            // give minor, bits 0-1 give fix. For example 0x25 gives major 1, minor 1, fix 1, so
-            // "1.1.1".
-            var major = (version & 0x70) >> 5;
-            var minor = (version & 0x16) >> 2;
+            // The version byte is read as packed bit fields: bits 5-7 give major, bits 2-4 give
+            // minor, bits 0-1 give fix. For example 0x25 gives major 1, minor 1, fix 1, so "1.1.1".
+            var major = (version & 0xE0) >> 5;
+            var minor = (version & 0x1C) >> 2;
             var fix = (version & 0x03) >> 0;
 
             RtiStatusReturn t = RtiReadItemEx(255, (byte)RtiConfigParameter.RTI_CONST_ITEM_RR_FW_TYPE, 1);
@@ -603,46 +602,47 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
             lock (moduleLock)
             {
                 byte profileId = 0xFF;
-                configTable = new ConfigTable();
+                var table = new ConfigTable();
 
                 RtiStatusReturn s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_STARTUP_CTRL, 1);
-                configTable.StartupOption = (ConfigTable.StartupOptionEnum)s.Value[0];
+                table.StartupOption = (ConfigTable.StartupOptionEnum)s.Value[0];
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_NODE_CAPABILITIES, 1);
-                configTable.NodeCapabilities = new NodeCapabilities { ByteValue = s.Value[0] };
+                table.NodeCapabilities = new NodeCapabilities { ByteValue = s.Value[0] };
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_NODE_SUPPORTED_TGT_TYPES, 6);
                 // Zero bytes mark unused slots in the 6-byte target type list and are dropped.
                 var supportedTargetTypes = s.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType)dt).ToList();
-                configTable.SupportTargetTypes = supportedTargetTypes;
+                table.SupportTargetTypes = supportedTargetTypes;
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_APPL_CAPABILITIES, 1);
-                configTable.ApplicationCapabilities = new ApplicationCapabilities { ByteValue = s.Value[0] };
+                table.ApplicationCapabilities = new ApplicationCapabilities { ByteValue = s.Value[0] };
 
                 // The read lengths of the device type and profile lists come from the counts in
                 // the application capabilities byte just read. This is why that byte is read
                 // first.
-                int numberDeviceTypes = configTable.ApplicationCapabilities.NumSupportedDeviceTypes;
+                int numberDeviceTypes = table.ApplicationCapabilities.NumSupportedDeviceTypes;
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_APPL_DEV_TYPE_LIST, numberDeviceTypes);
                 var deviceTypes = s.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType)dt).ToList();
-                configTable.DeviceTypes = deviceTypes;
+                table.DeviceTypes = deviceTypes;
 
-                int numberProfiles = configTable.ApplicationCapabilities.NumSupportedProfiles;
+                int numberProfiles = table.ApplicationCapabilities.NumSupportedProfiles;
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_APPL_PROFILE_ID_LIST, numberProfiles);
                 var profileIds = s.Value.Select(p => (RtiProfileId)p).ToList();
-                configTable.ProfileList = profileIds;
+                table.ProfileList = profileIds;
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_VENDOR_ID, 2);
                 // The vendor id is little-endian. For example, bytes 0x9D 0x10 give 0x109D, which
                 // is 4253.
                 int vendorId = s.Value[1] << 8 | s.Value[0];
-                configTable.VendorId = vendorId;
+                table.VendorId = vendorId;
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_VENDOR_NAME, 7);
                 // The 7-byte vendor name is zero-padded, and the padding is removed.
-                configTable.VendorName = System.Text.Encoding.UTF8.GetString(s.Value).Replace("\0", "");
+                table.VendorName = System.Text.Encoding.UTF8.GetString(s.Value).Replace("\0", "");
 
-                return configTable;
+                configTable = table;
+                return table;
             }
         }
 
@@ -915,43 +915,44 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
 
             CheckApi(ApiEnum.RCN);
 
-            nib = new NetworkInformationBase();
+            var newNib = new NetworkInformationBase();
             lock (moduleLock)
             {
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_START));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_BASE_CHANNEL));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_LQI_THRESHOLD));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_REPETITION_INTERVAL));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DUTY_CYCLE));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_INDICATE_DISCOVERY_REQUESTS));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_IN_POWER_SAVE));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_DISCOVERY_REPETITIONS));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_CSMA_BACKOFFS));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_FRAME_RETRIES));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_REPORTED_NODE_DESCRIPTORS));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_RESPONSE_WAIT_TIME));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_SCAN_DURATION));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_USER_STRING));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_CUSTOM_START));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_IDENTIFIER));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_STRING));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_STARTED));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_IEEE_ADDRESS));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_PAN_ID));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_SHORT_ADDRESS));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_AGILITY_ENABLE));
-                nib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_TRANSMIT_POWER));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_START));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_BASE_CHANNEL));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_LQI_THRESHOLD));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DISCOVERY_REPETITION_INTERVAL));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_DUTY_CYCLE));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_FRAME_COUNTER));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_INDICATE_DISCOVERY_REQUESTS));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_IN_POWER_SAVE));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_DISCOVERY_REPETITIONS));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_CSMA_BACKOFFS));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_FIRST_ATTEMPT_FRAME_RETRIES));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_MAX_REPORTED_NODE_DESCRIPTORS));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_RESPONSE_WAIT_TIME));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_SCAN_DURATION));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_USER_STRING));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_CUSTOM_START));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_IDENTIFIER));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_VENDOR_STRING));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_STARTED));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_IEEE_ADDRESS));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_PAN_ID));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_SHORT_ADDRESS));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_AGILITY_ENABLE));
+                newNib.AddData(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_TRANSMIT_POWER));
 
                 // All MAX_PAIR_NUMBER slots are queried. AddPairTableEntry receives every
                 // response, including those for empty slots.
                 for (int i = 0; i < MAX_PAIR_NUMBER; i++)
                 {
                     NlmeGetConfirm response = Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_PAIRING_TABLE, (byte)i);
-                    nib.AddPairTableEntry(response);
+                    newNib.AddPairTableEntry(response);
                 }
+                nib = newNib;
             }
-            return nib;
+            return newNib;
         }
 
         public void SetNIBDefaults()
