@@ -160,7 +160,7 @@ namespace ObvaRo.ModuleApi
                 return;
             }
 
-            var configInfo = ConfigService.ConfigList.FirstOrDefault(c => c.Name.Equals(currentConfigName)) as BluetoothTiDualConfigInfo;
+            var configInfo = ConfigService.ConfigList.FirstOrDefault(c => string.Equals(c.Name, currentConfigName)) as BluetoothTiDualConfigInfo;
             if (configInfo == null)
             {
                 // An unknown config name is only logged, and the module stays without a
@@ -243,7 +243,7 @@ namespace ObvaRo.ModuleApi
             {
                 // Exact, case-sensitive name match. A config that isn't a
                 // BluetoothTiDualConfigInfo counts as not found.
-                var configInfo = ConfigService.ConfigList.FirstOrDefault(c => c.Name.Equals(configName)) as BluetoothTiDualConfigInfo;
+                var configInfo = ConfigService.ConfigList.FirstOrDefault(c => string.Equals(c.Name, configName)) as BluetoothTiDualConfigInfo;
                 if (configInfo == null)
                 {
                     var msg = $"No config with the name '{configName}' found.";

@@ -132,7 +132,7 @@ namespace ObvaRo.ModuleApi
             }
 
             // String.Equals is ordinal, so the config name must match in exact case.
-            TIRF4CEConfigInfo configInfo = ConfigService.ConfigList.FirstOrDefault(c => c.Name.Equals(currentConfigName)) as TIRF4CEConfigInfo;
+            TIRF4CEConfigInfo configInfo = ConfigService.ConfigList.FirstOrDefault(c => string.Equals(c.Name, currentConfigName)) as TIRF4CEConfigInfo;
             if (configInfo is null)
             {
                 String msg = "Module has configuration '" + currentConfigName + "' but can't find config info to match.";
@@ -163,7 +163,7 @@ namespace ObvaRo.ModuleApi
             {
                 throw new Exception("Module is null or of wrong type.");
             }
-            TIRF4CEConfigInfo configInfo = ConfigService.ConfigList.FirstOrDefault(c => c.Name.Equals(configName)) as TIRF4CEConfigInfo;
+            TIRF4CEConfigInfo configInfo = ConfigService.ConfigList.FirstOrDefault(c => string.Equals(c.Name, configName)) as TIRF4CEConfigInfo;
             if (configInfo is null)
             {
                 String msg = "No config with the name '" + configName + "' found.";

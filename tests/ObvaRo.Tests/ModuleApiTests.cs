@@ -296,6 +296,11 @@ namespace ObvaRo.Tests {
           File.ReadAllText(Path.Combine(configDir, "RF4CE", "ZRC.xml")).Replace("<Name>ZRC</Name>", "<Name>Miami</Name>"));
         // The broken file is skipped, and the XML one because a JSON one of that name came first.
         Assert.Equal("Miami", new RfConfigService(new DirectoryInfo(dir.FullName)).ConfigList.Single().Name);
+        // A config without a name is kept, and the configs read after it still load.
+        File.WriteAllText(Path.Combine(dir.FullName, "Nameless.json"),
+          File.ReadAllText(Path.Combine(configDir, "BT", "Miami.json")).Replace("\"Name\": \"Miami\"", "\"Name\": null"));
+        File.Copy(Path.Combine(configDir, "RF4CE", "ZRC.xml"), Path.Combine(dir.FullName, "ZRC.xml"));
+        Assert.Equal(new[] { null, "Miami", "ZRC" }, new RfConfigService(new DirectoryInfo(dir.FullName)).ConfigList.Select(c => c.Name).OrderBy(n => n));
       } finally {
         dir.Delete(true);
       }

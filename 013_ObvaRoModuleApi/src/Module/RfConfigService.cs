@@ -64,7 +64,7 @@ namespace ObvaRo.ModuleApi.Module {
 							object obj = serializer.Deserialize(sr);
 							if (!(obj is RfConfigInfo configInfo)) continue;
 							//if it exists in the list then skip this config
-							if (configList.All(c => !c.Name.Equals(configInfo.Name))) {
+							if (configList.All(c => !string.Equals(c.Name, configInfo.Name))) {
 								//post process and add
 								configInfo.PostProcess();
 								configList.Add(configInfo);
