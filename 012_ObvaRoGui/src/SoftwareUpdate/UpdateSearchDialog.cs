@@ -29,6 +29,8 @@ namespace ObvaRo.Gui.SoftwareUpdate
 
         private bool _updateDownloaded;
 
+        private bool installerLaunched;
+
         private ProgressBarDialog pbDlg;
 
         private UpdateSearchDialog.Instruction _updateInstruction;
@@ -179,6 +181,7 @@ namespace ObvaRo.Gui.SoftwareUpdate
                             Process downloadedSwProcess = Process.Start(swFileName);
                             if (downloadedSwProcess != null)
                             {
+                                installerLaunched = true;
                                 Thread.Sleep(2000);
                                 System.Windows.Forms.Application.Exit();
                             }
@@ -293,8 +296,15 @@ namespace ObvaRo.Gui.SoftwareUpdate
         {
             if (UpdateInstruction.Equals(Instruction.INSTALL_UPDATE))
             {
-                if (File.Exists(swFileName))
-                    File.Delete(swFileName);
+                if (installerLaunched) return;
+                try
+                {
+                    if (File.Exists(swFileName))
+                        File.Delete(swFileName);
+                }
+                catch (IOException)
+                {
+                }
             }
             else
             {
