@@ -86,6 +86,7 @@ namespace ObvaRo.Usb.Rp2040 {
             Rp2040UsbDevice.MutexWaitOneHandleError(endPoint1OutMutex);
             try {
                 Trace.WriteLineIf(TTrace.usbTraceSwitch.TraceInfo, $"Bulk Out: msgType=0x{messageType:X4}, {data.Length} bytes", "LIBUSB");
+                bulkReadWait.Reset();
                 TransmitBulkData(messageType, data, usb.BulkTransferOut);
                 bool success = bulkReadWait.WaitOne(BulkCommTimeout);
                 if (!success) {
