@@ -519,10 +519,9 @@ namespace ObvaRo.Remoting
 						Trace.WriteLineIf(rrMuxTraceSwitch.TraceVerbose, "Have UDP req from: " + rcvdMsgEP.ToString(), rrMuxTraceCategory);
 						IPEndPoint sendEP = new IPEndPoint(rcvdMsgEP.Address, rcvdMsgEP.Port);
 
-						Socket sendingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-
-						foreach (ObvaRoMultiplexer rrMux in instances.Values)
-							sendingSocket.SendTo(rrMux.UDPDataBlock, sendEP);
+						using (Socket sendingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+							foreach (ObvaRoMultiplexer rrMux in instances.Values)
+								sendingSocket.SendTo(rrMux.UDPDataBlock, sendEP);
 					}
 				}
 			}
