@@ -62,12 +62,24 @@ namespace ObvaRo.WCF.Client
         }
 
         /// <summary>
-        /// Only unregisters the service-side callbacks; local handlers stay attached and the
-        /// channel itself is not closed here.
+        /// Unregisters the service-side callbacks, then closes the channel (aborting it if it
+        /// cannot close cleanly); local handlers stay attached.
         /// </summary>
         public void Dispose()
         {
             Channel.RemoveEventCallbacks();
+            try
+            {
+                this.Close();
+            }
+            catch (CommunicationException)
+            {
+                this.Abort();
+            }
+            catch (TimeoutException)
+            {
+                this.Abort();
+            }
         }
 
         /// <summary>
