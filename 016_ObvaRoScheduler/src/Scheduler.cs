@@ -37,7 +37,6 @@ using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using MessageBox = System.Windows.MessageBox;
 using NotifyIcon = ObvaRo.WpfGui.NotifyIcon;
 using ToolStripItem = System.Windows.Forms.ToolStripItem;
-using ToolStripItemCollection = System.Windows.Forms.ToolStripItemCollection;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 using VerticalAlignment = System.Windows.VerticalAlignment;
 using Window = System.Windows.Window;
@@ -108,8 +107,8 @@ namespace ObvaRo.Scheduler{
                 CheckRegKey.DoCheck();
                 scheduleListView.ItemsSource = listViewItems;
 
-                var resizerStreamInfo = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/SchedulerWPF;component/App.ico", UriKind.RelativeOrAbsolute));
-                winformsIcon = new System.Drawing.Icon(resizerStreamInfo.Stream);
+                var iconStreamInfo = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/SchedulerWPF;component/App.ico", UriKind.RelativeOrAbsolute));
+                winformsIcon = new System.Drawing.Icon(iconStreamInfo.Stream);
 
 
                ComponentResourceManager resources = new ComponentResourceManager(typeof(Scheduler));
@@ -125,8 +124,7 @@ namespace ObvaRo.Scheduler{
                 this.notifyIcon.Visible = true;
                 this.notifyIcon.DoubleClick += new System.EventHandler(this.NotifyIconDoubleClick);
                 
-                ToolStripItemCollection items = this.notifyIconContextMenu.Items;
-                items.AddRange(new ToolStripItem[] { this.showSchedulerCMenuItem, this.exitSchedulerCMenuItem});
+                this.notifyIconContextMenu.Items.AddRange(new ToolStripItem[] { this.showSchedulerCMenuItem, this.exitSchedulerCMenuItem});
 
                 this.showSchedulerCMenuItem.Text = "Show Scheduler";
                 this.showSchedulerCMenuItem.Click += new System.EventHandler(this.ShowSchedulerCMenuItemClick);
@@ -230,8 +228,7 @@ namespace ObvaRo.Scheduler{
         }
 
         protected void LoadStateFromRegistry(){
-            string fName = options.StateFileName;
-            LoadState(fName);
+            LoadState(options.StateFileName);
         }
 
         protected void LoadStateFromCommandLine(string fName){
@@ -568,8 +565,8 @@ namespace ObvaRo.Scheduler{
             // front.
             if(macroEditor == null){
                 macroEditor = new MacroEditorDialog();
-                var resizerStreamInfo = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/SchedulerWPF;component/App.ico", UriKind.RelativeOrAbsolute));
-                macroEditor.Icon = new System.Drawing.Icon(resizerStreamInfo.Stream);
+                var iconStreamInfo = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/SchedulerWPF;component/App.ico", UriKind.RelativeOrAbsolute));
+                macroEditor.Icon = new System.Drawing.Icon(iconStreamInfo.Stream);
 
                 
                 macroEditor.AddMacros(appState.Macros);
@@ -748,8 +745,7 @@ namespace ObvaRo.Scheduler{
                 }
                 bool? res = sd.ShowDialog();
                 if(res == true){
-                    string fileName = sd.FileName;
-                    options.StateFileName = fileName;
+                    options.StateFileName = sd.FileName;
                     SaveState();
                     
                 }

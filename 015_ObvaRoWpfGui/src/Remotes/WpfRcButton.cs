@@ -78,10 +78,9 @@ namespace ObvaRo.WpfGui.Remotes
     {
       
       // A custom signal, when set, takes precedence over the default action.
-      string signal = (CustomSignal ?? DefaultAction);
       var args = new ButtonPressRoutedEventArgs(ButtonPressEvent, this)
       {
-        SignalName = signal, 
+        SignalName = CustomSignal ?? DefaultAction, 
         OutputState = outputState,
         IsFunctionButton = IsFunctionButton,
       };
@@ -162,7 +161,7 @@ namespace ObvaRo.WpfGui.Remotes
 		public void SetFunctionState(bool functionSet) {
 		  // The template part is looked up lazily because the template may not be applied yet; it
 		  // stays null until it is found.
-		  if (backgroundImg == null) { // RB-974
+		  if (backgroundImg == null) {
 		    backgroundImg = (Image) Template.FindName("backgroundImage", this);
 		  }
 		  if (backgroundImg != null)

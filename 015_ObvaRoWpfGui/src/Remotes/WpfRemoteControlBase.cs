@@ -216,15 +216,15 @@ namespace ObvaRo.WpfGui.Remotes
     /// </summary>
     public static char GetCharFromKey(Key key) {
       var ch = ' ';
-      var keyMap = KeyInterop.VirtualKeyFromKey(key);
+      var virtualKey = KeyInterop.VirtualKeyFromKey(key);
       // GetKeyboardState fills one byte for each of the 256 virtual keys.
       var keyboardState = new byte[256];
       GetKeyboardState(keyboardState);
 
-      var scanCode = MapVirtualKey((uint)keyMap, MapType.MAPVK_VK_TO_VSC);
+      var scanCode = MapVirtualKey((uint)virtualKey, MapType.MAPVK_VK_TO_VSC);
       var stringBuilder = new StringBuilder(2);
 
-      var result = ToUnicode((uint)keyMap, scanCode, keyboardState, stringBuilder, stringBuilder.Capacity, 0);
+      var result = ToUnicode((uint)virtualKey, scanCode, keyboardState, stringBuilder, stringBuilder.Capacity, 0);
       switch (result)
       {
         case -1:

@@ -60,8 +60,7 @@ namespace ObvaRo.Scheduler.Options {
             var fileDlg = new OpenFileDialog {DefaultExt = ".log", Filter = "Log Files (*.log)|*.log|Text Files (*.txt)|*.txt", CheckFileExists = false};
             // A cancelled or null result leaves the text box unchanged.
             if (!fileDlg.ShowDialog().GetValueOrDefault()) return;
-            string filename = fileDlg.FileName;
-            logFilenameTextBox.Text = filename;
+            logFilenameTextBox.Text = fileDlg.FileName;
         }
     }
 }
