@@ -43,8 +43,7 @@ namespace ObvaRo.SignalDbUtil
                 }
                 catch (Exception ex)
                 {
-                    var ex2 = new ExceptionMessageBox("Error creating log file", ex) { Icon = Icon };
-                    ex2.ShowDialog();
+                    new ExceptionMessageBox("Error creating log file", ex) { Icon = Icon }.ShowDialog();
                 }
             }
             else

@@ -1098,8 +1098,7 @@ namespace ObvaRo.SignalDbUtil
             }
             catch (Exception ex)
             {
-                Form dlg = new ExceptionMessageBox(ex) {Icon = Icon};
-                dlg.ShowDialog();
+                new ExceptionMessageBox(ex) {Icon = Icon}.ShowDialog();
             }
             finally
             {

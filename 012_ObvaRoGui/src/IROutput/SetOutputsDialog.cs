@@ -275,25 +275,25 @@ namespace ObvaRo.Gui.IROutput
 			// Each view raises its own event-args type; whichever arrives, its port number and
 			// power level are written to the group and the views are refreshed.
 			switch (e) {
-				case LEDView.MKIILedOpChangedEventArgs args10:
-					irGroup.SetOutputState(args10.SelectedPort, args10.OutputPower);
+				case LEDView.MKIILedOpChangedEventArgs mkIIArgs:
+					irGroup.SetOutputState(mkIIArgs.SelectedPort, mkIIArgs.OutputPower);
 					OnIrOutputsChanged();
 					break;
 
-				case LEDView.MKIIILedOpChangedEventArgs args11:
-					irGroup.SetOutputState(args11.MKIIIOutputPort.PortNumber, args11.MKIIIOutputPort.PowerLevel);
+				case LEDView.MKIIILedOpChangedEventArgs mkIIIArgs:
+					irGroup.SetOutputState(mkIIIArgs.MKIIIOutputPort.PortNumber, mkIIIArgs.MKIIIOutputPort.PowerLevel);
 					OnIrOutputsChanged();
 					break;
 
-				case PowerLevelDisplayPanel.MKIVPanelOpChangedEventArgs args12:
-					irGroup.SetOutputState(args12.MKIVOutputPort.PortNumber, args12.MKIVOutputPort.PowerLevel);
+				case PowerLevelDisplayPanel.MKIVPanelOpChangedEventArgs mkIVArgs:
+					irGroup.SetOutputState(mkIVArgs.MKIVOutputPort.PortNumber, mkIVArgs.MKIVOutputPort.PowerLevel);
 					OnIrOutputsChanged();
 					break;
 			}
 			// Kept outside the switch, but it only acts on the WPF selector's args, so no event is
 			// applied twice.
-			if (!(e is PowerLevelPortSelector.OpChangedEventArgs args20)) return;
-			irGroup.SetOutputState(args20.OutputPort.PortNumber, args20.OutputPort.PowerLevel);
+			if (!(e is PowerLevelPortSelector.OpChangedEventArgs selectorArgs)) return;
+			irGroup.SetOutputState(selectorArgs.OutputPort.PortNumber, selectorArgs.OutputPort.PowerLevel);
 			OnIrOutputsChanged();
 		}
 

@@ -21,8 +21,7 @@ namespace ObvaRo.Gui.MacroEditor
 
             // Duration is not shown in the row, so for example a step repeated 3 times reads as
             // its pitch, then "; 3 times".
-            string temp = action.Pitch.ToString() + "; " + action.NumTimes.ToString() + " times";
-            this.SubItems[2].Text = temp;
+            this.SubItems[2].Text = action.Pitch.ToString() + "; " + action.NumTimes.ToString() + " times";
         }   
     }
 }

@@ -280,8 +280,7 @@ namespace ObvaRo.Gui.NewDeviceWizard
 
         private void signalTypeButton_Click(object sender, EventArgs e)
         {
-            var st = new SignalTypeDialog(avDevice);
-            st.ShowDialog();
+            new SignalTypeDialog(avDevice).ShowDialog();
         }
     }
 }

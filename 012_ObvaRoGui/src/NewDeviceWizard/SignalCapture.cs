@@ -281,8 +281,7 @@ namespace ObvaRo.Gui.NewDeviceWizard
             }
             catch (Exception ex)
             {
-                ExceptionMessageBox mbox = new ExceptionMessageBox(ex);
-                mbox.ShowDialog();
+                new ExceptionMessageBox(ex).ShowDialog();
             }
             finally
             {

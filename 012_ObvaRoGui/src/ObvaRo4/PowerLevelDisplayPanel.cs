@@ -82,7 +82,7 @@ namespace ObvaRo.Gui.ObvaRo4
             Invalidate();
         }
 
-        protected bool IsContained(Point mousePos, int top, int height, int left, int width)
+        protected bool IsContained(Point mousePos, int left, int width, int top, int height)
         {
             if (!mouseIn)
             {
@@ -91,7 +91,7 @@ namespace ObvaRo.Gui.ObvaRo4
             // X is checked against the first pair and Y against the second, and callers pass the
             // horizontal position first. This is always false while the pointer is outside
             // PanelDisplay.
-            return mousePos.X >= top && mousePos.X <= top + height && mousePos.Y >= left && mousePos.Y <= left + width;
+            return mousePos.X >= left && mousePos.X <= left + width && mousePos.Y >= top && mousePos.Y <= top + height;
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -153,8 +153,7 @@ namespace ObvaRo.Gui.RemoteControl
             {
                 ButtonUp();
 
-                ExceptionMessageBox emb = new ExceptionMessageBox(ex);
-                emb.ShowDialog();
+                new ExceptionMessageBox(ex).ShowDialog();
             }
         }
 
@@ -335,11 +334,11 @@ namespace ObvaRo.Gui.RemoteControl
         /// </summary>
         public void SetExitCross(Point pos, int xSize)
         {
-            int xCenterX = pos.X, xCenterY = pos.Y;
-            xTopLeft = new Point(xCenterX, xCenterY);
-            xBotLeft = new Point(xCenterX, xCenterY + xSize);
-            xTopRight = new Point(xCenterX + xSize, xCenterY);
-            xBotRight = new Point(xCenterX + xSize, xCenterY + xSize);
+            int xLeft = pos.X, xTop = pos.Y;
+            xTopLeft = new Point(xLeft, xTop);
+            xBotLeft = new Point(xLeft, xTop + xSize);
+            xTopRight = new Point(xLeft + xSize, xTop);
+            xBotRight = new Point(xLeft + xSize, xTop + xSize);
 
             xRect = new Rectangle(xTopLeft, new Size(xSize, xSize));
 
@@ -465,12 +464,12 @@ namespace ObvaRo.Gui.RemoteControl
             // Pass the button's action name on to listeners
             if (sender is RCButton)
             {
-                string tla = ((RCButton)sender).Action;
+                string actionName = ((RCButton)sender).Action;
                 signalOutCount = 0;
 
                 if (ButtonAction != null)
                 {
-                    ButtonActionEventArgs buttonAction = new ButtonActionEventArgs(tla);
+                    ButtonActionEventArgs buttonAction = new ButtonActionEventArgs(actionName);
                     ButtonAction(this, buttonAction);
                 }
             }

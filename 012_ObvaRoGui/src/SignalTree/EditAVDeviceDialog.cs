@@ -475,8 +475,7 @@ namespace ObvaRo.Gui.SignalTree
 
         private void AdvButtonClick(object sender, EventArgs e)
         {
-            AdvancedDeviceDialog advDlg = new AdvancedDeviceDialog(this);
-            advDlg.ShowDialog();
+            new AdvancedDeviceDialog(this).ShowDialog();
         }
 
         private void DataChanged(object sender, EventArgs e)

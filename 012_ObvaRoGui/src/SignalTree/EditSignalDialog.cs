@@ -284,8 +284,7 @@ namespace ObvaRo.Gui.SignalTree
             }
             catch (Exception ex)
             {
-                ExceptionMessageBox excMB = new ExceptionMessageBox(ex);
-                excMB.ShowDialog();
+                new ExceptionMessageBox(ex).ShowDialog();
             }
             finally
             {

@@ -46,8 +46,8 @@ namespace ObvaRo.Gui.SoftwareUpdate
             dialogLabel.Text = labelMsg;
             dialogLabelIcon.Image = CustomMessageBox.GetIcon(icon);
             int labelX = dialogLabel.Location.X + dialogLabel.Width / 2;
-            int textCenter = 2 * labelX;
-            ClientSize = new System.Drawing.Size(textCenter, ClientSize.Height);
+            int clientWidth = 2 * labelX;
+            ClientSize = new System.Drawing.Size(clientWidth, ClientSize.Height);
             panel.Width = ClientSize.Width;
         }
 

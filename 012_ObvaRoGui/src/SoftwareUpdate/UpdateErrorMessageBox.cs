@@ -36,12 +36,12 @@ namespace ObvaRo.Gui.SoftwareUpdate
 
             //set form's size based on text
             int labelX = messageBoxForm.labelText.Location.X + messageBoxForm.labelText.Width / 2;
-            int textCenter = 2 * labelX;
-            if (textCenter < 300) textCenter = 300;
+            int clientWidth = 2 * labelX;
+            if (clientWidth < 300) clientWidth = 300;
             int labelY = 2 * (messageBoxForm.labelText.Location.Y + messageBoxForm.labelText.Height / 2);
             int clientHeight = labelY + messageBoxForm.panel.Height;
 
-            messageBoxForm.ClientSize = new System.Drawing.Size(textCenter, clientHeight);
+            messageBoxForm.ClientSize = new System.Drawing.Size(clientWidth, clientHeight);
             messageBoxForm.panel.Location = new System.Drawing.Point(0, labelY);
             messageBoxForm.panel.Width = messageBoxForm.ClientSize.Width;
             messageBoxForm.StartPosition = FormStartPosition.CenterParent;

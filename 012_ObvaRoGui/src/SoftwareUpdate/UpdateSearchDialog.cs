@@ -203,10 +203,10 @@ namespace ObvaRo.Gui.SoftwareUpdate
             //Download the zip file
             string tempPath = Path.GetTempPath();
             WebClient wc = new WebClient();
-            string downloadedFile = "https://www.softwaredownloads.example/downloads/" + zipFileFullName;
+            string fileAddress = "https://www.softwaredownloads.example/downloads/" + zipFileFullName;
             try
             {
-                    wc.DownloadFile(downloadedFile, tempPath + zipFileFullName);
+                    wc.DownloadFile(fileAddress, tempPath + zipFileFullName);
                     if (File.Exists(swFileName))
                     File.Delete(swFileName);
                 try
@@ -221,11 +221,7 @@ namespace ObvaRo.Gui.SoftwareUpdate
             }
             catch (Exception ex)
             {
-                var  error = new ExceptionMessageBox("Software Download Failed", ex)
-                {
-                    Icon = Icon
-                };
-                error.ShowDialog();
+                new ExceptionMessageBox("Software Download Failed", ex) { Icon = Icon }.ShowDialog();
             }
             finally
             {

@@ -14,7 +14,7 @@ namespace ObvaRo.Gui.SignalView.WpfSignalViewer
         // and defines no callback for properties value changes
         public static readonly DependencyProperty DurationProperty =
             DependencyProperty.RegisterAttached("Duration", typeof(double),
-            typeof(RectangleDuration), new FrameworkPropertyMetadata((double)0.0));
+            typeof(RectangleDuration), new FrameworkPropertyMetadata(0.0));
 
         // Define the accessor methods for getting and setting
         // the attached property value for a dependency object

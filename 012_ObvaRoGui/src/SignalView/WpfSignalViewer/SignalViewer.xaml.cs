@@ -167,7 +167,7 @@ namespace ObvaRo.Gui.SignalView.WpfSignalViewer
                 return;
 
             // default linear view
-            double signalMaxLength = linearViewMode ? ((IRPacket)this.signal).SignalLength() : signal.MaxPacketLength();
+            double signalMaxLength = linearViewMode ? this.signal.SignalLength() : signal.MaxPacketLength();
             
             // Linear mode scales to the whole signal. Stacked mode scales to the longest packet,
             // so every row shares one x scale.
