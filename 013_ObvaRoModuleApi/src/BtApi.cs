@@ -105,8 +105,8 @@ namespace ObvaRo.ModuleApi
             }
             //type IObvaRo is locked within IModuleHost
             var host = module.Host;
-            ((IObvaRo)host).Connect();
-            Trace.WriteLineIf(traceSwitch.TraceInfo, @"Connected to ObvaRo device (ModuleHost) - " + ((IObvaRo)host).LocationInformation.Name, traceCat);
+            host.Connect();
+            Trace.WriteLineIf(traceSwitch.TraceInfo, @"Connected to ObvaRo device (ModuleHost) - " + host.LocationInformation.Name, traceCat);
 
             // Other module types get their host connected but are never added to openModules, so
             // IsModuleOpen reports false for them.
@@ -649,7 +649,7 @@ namespace ObvaRo.ModuleApi
             Trace.WriteLineIf(traceSwitch.TraceInfo, MethodBase.GetCurrentMethod().Name, traceCat);
             // A local event, separate from the scanWait field, so this wait and a running scan's
             // wait never release each other.
-            var scanWait = new ManualResetEvent(false);
+            var nameWait = new ManualResetEvent(false);
 
             //event handler that will release the waitHandle
             string name = null;
@@ -659,17 +659,17 @@ namespace ObvaRo.ModuleApi
             {
                 name = e.RemoteName;
                 Trace.WriteLineIf(traceSwitch.TraceInfo, @"Have remote device name: " + e.RemoteName, traceCat);
-                scanWait.Set();
+                nameWait.Set();
             };
             btModule.GapProfile.GapRemoteNameResultEvent += eventHandlerResult;
 
-            scanWait.Reset();
+            nameWait.Reset();
 
             //use the target's address bytes
             btModule.GapProfile.QueryRemoteDeviceName(address.AddressBytes);
 
             //wait for the name query to end
-            scanWait.WaitOne(5000);
+            nameWait.WaitOne(5000);
             //event handler is called during above, so we have result
 
             //unbind event handler
@@ -918,8 +918,7 @@ namespace ObvaRo.ModuleApi
                         var rcuController = rcuContollers[btModule];
                         //any targets that do appear connected we will update.
                         //as we are re-syncing we can assume any connected devices as currently connected.
-                        var connectedDevices = rcuController.GetConnectedDevices();
-                        foreach (var connectedDevice in connectedDevices)
+                        foreach (var connectedDevice in rcuController.GetConnectedDevices())
                         {
                             var dbInfo = new DbPairInfo()
                             {

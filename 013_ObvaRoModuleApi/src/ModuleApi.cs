@@ -7,7 +7,6 @@ using ObvaRo.Module;
 using ObvaRo.ModuleApi.Db;
 using ObvaRo.ModuleApi.Db.Model;
 using ObvaRo.ModuleApi.Module;
-using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.IP;
 using ObvaRo.ObvaRo4.StreamIO.X;
@@ -166,7 +165,7 @@ namespace ObvaRo.ModuleApi
 
                 } catch (ObvaRo4SIORemoteException ex) {
                     // ReSharper disable once MergeIntoPattern
-                    if (ex is ObvaRo4SIORemoteException re && ((ObvaRo3Error)re.ObvaRo4SIOError).ErrorCode != 4)
+                    if (ex is ObvaRo4SIORemoteException re && re.ObvaRo4SIOError.ErrorCode != ObvaRo4SIOError.NO_CONN_AVAILABLE)
                     {
                         // Only remote error code 4 counts as in use; any other remote error leaves
                         // this method after the finally block, skips the catch-all below and stops

@@ -173,8 +173,8 @@ namespace ObvaRo.ModuleApi.RcuController
                 BtModule.HidProfile.HidOpenIndicationEvent += discoverReceived;
                 // The 31-second discoverable window matches the 31000 ms wait; WaitOne returns
                 // false on timeout and Success then stays false.
-                BtModule.MakeDiscoverable(31);
-                discoverWait.WaitOne(31000);
+                BtModule.MakeDiscoverable(BtApi.btDiscoverTime);
+                discoverWait.WaitOne(BtApi.btDiscoverTime * 1000);
             }
             catch (Exception ex)
             {
@@ -271,8 +271,7 @@ namespace ObvaRo.ModuleApi.RcuController
                 // before confirmation can still be matched to this connect.
                 if (responseData.Length >= 4)
                 {
-                    int hidId = BitConverter.ToInt32(responseData, 0);
-                    connectingTarget.Index = hidId;
+                    connectingTarget.Index = BitConverter.ToInt32(responseData, 0);
                 }
                 // After 10 seconds with no confirmation, PairState stays unset and the call
                 // returns false.
@@ -328,8 +327,7 @@ namespace ObvaRo.ModuleApi.RcuController
             // status throws at once.
             while (tries++ < 3)
             {
-                bool success = Connect(targetAddress);
-                if (success)
+                if (Connect(targetAddress))
                 {
                     return;
                 }

@@ -8,9 +8,9 @@ namespace ObvaRo.ModuleApiGui.Rf4ce.Rf4ceModuleInfo {
     public class ModuleListViewItem : ListViewItem {
         private bool shade;
 
-        public ModuleListViewItem(DbModuleInfo moduleInfo, RF4CETargetInfo pairInfo, bool shade, bool displayModule = true) {
+        public ModuleListViewItem(DbModuleInfo moduleInfo, RF4CETargetInfo targetInfo, bool shade, bool displayModule = true) {
             ModuleInfo = moduleInfo;
-            TargetInfo = pairInfo;
+            TargetInfo = targetInfo;
             // Setting Shade goes through the property so the back colour is applied before any
             // cells exist.
             Shade = shade;

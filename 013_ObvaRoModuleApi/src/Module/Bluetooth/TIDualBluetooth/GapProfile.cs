@@ -39,9 +39,9 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth
             // The inquiry length is truncated to 16 bits and sent little-endian. For example,
             // 0x0130 gives the bytes 0x30 and 0x01. maxResponses is truncated to one byte, so 256
             // becomes 0.
-            byte[] pfx = BitConverter.GetBytes((UInt16)inquiryLength);
+            byte[] lengthBytes = BitConverter.GetBytes((UInt16)inquiryLength);
             //  5 bytes for General Inquiry.
-            byte[] data = new byte[8] { 0, 0, 0, 0, 0, pfx[0], pfx[1], (byte)maxResponses };
+            byte[] data = new byte[8] { 0, 0, 0, 0, 0, lengthBytes[0], lengthBytes[1], (byte)maxResponses };
             module.SendGapCommand(GapCommand.Perform_Inquiry, data);
         }
 

@@ -419,7 +419,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth {
             var tmp = new List<byte>();
             tmp.AddRange(BitConverter.GetBytes(connId));
             // A 4-byte zero follows the connection id, so the payload is 8 bytes in total.
-            tmp.AddRange(BitConverter.GetBytes((int)0));
+            tmp.AddRange(BitConverter.GetBytes(0));
             module.SendGattCommand(GattCommand.Start_Service_Discovery, tmp.ToArray());
         }
 

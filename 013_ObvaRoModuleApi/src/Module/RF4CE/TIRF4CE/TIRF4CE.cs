@@ -612,8 +612,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_NODE_SUPPORTED_TGT_TYPES, 6);
                 // Zero bytes mark unused slots in the 6-byte target type list and are dropped.
-                var supportedTargetTypes = s.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType)dt).ToList();
-                table.SupportTargetTypes = supportedTargetTypes;
+                table.SupportTargetTypes = s.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType)dt).ToList();
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_APPL_CAPABILITIES, 1);
                 table.ApplicationCapabilities = new ApplicationCapabilities { ByteValue = s.Value[0] };
@@ -623,19 +622,16 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
                 // first.
                 int numberDeviceTypes = table.ApplicationCapabilities.NumSupportedDeviceTypes;
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_APPL_DEV_TYPE_LIST, numberDeviceTypes);
-                var deviceTypes = s.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType)dt).ToList();
-                table.DeviceTypes = deviceTypes;
+                table.DeviceTypes = s.Value.Where(dt => dt != 0).Select(dt => (ConfigTable.RtiDeviceType)dt).ToList();
 
                 int numberProfiles = table.ApplicationCapabilities.NumSupportedProfiles;
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_APPL_PROFILE_ID_LIST, numberProfiles);
-                var profileIds = s.Value.Select(p => (RtiProfileId)p).ToList();
-                table.ProfileList = profileIds;
+                table.ProfileList = s.Value.Select(p => (RtiProfileId)p).ToList();
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_VENDOR_ID, 2);
                 // The vendor id is little-endian. For example, bytes 0x9D 0x10 give 0x109D, which
                 // is 4253.
-                int vendorId = s.Value[1] << 8 | s.Value[0];
-                table.VendorId = vendorId;
+                table.VendorId = s.Value[1] << 8 | s.Value[0];
 
                 s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_CP_ITEM_VENDOR_NAME, 7);
                 // The 7-byte vendor name is zero-padded, and the padding is removed.
@@ -739,8 +735,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
                         // under 256 bytes.
                         s = RtiReadItemEx(profileId, (byte)RtiConfigParameter.RTI_SA_ITEM_PT_CURRENT_ENTRY, sizeof(PairTableEntry.PairTableEntryStruct));
 
-                        PairTableEntry pairEntry = PairTableEntry.FromData(s.Value);
-                        pairEntries.Add(pairEntry);
+                        pairEntries.Add(PairTableEntry.FromData(s.Value));
                     }
 
                     stateTable.PairTable = pairEntries;
@@ -947,8 +942,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE
                 // response, including those for empty slots.
                 for (int i = 0; i < MAX_PAIR_NUMBER; i++)
                 {
-                    NlmeGetConfirm response = Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_PAIRING_TABLE, (byte)i);
-                    newNib.AddPairTableEntry(response);
+                    newNib.AddPairTableEntry(Rcn.RcnNlmeGetRequest(RcnNetworkInformationBase.RCN_NIB_NWK_PAIRING_TABLE, (byte)i));
                 }
                 nib = newNib;
             }

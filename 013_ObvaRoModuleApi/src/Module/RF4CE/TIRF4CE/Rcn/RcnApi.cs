@@ -317,10 +317,10 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn
                 destNetworkAddress = 0xFFFF,
                 appCapabilities = appCapabilities,
                 searchDeviceType = searchDeviceType,
-                discProfileIdListSize = (byte) Math.Min(profileList.Length, 7),
+                discProfileIdListSize = (byte) Math.Min(profileList.Length, RCN_MAX_NUM_PROFILE_IDS),
                 discDuration = discDuration
             };
-            for (int i = 0; i < deviceTypes.Length && i < 3; i++)
+            for (int i = 0; i < deviceTypes.Length && i < RCN_MAX_NUM_DEV_TYPES; i++)
                 req.deviceTypeList[i] = deviceTypes[i];
             for (int i = 0; i < req.discProfileIdListSize; i++)
                 req.profileIdList[i] = req.discProfileIdList[i] = profileList[i];
@@ -347,9 +347,9 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn
             };
             for (int i = 0; i < target.IeeeAddress.AddressBytes.Length && i < 8; i++)
                 req.destNetworkAddress[i] = target.IeeeAddress.AddressBytes[i];
-            for (int i = 0; i < table.DeviceTypes.Count && i < 3; i++)
+            for (int i = 0; i < table.DeviceTypes.Count && i < RCN_MAX_NUM_DEV_TYPES; i++)
                 req.deviceTypeList[i] = (byte) table.DeviceTypes[i];
-            for (int i = 0; i < table.ProfileList.Count && i < 7; i++)
+            for (int i = 0; i < table.ProfileList.Count && i < RCN_MAX_NUM_PROFILE_IDS; i++)
                 req.profileIdList[i] = (byte) table.ProfileList[i];
             var data = new byte[sizeof(NlmePairRequest.NlmePairRequestStruct)];
             Marshal.Copy((IntPtr) (&req), data, 0, data.Length);

@@ -14,7 +14,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn {
     /// </summary>
     public class NlmeDataInd {
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct NlmeDiscoveredEventStruct {
+        internal struct NlmeDataIndStruct {
             public byte pairingRef;
             public byte profileId;
             public ushort vendorId;
@@ -34,12 +34,12 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn {
         public static unsafe NlmeDataInd FromData(byte[] data) {
             // Guards the pointer cast below, which would otherwise read past the array; this also
             // rejects an empty array before &data[0] is taken.
-            if (data.Length < sizeof(NlmeDiscoveredEventStruct)) {
+            if (data.Length < sizeof(NlmeDataIndStruct)) {
                 throw new ArgumentException($"Data indication too short: {data.Length} bytes", nameof(data));
             }
             NlmeDataInd ndi = new NlmeDataInd();
             fixed (byte* ptr = &data[0]) {
-                NlmeDiscoveredEventStruct* eventPtr = (NlmeDiscoveredEventStruct*)ptr;
+                NlmeDataIndStruct* eventPtr = (NlmeDataIndStruct*)ptr;
                 ndi.PairingRef = eventPtr->pairingRef;
                 ndi.ProfileId = eventPtr->profileId;
                 // ushort fields are read in the host's byte order, little-endian on .NET Framework
@@ -51,7 +51,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Rcn {
             }
             // Take stops at the end of the array, so a stated length longer than the data yields a
             // shorter Nsdu without an error.
-            ndi.Nsdu = data.Skip(sizeof (NlmeDiscoveredEventStruct)).Take(ndi.NsduLength).ToArray();
+            ndi.Nsdu = data.Skip(sizeof (NlmeDataIndStruct)).Take(ndi.NsduLength).ToArray();
             return ndi;
         }
     }

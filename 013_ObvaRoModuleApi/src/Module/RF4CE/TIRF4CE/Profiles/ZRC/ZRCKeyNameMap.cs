@@ -75,8 +75,7 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE.Profiles.ZRC
             {
                 // The table is scanned a second time here; with duplicate aliases, dictionary
                 // enumeration order decides which command is returned.
-                ZrcCommand key = zrcCommandLookup.First(c => c.Value.Contains(name.ToLower())).Key;
-                return key;
+                return zrcCommandLookup.First(c => c.Value.Contains(name.ToLower())).Key;
             }
 
             // if we can't map any name, then return unknown
