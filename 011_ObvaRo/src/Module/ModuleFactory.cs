@@ -51,7 +51,7 @@ namespace ObvaRo.Module
                     {
                         // The matched class needs a constructor taking host, position and protocol
                         // handler, in that order.
-                        retModule = (IModuleBoard)Activator.CreateInstance(assemblyTpye, (IModuleHost)host, position, moduleHostProtocolHandler);
+                        retModule = (IModuleBoard)Activator.CreateInstance(assemblyTpye, host, position, moduleHostProtocolHandler);
                         // The host shows each command the board sends.
                         retModule.CommandSentEvent += (sender, args) => host.IndicateModuleOutput(args.ModuleId);
                         moduleList.Add(position, retModule);

@@ -85,7 +85,7 @@ namespace ObvaRo.Module
         protected void IncomingModuleMessageEventHandler(object sender, ModuleMessageEventArgs e)
         {
             // Other message types are logged, but parsing still goes ahead.
-            if (e.MessageType != 81)
+            if (e.MessageType != (byte)MsgType.RED_BUS_IN)
             {
                 Trace.WriteLineIf(RRTrace.moduleTraceSwitch.TraceError, $"Unable to handle message type '{e.MessageType}' from module (ModuleHostProtocolHandler)", "MODULE");
             }

@@ -281,8 +281,7 @@ namespace ObvaRo.ObvaRo2
                 // The CI-coded data lies between 'X' and 'P'. If that span is empty, SigData is
                 // set to null.
                 string signalData = obvaRo2Data.Substring(lengthEnd + 1, pauseStart - (lengthEnd + 1));
-                byte[] sData = DecodeCIData(signalData);
-                signal.SigData = sData;
+                signal.SigData = DecodeCIData(signalData);
             }
             catch(Exception e)
             {
@@ -296,8 +295,7 @@ namespace ObvaRo.ObvaRo2
                 // Multiplying by 8 undoes the 2 us pause unit, e.g. 50000 * 8 = 400000 ticks = 100
                 // ms.
                 int val = Int32.Parse(pauseValue, NumberStyles.HexNumber) * 8;
-                double pause = (val * 1000.0) / OBVARO2_XTAL;
-                signal.IntraSigPause = pause;
+                signal.IntraSigPause = (val * 1000.0) / OBVARO2_XTAL;
             }
         }
       

@@ -150,7 +150,7 @@ namespace ObvaRo.ObvaRo3
                             int offset = Marshal.SizeOf(typeof(Signal)) + (maxLen * 2);
                             fixed (byte* pSigData = &data[offset])
                             {
-                                byte* pS = (byte*)pSigData;
+                                byte* pS = pSigData;
                                 for (int i = 0; i < sigSize; i++)
                                 {
                                     modSignal.SigData[i] = pS[i];
@@ -244,7 +244,7 @@ namespace ObvaRo.ObvaRo3
                         int offset = Marshal.SizeOf(typeof(Signal)) + 2 * rr3.MaxNumLengths;
                         fixed (byte* pSigData = &sigData[offset])
                         {
-                            byte* pS = (byte*)pSigData;
+                            byte* pS = pSigData;
                             foreach(byte b in signal.SigData)
                             {
                                 *pS++ = b;

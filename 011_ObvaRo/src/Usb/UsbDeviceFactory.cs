@@ -107,11 +107,11 @@ namespace ObvaRo.Usb
             {
                 foreach (var deviceInfo in deviceInfos)
                 {
-                    var deviceName = (T)Activator.CreateInstance(typeof(T),
+                    var locationInfo = (T)Activator.CreateInstance(typeof(T),
                         deviceInfo.SerialNumber,
                         GetDeviceNumber((int)productId, deviceInfo.SerialNumber),
                         deviceInfo.GlobalName);
-                    usbLocationInfos.Add(deviceName);
+                    usbLocationInfos.Add(locationInfo);
                 }
             }
             catch (TypeInitializationException) 

@@ -798,8 +798,7 @@ namespace ObvaRo.ObvaRo2.StreamIO
 			{
 				res[0] = (char) 0x0;
 				res[1] = (char) 0x0;
-				String st = new String(res);
-				return st;
+				return new String(res);
 			}
 			// For example, 171 splits into hi 0xA and lo 0xB, giving "AB".
 			int hi = (num & 0xf0) >> 4;
@@ -820,8 +819,7 @@ namespace ObvaRo.ObvaRo2.StreamIO
 			{
 				res[1] = (char)(lo + 'A' - 0xa);
 			}
-			String forRes = new string(res);
-			return forRes;
+			return new string(res);
 		}
 
         /// <summary>

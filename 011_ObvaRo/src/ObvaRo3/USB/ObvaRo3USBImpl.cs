@@ -646,7 +646,7 @@ namespace ObvaRo.ObvaRo3.USB
             // The signal length is turned into a USB timeout. For example, a length of 2500 gives
             // 2500 / 1000 + 1 = 3. The timeout is only ever raised here, never lowered.
             int numPackets = (int)(outSig.SignalLength() / 1000.0) + 1;
-            var sar = new
+            var usbTimeout = new
             {
                 SetValue = numPackets,
                 TimeoutChanged = numPackets > CyUSBWrapper.USBTimeout,
@@ -659,9 +659,9 @@ namespace ObvaRo.ObvaRo3.USB
                 // Lock order is sigOutLock, then endPoint0. The capture paths and the RC detector
                 // enable path take sigOutLock first in the same way.
                 MutexWaitOneHandleError(sigOutLock);
-                if (sar.TimeoutChanged)
+                if (usbTimeout.TimeoutChanged)
                 {
-                    CyUSBWrapper.USBTimeout = sar.SetValue;
+                    CyUSBWrapper.USBTimeout = usbTimeout.SetValue;
                 }
                 MutexWaitOneHandleError(endPoint0);
                 endPointLocked = true;
@@ -706,14 +706,14 @@ namespace ObvaRo.ObvaRo3.USB
             finally
             {
                 //Restore timeout:
-                if (sar.TimeoutChanged)
+                if (usbTimeout.TimeoutChanged)
                 {
                     // USBTimeout is shared by all callers. It is restored only if it still holds
                     // the value set here, so a change made meanwhile by another output is not
                     // overwritten.
-                    if (CyUSBWrapper.USBTimeout == sar.SetValue)
+                    if (CyUSBWrapper.USBTimeout == usbTimeout.SetValue)
                     {
-                        CyUSBWrapper.USBTimeout = sar.OrigValue;
+                        CyUSBWrapper.USBTimeout = usbTimeout.OrigValue;
                     }
                 }
                 if (endPointLocked)
@@ -863,8 +863,7 @@ namespace ObvaRo.ObvaRo3.USB
                 MutexWaitOneHandleError(endPoint0);
                 try
                 {
-                    System.Collections.IList tlist = driver.VendorRequestIn(VR_RR3_GET_IR_PARAM, IR_IO_LENGTH_FUZZ, 0, 1);
-                    byte[] tret = (byte[])tlist;
+                    byte[] tret = driver.VendorRequestIn(VR_RR3_GET_IR_PARAM, IR_IO_LENGTH_FUZZ, 0, 1);
                     return (int)tret[0];
                 }
                 catch (Exception e)
@@ -903,8 +902,7 @@ namespace ObvaRo.ObvaRo3.USB
                 MutexWaitOneHandleError(endPoint0);
                 try
                 {
-                    System.Collections.IList tlist = driver.VendorRequestIn(VR_RR3_GET_IR_PARAM, IR_IO_MAX_LENGTHS, 0, 1);
-                    byte[] tret = (byte[])tlist;
+                    byte[] tret = driver.VendorRequestIn(VR_RR3_GET_IR_PARAM, IR_IO_MAX_LENGTHS, 0, 1);
                     return (int)tret[0];
                 }
                 catch (Exception e)
@@ -943,8 +941,7 @@ namespace ObvaRo.ObvaRo3.USB
                 MutexWaitOneHandleError(endPoint0);
                 try
                 {
-                    System.Collections.IList tlist = driver.VendorRequestIn(VR_RR3_GET_IR_PARAM, IR_IO_PERIODS_MF, 0, 1);
-                    byte[] tret = (byte[])tlist;
+                    byte[] tret = driver.VendorRequestIn(VR_RR3_GET_IR_PARAM, IR_IO_PERIODS_MF, 0, 1);
                     return (int)tret[0];
                 }
                 catch (Exception e)
@@ -1332,18 +1329,18 @@ namespace ObvaRo.ObvaRo3.USB
                 }
                 finally
                 {
-                    SignalEventArgs spa;
+                    SignalEventArgs sigArgs;
                     // We recognise this as a special error code to indicate the RC det was turned off.
                     if (!loop)
-                        spa = new SignalEventArgs(null, null, SignalEventAction.RC_DETECTOR_DISABLED);
+                        sigArgs = new SignalEventArgs(null, null, SignalEventAction.RC_DETECTOR_DISABLED);
                     else
-                        spa = new SignalEventArgs(sig, ex, SignalEventAction.SELF_DETERMINE);
+                        sigArgs = new SignalEventArgs(sig, ex, SignalEventAction.SELF_DETERMINE);
 
                     // Results are queued rather than raised here, so slow event handlers do not
                     // hold up the next bulk read on EP2.
                     lock (rcSignalInQueue)
                     {
-                        rcSignalInQueue.Enqueue(spa);
+                        rcSignalInQueue.Enqueue(sigArgs);
                         Monitor.Pulse(rcSignalInQueue);
                     }
                 }
@@ -1368,21 +1365,21 @@ namespace ObvaRo.ObvaRo3.USB
         {
             while (true)
             {
-                SignalEventArgs spa = null;
+                SignalEventArgs sigArgs = null;
                 lock (rcSignalInQueue)
                 {
                     if (rcSignalInQueue.Count > 0)
                     {
-                        spa = (SignalEventArgs)rcSignalInQueue.Dequeue();
+                        sigArgs = (SignalEventArgs)rcSignalInQueue.Dequeue();
                         // QueueSize tells the handler how many events are still waiting after this
                         // one.
-                        spa.QueueSize = rcSignalInQueue.Count;
+                        sigArgs.QueueSize = rcSignalInQueue.Count;
                     }
                     else
-                        spa = null;
+                        sigArgs = null;
                 };
-                if (spa != null)
-                    RCDetectorSignalIn?.Invoke(this, spa);
+                if (sigArgs != null)
+                    RCDetectorSignalIn?.Invoke(this, sigArgs);
                 else
                     lock (rcSignalInQueue)
                     {
@@ -1508,8 +1505,7 @@ namespace ObvaRo.ObvaRo3.USB
                 GetDeviceInformation();
             // The cast to uint truncates, so the result rounds down to a whole count. For example,
             // 2.0000009 ms at 1,000,000 counts per second gives 2000.
-            uint length = (uint)(((millis / 1000) * ((double)(deviceInfo.ClkFreq / deviceInfo.ClkPerCount))));
-            return length;
+            return (uint)(((millis / 1000) * ((double)(deviceInfo.ClkFreq / deviceInfo.ClkPerCount))));
         }
 
         public ushort ModFreqToVal(double modFreq)
@@ -1521,8 +1517,7 @@ namespace ObvaRo.ObvaRo3.USB
             // clkdiv / modFreq ticks. For example, a clkdiv of 1,000,000 at 40,000 Hz gives 65536
             // - 25 = 65511. If clkdiv / modFreq is 65536 or more, the result does not fit in 16
             // bits.
-            ushort modFreqVal = (System.UInt16)(65536.0 - (clkdiv / modFreq));
-            return modFreqVal;
+            return (System.UInt16)(65536.0 - (clkdiv / modFreq));
         }
 
         protected static string ByteToHexString(byte bin) => new string(new[] { NibbleToHexChar((byte)((bin & 0xF0) >> 4)), NibbleToHexChar((byte)(bin & 0x0F)) });

@@ -461,9 +461,9 @@ namespace ObvaRo.ObvaRo4.StreamIO
                 return;
             }
 
-            var r3E = new ObvaRo4SIOError(inMsg.rtnMsg.data);
-            TraceMsg(RRTrace.protocolTraceSwitch.TraceError, r3E.ErrorMessage);
-            throw new ObvaRo4SIORemoteException(r3E);
+            var sioError = new ObvaRo4SIOError(inMsg.rtnMsg.data);
+            TraceMsg(RRTrace.protocolTraceSwitch.TraceError, sioError.ErrorMessage);
+            throw new ObvaRo4SIORemoteException(sioError);
         }
 
         protected void SetConnectionStateFlag(ConnectionStatus newConnectionState)

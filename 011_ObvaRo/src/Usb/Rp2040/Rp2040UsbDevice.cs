@@ -124,8 +124,7 @@ namespace ObvaRo.Usb.Rp2040 {
         protected static IList<LocationInfo> FindDevices<T>(ProductDescriptor.ProductId productId) where T : UsbLocationInfo {
             lock (usbStaticLock) {
                 using (UsbDeviceFactory finder = UsbDeviceFactory.Finder()) {
-                    IList<LocationInfo> devices = finder.FindDevices<T>(productId);
-                    return devices;
+                    return finder.FindDevices<T>(productId);
                 }
             }
         }
@@ -136,8 +135,7 @@ namespace ObvaRo.Usb.Rp2040 {
                 if (deviceCreationFactory==null) {
                     deviceCreationFactory = UsbDeviceFactory.Creator();
                 }
-                UsbDriverWrapper driver = deviceCreationFactory.CreateUsbDevice(locationInfo);
-                return driver;
+                return deviceCreationFactory.CreateUsbDevice(locationInfo);
             }
         }
 
@@ -210,8 +208,7 @@ namespace ObvaRo.Usb.Rp2040 {
             CheckConnected();
             MutexWaitOneHandleError(endPoint0Mutex);
             try {
-                var data = this.usb.ControlTransferIn(vendorCmd, value, index);
-                return data;
+                return this.usb.ControlTransferIn(vendorCmd, value, index);
             }
             finally {
                 endPoint0Mutex.ReleaseMutex();
@@ -243,8 +240,7 @@ namespace ObvaRo.Usb.Rp2040 {
         public string FirmwareVersion {
             get {
                 byte[] data = ControlTransferIn((int)Rp2040VendorCommandsEnum.VR_FIRMWARE_VERSION);
-                string version = ascii.GetString(data);
-                return version;
+                return ascii.GetString(data);
             }
         }
 
@@ -255,8 +251,7 @@ namespace ObvaRo.Usb.Rp2040 {
         public string GlobalName {
             get {
                 byte[] data   = ControlTransferIn((int)Rp2040VendorCommandsEnum.VR_GET_GLOBAL_NAME);
-                string name = ascii.GetString(data);
-                return name;
+                return ascii.GetString(data);
             }
             set {
                 byte[] data = ConvertAndTruncateName(value);

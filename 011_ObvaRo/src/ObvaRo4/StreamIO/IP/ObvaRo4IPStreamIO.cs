@@ -126,7 +126,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
         {
             // Reads up to the larger of the two block sizes so either unit kind's reply fits;
             // currently 67.
-            int expSize = Math.Max(30, XsDiscoveryBlockSize);
+            int expSize = Math.Max(ObvaRo4XPort.XportFirmwareBlockSize, XsDiscoveryBlockSize);
             byte[] dRec = UdpTcpDataBlockReader.UdpTcpRead(ipAddress, FW_INFO_CMD_BLOCK, UDP_LISTENER_PORT, expSize);
             return DiscoveryBlockToLocationInfo(dRec, ipAddress, validate);
         }
@@ -141,7 +141,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.IP
             {
                 return XSUdpUtil.DiscoveryBlockToLocationInfo(discoveryBlock, ipAddress);
             }
-            else if (discoveryBlock.Length >= 30)
+            else if (discoveryBlock.Length >= ObvaRo4XPort.XportFirmwareBlockSize)
             {
                 return ObvaRo4XPort.DiscoveryBlockToLocationInfo(discoveryBlock, ipAddress, validate);
             }

@@ -422,7 +422,7 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
                 if (value.IpAssignment == NetworkInfo.AddressAssignEnum.Static)
                 {
                     ipBytes = value.IpAddress.GetAddressBytes();
-                    subnet = SetSubnetMask(value.SubnetMask.GetAddressBytes());
+                    subnet = HostBitCount(value.SubnetMask.GetAddressBytes());
                 }
                 else
                 {
@@ -461,39 +461,39 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
             return new IPAddress(maskBytes);
         }
 
-        private static byte SetSubnetMask(byte[] netmaskBytes)
+        private static byte HostBitCount(byte[] netmaskBytes)
         {
             Array.Reverse(netmaskBytes);
 
-            int[] occ = new int[netmaskBytes.Length];
+            int[] hostBitCounts = new int[netmaskBytes.Length];
             for (int index = 0; index < netmaskBytes.Length; index++)
             {
-                int num2 = netmaskBytes[index] ^ 0xFF;
-                int num3;
+                int inverted = netmaskBytes[index] ^ 0xFF;
+                int hostRun;
                 // An inverted byte of the form 2^k-1 is a clean run of host bits, such as 255
                 // giving 8. Other values are rounded down to such a run.
-                if (IsPowerOfTwo(num2 + 1))
+                if (IsPowerOfTwo(inverted + 1))
                 {
-                    num3 = num2;
+                    hostRun = inverted;
                 }
-                else if (IsPowerOfTwo(num2))
+                else if (IsPowerOfTwo(inverted))
                 {
-                    num3 = num2 - 1;
+                    hostRun = inverted - 1;
                 }
                 else
                 {
-                    num3 = LowerPowerOfTwo(num2) - 1;
+                    hostRun = LowerPowerOfTwo(inverted) - 1;
                 }
-                string s = Convert.ToString(num3, 2);
+                string s = Convert.ToString(hostRun, 2);
                 if (!s.Equals("0"))
-                    occ[index] = s.Length;
+                    hostBitCounts[index] = s.Length;
 
                 // Counting stops at the first byte that is not all host bits; bytes after it add
                 // nothing.
-                if (occ[index] < 8)
+                if (hostBitCounts[index] < 8)
                     break;
             }
-            return Convert.ToByte(occ.Sum());
+            return Convert.ToByte(hostBitCounts.Sum());
         }
 
         private static bool IsPowerOfTwo(int n)
@@ -588,13 +588,13 @@ namespace ObvaRo.ObvaRo4.StreamIO.XPort
                     data.AddRange(ret.data);
                 } while (ret.data.Length != 0);
 
-                bool mk4factoryMode = (Encoding.ASCII.GetString(data.ToArray()).IndexOf("MKIII (Factory)",
+                bool factoryMode = (Encoding.ASCII.GetString(data.ToArray()).IndexOf("MKIII (Factory)",
                     StringComparison.CurrentCultureIgnoreCase) > 0);
 
                 Trace.WriteLineIf(RRTrace.rr4TraceSwitch.TraceInfo,
-                    $"MK-III factory mode set to '{mk4factoryMode}'.", ID_STRING);
+                    $"MK-III factory mode set to '{factoryMode}'.", ID_STRING);
 
-                return mk4factoryMode;
+                return factoryMode;
             }
             catch (Exception e)
             {

@@ -186,8 +186,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
             string picoId = LocationInformation.GetUniqueKey();
             // A named Global auto-reset event is created signalled, so the first LockRR4 passes at
             // once. It is shared across processes for the same device key.
-            var waitHandle = new EventWaitHandle(true, EventResetMode.AutoReset, @"Global\ObvaRo.ObvaRoPico_" + picoId);
-            return waitHandle;
+            return new EventWaitHandle(true, EventResetMode.AutoReset, @"Global\ObvaRo.ObvaRoPico_" + picoId);
         }
 
         public override void Disconnect()

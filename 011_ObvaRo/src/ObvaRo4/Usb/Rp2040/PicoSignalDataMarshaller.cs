@@ -286,7 +286,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
                     long bytesOffset = sizeof(SignalDataIn) + packet->numLengths * sizeof(uint);
                     fixed (byte* sigDataP = &packetData[bytesOffset])
                     {
-                        byte* sigDataArray = (byte*)sigDataP;
+                        byte* sigDataArray = sigDataP;
                         for (int i = 0; i < packet->sigSize; i++)
                         {
                             sigData[i] = sigDataArray[i];
@@ -373,7 +373,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040
                 long bytesOffset = sizeof(SignalDataOut) + rrPico.MaxNumLengths * sizeof(ushort);
                 fixed (byte* sigDataP = &sigData[bytesOffset])
                 {
-                    byte* sigDataArray = (byte*)sigDataP;
+                    byte* sigDataArray = sigDataP;
                     byte[] d           = signal.SigData;
                     for (int i = 0; i < signal.SigData.Length; i++)
                     {

@@ -135,13 +135,13 @@ namespace ObvaRo.Usb.Windows.Cypress
                 byte[] outBuf;
                 // Short messages get a buffer sized exactly to header plus data; e.g. 10 data
                 // bytes give a 14-byte packet.
-                if (data.Length < 64 - sizeof(BulkTrans))
+                if (data.Length < USB_BUFSIZE - sizeof(BulkTrans))
                 {
                     outBuf = new byte[data.Length + sizeof(BulkTrans)];
                 }
                 else
                 {
-                    outBuf = new byte[64];
+                    outBuf = new byte[USB_BUFSIZE];
                 }
 
                 unsafe
@@ -161,9 +161,9 @@ namespace ObvaRo.Usb.Windows.Cypress
                 while (i < data.Length)
                 {
                     int k = data.Length - i;
-                    if (k > 64 - offset)
+                    if (k > USB_BUFSIZE - offset)
                     {
-                        k = 64 - offset;
+                        k = USB_BUFSIZE - offset;
                     }
                     for (int jj = 0; jj < k; jj++)
                     {

@@ -115,8 +115,7 @@ namespace ObvaRo.Usb.Windows.LibUsbK
 
             Trace.WriteLineIf(RRTrace.usbTraceSwitch.TraceInfo, 
                 $"LibUsbKHotPlugHandler. HOT PLUG: {eventType}. Device={serialNumber}", "USB");
-            var args = new UsbHotPlugHandler.UsbPlugHandlerEventArgs { plugEventType = eventType, deviceSerialNumber = serialNumber };
-            return args;
+            return new UsbHotPlugHandler.UsbPlugHandlerEventArgs { plugEventType = eventType, deviceSerialNumber = serialNumber };
         }
 
 

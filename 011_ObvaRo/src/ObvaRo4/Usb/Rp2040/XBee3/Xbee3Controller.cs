@@ -61,7 +61,7 @@ namespace ObvaRo.ObvaRo4.Usb.Rp2040.XBee3
         
         public async Task ResetAsync()
         {
-            xbee3Comms.SendToXbee3(0x0306, Array.Empty<byte>());
+            xbee3Comms.SendToXbee3((ushort)ObvaRoPico.RrPicoBulkCommandsEnum.BC_XBEE3_RESET, Array.Empty<byte>());
             // Gives the module a fixed time to restart. No reply is awaited.
             await Task.Delay(1000);
         }

@@ -342,7 +342,7 @@ namespace ObvaRo.Usb.Windows.Cypress.Driver {
             bulkOutEndPoint.TimeOut = (uint)USBTimeout * 1000;
 
             // Succeeds only if the driver reports every byte sent; a partial transfer throws.
-            int len = (int)dataSize; //number of bytes to transfer.
+            int len = dataSize; //number of bytes to transfer.
 
             bool ok = bulkOutEndPoint.XferData(ref data, ref len);
             if (ok && len == dataSize)
