@@ -30,7 +30,7 @@ namespace ObvaRo {
             ObvaRo.ObvaRo3.ObvaRo3Exception rre = (ObvaRo.ObvaRo3.ObvaRo3Exception)Exception;
             // An ObvaRo3Exception carrying error code 64 becomes INPUT_CANCELLED. Any other
             // exception, or one without an ObvaRo3Error, becomes EXCEPTION.
-            if(rre.ObvaRo3Error != null && rre.ObvaRo3Error.ErrorCode == 64) {
+            if(rre.ObvaRo3Error != null && rre.ObvaRo3Error.ErrorCode == ObvaRo3Error.ERR_SIG_INPUT_CANCELLED) {
               Action = SignalEventAction.INPUT_CANCELLED;
             } else
               Action = SignalEventAction.EXCEPTION;

@@ -20,8 +20,7 @@ namespace ObvaRo.CCW
         {
             if (locInfo != null)
             {
-                // The cast to int keeps only the low 32 bits if SerialNo is wider.
-                this.serialNo = (int)locInfo.SerialNo;
+                this.serialNo = locInfo.SerialNo;
                 this.name = locInfo.Name;
                 this.description = locInfo.Description;
             }

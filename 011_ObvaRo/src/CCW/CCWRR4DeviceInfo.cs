@@ -100,12 +100,12 @@ namespace ObvaRo.CCW
 
         public int GetVersionMajor()
         {
-            return (int)verMajor;
+            return verMajor;
         }
 
         public int GetVersionMinor()
         {
-            return (int)verMinor;
+            return verMinor;
         }
 
         public string GetSerialNo()

@@ -75,7 +75,7 @@ namespace ObvaRo.Config
                 return new UpdateInfo();
             }
 
-            UpdateInfo result = new UpdateInfo
+            return new UpdateInfo
             {
                 ChangeHistoryUrl = extractValue(application.Element("ChangeHistoryUrl")),
                 Versions = application.Element("Versions") == null
@@ -86,7 +86,6 @@ namespace ObvaRo.Config
                     DownloadFile = extractValue(v.Element("Download"))
                 }).ToList()
             };
-            return result;
         }
 
         public void Search(Assembly assembly, string appName)

@@ -141,9 +141,7 @@ namespace ObvaRo.IR.Protocols {
                 // Any signals after the fourth would index past hexVals and throw.
                 hexVals[counter] = AnalysePacket( sig, counter++ );
             }
-            ModulatedSignal sigNew = CreateNewSignal( (int[])hexVals[0], (int[]) hexVals[1], (int[]) hexVals[2], (int[]) hexVals[3] );
-                        
-            return sigNew;
+            return CreateNewSignal( (int[])hexVals[0], (int[]) hexVals[1], (int[]) hexVals[2], (int[]) hexVals[3] );
         }
 
         protected static int[] AnalysePacket( ModulatedSignal sig, int packetNo ) {
@@ -332,11 +330,11 @@ namespace ObvaRo.IR.Protocols {
             }
 
             protected int[] CharsToNums( char[] ca ) {
-                int[] rA = new int[ca.Length];
+                int[] nums = new int[ca.Length];
                 for( int i = 0; i < ca.Length; i++ ) {
-                    rA[i] = FormatConversion.ASCIIHexToNum( (byte)ca[i] );
+                    nums[i] = FormatConversion.ASCIIHexToNum( (byte)ca[i] );
                 }
-                return rA;
+                return nums;
             }
 
             public int[] Section1 {

@@ -53,8 +53,7 @@ namespace ObvaRo.Macro
         /// </summary>
         public void RemoveMacro(Macro oldMacro)
         {
-            var name = oldMacro.Name;
-            macros.Remove(name);
+            macros.Remove(oldMacro.Name);
             OnDataChanged();
         }
 

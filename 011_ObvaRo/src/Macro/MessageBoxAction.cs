@@ -14,7 +14,7 @@ namespace ObvaRo.Macro
     public class MessageBoxAction : MacroAction
     {
         protected bool waitForBeep;
-        protected ManualResetEvent mutex = new ManualResetEvent(false);
+        protected ManualResetEvent beepDone = new ManualResetEvent(false);
 
         public MessageBoxAction()
         {
@@ -69,9 +69,9 @@ namespace ObvaRo.Macro
                 return;
             }
 
-            mba.mutex.Reset();
+            mba.beepDone.Reset();
             await mba.Beep.ExecuteAsync();
-            mba.mutex.Set();
+            mba.beepDone.Set();
         }
 
         /// <summary>

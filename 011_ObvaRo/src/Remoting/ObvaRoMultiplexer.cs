@@ -228,8 +228,7 @@ namespace ObvaRo.Remoting
 		/// <returns>LocationInfo.ObvaRoType.</returns>
 		protected static LocationInfo.ObvaRoType ToRemoteType(LocationInfo.ObvaRoType rrType)
 		{
-			LocationInfo.ObvaRoType newType = ((rrType & (LocationInfo.ObvaRoType)(0xF0FF)) | LocationInfo.ObvaRoType.Remote);
-			return newType;
+			return ((rrType & (LocationInfo.ObvaRoType)(0xF0FF)) | LocationInfo.ObvaRoType.Remote);
 		}
 
 		/// <summary>
@@ -337,8 +336,7 @@ namespace ObvaRo.Remoting
                     callbackChannelRegd = true;
                 }
 
-                RemoteRR3Client ret = Activator.CreateInstance(localRRType, new object[] { remoteRRMuxObj, locInfo }) as RemoteRR3Client;
-                return ret;
+                return Activator.CreateInstance(localRRType, new object[] { remoteRRMuxObj, locInfo }) as RemoteRR3Client;
             }
             finally
             {

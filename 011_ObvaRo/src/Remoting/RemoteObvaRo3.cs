@@ -310,14 +310,14 @@ namespace ObvaRo.Remoting {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": OutputModulatedSignal()", "RR_MUX"); }
-            ((IObvaRo3)actRR).OutputModulatedSignal(outSig);
+            actRR.OutputModulatedSignal(outSig);
         }
 
         public void OutputModulatedSignal(IRPacket outSig, bool cacheSignalData) {
             IObvaRo3 actRR = rrMux.ActualRR;
             rrMux.SetBusy();
             if (ObvaRoMultiplexer.rrMuxTraceSwitch.TraceVerbose) { System.Diagnostics.Trace.WriteLine(rrMux.GetCallCxt() + ": OutputModulatedSignal()", "RR_MUX"); }
-            ((IObvaRo3)actRR).OutputModulatedSignal(outSig, cacheSignalData);
+            actRR.OutputModulatedSignal(outSig, cacheSignalData);
         }
 
         public double EndOfSignalTimeout {

@@ -12,27 +12,27 @@ namespace ObvaRo.Remoting
 	[ComVisible(false)]
 	public class RemoteRR3Client : IObvaRo3
 	{
-		protected IObvaRo3 cc = null;
+		protected IObvaRo3 rr3 = null;
 		protected LocationInfo locInfo = null;
 		protected RemoteEventHandlerList learningSigInEVH = null;
         protected RemoteEventHandlerList rcDetectorSigInEVH = null;
 
 		public RemoteRR3Client(IObvaRo3 remoteRR3, LocationInfo initLocInfo)
 		{
-			cc = remoteRR3;
+			rr3 = remoteRR3;
 			locInfo = initLocInfo;
-            if (cc == null) throw new Exception("The ObvaRo delegate may not be null.");
+            if (rr3 == null) throw new Exception("The ObvaRo delegate may not be null.");
 		}
 
 		public LocationInfo RemoteRRLocationInformation
 		{
 			get
 			{
-				return cc.LocationInformation;
+				return rr3.LocationInformation;
 			}
 			set
 			{
-				cc.LocationInformation = value;
+				rr3.LocationInformation = value;
 			}
 		}
 
@@ -40,11 +40,11 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.MaxNumLengths;
+                return rr3.MaxNumLengths;
             }
             set
             {
-                cc.MaxNumLengths = value;
+                rr3.MaxNumLengths = value;
             }
         }
 
@@ -52,11 +52,11 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.SignalMemorySize;
+                return rr3.SignalMemorySize;
             }
             set
             {
-                cc.SignalMemorySize = value;
+                rr3.SignalMemorySize = value;
             }
         }
 
@@ -64,11 +64,11 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.MinPauseSize;
+                return rr3.MinPauseSize;
             }
             set
             {
-                cc.MinPauseSize = value;
+                rr3.MinPauseSize = value;
             }
         }
 
@@ -92,18 +92,18 @@ namespace ObvaRo.Remoting
 
 		public void GetKeyboardModulatedSignal(int timeout)
 		{
-			cc.GetKeyboardModulatedSignal(timeout);
+			rr3.GetKeyboardModulatedSignal(timeout);
 		}
         
         public bool RCDetectorEnabled
         {
             get
             {
-                return cc.RCDetectorEnabled;
+                return rr3.RCDetectorEnabled;
             }
             set
             {
-                cc.RCDetectorEnabled = value;
+                rr3.RCDetectorEnabled = value;
             }
         }
         
@@ -111,11 +111,11 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.RCInputOneShot;
+                return rr3.RCInputOneShot;
             }
             set
             {
-                cc.RCInputOneShot = value;
+                rr3.RCInputOneShot = value;
             }
         }
 
@@ -123,27 +123,27 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.HiSpeedMode;
+                return rr3.HiSpeedMode;
             }
             set
             {
-                cc.HiSpeedMode = value;
+                rr3.HiSpeedMode = value;
             }
         }
 
         public void ClearRCSignalInQueue()
         {
-            cc.ClearRCSignalInQueue();
+            rr3.ClearRCSignalInQueue();
         }
 
         public void StartTestSignal(double carrierFreq, double dutyCycle)
         {
-            cc.StartTestSignal(carrierFreq, dutyCycle);
+            rr3.StartTestSignal(carrierFreq, dutyCycle);
         }
 
         public void StopTestSignal()
         {
-            cc.StopTestSignal();
+            rr3.StopTestSignal();
         }
 
 		public event System.EventHandler<SignalEventArgs> LearningSignalIn
@@ -154,7 +154,7 @@ namespace ObvaRo.Remoting
 					learningSigInEVH = new RemoteEventHandlerList();
 				ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler((s, e) => value(s, (SignalEventArgs)e), this));
 				learningSigInEVH.AddHandler(value, seh);
-				cc.LearningSignalIn += seh.EventHandler;
+				rr3.LearningSignalIn += seh.EventHandler;
 			}
 			remove
 			{
@@ -162,7 +162,7 @@ namespace ObvaRo.Remoting
 				{
 					ServerEventHandler seh = learningSigInEVH[value];
 					if (seh != null)
-						cc.LearningSignalIn -= seh.EventHandler;
+						rr3.LearningSignalIn -= seh.EventHandler;
 					learningSigInEVH.RemoveHandler(value);
 				}
 			}
@@ -176,7 +176,7 @@ namespace ObvaRo.Remoting
                     rcDetectorSigInEVH = new RemoteEventHandlerList();
                 ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler((s, e) => value(s, (SignalEventArgs)e), this));
                 rcDetectorSigInEVH.AddHandler(value, seh);
-                cc.RCDetectorSignalIn += seh.EventHandler;
+                rr3.RCDetectorSignalIn += seh.EventHandler;
             }
             remove
             {
@@ -184,7 +184,7 @@ namespace ObvaRo.Remoting
                 {
                     ServerEventHandler seh = rcDetectorSigInEVH[value];
                     if (seh != null)
-                        cc.RCDetectorSignalIn -= seh.EventHandler;
+                        rr3.RCDetectorSignalIn -= seh.EventHandler;
                     rcDetectorSigInEVH.RemoveHandler(value);
                 }
             }
@@ -194,7 +194,7 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.DeviceInformation;
+                return rr3.DeviceInformation;
             }
         }
 
@@ -214,44 +214,44 @@ namespace ObvaRo.Remoting
         {
             get 
             {
-                return cc.FirmwareVersion;
+                return rr3.FirmwareVersion;
             }
         }
 
 		public void Blink()
 		{
-			cc.Blink();
+			rr3.Blink();
 		}
 
         public void GetModulatedSignal(int timeout)
         {
-            cc.GetModulatedSignal(timeout);
+            rr3.GetModulatedSignal(timeout);
         }
 
         public void CancelSignalInput()
         {
-            cc.CancelSignalInput();
+            rr3.CancelSignalInput();
         }
 
         public void OutputModulatedSignal(IRPacket outSig)
         {
-            ((IObvaRo3)cc).OutputModulatedSignal(outSig);
+            rr3.OutputModulatedSignal(outSig);
         }
 
         public void OutputModulatedSignal(IRPacket outSig, bool cacheSignalData)
         {
-            ((IObvaRo3)cc).OutputModulatedSignal(outSig, cacheSignalData);
+            rr3.OutputModulatedSignal(outSig, cacheSignalData);
         }
 
         public double EndOfSignalTimeout
         {
             get
             {
-                return cc.EndOfSignalTimeout;
+                return rr3.EndOfSignalTimeout;
             }
             set
             {
-                cc.EndOfSignalTimeout = value;
+                rr3.EndOfSignalTimeout = value;
             }
         }
 
@@ -259,11 +259,11 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.LengthMeasurementDelta;
+                return rr3.LengthMeasurementDelta;
             }
             set
             {
-                cc.LengthMeasurementDelta = value;
+                rr3.LengthMeasurementDelta = value;
             }
         }
 
@@ -271,44 +271,44 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.ModFreqPeriodsToMeasure;
+                return rr3.ModFreqPeriodsToMeasure;
             }
             set
             {
-                cc.ModFreqPeriodsToMeasure = value;
+                rr3.ModFreqPeriodsToMeasure = value;
             }
         }
 
         public double LengthToMilliSec(uint length)
         {
-            return cc.LengthToMilliSec(length);
+            return rr3.LengthToMilliSec(length);
         }
         
         public uint MilliSecToLength(double millis)
         {
-            return cc.MilliSecToLength(millis);
+            return rr3.MilliSecToLength(millis);
         }
         
         public ushort ModFreqToVal(double modFreq)
         {
-            return cc.ModFreqToVal(modFreq);
+            return rr3.ModFreqToVal(modFreq);
         }
 
         public void Connect()
         {
-            cc.Connect();
+            rr3.Connect();
         }
 
         public void Disconnect()
         {
-            cc.Disconnect();
+            rr3.Disconnect();
         }
 
         public bool IsConnected
         {
             get
             {
-                return cc.IsConnected;
+                return rr3.IsConnected;
             }
         }
 
@@ -316,7 +316,7 @@ namespace ObvaRo.Remoting
         {
             get
             {
-                return cc.SignalDataMarshaller;
+                return rr3.SignalDataMarshaller;
             }
         }
 
@@ -329,14 +329,14 @@ namespace ObvaRo.Remoting
     [ComVisible(false)]
     public class RemoteRR4Client : RemoteRR3Client, IObvaRo4
     {
-        protected IObvaRo4 cd = null;
+        protected IObvaRo4 rr4 = null;
         protected RemoteEventHandlerList irOutputsChangedEVH = null;
         protected int noIROutputs = -1;
 
         public RemoteRR4Client(IObvaRo4 remoteRR4, LocationInfo initLocInfo)
             : base(remoteRR4, initLocInfo)
         {
-            cd = remoteRR4;
+            rr4 = remoteRR4;
         }
 
         public event System.EventHandler<IROutputChangedEventArgs> IROutputsChanged
@@ -347,7 +347,7 @@ namespace ObvaRo.Remoting
                     irOutputsChangedEVH = new RemoteEventHandlerList();
                 ServerEventHandler seh = new ServerEventHandler(new ClientEventHandler((s, e) => value(s, (IROutputChangedEventArgs)e), this));
                 irOutputsChangedEVH.AddHandler(value, seh);
-                cd.IROutputsChanged += seh.EventHandler;
+                rr4.IROutputsChanged += seh.EventHandler;
             }
             remove
             {
@@ -355,7 +355,7 @@ namespace ObvaRo.Remoting
                 {
                     ServerEventHandler seh = irOutputsChangedEVH[value];
                     if (seh != null)
-                        cd.IROutputsChanged -= seh.EventHandler;
+                        rr4.IROutputsChanged -= seh.EventHandler;
                     irOutputsChangedEVH.RemoveHandler(value);
                 }
             }
@@ -365,35 +365,35 @@ namespace ObvaRo.Remoting
 
         public void LockRR4()
         {
-            cd.LockRR4();
+            rr4.LockRR4();
         }
 
         public void ReleaseRR4()
         {
-            cd.ReleaseRR4();
+            rr4.ReleaseRR4();
         }
 
         public void Connect()
         {
-            cd.Connect();
+            rr4.Connect();
         }
 
         public void Disconnect()
         {
-            cd.Disconnect();
+            rr4.Disconnect();
         }
 
         public new bool IsConnected
         {
             get
             {
-                return cd.IsConnected;
+                return rr4.IsConnected;
             }
         }
         
         public void EnableIROutput(int output, int power)
         {
-            cd.EnableIROutput(output, power);
+            rr4.EnableIROutput(output, power);
         }
 
         public bool HighPowerOutput
@@ -411,23 +411,23 @@ namespace ObvaRo.Remoting
 
         public void DisableIROutput(int output)
         {
-            cd.DisableIROutput(output);
+            rr4.DisableIROutput(output);
         }
 
         public void SetAllIROutputsEnabled(bool onOff)
         {
-            cd.SetAllIROutputsEnabled(onOff);
+            rr4.SetAllIROutputsEnabled(onOff);
         }
 
         public OutputList EnabledIROutputs
         {
             get
             {
-                return cd.EnabledIROutputs;
+                return rr4.EnabledIROutputs;
             }
             set
             {
-                cd.EnabledIROutputs = value;
+                rr4.EnabledIROutputs = value;
             }
         }
 
@@ -436,7 +436,7 @@ namespace ObvaRo.Remoting
             get
             {
                 if (noIROutputs == -1)
-                    noIROutputs = cd.NumIROutputs;
+                    noIROutputs = rr4.NumIROutputs;
                 return noIROutputs;
             }
         }
@@ -445,28 +445,28 @@ namespace ObvaRo.Remoting
     [ComVisible(false)]
     public class RemoteRR4IIClient : RemoteRR4Client, IObvaRo4_II
     {
-        protected IObvaRo4_II del = null;
+        protected IObvaRo4_II rr4II = null;
 
         public RemoteRR4IIClient(IObvaRo4_II remoteRR4, LocationInfo initLocInfo)
             : base(remoteRR4, initLocInfo)
         {
-            del = remoteRR4;
+            rr4II = remoteRR4;
         }
 
         public void SetIROutput(int output, OutputPower pwr)
         {
-            del.SetIROutput(output, pwr);
+            rr4II.SetIROutput(output, pwr);
         }
 
         public OutputPower[] IROutputState
         {
             get 
             {
-                return del.IROutputState;
+                return rr4II.IROutputState;
             }
             set
             {
-                del.IROutputState = value;
+                rr4II.IROutputState = value;
             }
         }
     }

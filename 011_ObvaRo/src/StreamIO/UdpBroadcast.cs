@@ -56,8 +56,7 @@ namespace ObvaRo.StreamIO
                 // and replies from each network are collected.
                 BroadcastTask bt = new((IPAddress)addresses[i], data, destPort, waitTime, this);
 
-                Task t = Task.Run(bt.DoBroadcast);
-                tasks[i] = t;
+                tasks[i] = Task.Run(bt.DoBroadcast);
             }
             // Each task sleeps for waitTime itself; the 5x margin only bounds the wait if a task
             // stalls, e.g. waitTime 200 gives up after 1000 ms.
@@ -136,7 +135,7 @@ namespace ObvaRo.StreamIO
         {
             Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, string.Format("Doing broadcast on NIC address: {0}", nicAddress), "NETWORK");
             readComplete = false;
-            var receiveEndPoint = new IPEndPoint(IPAddress.Broadcast, destPort);
+            var broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, destPort);
             Socket udpSocket = null;
 
             try
@@ -156,7 +155,7 @@ namespace ObvaRo.StreamIO
                 udpSocket.BeginReceiveFrom(s.buffer, 0, UdpReadState.ReadBuffSize, SocketFlags.None, ref receiveEP, UDPRxCallback, s);
 
                 Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceVerbose, FormatConversion.ByteArrayToHexCharacterString("OUT", data), "NETWORK " + GetConnectionDescription());
-                udpSocket.SendTo(data, receiveEndPoint);
+                udpSocket.SendTo(data, broadcastEndPoint);
 
                 Thread.Sleep(waitTime);
             }

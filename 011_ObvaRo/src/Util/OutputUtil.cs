@@ -359,18 +359,16 @@ namespace ObvaRo.Util
                     // through ObvaRoX.GetInstance rather than the location's own GetObvaRo.
                     var li = outputGroup.ParentLocationInfo;
                     // handle usb-connected ObvaRo-X
-                    IObvaRo4 seedRed;
+                    IObvaRo4 rr4;
                     if(li is ObvaRoXUsbLocationInfo)
                     {
-                        IObvaRo4 redObvaRo = ObvaRoX.GetInstance(li);
-                        seedRed = redObvaRo;
+                        rr4 = ObvaRoX.GetInstance(li);
                     }
                     else
                     {
-                        seedRed = (li.GetObvaRo() as IObvaRo4);
+                        rr4 = (li.GetObvaRo() as IObvaRo4);
                     }
-                    var red = seedRed;
-                    RR4SignalOutput(red, outputGroup, null, null, signal);
+                    RR4SignalOutput(rr4, outputGroup, null, null, signal);
                 }
             }
             else { throw new Exception("Do not have an IR output set."); }
@@ -414,8 +412,7 @@ namespace ObvaRo.Util
                     // handle usb-connected ObvaRo-X
                     if (li is ObvaRoXUsbLocationInfo)
                     {
-                        IObvaRo redObvaRo = ObvaRoX.GetInstance(li);
-                        rr = redObvaRo;
+                        rr = ObvaRoX.GetInstance(li);
                     }
                     else
                     {

@@ -166,27 +166,23 @@ namespace ObvaRo.Util
                 {
                     if (types == LocationInfo.ObvaRoType.USB || LocationInfo.IsObvaRo3(types))
                     {
-                        IList<LocationInfo> obvaRo3s = ObvaRo3USBImpl.FindDevices();
-                        rrList.Add(obvaRo3s);
+                        rrList.Add(ObvaRo3USBImpl.FindDevices());
                     }
                 }
 
                 if ((types == LocationInfo.ObvaRoType.USB) || LocationInfo.IsModAdaptor(types))
                 {
-                    IList<LocationInfo> ModAdaptors = ModuleAdaptor.FindDevices();
-                    rrList.Add(ModAdaptors);
+                    rrList.Add(ModuleAdaptor.FindDevices());
                 }
 
                 if ((types == LocationInfo.ObvaRoType.USB) || (LocationInfo.IsObvaRoX_USB(types)))
                 {
-                    var obvaRoXUsbs = ObvaRoXUsbDevice.FindDevices();
-                    rrList.Add(obvaRoXUsbs);
+                    rrList.Add(ObvaRoXUsbDevice.FindDevices());
                 }
 
                 if (LocationInfo.IsObvaRoPico(types))
                 {
-                    var obvaRoPicos = ObvaRoPico.FindDevices();
-                    rrList.Add(obvaRoPicos);
+                    rrList.Add(ObvaRoPico.FindDevices());
                 }
 
                 if (!LocationInfo.IsIP(types) && !LocationInfo.IsObvaRoX_IP(types) && !LocationInfo.IsObvaRo4(types))
@@ -329,8 +325,7 @@ namespace ObvaRo.Util
                 return null;
             if (locs[0] is ObvaRoXUsbLocationInfo)
             {
-                IObvaRo xObvaRo = ObvaRoX.GetInstance((ObvaRoXUsbLocationInfo)locs[0]);
-                return xObvaRo;
+                return ObvaRoX.GetInstance((ObvaRoXUsbLocationInfo)locs[0]);
             }
             return locs[0]?.GetObvaRo();
         }
@@ -347,8 +342,7 @@ namespace ObvaRo.Util
             }
             if (locs[0] is ObvaRoXUsbLocationInfo)
             {
-                IObvaRo xObvaRo = ObvaRoX.GetInstance((ObvaRoXUsbLocationInfo)locs[0]);
-                return xObvaRo;
+                return ObvaRoX.GetInstance((ObvaRoXUsbLocationInfo)locs[0]);
             }
             else if (locs[0] is ModuleAdaptorLocationInfo)
             {
@@ -502,10 +496,10 @@ namespace ObvaRo.Util
 
     public class RRXLedColourUtil
     {
-        public static int CalculateColourValue(byte[] cb)
+        public static int CalculateColourValue(byte[] colourBytes)
         {
-            int brightness = CalculateBrightnessValue(cb);
-            var colourRatios = new byte[cb.Length];
+            int brightness = CalculateBrightnessValue(colourBytes);
+            var colourRatios = new byte[colourBytes.Length];
 
             if (colourRatios.Length != 3)
                 return 0;
@@ -514,7 +508,7 @@ namespace ObvaRo.Util
             {
                 for (int i = 0; i < colourRatios.Length; i++)
                 {
-                    colourRatios[i] = (byte)(((100 * cb[i])/brightness));
+                    colourRatios[i] = (byte)(((100 * colourBytes[i])/brightness));
                 }
             }
             // remove brightness component and add to non-zero value

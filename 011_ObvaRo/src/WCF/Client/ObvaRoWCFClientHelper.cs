@@ -107,8 +107,7 @@ namespace ObvaRo.WCF.Client
     /// </summary>
     protected static LocationInfo.ObvaRoType ToRemoteType(LocationInfo.ObvaRoType rrType)
     {
-      LocationInfo.ObvaRoType newRRType = (rrType & ~LocationInfo.ObvaRoType.MaskForTypes) | LocationInfo.ObvaRoType.Remote;
-      return newRRType;
+      return (rrType & ~LocationInfo.ObvaRoType.MaskForTypes) | LocationInfo.ObvaRoType.Remote;
     }
 
     /// <summary>

@@ -91,18 +91,18 @@ namespace ObvaRo.WCF.Server
 			tcpContextBinding.TransactionFlow = false;
 			tcpContextBinding.ReliableSession.Enabled = false;
 	
-			var baseAddresses = new Uri(CreateURI(MachineName, LocalPort));
+			var baseAddress = new Uri(CreateURI(MachineName, LocalPort));
 			// The contract exposed is chosen from the device type. An ObvaRo4 device gets the
 			// ObvaRo4 contract on the same binding and address.
 			if (rr is ObvaRo4.IObvaRo4)
 			{
-				serviceHost = new ObvaRoServiceHost(rr, typeof(ObvaRo4WCFService), baseAddresses);
-				serviceHost.AddServiceEndpoint(typeof(IWCFObvaRo4), tcpContextBinding, baseAddresses);	
+				serviceHost = new ObvaRoServiceHost(rr, typeof(ObvaRo4WCFService), baseAddress);
+				serviceHost.AddServiceEndpoint(typeof(IWCFObvaRo4), tcpContextBinding, baseAddress);	
 			}
 			else
 			{
-				serviceHost = new ObvaRoServiceHost(rr, typeof(ObvaRo3WCFService), baseAddresses);
-				serviceHost.AddServiceEndpoint(typeof(IWCFObvaRo3), tcpContextBinding, baseAddresses);	
+				serviceHost = new ObvaRoServiceHost(rr, typeof(ObvaRo3WCFService), baseAddress);
+				serviceHost.AddServiceEndpoint(typeof(IWCFObvaRo3), tcpContextBinding, baseAddress);	
 			}
 
 			serviceHost.Open();

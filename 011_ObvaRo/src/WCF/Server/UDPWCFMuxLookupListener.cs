@@ -111,9 +111,9 @@ namespace ObvaRo.WCF.Server
                     // The reply goes from a separate, unbound socket to the sender's address and
                     // port, one datagram per mux instance.
                     IPEndPoint ep = new IPEndPoint(groupEP.Address, groupEP.Port);
-                    using (Socket listener = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
+                    using (Socket sendingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
                         foreach (IWCFMuxDescriptor mi in MuxInstances) {
-                            listener.SendTo(CreateUDPDataBlock(mi), ep);
+                            sendingSocket.SendTo(CreateUDPDataBlock(mi), ep);
                         }
                     }
                 }
