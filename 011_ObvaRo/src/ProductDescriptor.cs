@@ -8,7 +8,7 @@ namespace ObvaRo {
     public partial class ProductDescriptor {
         /// <summary>
         /// The values are not contiguous. Generic is the id of a dongle with no custom firmware
-        /// loaded (ProductDescriptor.2.cs).
+        /// loaded (ProductDescriptor.FileNames.cs).
         /// </summary>
         public enum ProductId {
             Unknown = 0x00,

@@ -1,7 +1,7 @@
 namespace ObvaRo
 {
 	/// <summary>
-	/// Device names that start the dongle firmware file names (see ProductDescriptor.2.cs).
+	/// Device names that start the dongle firmware file names (see ProductDescriptor.FileNames.cs).
 	/// </summary>
 	public static class RMDevice
 	{
