@@ -28,8 +28,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public static GattClientCharacteristicDescriptorDiscoveryResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data.ToArray(), 0);
-            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 4);
+            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 0);
+            var transId = BitConverter.ToUInt32(data.ToArray(), 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
 
@@ -55,7 +55,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
                 descriptors.Add(descriptor);
             }
 
-            return new GattClientCharacteristicDescriptorDiscoveryResponseEventData(transId, gattConnId, connType,
+            return new GattClientCharacteristicDescriptorDiscoveryResponseEventData(gattConnId, transId, connType,
                 remoteAddress, descriptors);
         }
     }

@@ -38,8 +38,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public static GattClientCharacteristicDiscoveryResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data.ToArray(), 0);
-            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 4);
+            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 0);
+            var transId = BitConverter.ToUInt32(data.ToArray(), 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
 
@@ -85,7 +85,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
                 characteristics.Add(decl);
             }
 
-            return new GattClientCharacteristicDiscoveryResponseEventData(transId, gattConnId, connType,
+            return new GattClientCharacteristicDiscoveryResponseEventData(gattConnId, transId, connType,
                 remoteAddress, characteristics);
         }
     }

@@ -20,8 +20,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
         
         public static GattClientErrorResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data, 0);
-            var gattConnId = BitConverter.ToUInt32(data, 4);
+            var gattConnId = BitConverter.ToUInt32(data, 0);
+            var transId = BitConverter.ToUInt32(data, 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
             var errorType = (GattReqErrorType) data[15];
@@ -29,9 +29,9 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
             var requestHandle = BitConverter.ToUInt16(data.ToArray(), 17);
             var errorCode = (GattProfile.AttError) data[19];
 
-            return new GattClientErrorResponseEventData(transId, gattConnId, connType, remoteAddress)
+            return new GattClientErrorResponseEventData(gattConnId, transId, connType, remoteAddress)
             {
-                TransId = gattConnId,
+                TransId = transId,
                 ErrorType = errorType,
                 RequestOp = requestOp,
                 RequestHandle = requestHandle,

@@ -14,8 +14,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public static GattClientIncludedServiceDiscoveryResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data, 0);
-            var gattConnId = BitConverter.ToUInt32(data, 4);
+            var gattConnId = BitConverter.ToUInt32(data, 0);
+            var transId = BitConverter.ToUInt32(data, 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
 
@@ -60,7 +60,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
                 includeAttributes.Add(include);
             }
 
-            return new GattClientIncludedServiceDiscoveryResponseEventData(transId, gattConnId, connType,
+            return new GattClientIncludedServiceDiscoveryResponseEventData(gattConnId, transId, connType,
                 remoteAddress)
             {
                 IncludeAttributes = includeAttributes

@@ -18,15 +18,15 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
         
         public static GattClientReadResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data.ToArray(), 0);
-            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 4);
+            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 0);
+            var transId = BitConverter.ToUInt32(data.ToArray(), 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
 
             var readData = data.ToArray().Skip(15).ToArray();
             var count = readData.Length;
 
-            return new GattClientReadResponseEventData(transId, gattConnId, connType,
+            return new GattClientReadResponseEventData(gattConnId, transId, connType,
                 remoteAddress)
             {
                 AttributeValueLength = count, 

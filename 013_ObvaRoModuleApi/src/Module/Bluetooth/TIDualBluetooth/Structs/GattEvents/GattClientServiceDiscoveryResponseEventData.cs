@@ -32,8 +32,8 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public static GattClientServiceDiscoveryResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data, 0);
-            var gattConnId = BitConverter.ToUInt32(data, 4);
+            var gattConnId = BitConverter.ToUInt32(data, 0);
+            var transId = BitConverter.ToUInt32(data, 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
 
@@ -54,7 +54,7 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
                 services.Add(new ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.ServiceTable.Service(startHandle, serviceUuid, (ushort) (endHandle - startHandle + 1)));
             }
 
-            return new GattClientServiceDiscoveryResponseEventData(transId, gattConnId, connType, remoteAddress, services);
+            return new GattClientServiceDiscoveryResponseEventData(gattConnId, transId, connType, remoteAddress, services);
         }
     }
 }

@@ -20,12 +20,12 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public static GattClientWriteResponseEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data.ToArray(), 0);
-            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 4);
+            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 0);
+            var transId = BitConverter.ToUInt32(data.ToArray(), 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
             var bytesWritten = BitConverter.ToUInt32(data.ToArray(), 15);
-            return new GattClientWriteResponseEventData(transId, gattConnId, connType, remoteAddress,
+            return new GattClientWriteResponseEventData(gattConnId, transId, connType, remoteAddress,
                 bytesWritten);
         }
     }

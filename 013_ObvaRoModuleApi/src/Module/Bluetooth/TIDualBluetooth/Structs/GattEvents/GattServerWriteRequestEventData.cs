@@ -28,12 +28,12 @@ namespace ObvaRo.ModuleApi.Module.Bluetooth.TIDualBluetooth.Structs.GattEvents
 
         public static GattServerWriteRequestEventData Create(byte[] data)
         {
-            var transId = BitConverter.ToUInt32(data.ToArray(), 0);
-            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 4);
+            var gattConnId = BitConverter.ToUInt32(data.ToArray(), 0);
+            var transId = BitConverter.ToUInt32(data.ToArray(), 4);
             var connType = data[8];
             var remoteAddress = new Address(data.Skip(9).Take(6).ToArray());
 
-            return new GattServerWriteRequestEventData(transId, gattConnId, connType, remoteAddress)
+            return new GattServerWriteRequestEventData(gattConnId, transId, connType, remoteAddress)
             {
                 ServiceId = BitConverter.ToUInt32(data.ToArray(), 15),
                 AttributeOffset = BitConverter.ToUInt16(data.ToArray(), 19),
