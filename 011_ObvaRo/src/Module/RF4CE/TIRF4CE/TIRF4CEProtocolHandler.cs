@@ -112,9 +112,9 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
       lock (commsLock) {
         readWait.Reset();
         moduleHostProtocolHandler.SendNativeModuleMessage(modulePositionId, nativeCommand, data);
-        // Unlike SendCommand this waits with no timeout, so a missing reply blocks the caller
-        // while holding the lock.
-        readWait.WaitOne();
+        if (!readWait.WaitOne(tirf4ceComTimeout)) {
+          throw new Exception(string.Format("Comm timeout while sending native command {0}", nativeCommand));
+        }
         nativeReturn = this.nativeReturn;
       }
       // Native replies report success as status 0x01; anything else throws.

@@ -115,9 +115,9 @@ namespace ObvaRo.ModuleApi.Module.RF4CE.TIRF4CE {
             lock (commsLock) {
                 readWait.Reset();
                 moduleHostProtocolHandler.SendNativeModuleMessage(modulePositionId, nativeCommand, data);
-                // Unlike command frames, this wait has no timeout and blocks until some
-                // synchronous reply arrives.
-                readWait.WaitOne();
+                if (!readWait.WaitOne(tirf4ceComTimeout)) {
+                    throw new Exception($"Comm timeout while sending native command '{nativeCommand}'");
+                }
                 nativeReturn = this.nativeReturn;
             }
             // Status 1 is the only value accepted as success.
