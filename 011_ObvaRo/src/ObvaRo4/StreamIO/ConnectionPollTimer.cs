@@ -33,13 +33,13 @@ namespace ObvaRo.ObvaRo4.StreamIO
 		}
 		public void Stop()
 		{
-			// Null means not started or already stopped, and Stop then does nothing.
-			if ( connectionPollTimer == null )
-			{
-				return;
-			}
 			lock ( timerLock )
 			{
+				// Null means not started or already stopped, and Stop then does nothing.
+				if ( connectionPollTimer == null )
+				{
+					return;
+				}
 				connectionPollTimer.Change( Timeout.Infinite, Timeout.Infinite );
 				connectionPollTimer.Dispose();
 				connectionPollTimer = null;
@@ -50,12 +50,12 @@ namespace ObvaRo.ObvaRo4.StreamIO
 
 		public void Reset()
 		{
-			if ( connectionPollTimer == null )
-			{
-				return;
-			}
 			lock(timerLock)
 			{
+				if ( connectionPollTimer == null )
+				{
+					return;
+				}
 				// RetryMode is read at each re-arm, so switching it changes only the next
 				// interval.
 				connectionPollTimer.Change( RetryMode ? retryPeriod : pollPeriod, Timeout.Infinite );
