@@ -89,10 +89,11 @@ namespace ObvaRo.StreamIO
                 Socket connectedSocketObj = (Socket)asyncResult.AsyncState;
                 connectedSocketObj.EndConnect(asyncResult);
                 AsyncReadState state = new AsyncReadState { readSocket = socket };
-                // The first receive is started before the state becomes OPEN.
+                // The state becomes OPEN before the first receive, so a reply that comes at once
+                // re-arms the next receive.
+                ConnState = StreamIoConnState.OPEN;
                 socket.BeginReceive(state.buffer, 0, AsyncReadState.BufferSize, SocketFlags.None,
                     ReadCallback, state);
-                ConnState = StreamIoConnState.OPEN;
             }
             catch (Exception ex)
             {
