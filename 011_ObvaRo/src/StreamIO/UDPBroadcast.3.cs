@@ -84,9 +84,9 @@ namespace ObvaRo.StreamIO
             }
             catch (System.Exception exception)
             {
-                // Any failure, including failure to bind to the NIC, is wrapped with the NIC
-                // address and rethrown to the caller.
-                throw new System.Exception(string.Format("Error while doing a irNetBox search UDP broadcast for NIC '{0}'", nicAddress), exception);
+                // Any failure, including failure to bind to the NIC, is traced with the NIC
+                // address: this runs on its own thread, where a throw would end the process.
+                Trace.WriteLineIf(RRTrace.networkTraceSwitch.TraceError, string.Format("Error while doing a irNetBox search UDP broadcast for NIC '{0}': {1}", nicAddress, exception), GetConnectionDescription());
             }
             finally
             {
