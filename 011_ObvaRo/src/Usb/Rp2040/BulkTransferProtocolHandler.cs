@@ -41,6 +41,7 @@ namespace ObvaRo.Usb.Rp2040 {
 
         private readonly AutoResetEvent bulkReadWait    = new AutoResetEvent(false);
         private          BulkDataIn     bulkDataIn;
+        private          BulkDataIn     bulkReply;
         /// <summary>
         /// Milliseconds BulkOut waits for the device's reply before throwing.
         /// </summary>
@@ -94,12 +95,12 @@ namespace ObvaRo.Usb.Rp2040 {
                     Trace.WriteLineIf(TTrace.usbTraceSwitch.TraceError, msg, "LIBUSB");
                     throw new LibUsbException(msg);
                 }
-                if (bulkDataIn.Status != Rp2040UsbDevice.FirmwareStatusCodes.RET_OK) {
-                    string msg = $"Error from device. Message type = 0x{messageType:X4}, error code = {bulkDataIn.Status}";
+                if (bulkReply.Status != Rp2040UsbDevice.FirmwareStatusCodes.RET_OK) {
+                    string msg = $"Error from device. Message type = 0x{messageType:X4}, error code = {bulkReply.Status}";
                     Trace.WriteLineIf(TTrace.usbTraceSwitch.TraceError, msg, "LIBUSB");
-                    throw new ObvaRoPicoException(bulkDataIn.Status);
+                    throw new ObvaRoPicoException(bulkReply.Status);
                 }
-                return bulkDataIn;
+                return bulkReply;
             }
             finally {
                 endPoint1OutMutex.ReleaseMutex();
@@ -175,7 +176,7 @@ namespace ObvaRo.Usb.Rp2040 {
                     }
                     // A transfer is complete once the payload reaches transLen; a header with
                     // transLen 0 completes at once.
-                    if (inData.Count >= transLen) {
+                    if (!bulkDataInLastBuf && inData.Count >= transLen) {
                         bulkDataIn.Data = inData.ToArray();
                         HandleBulkInData();
                         bulkDataInLastBuf = true;
@@ -218,6 +219,7 @@ namespace ObvaRo.Usb.Rp2040 {
                     DeviceLogMessageHandler?.Invoke(this, bulkDataIn);
                     break;
                 default:
+                    bulkReply = bulkDataIn;
                     bulkReadWait.Set();
                     break;
             }

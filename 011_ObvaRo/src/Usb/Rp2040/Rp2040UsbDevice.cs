@@ -153,11 +153,11 @@ namespace ObvaRo.Usb.Rp2040 {
 
         public virtual void Dispose() {
             Trace.WriteLineIf(TTrace.usbTraceSwitch.TraceInfo, $"Rp20400UsbDevice.Dispose().", traceCat);
-            // Disconnect runs before the null check, so a second Dispose still calls it.
-            Disconnect();
+            // The null check comes before Disconnect, so a second Dispose does nothing.
             if (usb == null) {
                 return;
             }
+            Disconnect();
             usb.InternalPlugEvent -= UsbDeviceOnInternalPlugEvent;
             bulkTransferHandler.Dispose();
             usb.Dispose();
