@@ -502,9 +502,8 @@ namespace ObvaRo.ObvaRo4
 		public void CopyTo(IROutputGroup newObj)
 		{
 			// regKey must be assigned before Name, because the Name setter opens and stores the
-			// configuration value under regKey.
+			// configuration value under regKey. Name comes last, so it stores the copied outputs.
 			newObj.regKey = this.regKey;
-			newObj.Name = this.name;
 			newObj.parent = parent;
 
 			newObj.ClearAllOutputs();
@@ -524,6 +523,7 @@ namespace ObvaRo.ObvaRo4
 					newObj.SetOPState(op.PortNumber, op.PowerLevel);
 				}
 			}
+			newObj.Name = this.name;
 		}
 		public object Clone()
 		{
