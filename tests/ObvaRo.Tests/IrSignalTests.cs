@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ObvaRo.IR;
 using ObvaRo.IR.Protocols;
+using ObvaRo.ObvaRo4;
 using ObvaRo.ObvaRo4.StreamIO.XPort;
 using ObvaRo.Util.Serialization;
 using Xunit;
@@ -153,6 +154,13 @@ namespace ObvaRo.Tests
                 Assert.NotEqual(firstData, secondData);
                 Assert.Equal(new[] { firstData, secondData, firstData }, Enumerable.Range(0, 3).Select(_ => cache.GetSignalData(sig, true)));
             }
+
+            // Each set of outputs alternates on its own, also when the device's output list gains a port.
+            var portCache = new ObvaRo4SignalDataCache(rr);
+            var outputs = new OutputList { new OutputPort(1, 100) };
+            Assert.Equal(rr.SignalDataMarshaller.ToData(press2), portCache.GetSignalData(dblSig, outputs, true));
+            outputs.Add(new OutputPort(2, 100));
+            Assert.Equal(rr.SignalDataMarshaller.ToData(press2), portCache.GetSignalData(dblSig, outputs, true));
         }
 
         [Fact]

@@ -33,10 +33,7 @@ namespace ObvaRo.ObvaRo4
         {
             get
             {
-                // The descriptor is built once and cached, so ports added or removed later do not
-                // change it.
-                if (portListDescriptor != null)
-                    return portListDescriptor;
+                // The descriptor is built on each read, so it follows ports added or removed later.
                 var descriptorSB = new StringBuilder("PLD");
                 // Ports are sorted so that the same set gives the same descriptor in any order,
                 // e.g. ports 3 and 1 give "PLD-1-3".
