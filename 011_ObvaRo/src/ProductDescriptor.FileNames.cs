@@ -70,8 +70,7 @@ namespace ObvaRo
 			var pidStr = data.Substring(plusInd+1,2);
 			var productDesc = new ProductDescriptor();
 			productDesc.Version = new Version(versionStr.Trim());
-			// An unknown PID leaves Pid at its default of 0, which is not a defined ProductId, and
-			// no exception is thrown.
+			// An unknown PID leaves Pid at Unknown, and that throws below.
 			var pid = Convert.ToByte(pidStr, 16);
 			// Has to be done this was because switch statements do not allow a variable
 			if (pid == (byte)ProductId.Generic)
@@ -85,6 +84,10 @@ namespace ObvaRo
 			if (pid == (byte)ProductId.BlueRat)
 			{
 				productDesc.Pid = ProductId.BlueRat;
+			}
+			if (productDesc.Pid == ProductId.Unknown)
+			{
+				throw new Exception($"Unknown Product ID in product descriptor: {pidStr}");
 			}
 			return productDesc;
 		}
@@ -187,14 +190,14 @@ namespace ObvaRo
 					break;
 
 				case ProductId.RF4CE_Module:
-					// Example: Version 1.2 gives "<OBVARO_RF4CE>-1.2__+12". ToString(2) keeps
+					// Example: Version 1.2 gives "<OBVARO_RF4CE>-1.2__+0B". ToString(2) keeps
 					// only major.minor, so this does not round-trip through GetProductInformation,
 					// which reads seven characters before '+'.
-					fileName = RMDevice.OBVARO_RF4CE + "-" + this.VersionString + "__+" + ProductId.RF4CE_Module.ToString("X");
+					fileName = RMDevice.OBVARO_RF4CE + "-" + this.VersionString + "__+" + ((byte)ProductId.RF4CE_Module).ToString("X2");
 					break;
 
 				case ProductId.BlueRat:
-					fileName = RMDevice.OBVARO_BT + "-" + this.VersionString + "__+" + ProductId.BlueRat.ToString("X");
+					fileName = RMDevice.OBVARO_BT + "-" + this.VersionString + "__+" + ((byte)ProductId.BlueRat).ToString("X2");
 					break;
 
 				default:
