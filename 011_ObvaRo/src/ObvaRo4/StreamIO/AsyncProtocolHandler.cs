@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -319,10 +320,9 @@ namespace ObvaRo.ObvaRo4.StreamIO
 					AsyncCallbackList.CallbackInfo callbackInfo;
 					lock( asyncCallbackListLock )
 					{
-						// An out-of-band error carries no sequence, so the entry is looked up
-						// under key Count - 1; this only matches when keys happen to equal
-						// positions.
-						int key = asyncCallbackList.Count - 1;
+						// An out-of-band error carries no sequence; it belongs to the last output
+						// sent, which has the highest sequence number in the list.
+						int key = asyncCallbackList.Keys.Max();
 						callbackInfo = this.asyncCallbackList[key];
 						this.asyncCallbackList.Remove( key );
 					} // lock
