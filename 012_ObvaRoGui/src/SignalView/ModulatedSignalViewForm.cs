@@ -921,8 +921,7 @@ namespace ObvaRo.Gui.SignalView
 
         private void SigPauseBoxValueChanged(object sender, EventArgs e)
         {
-            // For a DoubleSignal the cast yields null, so the pause is not written back.
-            UpdateModSigParam(sig as ModulatedSignal, (double)sigPauseBox.Value, (s, x) => s.IntraSigPause = (double)x);
+            UpdateModSigParam(GetSelectedPart() as ModulatedSignal, (double)sigPauseBox.Value, (s, x) => s.IntraSigPause = (double)x);
         }
 
         private void NumberOfRepeatsBoxValueChanged(object sender, EventArgs e)
@@ -938,7 +937,7 @@ namespace ObvaRo.Gui.SignalView
         private void CarrierFreqBoxValueChanged(object sender, EventArgs e)
         {
             // The box holds kHz and the signal stores Hz. For example, 38.000 is stored as 38000.
-            UpdateModSigParam(sig as ModulatedSignal, (double)carrierFreqBox.Value, (s, x) => s.ModulationFreq = (double)x*1000);
+            UpdateModSigParam(GetSelectedPart() as ModulatedSignal, (double)carrierFreqBox.Value, (s, x) => s.ModulationFreq = (double)x*1000);
         }
 
         private void UpdateXmpParam(object sender, Action<XMP1Signal, decimal> updateSignal)
@@ -953,8 +952,8 @@ namespace ObvaRo.Gui.SignalView
 
         private void UpdateModSigParam(ModulatedSignal modSig, object value, Action<ModulatedSignal, object> updateSignal)
         {
-            // A null signal, such as a DoubleSignal container, changes nothing and does not mark
-            // the data as changed.
+            // A null signal, a part that is not a modulated signal, changes nothing and does not
+            // mark the data as changed.
             if (modSig == null) return;
             updateSignal(modSig, value);
             signalViewer.Redraw();
