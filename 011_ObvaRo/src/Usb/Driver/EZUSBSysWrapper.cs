@@ -35,9 +35,9 @@ namespace ObvaRo.USB.Driver
             else throw new Exception("Do not have a delegate DriverWrapperI object.");
         }
 
-        public void BulkOut(byte[] data, uint dataSize, int pipeNo)
+        public void BulkOut(byte[] data, int dataSize, int pipeNo)
         {
-            if (del != null) del.BulkOut(data, dataSize, pipeNo);
+            if (del != null) del.BulkOut(data, (uint)dataSize, pipeNo);
             else throw new Exception("Do not have a delegate DriverWrapperI object.");
         }
 

@@ -30,7 +30,7 @@ namespace ObvaRo.USB.Xmos
         public abstract void ClaimInterface(int index);
         public abstract void ReleaseInterface(int index);
         
-        public abstract int ControlTransferOut(int command, byte[] data);
+        public abstract bool ControlTransferOut(int command, byte[] data);
         public abstract byte[] ControlTransferIn(int command);
         
         public abstract void ResetPipe(int pipeNumber);

@@ -6,7 +6,7 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE {
   /// Target info for a discovered RF4CE device, holding whether it is paired and the discovery
   /// event it came from.
   /// </summary>
-  public class RF4CETargetInfo : TargetInfo {
+  public partial class RF4CETargetInfo : TargetInfo {
     public bool IsPaired { get; set; }
 
     public NlmeDiscoveredEvent DiscoveryInfo { get; set; }

@@ -10,7 +10,7 @@ namespace ObvaRo.Module.RF4CE.TIRF4CE
   /// <summary>
   /// Class to hold information about a discovered node.
   /// </summary>
-  public class RF4CETargetInfo : TargetInfo, IComparable
+  public partial class RF4CETargetInfo : TargetInfo, IComparable
   {
     /// <summary>
     /// Gets or sets the node capabilities.
