@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ObvaRo.IR;
@@ -852,11 +853,24 @@ namespace ObvaRo.Gui.SignalView
 
         private void MainSigTextBoxSignalDataChanged(byte[] newsignaldata)
         {
+            // Only typed data is written back; data loaded into the box is the part's own.
+            if (mainSigTextBox.Focused && GetSelectedPart() is ModulatedSignal modSig)
+            {
+                modSig.MainSignal = newsignaldata;
+                modSig.ToggleData = GetFullToggleData().ToArray();
+                signalViewer.Redraw();
+            }
             DataChanged = true;
         }
 
         private void RepSigTextBoxSignalDataChanged(byte[] newsignaldata)
         {
+            if (repSigTextBox.Focused && GetSelectedPart() is ModulatedSignal modSig)
+            {
+                modSig.RepeatSignal = newsignaldata;
+                modSig.ToggleData = GetFullToggleData().ToArray();
+                signalViewer.Redraw();
+            }
             DataChanged = true;
         }
 
